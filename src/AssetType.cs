@@ -1,0 +1,10 @@
+/// <summary>
+/// 资源类型
+/// </summary>
+public enum AssetType
+{
+    /// <summary>
+    /// Only one value exists, so every asset currently falls under common.
+    /// </summary>
+    common = 0,
+}

@@ -1,0 +1,177 @@
+using UnityEngine;
+using UnityEngine.UI;
+using component;
+
+/// <summary>
+/// Calendar day cell; its colour is derived from flags, with focused above selected above
+/// non-interactive above the original colour.
+/// </summary>
+public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
+{
+    private Button bt;
+    private Text txt;
+    private Image img;
+    private Color myColor;
+    bool _data = false;
+    bool _selcted = false;
+    bool _focused = false;
+    int _labelVal = 0;
+    bool _interactive = true;
+    private void Awake()
+    {
+        bt = transform.GetComponent<Button>();
+        txt = transform.GetComponentInChildren<Text>();
+        img = transform.GetComponent<Image>();
+        // Saved before any tint so an unflagged cell can return to its prefab colour.
+        myColor = img.color;
+        ShowUI();
+
+        // Setting labelVal before Awake skips the text update because txt is still null; it is
+        // applied here.
+        if (labelVal > 0)
+        {
+            txt.text = labelVal.ToString();
+        }
+    }
+
+
+    /// <summary>
+    /// 是否选中
+    /// </summary>
+    public bool selected
+    {
+        get
+        {
+            return _selcted;
+        }
+        set
+        {
+            if (_selcted == value)
+            {
+                return;
+            }
+            _selcted = value;
+            ShowUI();
+        }
+    }
+
+    /// <summary>
+    /// 当前选中
+    /// </summary>
+    public bool focused
+    {
+        get
+        {
+            return _focused;
+        }
+        set
+        {
+            if (_focused == value)
+            {
+                return;
+            }
+            _focused = value;
+            ShowUI();
+        }
+    }
+
+    /// <summary>
+    /// 是否可交互
+    /// </summary>
+    public bool interactive
+    {
+        get
+        {
+            return _interactive;
+        }
+        set
+        {
+            if (_interactive == value)
+            {
+                return;
+            }
+            _interactive = value;
+            ShowUI();
+            if (bt != null)
+            {
+                bt.enabled = value;
+            }
+        }
+    }
+
+    /// <summary>
+    /// 标签文字
+    /// </summary>
+    public int labelVal
+    {
+        get
+        {
+            return _labelVal;
+        }
+        set
+        {
+            if (_labelVal == value)
+            {
+                return;
+            }
+            _labelVal = value;
+            if (txt != null)
+            {
+                txt.text = value.ToString();
+            }
+        }
+    }
+
+    private void ShowUI()
+    {
+        // txt is not null-checked here, so the cell needs a Text child whenever it has an Image.
+        if (img != null)
+        {
+            // A data cell only greys its text; its background follows the rules below.
+            if (data)
+            {
+                txt.color = Color.gray;
+            }
+            else
+            {
+                txt.color = Color.black;
+            }
+            if (focused)
+            {
+                img.color = Color.yellow;
+            }
+            else if (selected)
+            {
+                img.color = Color.green;
+            }
+            else if (!interactive)
+            {
+                img.color = Color.gray;
+            }
+            else
+            {
+                img.color = myColor;
+            }
+        }
+    }
+
+    /// <summary>
+    /// 是否无效
+    /// </summary>
+    public bool data
+    {
+        get
+        {
+            return _data;
+        }
+        set
+        {
+            if (_data == value)
+            {
+                return;
+            }
+            _data = value;
+            ShowUI();
+        }
+    }
+}

@@ -1,0 +1,111 @@
+using System.Runtime.InteropServices;
+using UnityEngine;
+using common;
+
+/// <summary>
+/// IOS工具类
+/// </summary>
+public class IOSUtil : IPlatformUtil
+{
+	public static IOSUtil cft()
+	{
+		if (instance == null)
+		{
+			instance = new IOSUtil();
+		}
+		return instance;
+	}
+
+	public void callPhone(string phone)
+	{
+		_callPhone(phone);
+	}
+
+	public void callQQ(string qq)
+	{
+		_callQQ(qq);
+	}
+
+	public void callWebchat(string account)
+	{
+		_callWeChat(account);
+	}
+
+	public void setClipboard(string text)
+	{
+		_copyTextToClipboard(text);
+	}
+
+	public void setVibrator()
+	{
+		_setVibrator();
+	}
+
+	public bool jhr
+	{
+		get { return true; }
+	}
+
+	public bool jhs
+	{
+		get { return true; }
+	}
+
+	public bool jht
+	{
+		get { return true; }
+	}
+
+	public bool jhu
+	{
+		get { return true; }
+	}
+	
+	public bool jhv
+	{
+		get { return true; }
+	}
+	
+	public bool jhw
+	{
+		get { return true; }
+	}
+
+	public void cfr(bool keepAwake)
+	{
+		if (keepAwake)
+		{
+			Screen.sleepTimeout = SleepTimeout.NeverSleep;
+		}
+		else
+		{
+			Screen.sleepTimeout = SleepTimeout.SystemSetting;
+		}
+	}
+
+	public void cfs()
+	{
+	}
+
+	public void cfu(string text)
+	{
+		TipView.cnx(aa.a.bgd(), 2f);
+	}
+
+	[DllImport("__Internal")]
+	private static extern void _callPhone(string phone);
+
+	[DllImport("__Internal")]
+	private static extern void _callQQ(string qq);
+
+	[DllImport("__Internal")]
+	private static extern void _callWeChat(string text);
+
+	[DllImport("__Internal")]
+	private static extern void _copyTextToClipboard(string text);
+
+	[DllImport("__Internal")]
+	private static extern void _setVibrator();
+
+	private static IOSUtil instance;
+}

@@ -1,0 +1,79 @@
+using System;
+using common;
+using module.serialport;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Shutdown tip that counts down to the shutdown time, closes itself after 15 seconds and powers
+/// off when time runs out.
+/// </summary>
+public class UIShutdownTip : MonoBase
+{
+    [SerializeField] public Text TextShutdown;
+
+    private int csTimerID;
+    // Use this for initialization
+    private void Start()
+    {
+    }
+
+    private void OnEnable()
+    {
+        StartCountdown();
+    }
+
+    void OnDisable()
+    {
+        ClearTimer();
+    }
+
+    private void StartCountdown()
+    {
+        if (csTimerID == 0)
+        {
+            // Lasts 15 seconds with a tick every second; OnTipClose runs when it ends.
+            csTimerID = TimerUtils.GetTimerUtils()
+                .AddTimer(15, OnTipClose, CountdownDayUpdate, 1f, 1);
+        }
+        CountdownDayUpdate(0);
+    }
+    private void CountdownDayUpdate(float dt)
+    {
+        RefreshShutdownTime();
+    }
+    void RefreshShutdownTime()
+    {
+        DateTime dtShutdown = CommonModel.Instance().shutdownTime;
+        DateTime now = DateTime.Now;
+        if(now.Ticks < dtShutdown.Ticks)
+        {
+            TimeSpan timeSpan = dtShutdown - now;
+            TextShutdown.text = string.Format(StringUtils.GetMinuteSecondFormat(), timeSpan.Minutes, timeSpan.Seconds);
+        }
+        else
+        {
+            TextShutdown.text = StringUtils.GetZeroTimeDescription();
+            // The timer is removed before closing so it does not tick again after power-off
+            // starts.
+            ClearTimer();
+            OnTipClose();
+            SerialPortModuleController.Instance().DoClosePower();
+        }
+    }
+    void ClearTimer()
+    {
+        if (csTimerID > 0)
+        {
+            TimerUtils.GetTimerUtils().RemoveTimer(csTimerID);
+            csTimerID = 0;
+        }
+    }
+    void OnTipClose()
+    {
+        // Reset here because the timer has ended or been removed, so a re-enable adds a new one.
+        csTimerID = 0;
+        gameObject.SetActive(false);
+    }
+}

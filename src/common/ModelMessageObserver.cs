@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace common
+{
+    /// <summary>
+    /// Subscribes a component's messages only while it is enabled, and drops them when it is
+    /// destroyed.
+    /// </summary>
+    public class ModelMessageObserver
+    {
+        private MessageAction[] messages;
+        private List<string> simpleMessages;
+        private Action<string> updateData;
+        private bool ismInMap;
+
+        public ModelMessageObserver(IModelMessageCare messageCare)
+        {
+            if(messageCare == null)
+            {
+                throw new Exception(aa.a.cft());
+            }
+
+            messages = messageCare.jev;
+            // Throws if izq is null, because the List constructor needs a collection.
+            simpleMessages = new List<string>(messageCare.izq);
+            updateData = messageCare.ls;
+            if (messages == null || messages.Length == 0)
+            {
+                if (simpleMessages.Count == 0)
+                {
+                    return;
+                }
+            }
+            // Only MonoBehaviours get automatic on/off; other callers set jxo themselves.
+            if(messageCare is MonoBehaviour)
+            {
+                var mono = messageCare as MonoBehaviour;
+                var msl = mono.GetComponent<MonoStateListener>();
+                if(msl == null)
+                {
+                    msl = mono.gameObject.AddComponent<MonoStateListener>();
+                }
+                msl.OnEnableHandle += OnMonoEnable;
+                msl.OnDisableHandle += OnMonoDisable;
+                msl.OnDestroyHandle += OnMonoDestory;
+                // Already-enabled components miss OnEnable, so they are subscribed here at once.
+                if(msl.enabled)
+                {
+                    OnMonoEnable();
+                }
+            }
+        }
+
+        private void OnMonoEnable()
+        {
+            jxo = true;
+        }
+
+        private void OnMonoDisable()
+        {
+            jxo = false;
+        }
+
+        private void OnMonoDestory()
+        {
+            euq();
+        }
+
+        /// <summary>
+        /// This form never subscribes by itself; set jxo to true to start listening.
+        /// </summary>
+        public ModelMessageObserver(string[] messages, Action<string> updateData)
+        {
+            simpleMessages = new List<string>();
+            this.updateData = updateData;
+            if(messages != null && messages.Length != 0)
+            {
+                foreach(var s in messages)
+                {
+                    simpleMessages.Add(s);
+                }
+            }
+        }
+
+        public bool jxo
+        {
+            get
+            {
+                return ismInMap;
+            }
+            set
+            {
+                // Changes only on a real switch, so subscribe and unsubscribe stay paired.
+                if(ismInMap == value)
+                {
+                    return;
+                }
+                ismInMap = value;
+
+                if (simpleMessages != null && simpleMessages.Count > 0)
+                {
+                    if (value)
+                    {
+                        foreach (var s in simpleMessages)
+                        {
+                            ModelMessageCenter.euh().eui(s, updateData);
+                        }
+                    }
+                    else
+                    {
+                        foreach (var s in simpleMessages)
+                        {
+                            ModelMessageCenter.euh().euj(s, updateData);
+                        }
+                    }
+                }
+
+                if (messages != null && messages.Length != 0)
+                {
+                    if (value)
+                    {
+                        foreach (var s in messages)
+                        {
+                            ModelMessageCenter.euh().eui(s.Message, s.Action);
+                        }
+                    }
+                    else
+                    {
+                        foreach (var s in messages)
+                        {
+                            ModelMessageCenter.euh().euj(s.Message, s.Action);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Unsubscribes first, while the lists are still set; the observer cannot be reused after
+        /// this.
+        /// </summary>
+        public void euq()
+        {
+            jxo = false;
+            messages = null;
+            simpleMessages.Clear();
+            simpleMessages = null;
+            updateData = null;
+        }
+    }
+}

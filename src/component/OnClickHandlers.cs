@@ -1,0 +1,36 @@
+using System;
+
+namespace component
+{
+    /// <param name="index"></param>
+    /// <param name="option"></param>
+    public delegate void OnMenuSelected (int index,MenuOption option );
+}
+
+namespace ProtoBuf.Meta
+{
+    /// <summary>
+    /// Standard sender-plus-args event shape; the args type carries the details.
+    /// </summary>
+    public delegate void LockContentedEventHandler(object sender, LockContentedEventArgs args);
+    public delegate void TypeFormatEventHandler(object sender, TypeFormatEventArgs args);
+}
+
+/// <summary>
+/// Receives the load option of the panel being shown; IPanelEffectPlayer holds one of these as
+/// excutor.
+/// </summary>
+public delegate void PanelDisplayExcutor(ResourceLoadOption option);
+
+namespace common
+{
+    public delegate void CountdownUpdateHandler(float remainSeconds);
+    public delegate void CountdownOverHandler();
+    public delegate void DelayCallHandler();
+    public delegate void SocketConnectHandler(bool connected);
+    public delegate void SocketNotificationHandler(Notification note);
+    public delegate void SocketExceptionHandler(Exception ex);
+    public delegate void MultiSoundCompleteCallback();
+    public delegate void OnRSAGenerateHandler();
+    public delegate void OnRSADecryptHandler(byte[] data, object param);
+}
