@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using aa;
 using common;
-using tvd.common;
 using UnityEngine;
 using UnityEngine.UI;
 

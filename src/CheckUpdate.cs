@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 using UnityEngine.Networking;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using UnityEngine.Experimental.Rendering;
-using DG.Tweening;
 
 /// <summary>
 /// 无操作空闲一段时间后循环播放游戏视频资源

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using aa;
 using common;
-using tvd.common;
 /// <summary>
 /// loading界面
 /// </summary>

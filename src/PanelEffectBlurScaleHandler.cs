@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Runs a backdrop mask that fades in and then out, and on open also scales the first layer behind

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Fades every CanvasRenderer under the panel. On open the panel is shown first and then faded in.

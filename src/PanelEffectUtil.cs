@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using common;
-using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 
 /// <summary>
 /// A lazy singleton that runs one panel effect at a time and queues the rest in arrival order. It

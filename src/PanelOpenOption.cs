@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Settings for opening one panel; the prefab name is also its key in LayerManager.

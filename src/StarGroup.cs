@@ -1,4 +1,3 @@
-using DamageNumbersPro;
 using Globe;
 using System.Collections;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using common;
-using GameTVAPI;
 using module.serialport;
 using UnityEngine;
 using UnityEngine.UI;

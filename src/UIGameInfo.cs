@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using common;
-using DTT.Utils;
-using GameTVAPI;
 using Model;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using Utils;
 
 /// <summary>
 /// Game info screen: cloud games show the provider and a joystick image cached on disk, local games

@@ -1,7 +1,6 @@
 using System;
 using common;
 using module.serialport;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -11,7 +11,6 @@ using System.Timers;
 using lo;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using Tivadar_Utils;
 
 public class UsbUpdateGame : MonoBehaviour
 {

@@ -5,11 +5,11 @@ namespace common
 {
     public interface IModelMessageCare
     {
-        MessageAction[] binds { get; }
-        string[] semaphores { get; }
+        MessageAction[] messageActions { get; }
+        string[] interests { get; }
         /// <summary>
-        /// Init takes a name; binds and semaphores are exposed read-only to the caller.
+        /// handleMessage takes a message key; messageActions and interests are exposed read-only to the caller.
         /// </summary>
-        void Init(string name);
+        void handleMessage(string msgType);
     }
 }

@@ -22,10 +22,10 @@ namespace common
                 throw new Exception(aa.a.cft());
             }
 
-            messages = messageCare.jev;
-            // Throws if izq is null, because the List constructor needs a collection.
-            simpleMessages = new List<string>(messageCare.izq);
-            updateData = messageCare.ls;
+            messages = messageCare.messageActions;
+            // Throws if interests is null, because the List constructor needs a collection.
+            simpleMessages = new List<string>(messageCare.interests);
+            updateData = messageCare.handleMessage;
             if (messages == null || messages.Length == 0)
             {
                 if (simpleMessages.Count == 0)

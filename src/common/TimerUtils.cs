@@ -9,7 +9,7 @@ namespace common
     /// </summary>
     public class TimerUtils
     {
-        public static TimerUtils ett()
+        public static TimerUtils getInstance()
         {
             if(instance == null)
             {
@@ -22,7 +22,7 @@ namespace common
         /// Creates a countdown of motation seconds. updateHandle fires every delay seconds, at most
         /// number times per tick. Returns an id greater than 0.
         /// </summary>
-        public int etu(float motation,CountdownOverHandler overHandle,CountdownUpdateHandler updateHandle = null,float delay = 1,int number = 1)
+        public int StartTimer(float motation,CountdownOverHandler overHandle,CountdownUpdateHandler updateHandle = null,float delay = 1,int number = 1)
         {
             Countdown tme = new Countdown(motation, overHandle, updateHandle, delay, number);
             // While etx iterates, new timers wait in pendingCountdowns so the dictionary is not
@@ -38,7 +38,7 @@ namespace common
             return tme.Id;
         }
 
-        public void etv(int id)
+        public void StopTimer(int id)
         {
             // During a tick a running timer is cleared and queued for removal instead of being
             // removed from the dictionary.
@@ -76,7 +76,7 @@ namespace common
         /// <summary>
         /// Queues a call for the next etx; a delegate already queued is not added again.
         /// </summary>
-        public void etw(DelayCallHandler call)
+        public void delayCall(DelayCallHandler call)
         {
             if(!delayCalls.ContainsKey(call))
             {
@@ -89,7 +89,7 @@ namespace common
             if(delayCalls.Count > 0)
             {
                 var keys = delayCalls.Keys;
-                // The keys are copied first because a call may queue another through etw. Clear
+                // The keys are copied first because a call may queue another through delayCall. Clear
                 // then drops those too, so they never run.
                 DelayCallHandler[] calls = new DelayCallHandler[delayCalls.Count];
                 keys.CopyTo(calls, 0);
@@ -142,7 +142,7 @@ namespace common
                     if(cdown.HasOverHandle)
                     {
                         var t = cdown.OverHandle;
-                        // Cleared before invoking, so a handler that calls etv on its own id does
+                        // Cleared before invoking, so a handler that calls StopTimer on its own id does
                         // no harm.
                         cdown.Clear();
                         t.Invoke();
@@ -191,7 +191,7 @@ namespace common
     {
         public Countdown(float target,CountdownOverHandler overHandle,CountdownUpdateHandler updateHandle,float delay,int number)
         {
-            // Ids come from a shared counter that etw also uses, so values skip.
+            // Ids come from a shared counter that delayCall also uses, so values skip.
             Id = NextId;
             Duration = target;
             if(overHandle != null)

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    /// <summary>
+    /// Unity's part of the start: builds the scenes in code (objects and the components their
+    /// scripts expect), registers what Resources.Load asks for, and reads the screen back.
+    /// </summary>
+    public static class Scenes
+    {
+        public const string Lobby = "lobby";
+        public const string Menu = "menu";
+
+        /// <summary>Fresh player loop under the runtime folder, then the named scene.</summary>
+        public static void Start(string runtimeFolder, string scene)
+        {
+            Engine.Reset(runtimeFolder);
+            Engine.SceneBuilder = Build;
+            SceneManager.LoadScene(scene);
+        }
+
+        static void Build(string scene)
+        {
+            switch (scene)
+            {
+                case Lobby:
+                    BuildLobby();
+                    break;
+                default:
+                    Debug.Log("[host] no scene is built for " + scene);
+                    break;
+            }
+        }
+
+        static void BuildLobby()
+        {
+            var root = new GameObject("GameCenter");
+            root.AddComponent<AppRoot>();
+        }
+
+        /// <summary>Finds an active object by its path from the root ("Canvas/Panel/Button").</summary>
+        public static GameObject Find(string path)
+        {
+            return GameObject.Find(path);
+        }
+
+        /// <summary>A pointer press, release and click on the object at that path.</summary>
+        public static bool Click(string path)
+        {
+            var go = Find(path);
+            if (go == null)
+            {
+                Debug.Log("[host] nothing to click at " + path);
+                return false;
+            }
+            var data = new PointerEventData(EventSystem.current) { pointerPress = go, position = go.transform.position };
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
+            return true;
+        }
+
+        /// <summary>The active texts on screen, each with its object's path.</summary>
+        public static IEnumerable<string> Show()
+        {
+            foreach (var root in Engine.RootObjects())
+                foreach (var text in root.GetComponentsInChildren<UnityEngine.UI.Text>(false))
+                    if (text.enabled && !string.IsNullOrEmpty(text.text)) yield return PathOf(text.transform) + ": " + text.text;
+        }
+
+        public static string PathOf(Transform t)
+        {
+            return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        }
+    }
+}
