@@ -20,6 +20,8 @@ namespace Host
         public static void Start(string runtimeFolder, string scene)
         {
             Engine.Reset(runtimeFolder);
+            System.IO.Directory.SetCurrentDirectory(runtimeFolder);
+            TablePack.Write(System.IO.File.ReadAllText(TablePack.SourceFile));
             Engine.SceneBuilder = Build;
             SceneManager.LoadScene(scene);
         }
@@ -40,6 +42,7 @@ namespace Host
         static void BuildLobby()
         {
             var root = new GameObject("GameCenter");
+            root.AddComponent<Log>();
             root.AddComponent<AppRoot>();
         }
 

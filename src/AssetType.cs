@@ -4,7 +4,7 @@
 public enum AssetType
 {
     /// <summary>
-    /// Only one value exists, so every asset currently falls under common.
+    /// Only one value exists, so every asset currently falls under free.
     /// </summary>
-    common = 0,
+    free = 0,
 }

@@ -237,7 +237,7 @@ public class BrocastView : ModelMessageCarer
         {
             // Created on first use from the Resources prefab and kept in _instance after that.
             GameObject obj = GameObject.Instantiate(Resources.Load<GameObject>("ui/brocast_panel"), new Vector3(0, -125, 0), Quaternion.identity);
-            LayerManager.instance.addToLayer(obj.transform, LayerType.LAYER_TIP);
+            LayerManager.GetInstance().MoveToLayer(obj.transform, LayerType.LAYER_TIP);
             BrocastView._instance = obj.GetComponent<BrocastView>();
         }
 

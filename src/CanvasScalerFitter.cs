@@ -50,16 +50,16 @@ public class CanvasScalerFitter : ModelMessageCarer
         }
     }
 
-    public override string[] listenOSCNotifications
+    public override string[] interests
     {
         get
         {
-            return new[] { Notification_OfNotifiticationName.SCALER_GU_WIDTH, Notification_OfNotifiticationName.SCALER_GU_HEIGHT };
+            return new[] { ModelMessageType.FULLSCREEN_EXIT, ModelMessageType.FULLSCREEN_ENTER };
         }
     }
-    public override void onNotification(string name)
+    public override void handleMessage(string name)
     {
-        if (name == Notification_OfNotifiticationName.SCALER_GU_WIDTH)
+        if (name == ModelMessageType.FULLSCREEN_EXIT)
         {
             // Switches from fullscreen to a window at the reference resolution.
             if (Screen.fullScreen)
@@ -68,7 +68,7 @@ public class CanvasScalerFitter : ModelMessageCarer
                 Screen.SetResolution((int)resolution.x, (int)resolution.y, false);
             }
         }
-        else if (name == Notification_OfNotifiticationName.SCALER_GU_HEIGHT)
+        else if (name == ModelMessageType.FULLSCREEN_ENTER)
         {
             if (!Screen.fullScreen)
             {

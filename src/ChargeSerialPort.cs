@@ -16,7 +16,7 @@ public class ChargeSerialPort : MonoBehaviour
 
 	private void Start()
 	{
-		if (CommonModel.caf().jgn)
+		if (CommonModel.Instance.jgn)
 		{
 			this.moduleMode = true;
 			return;
@@ -35,9 +35,9 @@ public class ChargeSerialPort : MonoBehaviour
 
 	private void OpenPort()
 	{
-		PortConfig config = CommonModel.caf().cem();
+		PortConfig config = CommonModel.Instance.ReadPortConfig();
 		int chargePort = config.ChargePort;
-		if (CommonModel.caf().jgo)
+		if (CommonModel.Instance.jgo)
 		{
 			this.portViaModule = (chargePort < 0);
 		}
@@ -51,11 +51,11 @@ public class ChargeSerialPort : MonoBehaviour
 			Log.fuy.bbs(aa.a.gm() + config.ChargePort.ToString());
 		}
 		this.connection = new SerialConnectionChargeSTC_ISP(portName, 9600, cnComm.Parity.None, 8, cnComm.StopBits.One, 4);
-		if (!this.connection.jxv)
+		if (!this.connection.isConnected)
 		{
 			try
 			{
-				this.connection.eyd();
+				this.connection.connect();
 			}
 			catch
 			{
@@ -82,10 +82,10 @@ public class ChargeSerialPort : MonoBehaviour
 	{
 		while (this.reading)
 		{
-			if (this.connection.jxv)
+			if (this.connection.isConnected)
 			{
 				byte[] item;
-				if (this.connection.eyi(out item))
+				if (this.connection.read(out item))
 				{
 					this.receivedQueue.Enqueue(item);
 				}
@@ -116,11 +116,11 @@ public class ChargeSerialPort : MonoBehaviour
 			}
 			this.readThread = null;
 		}
-		if (this.connection != null && this.connection.jxv)
+		if (this.connection != null && this.connection.isConnected)
 		{
 			try
 			{
-				this.connection.eye();
+				this.connection.shutdown();
 			}
 			catch
 			{
@@ -137,7 +137,7 @@ public class ChargeSerialPort : MonoBehaviour
 	{
 		while (this.receivedQueue.Count > 0)
 		{
-			string text = StringUtils.bsb(this.receivedQueue.Dequeue(), aa.a.m());
+			string text = StringUtils.ToHexString(this.receivedQueue.Dequeue(), aa.a.m());
 			if (!(text == aa.a.gn()))
 			{
 				if (text == aa.a.go())
@@ -163,7 +163,7 @@ public class ChargeSerialPort : MonoBehaviour
 	{
 		if (this.portViaModule || this.moduleMode)
 		{
-			SerialPortModuleController.dkz().dlu();
+			SerialPortModuleController.DEKA_Controller.OpenCoinOrBillDevice();
 			return;
 		}
 		// This skip relies on switchState, which comes only from device replies. It stays none
@@ -193,7 +193,7 @@ public class ChargeSerialPort : MonoBehaviour
 	{
 		if (this.portViaModule || this.moduleMode)
 		{
-			SerialPortModuleController.dkz().dlv();
+			SerialPortModuleController.DEKA_Controller.CloseCoinOrBillDevice();
 			return;
 		}
 		if (this.switchState == ChargeSwitchState.closed)
@@ -221,7 +221,7 @@ public class ChargeSerialPort : MonoBehaviour
 	{
 		// Commands are kept as strings so a repeated command goes to the back of the queue and is
 		// not queued twice.
-		string item = StringUtils.bsb(command, aa.a.m());
+		string item = StringUtils.ToHexString(command, aa.a.m());
 		if (this.pendingCommands.Contains(item))
 		{
 			this.pendingCommands.Remove(item);
@@ -244,12 +244,12 @@ public class ChargeSerialPort : MonoBehaviour
 		while (this.pendingCommands.Count > 0)
 		{
 			string text = this.pendingCommands[0];
-			byte[] bytes = StringUtils.bsd(text);
+			byte[] bytes = StringUtils.HexStringToBytes(text);
 			this.lastResponse = null;
 			count++;
 			if (this.connection != null)
 			{
-				this.connection.eyj(bytes);
+				this.connection.write(bytes);
 				yield return new WaitForSeconds(1f);
 				if (this.lastResponse == text)
 				{

@@ -50,7 +50,7 @@ public class CheckUpdate : MonoBehaviour
     protected void Awake()
     {
         Instance = this;
-        TimerUtils.GetInstance().AddCountDownListener(2, StartCurrentGame, null, 1, 1);
+        TimerUtils.getInstance().StartTimer(2, StartCurrentGame, null, 1, 1);
     }
 
     public string VersionConfigUrl_HTTP
@@ -72,6 +72,9 @@ public class CheckUpdate : MonoBehaviour
             return regexVer.Replace(FTP_BASE_URL, AppLanguageDefine.g_src_version_prefix + srcResourceUrl);
         }
     }
+    // 服务器资源（存档、新游戏）的HTTP根地址，与FTP上传用的根地址
+    public string BaseURL { get { return HTTP_BASE_URL; } }
+    public string BaseURLWithoutOSType { get { return FTP_BASE_URL; } }
 
 
     public string OnlineVersion { get; private set; }
@@ -114,12 +117,31 @@ public class CheckUpdate : MonoBehaviour
         }
         StartCoroutine(_UpdateGame(mode));
     }
+    /// <summary>
+    /// 设备心跳时检查新版本，正在下载更新时不再检查
+    /// </summary>
+    public void CheckVersion(bool checkOnly)
+    {
+        if (UpdateUtil.bIsDeltaTimerInUsing)
+            return;
+        UpdateGame(checkOnly ? UpdateMode.checkOnly : UpdateMode.lazyUpdate, null);
+    }
+    /// <summary>
+    /// 订单（二维码）取消时立即检查更新；多次获取失败（网络异常）时等下次定时检查
+    /// </summary>
+    public void OnGetOrderFailed(bool canceled)
+    {
+        if (canceled)
+            UpdateGame(UpdateMode.lazyUpdate, null);
+        else
+            StartLazyCheckTime();
+    }
 
 
     IEnumerator _UpdateGame(UpdateMode update_type)
     {
         string url = Path.Combine(VersionConfigUrl, AppLanguageDefine.g_VersionConfig_json);
-        Log.LogInfo(AppLanguageDefine.g_call_version_config_json__ + UpdateUtil.CUR_VERSION);
+        Log.Data(AppLanguageDefine.g_call_version_config_json__ + UpdateUtil.Version);
         UnityWebRequest webRequest = UnityWebRequest.Get(url);
         UnityWebRequestAsyncOperation operation = webRequest.SendWebRequest();
         yield return operation;
@@ -128,19 +150,19 @@ public class CheckUpdate : MonoBehaviour
         if (webRequest.result == UnityWebRequest.Result.Success)
         {
             string result = webRequest.downloadHandler.text;
-            Log.LogInfo(result);
+            Log.Data(result);
             try
             {
                 ver = JsonConvert.DeserializeObject<UpdateVersion>(result);
             }
             catch (Exception e)
             {
-                Log.LogInfo(AppLanguageDefine.g_error_deserialize_VerCheck_ + e.Message);
+                Log.Data(AppLanguageDefine.g_error_deserialize_VerCheck_ + e.Message);
             }
         }
         else if (!string.IsNullOrEmpty(webRequest.error))
         {
-            Log.LogInfo(AppLanguageDefine.g_error + webRequest.error);
+            Log.Data(AppLanguageDefine.g_error + webRequest.error);
         }
         if (ver == null)
         {
@@ -149,7 +171,7 @@ public class CheckUpdate : MonoBehaviour
         }
 
 
-        System.Version cur_ver = new System.Version(UpdateUtil.CUR_VERSION);
+        System.Version cur_ver = new System.Version(UpdateUtil.Version);
         System.Version online_ver = new System.Version(ver.version);
         if (update_type == UpdateMode.testUpdate && string.IsNullOrEmpty(ver.testVersion) == false)
         {
@@ -158,12 +180,12 @@ public class CheckUpdate : MonoBehaviour
 
         OnlineVersion = online_ver.ToString();
         EnableUsbDetect = ver.enableUsbDetect;
-        HttpRequest.GetInstance().InitNowUrl();
-        CommonModel.GetInstance().SetHideGameList(ver.hideList);
+        HttpRequest.Instance.GetQRCodeFromPinter();
+        CommonModel.Instance.SetHideGameList(ver.hideList);
         if (online_ver < cur_ver || (online_ver == cur_ver && update_type != UpdateMode.testUpdate))
         {//服务器配置文件中的版本号不比当前大，不更新
             CurrentUpdateSize = 0;
-            Log.LogInfo(AppLanguageDefine.g_no_update_bigger_hide + UpdateUtil.CUR_VERSION);
+            Log.Data(AppLanguageDefine.g_no_update_bigger_hide + UpdateUtil.Version);
             StartLazyCheckTime();
             yield break;
         }
@@ -181,25 +203,25 @@ public class CheckUpdate : MonoBehaviour
             }
             if (min_ver != null && cur_ver < min_ver)
             {
-                Log.LogInfo(String.Format(AppLanguageDefine.g_filter__skip_version__This, ver.version, min_ver, max_ver, cur_ver));
+                Log.Data(String.Format(AppLanguageDefine.g_filter__skip_version__This, ver.version, min_ver, max_ver, cur_ver));
                 yield break;
             }
             if (max_ver != null && cur_ver > max_ver)
             {
-                Log.LogInfo(String.Format(AppLanguageDefine.g_filter__skip_version__This, ver.version, min_ver, max_ver, cur_ver));
+                Log.Data(String.Format(AppLanguageDefine.g_filter__skip_version__This, ver.version, min_ver, max_ver, cur_ver));
                 yield break;
             }
         }
         if (update_type != UpdateMode.testUpdate && !string.IsNullOrEmpty(ver.enables) || !string.IsNullOrEmpty(ver.excepts))
         {
-            var tag = CommonModel.GetInstance().GetSysAbout();
+            var tag = CommonModel.Instance.GetSysAbout();
             if (string.IsNullOrEmpty(tag))
             {
                 var cur = 0;
                 while (cur < 3)
                 {
                     yield return new WaitForSeconds(5f);
-                    tag = CommonModel.GetInstance().GetSysAbout();
+                    tag = CommonModel.Instance.GetSysAbout();
                     if (!string.IsNullOrEmpty(tag))
                         break;
                     cur++;
@@ -207,7 +229,7 @@ public class CheckUpdate : MonoBehaviour
             }
             if (string.IsNullOrEmpty(tag))
             {
-                Log.LogInfo(AppLanguageDefine.g_not_a_board_machine__no_update);
+                Log.Data(AppLanguageDefine.g_not_a_board_machine__no_update);
                 yield break;
             }
             if (!string.IsNullOrEmpty(ver.enables))
@@ -215,7 +237,7 @@ public class CheckUpdate : MonoBehaviour
                 List<string> arr = RegexTagFromString(ver.enables);
                 if (arr.Count > 0 && !arr.Contains(tag))
                 {
-                    Log.LogInfo(String.Format(AppLanguageDefine.g_your_version_list_not_specified__, tag));
+                    Log.Data(String.Format(AppLanguageDefine.g_your_version_list_not_specified__, tag));
                     yield break;
                 }
             }
@@ -224,7 +246,7 @@ public class CheckUpdate : MonoBehaviour
                 List<string> arr = RegexTagFromString(ver.excepts);
                 if (arr.Count > 0 && arr.Contains(tag))
                 {
-                    Log.LogInfo(String.Format(AppLanguageDefine.g_your_version_list_specified__, tag));
+                    Log.Data(String.Format(AppLanguageDefine.g_your_version_list_specified__, tag));
                     yield break;
                 }
             }
@@ -234,7 +256,7 @@ public class CheckUpdate : MonoBehaviour
             update_type = UpdateMode.forceUpdate;
         }
 
-        Log.LogInfo(String.Format(AppLanguageDefine.g_local_4_getting_Ver_updatefile_list_json, online_ver.ToString()));
+        Log.Data(String.Format(AppLanguageDefine.g_local_4_getting_Ver_updatefile_list_json, online_ver.ToString()));
 
         url = Path.Combine(VersionConfigUrl, String.Format(AppLanguageDefine.g_Ver_updatefile_list_json, online_ver.ToString()));
         webRequest = UnityWebRequest.Get(url);
@@ -254,26 +276,26 @@ public class CheckUpdate : MonoBehaviour
                 string baseurl = Path.Combine(VersionConfigUrl, String.Format(AppLanguageDefine.g_Ver1_22_08_29, online_ver.ToString()));
                 float update_size = GetUpdateSize(online_ver.ToString(), changedList);
                 CurrentUpdateSize = update_size;
-                var update_temp_path = UpdateUtil.CreateTempUnzipFromFilePath(online_ver.ToString());
+                var update_temp_path = UpdateUtil.GetDirectory(online_ver.ToString());
                 if (Directory.Exists(update_temp_path))
                 {
                     if (update_type == UpdateMode.testUpdate)
                     {//清理老解压临时目录
-                        Log.LogInfo(String.Format(AppLanguageDefine.g_local__CreateTempUnzipFromFilePath___, online_ver.ToString()));
+                        Log.Data(String.Format(AppLanguageDefine.g_local__CreateTempUnzipFromFilePath___, online_ver.ToString()));
                         try
                         {
                             Directory.Delete(update_temp_path, true);
-                            Log.LogInfo(AppLanguageDefine.g_Directory_Delete_Successful);
+                            Log.Data(AppLanguageDefine.g_Directory_Delete_Successful);
                         }
                         catch (Exception e)
                         {
-                            Log.LogInfo(AppLanguageDefine.g_Directory_Delete_Exception + e.Message);
+                            Log.Data(AppLanguageDefine.g_Directory_Delete_Exception + e.Message);
                         }
                     }
                     else if (update_type != UpdateMode.forceUpdate)
                     {//这种情况强制更新，因为已经有文件解压到临时目录中
                         update_type = UpdateMode.forceUpdate;
-                        Log.LogInfo(String.Format(AppLanguageDefine.g_Ver0_try_force_update, online_ver.ToString()));
+                        Log.Data(String.Format(AppLanguageDefine.g_Ver0_try_force_update, online_ver.ToString()));
                     }
                 }
 
@@ -283,7 +305,7 @@ public class CheckUpdate : MonoBehaviour
                 }
                 else if (update_size > 10 && update_type != UpdateMode.forceUpdate && update_type != UpdateMode.testUpdate)
                 {
-                    CommonModel.GetInstance().SetHintWidgetText(AppLanguageDefine.g_update_hint_is_more_than_100_);
+                    CommonModel.Instance.SetHintWidgetText(AppLanguageDefine.g_update_hint_is_more_than_100_);
                     yield break;
                 }
 
@@ -293,13 +315,13 @@ public class CheckUpdate : MonoBehaviour
             }
             else
             {
-                Log.LogInfo(String.Format(AppLanguageDefine.g_changed_list_is_empty, online_ver.ToString()));
+                Log.Data(String.Format(AppLanguageDefine.g_changed_list_is_empty, online_ver.ToString()));
             }
         }
         else if (!string.IsNullOrEmpty(webRequest.error))
         {
             CurrentUpdateSize = 0;
-            Log.LogInfo(String.Format(AppLanguageDefine.g_deserialize_failed_in_VerCheck__, online_ver.ToString()) + webRequest.error);
+            Log.Data(String.Format(AppLanguageDefine.g_deserialize_failed_in_VerCheck__, online_ver.ToString()) + webRequest.error);
             StartLazyCheckTime();
             yield break;
         }
@@ -325,40 +347,40 @@ public class CheckUpdate : MonoBehaviour
             total += v.size;
         }
         float size = total * 1f / 1024f / 1024f;
-        Log.LogInfo(String.Format(AppLanguageDefine.g_update_size_info, version, changedList.Count, size.ToString(AppLanguageDefine.g_update_size_number_format)));
+        Log.Data(String.Format(AppLanguageDefine.g_update_size_info, version, changedList.Count, size.ToString(AppLanguageDefine.g_update_size_number_format)));
         return size;
     }
 
     void Subscribe_updater_event()
     {
-        UpdateUtil.onMessage += OnMessage;
-        UpdateUtil.onProgress += OnProgress;
-        UpdateUtil.onItemProgress += OnItemProgress;
+        UpdateUtil.onError += OnMessage;
+        UpdateUtil.onDownloadProgress += OnProgress;
+        UpdateUtil.onUnzipStateNotify += OnItemProgress;
         UpdateUtil.onStateChanged += OnStateChanged;
     }
 
     void Unsubscribe_updater_event()
     {
-        UpdateUtil.onMessage -= OnMessage;
-        UpdateUtil.onProgress -= OnProgress;
-        UpdateUtil.onItemProgress -= OnItemProgress;
+        UpdateUtil.onError -= OnMessage;
+        UpdateUtil.onDownloadProgress -= OnProgress;
+        UpdateUtil.onUnzipStateNotify -= OnItemProgress;
         UpdateUtil.onStateChanged -= OnStateChanged;
     }
     void OnItemProgress(int finished, int total)
     {
         if (current_state == UpdateState.unzip)
         {
-            CommonModel.GetInstance().SetHintWidgetText(String.Format(AppLanguageDefine.g_hint_unzip_progress, (finished + 1), total));
+            CommonModel.Instance.SetHintWidgetText(String.Format(AppLanguageDefine.g_hint_unzip_progress, (finished + 1), total));
         }
         else if (current_state == UpdateState.update)
         {
-            CommonModel.GetInstance().SetHintWidgetText(String.Format(AppLanguageDefine.g_hint_copy_progress, (finished + 1), total));
+            CommonModel.Instance.SetHintWidgetText(String.Format(AppLanguageDefine.g_hint_copy_progress, (finished + 1), total));
         }
     }
     void OnMessage(string arg0)
     {
-        CommonModel.GetInstance().SetHintWidgetText(arg0);
-        HttpRequest.GetInstance().RequestLogCacheAsync(LogUploadMode.update_fail);
+        CommonModel.Instance.SetHintWidgetText(arg0);
+        HttpRequest.Instance.UploadLog(LogUploadMode.update_fail);
     }
     void OnStateChanged(UpdateState state)
     {
@@ -366,43 +388,50 @@ public class CheckUpdate : MonoBehaviour
         switch (state)
         {
             case UpdateState.download:
-                CommonModel.GetInstance().SetHintWidgetText(AppLanguageDefine.g_hint_downloading);
+                CommonModel.Instance.SetHintWidgetText(AppLanguageDefine.g_hint_downloading);
                 break;
             case UpdateState.unzip:
-                CommonModel.GetInstance().SetHintWidgetText(AppLanguageDefine.g_hint_unzip);
+                CommonModel.Instance.SetHintWidgetText(AppLanguageDefine.g_hint_unzip);
                 break;
             case UpdateState.update:
-                CommonModel.GetInstance().SetHintWidgetText(AppLanguageDefine.g_hint_copymodifiedfile);
+                CommonModel.Instance.SetHintWidgetText(AppLanguageDefine.g_hint_copymodifiedfile);
                 break;
             case UpdateState.complete:
-                CommonModel.GetInstance().SetHintWidgetText(AppLanguageDefine.g_hint_update_complete);
+                CommonModel.Instance.SetHintWidgetText(AppLanguageDefine.g_hint_update_complete);
                 RestartUpdate(false);
                 break;
         }
     }
     void OnProgress(float percent, ulong size)
     {
-        CommonModel.GetInstance().SetHintWidgetText(UpdateUtil.GetDownloadProgress((float)percent, size));
+        CommonModel.Instance.SetHintWidgetText(UpdateUtil.GetDownloadProgress((float)percent, size));
     }
     public void RestartUpdate(bool is_from_file = false)
     {
         if (is_from_file == false)
         {
-            if (CommonModel.GetInstance().MyNoVideoWidget != null)
+            if (CommonModel.Instance.MyNoVideoWidget != null)
             {
-                Log.LogInfo(AppLanguageDefine.g_found_game_update_app_not_sure_exit);
+                Log.Data(AppLanguageDefine.g_found_game_update_app_not_sure_exit);
                 return;
             }
             var updater_game = UnityEngine.Object.FindObjectOfType<UsbUpdateGame>();
             if (updater_game != null && updater_game.IsLazyStartTesting == true)
             {
-                Log.LogInfo(AppLanguageDefine.g_found_is_lazy_testing_not_sure_exit);
+                Log.Data(AppLanguageDefine.g_found_is_lazy_testing_not_sure_exit);
                 return;
             }
         }
-        Log.LogInfo(AppLanguageDefine.g_Application_Quit);
+        Log.Data(AppLanguageDefine.g_Application_Quit);
         _restart_standalone_update = true;
         Application.Quit();
+    }
+    /// <summary>
+    /// U盘游戏全部安装完成，退出并重启以加载新游戏
+    /// </summary>
+    public void UpdateUsbGames()
+    {
+        RestartUpdate(true);
     }
     private void OnApplicationQuit()
     {
@@ -435,7 +464,7 @@ public class CheckUpdate : MonoBehaviour
         var time = UnityEngine.Random.Range(10, 90) * 60;
         if (lazy_check_timer_id == 0)
         {
-            lazy_check_timer_id = TimerUtils.GetInstance().AddCountDownListener(time, () =>
+            lazy_check_timer_id = TimerUtils.getInstance().StartTimer(time, () =>
             {
                 lazy_check_timer_id = 0;
                 UpdateGame(UpdateMode.lazyUpdate, null);
@@ -446,7 +475,7 @@ public class CheckUpdate : MonoBehaviour
     {
         if (lazy_check_timer_id > 0)
         {
-            TimerUtils.GetInstance().RemoveListenerById(lazy_check_timer_id);
+            TimerUtils.getInstance().StopTimer(lazy_check_timer_id);
             lazy_check_timer_id = 0;
         }
     }
@@ -471,7 +500,7 @@ public class CheckUpdate : MonoBehaviour
         }
         if (blacks.Count > 0)
         {
-            CommonModel.GetInstance().SetGameInfosByIds(blacks);
+            CommonModel.Instance.SetGameInfosByIds(blacks);
         }
         else
         {
@@ -487,7 +516,7 @@ public class CheckUpdate : MonoBehaviour
             }
             if (set.Count > 0)
             {
-                Log.LogInfo(AppLanguageDefine.g_start_bak_Update);
+                Log.Data(AppLanguageDefine.g_start_bak_Update);
                 OnFileGetIconAndStartGame(set);
             }
         }
@@ -498,7 +527,7 @@ public class CheckUpdate : MonoBehaviour
         var ids = new List<GameSetting>();
         foreach (var v in olds)
         {
-            var g = LocalDataUtil.getAppById(v);
+            var g = LocalDataUtil.GetGameSettingPrimary(v);
             if (g == null)
                 continue;
             ids.Add(g);
@@ -521,9 +550,9 @@ public class CheckUpdate : MonoBehaviour
         bool deleted = false;
         foreach (var old in ids)
         {
-            var icon = Path.Combine(GameIconCache.DONT_CARE_updater_path, string.Format(AppLanguageDefine.g_GameInit_game_icon_jpg, old.id));
-            var cache_icon = Path.Combine(GameIconCache.DONT_CARE_updater_path, string.Format(AppLanguageDefine.g_game_icon_LoadinglIstViewButtonPrb_jpg, old.id));
-            Log.LogInfo(AppLanguageDefine.g_delete_game_icon_jpg + old.id);
+            var icon = Path.Combine(GameIconCache.GameRes, string.Format(AppLanguageDefine.g_GameInit_game_icon_jpg, old.id));
+            var cache_icon = Path.Combine(GameIconCache.GameRes, string.Format(AppLanguageDefine.g_game_icon_LoadinglIstViewButtonPrb_jpg, old.id));
+            Log.Data(AppLanguageDefine.g_delete_game_icon_jpg + old.id);
 
             yield return 0;
 
@@ -550,8 +579,8 @@ public class CheckUpdate : MonoBehaviour
                 }
                 catch (Exception e)
                 {
-                    Log.LogInfo(AppLanguageDefine.g_logic_remove_game_data_failed_id + old.id.ToString());
-                    Log.LogInfo(e.Message);
+                    Log.Data(AppLanguageDefine.g_logic_remove_game_data_failed_id + old.id.ToString());
+                    Log.Data(e.Message);
                 }
 
                 yield return 0;
@@ -570,13 +599,13 @@ public class CheckUpdate : MonoBehaviour
             catch (Exception e)
             {
                 failed.Add(old.id);
-                Log.LogInfo(AppLanguageDefine.g_delete_game_file_fail_list_game_id + old.id.ToString());
-                Log.LogInfo(e.Message);
+                Log.Data(AppLanguageDefine.g_delete_game_file_fail_list_game_id + old.id.ToString());
+                Log.Data(e.Message);
             }
 
             yield return 0;
 
-            var wenxi_path = NewGameUpdateUtil.GetWenxiDataPath(old.id);
+            var wenxi_path = NewGameUpdateUtil.cgw(old.id);
             try
             {//清除温习模式数据
                 if (Directory.Exists(wenxi_path))
@@ -584,18 +613,18 @@ public class CheckUpdate : MonoBehaviour
             }
             catch (Exception e)
             {
-                Log.LogInfo(AppLanguageDefine.g_logic_remove_wenxi_mode_files_failed_id + old.id.ToString());
-                Log.LogInfo(e.Message);
+                Log.Data(AppLanguageDefine.g_logic_remove_wenxi_mode_files_failed_id + old.id.ToString());
+                Log.Data(e.Message);
             }
 
             yield return 0;
         }
 
         check_and_start_logic_coroutine = null;
-        Log.LogInfo(AppLanguageDefine.g_delete_game_failed_count + failed.Count.ToString());
+        Log.Data(AppLanguageDefine.g_delete_game_failed_count + failed.Count.ToString());
         if (deleted)
         {
-            PlayerRefUtils.IsGameFilesDeleted = true;
+            PlayerRefUtils.isDataUpdated = true;
         }
         PlayerRefUtils.SetGameIds(failed);
     }
@@ -631,12 +660,12 @@ public class CheckUpdate : MonoBehaviour
             }
             catch
             {
-                Log.LogInfo(AppLanguageDefine.g_failed_to_change_permission_to_remove_s + temp_file);
+                Log.Data(AppLanguageDefine.g_failed_to_change_permission_to_remove_s + temp_file);
             }
         }
         else
         {
-            Log.LogInfo(AppLanguageDefine.g_no_need_for_removing_s + temp_file);
+            Log.Data(AppLanguageDefine.g_no_need_for_removing_s + temp_file);
         }
     }
 
@@ -645,11 +674,11 @@ public class CheckUpdate : MonoBehaviour
     /// </summary>
     public string GetGameDirectory(int gameId, string exe = null)
     {
-        List<GameSetting> games = LocalDataUtil.GetAllGames();
+        List<GameSetting> games = LocalDataUtil.GetGameSettings();
         Regex regex = new Regex(AppLanguageDefine.g_exe_path_pattern, RegexOptions.Multiline);
         if (exe == null)
         {
-            GameSetting g = LocalDataUtil.getAppById(gameId);
+            GameSetting g = LocalDataUtil.GetGameSettingPrimary(gameId);
             exe = regex.Replace(g.exe.Trim(), AppLanguageDefine.g_).Replace(AppLanguageDefine.g_alt_dir_separator, AppLanguageDefine.g_dir_separator);
         }
         int index = exe.IndexOf(AppLanguageDefine.g_dir_separator);
@@ -683,13 +712,13 @@ public class CheckUpdate : MonoBehaviour
     /// </summary>
     public void StartCurrentGame()
     {
-        GameSetting g = LocalDataUtil.getAppById(CommonModel.CurrentGameId);
+        GameSetting g = LocalDataUtil.GetGameSettingPrimary(CommonModel.CurrentGameId);
         if (g == null)
             return;
-        Log.LogInfo(AppLanguageDefine.g_check_current_game);
+        Log.Data(AppLanguageDefine.g_check_current_game);
         if (!File.Exists(g.exe))
         {
-            Log.LogInfo(AppLanguageDefine.g_current_game_exe_not_found_ + g.exe);
+            Log.Data(AppLanguageDefine.g_current_game_exe_not_found_ + g.exe);
             return;
         }
         string name = Path.GetFileNameWithoutExtension(g.exe);
@@ -701,24 +730,33 @@ public class CheckUpdate : MonoBehaviour
         }
         catch (Exception e)
         {
-            Log.LogInfo(AppLanguageDefine.g_get_processes_failed_ + e.Message);
+            Log.Data(AppLanguageDefine.g_get_processes_failed_ + e.Message);
         }
         if (running)
         {
-            Log.LogInfo(AppLanguageDefine.g_current_game_is_running);
+            Log.Data(AppLanguageDefine.g_current_game_is_running);
             return;
         }
-        Log.LogInfo(AppLanguageDefine.g_start_current_game);
+        Log.Data(AppLanguageDefine.g_start_current_game);
         try
         {
             Process p = Process.Start(g.exe);
-            Log.LogInfo(AppLanguageDefine.g_current_game_started_ + p.ProcessName);
+            Log.Data(AppLanguageDefine.g_current_game_started_ + p.ProcessName);
         }
         catch (Exception e)
         {
-            Log.LogInfo(AppLanguageDefine.g_start_current_game_failed_ + e.Message);
+            Log.Data(AppLanguageDefine.g_start_current_game_failed_ + e.Message);
         }
     }
 
     public bool EnableUsbDetect = true;
+
+    /// <summary>
+    /// 不展示的目标（游戏）id
+    /// </summary>
+    public HashSet<int> DontShowTargets { get; private set; }
+    public void UpdateShowAD(HashSet<int> dontShowTargets)
+    {
+        DontShowTargets = dontShowTargets;
+    }
 }

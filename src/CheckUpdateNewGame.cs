@@ -37,7 +37,7 @@ public class CheckUpdateNewGame : MonoBehaviour
     public void CheckUpdateGame(int gameId = 0)
     {
         //当前检查文件正在更新 or 更新游戏正在更新
-        if (UpdateUtil.isUpdateRoot || NewGameUpdateUtil.isUpdate)
+        if (UpdateUtil.bIsDeltaTimerInUsing || NewGameUpdateUtil.isUpdate)
         {
             return;
         }
@@ -228,9 +228,27 @@ public class CheckUpdateNewGame : MonoBehaviour
 
     public bool ConsContainGame(int id)
     {
-        if (!PlayerRefUtils.GetList().Contains(id)) return false;
-        if (!System.IO.File.Exists(LocalDataUtil.GetGameSetting(id).exe)) return false;
+        if (!PlayerRefUtils.downloadedGameIds().Contains(id)) return false;
+        if (!System.IO.File.Exists(LocalDataUtil.GetGameSettingPrimary(id).exe)) return false;
         return true;
+    }
+
+    /// <summary>
+    /// 设备询问游戏：已安装过但程序文件不在（游戏损坏待下载）时返回true，并重新检查下载该游戏
+    /// </summary>
+    public bool ManualAudit_PC_POP(int gameId)
+    {
+        if (gameId <= 0 || !PlayerRefUtils.downloadedGameIds().Contains(gameId) || ConsContainGame(gameId)) return false;
+        CheckUpdateGame(gameId);
+        return true;
+    }
+
+    /// <summary>
+    /// 设备提示新游戏上架：检查并下载该游戏
+    /// </summary>
+    public void ManualAudit_PC_POP_NEW(int gameId)
+    {
+        CheckUpdateGame(gameId);
     }
 
     /// <summary>
@@ -271,19 +289,19 @@ public class CheckUpdateNewGame : MonoBehaviour
     {
         if (state == UpdateState.unzip)
         {
-            CommonModel.Instance.ShowSiginMsg($"正在解压第 {curIndex} 个游戏 ......");
+            CommonModel.Instance.SetHintWidgetText($"正在解压第 {curIndex} 个游戏 ......");
 
         }
         else if (state == UpdateState.update)
         {
-            CommonModel.Instance.ShowSiginMsg($"正在下载游戏数据资源 ……{curIndex + 1}/{allCount}");
+            CommonModel.Instance.SetHintWidgetText($"正在下载游戏数据资源 ……{curIndex + 1}/{allCount}");
         }
     }
 
     void NewGameUpdateUtil_showError(string msg)
     {
-        CommonModel.Instance.ShowSiginMsg(msg);
-        HttpRequest.Calibration.Upload(LogUploadMode.download_game_fail);
+        CommonModel.Instance.SetHintWidgetText(msg);
+        HttpRequest.Instance.UploadLog(LogUploadMode.download_game_fail);
     }
 
     void NewGameUpdateUtil_updateStateChange(UpdateState state)
@@ -292,16 +310,16 @@ public class CheckUpdateNewGame : MonoBehaviour
         switch (state)
         {
             case UpdateState.download:
-                CommonModel.Instance.ShowSiginMsg("正在检查补丁更新 ~~~");
+                CommonModel.Instance.SetHintWidgetText("正在检查补丁更新 ~~~");
                 break;
             case UpdateState.unzip:
-                CommonModel.Instance.ShowSiginMsg("正在进行本地解压操作 ~~~");
+                CommonModel.Instance.SetHintWidgetText("正在进行本地解压操作 ~~~");
                 break;
             case UpdateState.update:
-                CommonModel.Instance.ShowSiginMsg("正在下载补丁资源 ~~~");
+                CommonModel.Instance.SetHintWidgetText("正在下载补丁资源 ~~~");
                 break;
             case UpdateState.complete:
-                CommonModel.Instance.ShowSiginMsg("游戏更新资源完成,重启游戏");
+                CommonModel.Instance.SetHintWidgetText("游戏更新资源完成,重启游戏");
                 UpdateSuccessfulNewGame();
                 break;
         }
@@ -309,7 +327,7 @@ public class CheckUpdateNewGame : MonoBehaviour
 
     void NewGameUpdateUtil_progress(float progress, ulong fileSize)
     {
-        CommonModel.Instance.ShowSiginMsg(NewGameUpdateUtil.GetDownloadProgress(progress, fileSize));
+        CommonModel.Instance.SetHintWidgetText(NewGameUpdateUtil.GetDownloadProgress(progress, fileSize));
     }
 
     void UpdateSuccessfulNewGame()
@@ -324,14 +342,14 @@ public class CheckUpdateNewGame : MonoBehaviour
         int seconds = UnityEngine.Random.Range(30, 120) * 60; //30m - 120m
         if (gameTimerId == 0)
         {
-            gameTimerId = TimerUtils.Instance.CountdownBySeconds(seconds, TiemrOver);
+            gameTimerId = TimerUtils.getInstance().StartTimer(seconds, TiemrOver);
         }
     }
     void ClearRetryTimer()
     {
         if (gameTimerId > 0)
         {
-            TimerUtils.Instance.RemoveCountdown(gameTimerId);
+            TimerUtils.getInstance().StopTimer(gameTimerId);
             gameTimerId = 0;
         }
     }

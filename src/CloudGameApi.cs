@@ -130,7 +130,7 @@ public class CloudGameApi : MonoBehaviour
         }
         
         string userName = CloudGameAppConfig.NULL_STRING;
-        if (CommonModel.I.SettingData.IsLogin)
+        if (CommonModel.Instance._haveValidToken)
         {
             userName = cloudData.DepartmentName + CloudGameAppConfig.USER_LOGIN_TAG;
         }
@@ -168,7 +168,7 @@ public class CloudGameApi : MonoBehaviour
     /// </summary>
     private UnityWebRequest CreateRequest(string url, string data)
     {
-        string signature =  SignatureGenerator.GetSignature(data, AppMainKey); 
+        string signature =  SignatureGenerator.Sign(data, AppMainKey); 
         
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(data);
         
@@ -529,7 +529,7 @@ public class CloudGameApi : MonoBehaviour
     }
     /// <summary>
     /// Loads all games and keeps only enabled ones from the listed providers. Tags are then rebuilt
-    /// to reference only the kept games, and the result replaces CloudGameModel.I.CloudGameData as
+    /// to reference only the kept games, and the result replaces CloudGameModel.I.gameData as
     /// a whole.
     /// </summary>
     private IEnumerator GetGameListCoroutine()
@@ -604,7 +604,7 @@ public class CloudGameApi : MonoBehaviour
                 }
                 
 
-               CloudGameModel.I.CloudGameData = gameData;
+               CloudGameModel.I.gameData = gameData;
             }
 
 
@@ -615,6 +615,36 @@ public class CloudGameApi : MonoBehaviour
         }
     }
     
+    /// <summary>
+    /// Queue data for the provider and paas game selected in CloudGameModel.cloudData, read from the
+    /// paas data of the loaded game list, since the API has no queue call of its own. Does nothing
+    /// until the list has arrived.
+    /// </summary>
+    public void UpdateQueueInfo()
+    {
+        CloudGameModel model = CloudGameModel.I;
+        if (model.gameData == null || model.gameData.games == null)
+        {
+            return;
+        }
+        CloudData cloudData = model.cloudData;
+        foreach (GameInfo game in model.gameData.games)
+        {
+            if (game.paas == null)
+            {
+                continue;
+            }
+            if (!string.IsNullOrEmpty(cloudData.provider) && game.paas.provider == cloudData.provider)
+            {
+                model.UpdateProviderQueue(cloudData.provider, game.paas.queue);
+            }
+            if (!string.IsNullOrEmpty(cloudData.paasGameId) && game.paas.game == cloudData.paasGameId)
+            {
+                model.UpdateGameServerQueue(cloudData.paasGameId, cloudData.state, game.paas.queue);
+            }
+        }
+    }
+
     public void GetGameImage(int gameId)
     {
         StartCoroutine(GetGameImageCoroutine(gameId));

@@ -79,7 +79,7 @@ public class CloudGameManager : MonoBehaviour
         // Polls every 2 seconds until the game list arrives, with no limit on retries.
         while (CloudGameModel.GetInstance().gameData == null)
         {
-            CloudGameApi.fjd.on();
+            CloudGameApi.I.GetGameList();
             yield return new WaitForSeconds(2f);
         }
         LoadGameInfo();
@@ -97,8 +97,8 @@ public class CloudGameManager : MonoBehaviour
 
     IEnumerator SaveAllIcons(List<GameInfo> games)
     {
-        if (!Directory.Exists(GameIconCache.jbp))
-            Directory.CreateDirectory(GameIconCache.jbp);
+        if (!Directory.Exists(GameIconCache.GameRes))
+            Directory.CreateDirectory(GameIconCache.GameRes);
 
         // Runs before the existence check below, so stale test icons are removed and regenerated.
         DelIconFile(); // delete temporary icon files
@@ -113,7 +113,7 @@ public class CloudGameManager : MonoBehaviour
             {
                 continue;
             }
-            string iconFilename = Path.Combine(GameIconCache.jbp, string.Format(aa.a.dp(), item.id));
+            string iconFilename = Path.Combine(GameIconCache.GameRes, string.Format(aa.a.dp(), item.id));
             // An existing icon file counts as done, so icons are never refreshed once cached.
             if (File.Exists(iconFilename))
             {
@@ -156,7 +156,7 @@ public class CloudGameManager : MonoBehaviour
         {
             iconsLoaded = true;
         }
-        CommonModel.caf().eug(aa.a.dt());
+        CommonModel.Instance.eug(aa.a.dt());
         
         yield return null;
         UpdateProgress(aa.a.m()); // clear progress
@@ -192,7 +192,7 @@ public class CloudGameManager : MonoBehaviour
             Debug.Log(aa.a.dy() + saveFilepathForWide);
             
             // The second size always goes to a path built from the id, not from the caller's path.
-            saveFilepathForWide = Path.Combine(GameIconCache.jbp, string.Format(aa.a.dz(), item.id));
+            saveFilepathForWide = Path.Combine(GameIconCache.GameRes, string.Format(aa.a.dz(), item.id));
             SaveToTextureAsJPG(origin_texture, 885, 490, saveFilepathForWide);
             yield return null;
             
@@ -292,12 +292,12 @@ public class CloudGameManager : MonoBehaviour
             foreach (var gameId in testGameIds)
             {
                 // for test games
-                string originIconFilename = Path.Combine(GameIconCache.jbp, string.Format(aa.a.dp(), gameId));
+                string originIconFilename = Path.Combine(GameIconCache.GameRes, string.Format(aa.a.dp(), gameId));
                 if (File.Exists(originIconFilename))
                 {
                     File.Delete(originIconFilename);
                 }
-                originIconFilename = Path.Combine(GameIconCache.jbp, string.Format(aa.a.dz(), gameId));
+                originIconFilename = Path.Combine(GameIconCache.GameRes, string.Format(aa.a.dz(), gameId));
                 if (File.Exists(originIconFilename))
                 {
                     File.Delete(originIconFilename);
@@ -322,7 +322,7 @@ public class CloudGameManager : MonoBehaviour
         {
             return;
         }
-        CloudGameApi.fjd.oa();
+        CloudGameApi.I.UpdateQueueInfo();
     }
 
     /// <summary>
@@ -342,11 +342,11 @@ public class CloudGameManager : MonoBehaviour
         }
         if (data.state == 0)
         {
-            CloudGameApi.fjd.og();
+            CloudGameApi.I.UpdateQueueInfo();
         }
         else
         {
-            CloudGameApi.fjd.oi();
+            CloudGameApi.I.UpdateQueueInfo();
         }
     }
 

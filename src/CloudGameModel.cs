@@ -35,6 +35,7 @@ public class CloudGameModel : common.ModelBase
     /// 手机游戏数据
     /// </summary>
     public CloudData cloudData { get; private set; } = new CloudData();
+    public CloudData CloudData => cloudData; // the callers' other name
 
     public bool cloudGameEnabled { get; private set; }
 
@@ -53,6 +54,73 @@ public class CloudGameModel : common.ModelBase
             instance = new CloudGameModel();
         }
         return instance;
+    }
+    public static CloudGameModel I => GetInstance(); // the callers' other name
+
+    /// <summary>
+    /// Keeps the device's valid login token; a new one registers the device with the cloud API once a
+    /// department is selected and cloud gaming is on.
+    /// </summary>
+    public void TrySetDeviceToken(string token)
+    {
+        if (string.IsNullOrEmpty(token) || token == cloudData.DeviceToken)
+        {
+            return;
+        }
+        cloudData.DeviceToken = token;
+        if (cloudGameEnabled && !string.IsNullOrEmpty(cloudData.DepartmentName) && CloudGameApi.I != null)
+        {
+            CloudGameApi.I.RegisterDevice();
+        }
+    }
+
+    /// <summary>
+    /// Keeps the logged-in user's openid and, once a department is selected and cloud gaming is on,
+    /// asks the cloud API for that user's id (and then a token). Sent again for the same user too.
+    /// </summary>
+    public void RequestSetOpenId(string openId)
+    {
+        if (string.IsNullOrEmpty(openId))
+        {
+            return;
+        }
+        cloudData.OpenId = openId;
+        if (cloudGameEnabled && !string.IsNullOrEmpty(cloudData.DepartmentId) && CloudGameApi.I != null)
+        {
+            CloudGameApi.I.RequestUserId();
+        }
+    }
+
+    /// <summary>
+    /// Stores the serial the cloud API registered the device under, per department.
+    /// </summary>
+    public void SaveDeviceSn(string departmentName, string sn)
+    {
+        UnityEngine.PlayerPrefs.SetString("CloudGameDeviceSn_" + departmentName, sn);
+        UnityEngine.PlayerPrefs.Save();
+    }
+
+    /// <summary>
+    /// Stores the cloud user id per department; it becomes the current one if that department is
+    /// still selected.
+    /// </summary>
+    public void SaveUserId(string departmentId, int userId)
+    {
+        UnityEngine.PlayerPrefs.SetInt("CloudGameUserId_" + departmentId, userId);
+        UnityEngine.PlayerPrefs.Save();
+        if (cloudData.DepartmentId == departmentId)
+        {
+            cloudData.UserId = userId;
+        }
+    }
+
+    /// <summary>
+    /// Stores the cloud user token per department and user id.
+    /// </summary>
+    public void SaveUserToken(string departmentId, int userId, string token)
+    {
+        UnityEngine.PlayerPrefs.SetString("CloudGameUserToken_" + departmentId + "_" + userId, token ?? string.Empty);
+        UnityEngine.PlayerPrefs.Save();
     }
 
     /// <summary>
@@ -217,4 +285,9 @@ public class CloudData
     public string queue;
     public string provider;
     public string providerQueue;
+    public string DepartmentName;
+    public string DepartmentId;
+    public int UserId;
+    public string DeviceToken;
+    public string OpenId;
 }

@@ -7,6 +7,10 @@ using System.Diagnostics;
 using Newtonsoft.Json;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
+using lo;
+using LocalData = lo;
+using EventID = ModelMessageType;
+using MsgNames = ModelMessageType;
 
 /// <summary>
 /// Shared game state for the machine, reached through the lazily created instance. State changes
@@ -115,7 +119,7 @@ public class CommonModel : common.ModelBase
         InitADTime();
     }
 
-    public static CommonModel instance
+    public static CommonModel Instance
     {
         get
         {
@@ -320,14 +324,14 @@ public class CommonModel : common.ModelBase
             // outside. The token then counts as valid only if a device setting is stored for it.
             if (!_haveValidToken && !string.IsNullOrEmpty(_haveToken))
             {
-                LocalData.DeviceSetting setting = LocalDataUtil.GetDeviceSetting(_haveToken);
+                LocalData.DeviceSetting setting = LocalDataUtil.GetDeviceSettingPrimary(_haveToken);
                 _haveValidToken = setting != null;
             }
 
             if (_haveValidToken)
             {
                 // The token is passed to the cloud model only once it is judged valid.
-                CloudGameModel.instance.TrySetDeviceToken(_haveToken);
+                CloudGameModel.GetInstance().TrySetDeviceToken(_haveToken);
             }
             
             Event(EventID.CHANGE);
@@ -433,13 +437,13 @@ public class CommonModel : common.ModelBase
                         _remainingTime = Time.time;
                     else
                         _remainingTime = 0;
-                    GameModel.instance.ClearAllGameSaveInfo();
-                    HttpRequest.instance.PostGetAllGameProcess(value.openid);
+                    GameModel.Instance.ClearAllGameSaveInfo();
+                    HttpRequest.Instance.GetUserSaveGames(value.openid);
                 }
 
                 // The openid goes to the cloud model on every non-null assignment, including the
                 // same user again.
-                CloudGameModel.instance.RequestSetOpenId(value.openid);
+                CloudGameModel.GetInstance().RequestSetOpenId(value.openid);
             }
             else
             {
@@ -449,7 +453,7 @@ public class CommonModel : common.ModelBase
                 if (_userInfo != null)
                 {
                     _gameStartTime = Time.time;
-                    GameModel.instance.ClearAllGameSaveInfo();
+                    GameModel.Instance.ClearAllGameSaveInfo();
                 }
             }
 
@@ -560,7 +564,7 @@ public class CommonModel : common.ModelBase
         // fires after.
         Event(EventID.CLOSE);
         if (_userInfo != null)
-            GameModel.instance.ClearAllGameSaveInfo();
+            GameModel.Instance.ClearAllGameSaveInfo();
         _userInfo = null;
         _gameStartTime = Time.time;
         lastGameTimeRequest = 0;
@@ -738,7 +742,7 @@ public class CommonModel : common.ModelBase
         // An empty list leaves dontShowTargets unchanged, and it stays null until a non-empty
         // call.
         if(targetIndexs.Count == 0) return;
-        var soreTarget = PlayerRefUtils.GetSoreTargets();
+        var soreTarget = PlayerRefUtils.hideGamelds();
         var hasTartget = new HashSet<int>();
         soreTarget.AddRange(targetIndexs);
         foreach (var target in soreTarget)
@@ -749,8 +753,8 @@ public class CommonModel : common.ModelBase
                 hasTartget.Add(target);
         }
         dontShowTargets = hasTartget;
-        PlayerRefUtils.SetSoreTargets(hasTartget);
-        CheckUpdate.instance.UpdateShowAD(hasTartget);
+        PlayerRefUtils.hideGameIds(hasTartget);
+        CheckUpdate.Instance.UpdateShowAD(hasTartget);
         Event(EventID.UPDATE_DONT_SHOW_TARGETS);
     }
 
@@ -1020,7 +1024,7 @@ public class CommonModel : common.ModelBase
         }
         catch (Exception e)
         {
-            AndroidInterface.ToastError("读取配置文件失败，" + e.Message);
+            AndroidInterface.ShowToast("读取配置文件失败，" + e.Message);
         }
 
         // A missing or unreadable file gives default settings. Nothing is written back to disk.
@@ -1048,7 +1052,7 @@ public class CommonModel : common.ModelBase
         }
         catch (Exception e)
         {
-            AndroidInterface.ToastError("写入本地配置文件失败，" + e.Message);
+            AndroidInterface.ShowToast("写入本地配置文件失败，" + e.Message);
         }
     }
 
@@ -1261,6 +1265,193 @@ public class CommonModel : common.ModelBase
 
     //比赛间隔时间
     public static readonly int DelayChargeTime = 1169;
+
+    #region 大厅
+
+    //网络是否可用
+    public bool HasNetwork
+    {
+        get { return Application.internetReachability != NetworkReachability.NotReachable; }
+    }
+
+    //串口上报的消耗时长缓存
+    public int ConsumeSpanCache { get; set; }
+
+    //机台按键状态
+    private Dictionary<int, bool> _machineKeyStates = new Dictionary<int, bool>();
+
+    public void SetMachineKeyState(int key, bool down)
+    {
+        _machineKeyStates[key] = down;
+    }
+
+    //机台上报的版本
+    public string GameVerShowStr { get; set; }
+
+    //下载任务数
+    public int DownloadTaskCount { get; set; }
+
+    //定时关机
+    public bool isShutdown { get; private set; }
+    public DateTime shutdownTime { get; private set; }
+
+    /// <summary>
+    /// Keeps the cabinet's daily shutdown time and the next moment it falls on.
+    /// </summary>
+    public void SaveGuiOffTime(int hour, int minute)
+    {
+        isShutdown = hour >= 0 && hour <= 23 && minute >= 0 && minute <= 59;
+        if (!isShutdown) return;
+        PlayerRefUtils.saveShunDownTimeHourAndMin(hour, minute);
+        var now = DateTime.Now;
+        shutdownTime = new DateTime(now.Year, now.Month, now.Day, hour, minute, 0);
+        if (shutdownTime <= now) shutdownTime = shutdownTime.AddDays(1);
+    }
+
+    //机台租用的游戏
+    public List<int> MachineRentGames { get; private set; } = new List<int>();
+
+    public void SaveMachineRentGames(List<int> gameIds)
+    {
+        MachineRentGames = gameIds ?? new List<int>();
+    }
+
+    //串口数据日志
+    public bool SerialDataLog
+    {
+        get { return ReadPortConfig().Log > 0; }
+    }
+
+    //串口协议与接线
+    public bool IsSerialUseOldProtocol { get { return ReadPortConfig().SerialUseOldProtocol; } }
+    public bool IsSerialUseVALLALIN { get { return ReadPortConfig().SerialUseVALLALIN; } }
+    public bool IsDeviceStyle_S { get { return ReadPortConfig().DeviceStyleS; } }
+    public bool IsConnectCJ { get { return ReadPortConfig().ConnectCJ; } }
+    public bool IsConnectLYY1 { get { return ReadPortConfig().ConnectLYY1; } }
+
+    //机台是否激活
+    public bool IsMachineActive { get; set; }
+
+    //状态提示
+    public string gameStatusTxt { get; private set; }
+
+    /// <summary>
+    /// Shows an update, download or install status line in the lobby.
+    /// </summary>
+    public void SetHintWidgetText(string text)
+    {
+        gameStatusTxt = text;
+        Event(MsgNames.UpdateGameStatus);
+    }
+
+    /// <summary>
+    /// A new game is in place: the message is shown and the lobby must reload its list.
+    /// </summary>
+    public void SetRestartGameSign(string msg)
+    {
+        restartGameSign = true;
+        SetHintWidgetText(msg);
+    }
+
+    public bool restartGameSign { get; private set; }
+
+    //机台标签(串口上报的版本)
+    public string GetSysAbout()
+    {
+        return GameVerShowStr ?? string.Empty;
+    }
+
+    //正在显示、不可打断的窗口
+    public GameObject MyNoVideoWidget { get; set; }
+
+    //更新后新装的游戏
+    public List<int> NewGameIds { get; private set; } = new List<int>();
+
+    public void SetGameInfosByIds(List<int> ids)
+    {
+        NewGameIds = ids;
+        Event(MsgNames.UpdateJoinMoreGame);
+    }
+
+    /// <summary>
+    /// The server's hidden games; the lobby lists the rest.
+    /// </summary>
+    public void SetHideGameList(List<int> hideList)
+    {
+        PlayerRefUtils.hideGameIds(hideList ?? new List<int>());
+        Event(MsgNames.UpdateJoinMoreGame);
+    }
+
+    /// <summary>
+    /// Games the server removed: their files are deleted at the next start.
+    /// </summary>
+    public void OnServerDeleteGames(List<int> ids)
+    {
+        if (ids == null || ids.Count == 0) return;
+        var all = PlayerRefUtils.GetGameIds();
+        all.AddRange(ids);
+        PlayerRefUtils.SetGameIds(all);
+    }
+
+    public void GotoPage(string pageName)
+    {
+        Event(pageName);
+    }
+
+    public static int CurrentGameId
+    {
+        get { return Instance.gameSetting != null ? Instance.gameSetting.id : 0; }
+    }
+
+    //服务器推送状态
+    public const string NormalState = "NormalState";
+    public const string CanceledState = "CanceledState";
+    public const string OrderPushForceCheckUpdate = "OrderPushForceCheckUpdate";
+    public const string OrderPushTestCheckUpdate = "OrderPushTestCheckUpdate";
+    public const string PushUploadCurrentLog = "PushUploadCurrentLog";
+    public const string PushUploadAllPreLogs = "PushUploadAllPreLogs";
+    public const string PushCancelOrderIfIdle = "PushCancelOrderIfIdle";
+    public const string PushCancelOrder = "PushCancelOrder";
+    public const string PushRestartIfIdle = "PushRestartIfIdle";
+    public const string PushRestart = "PushRestart";
+    public const string PushShutdown = "PushShutdown";
+
+    //机器ID(DeviceID)
+    public string MachineID
+    {
+        get => DeviceID;
+        set => DeviceID = value;
+    }
+
+    //下单二维码地址
+    public string OrderURL { get; set; }
+
+    //客服电话
+    public string Phone { get; set; }
+
+    //扫码二维码地址
+    private string _scanQRcodeUrl;
+    public string ScanQRcodeUrl
+    {
+        get => _scanQRcodeUrl;
+        set
+        {
+            _scanQRcodeUrl = value;
+            Event(MsgNames.UpdateQrCode);
+        }
+    }
+
+    //扫码登录的玩家(userInfo)
+    public UserInfo NewUserInfo
+    {
+        get => userInfo;
+        set => userInfo = value;
+    }
+
+    //进行中的扣时请求的时间
+    public float RequestCostTimeTime { get; set; }
+
+    #endregion
 
     /// <summary>
     /// One click with its Time.time, used by IsRepeatClick.

@@ -6,6 +6,7 @@ public class Config
     public static readonly string AppFolderName = aa.a.gh();
     public const string SettingConfigFile = "config_setting.json";
     public const string PlayConfigFile = "config_play.json";
+    public const string PortConfigFile = "config_port.json";
     public static readonly string ConfigTag = aa.a.gi();
 
     /// <summary>
@@ -33,5 +34,28 @@ public class Config
         {
             return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppFolderName, aa.a.gg());
         }
+    }
+
+    public static string GameSettingPath
+    {
+        get { return Path.Combine(FirstAppDataPath, SettingConfigFile); }
+    }
+
+    public static string PlayConfigPath
+    {
+        get { return Path.Combine(FirstAppDataPath, PlayConfigFile); }
+    }
+
+    public static string PortConfigPath
+    {
+        get { return Path.Combine(SecondAppDataPath, PortConfigFile); }
+    }
+
+    /// <summary>
+    /// Folder of the event logs.
+    /// </summary>
+    public static string FilePath
+    {
+        get { return ThirdAppDataPath; }
     }
 }

@@ -77,4 +77,20 @@ public class DateUtil
             return (long)((date.ToUniversalTime().Ticks - TICKS_1970) * 0.0001);
         }
     }
+
+    /// <summary>
+    /// 时间戳(秒)，服务器请求用
+    /// </summary>
+    public static long ConvertDateTimeToInt(DateTime date)
+    {
+        return date2Unix(date);
+    }
+
+    /// <summary>
+    /// 时间戳(毫秒)
+    /// </summary>
+    public static long GetTimeStamp(DateTime date)
+    {
+        return date2Millseconds(date);
+    }
 }

@@ -28,7 +28,7 @@ public class DisconnectView : MonoBehaviour
         {
             // Created on first use from the Resources prefab, then only shown or hidden.
             GameObject obj = GameObject.Instantiate(Resources.Load<GameObject>("ui/disconnect_panel"), Vector3.zero, Quaternion.identity);
-            LayerManager.instance.addToLayer(obj.transform, LayerType.LAYER_TIP);
+            LayerManager.GetInstance().MoveToLayer(obj.transform, LayerType.LAYER_TIP);
             DisconnectView._instance = obj.GetComponent<DisconnectView>();
         }
 

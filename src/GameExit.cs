@@ -19,7 +19,7 @@ public class GameExit : MonoBehaviour
             if (lastClickTime > 0f && Time.time - lastClickTime < 0.5f)
             {
                 // 短时间内第二次ESC，直接退出
-                ProcessGuard.StopAll();
+                ProcessGuard.CloseOtherGuardProcess();
                 Application.Quit();
             }
             else

@@ -14,7 +14,7 @@ public class GameIconCache
         {
             if (gameResPath == null)
             {
-                PortConfig config = CommonModel.Instance.GetPortConfig();
+                PortConfig config = CommonModel.Instance.ReadPortConfig();
                 if (string.IsNullOrEmpty(config.GameRes))
                 {
                     gameResPath = "/StreamingAssets/GameRes";

@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using common;
 using proto;
+using EventID = ModelMessageType;
 
 //游戏继续参数
-public class GameSetting
+public class GameContinueSetting
 {
     //自动倍率金额
     public float autoRateMoney = 120;
@@ -55,22 +56,28 @@ public class PortConfig
     public int Port = 1;
     public string Logo = string.Empty;
     public string GameRes = string.Empty;
+    //串口协议与接线
+    public bool SerialUseOldProtocol;
+    public bool SerialUseVALLALIN;
+    public bool DeviceStyleS;
+    public bool ConnectCJ;
+    public bool ConnectLYY1;
 }
 
 //游戏存档名字
 public class GameSaveName
 {
     //游戏通道号
-    public string roomCode;
+    public string openId;
 
     //游戏ID
     public int gameId;
 
     //游戏名称
-    public string gameName;
+    public string saveName;
 
     //true显示，false小锁隐藏
-    public bool enter;
+    public bool isDownload;
 }
 
 /// <summary>
@@ -91,7 +98,7 @@ public class GameModel : ModelBase
         _gameSaveNames = new List<GameSaveName>();
     }
 
-    public static GameModel instance
+    public static GameModel Instance
     {
         get
         {
@@ -143,6 +150,9 @@ public class GameModel : ModelBase
 
     public bool isGameListLoading { get; private set; }
 
+    //上传存档前先检查服务器目录
+    public bool CheckSaveDirectoryFirst { get; set; }
+
     public string roomCode { get; private set; }
 
     public List<GameSaveName> _gameSaveNames { get; private set; }
@@ -188,17 +198,17 @@ public class GameModel : ModelBase
         {
             if (_gameSaveNames[i].gameId == gameId)
             {
-                _gameSaveNames[i].gameName = gameName;
+                _gameSaveNames[i].saveName = gameName;
                 return;
             }
         }
-        // New entries are always added with enter set to true, whatever the argument.
+        // New entries are always added with isDownload set to true, whatever the argument.
         _gameSaveNames.Add(new GameSaveName()
         {
-            roomCode = roomCode,
+            openId = roomCode,
             gameId = gameId,
-            gameName = gameName,
-            enter = true
+            saveName = gameName,
+            isDownload = true
         });
     }
 }

@@ -51,6 +51,7 @@ public class HttpRequest : MonoBehaviour
     private const string RandomChars = "0123456789abcdefghijklmnopqrstuvwxyz";
     
     public static HttpRequest Instance { get; private set; }
+    public static HttpRequest Ins => Instance; // the callers' other name
     public readonly string URL_BASE = "http://server.example:9001/";
     private string _ftpUserName = "<FTP_USER_NAME>";
     private string _ftpPassword = string.Empty;
@@ -198,7 +199,7 @@ public class HttpRequest : MonoBehaviour
                 CommonModel.Instance.ScanQRcodeUrl = qrcode.url;
                 if (qrcode.cloud == CommonModel.NormalState)
                 {
-                    CloudGameModel.Instance.UpdateCloudState(true);
+                    CloudGameModel.GetInstance().SetCloudGameEnabled(true);
                 }
                 if (string.IsNullOrEmpty(qrcode.url))
                 {
@@ -209,7 +210,7 @@ public class HttpRequest : MonoBehaviour
                 //收到二维码链接后与服务器建立长连接
                 if (UseSSE)
                 {
-                    SSERequest.Instance.StartSSERequest();
+                    SSERequest.Instance.Open();
                 }
                 else
                 {
@@ -310,10 +311,10 @@ public class HttpRequest : MonoBehaviour
     /// <summary>
     /// 下载图片并缓存，已缓存同一地址时不再下载
     /// </summary>
-    public bool DownloadImage(string url)
+    public bool LoadPlayerAvatar(string url)
     {
-        string cachedUrl = CommonModel.Instance.CachedImageUrl;
-        if (CommonModel.Instance.CachedImage != null && cachedUrl == url)
+        string cachedUrl = CommonModel.Instance.avatarURL;
+        if (CommonModel.Instance.avatarTexture != null && cachedUrl == url)
         {
             return false;
         }
@@ -331,8 +332,8 @@ public class HttpRequest : MonoBehaviour
             byte[] data = request.downloadHandler.data;
             Texture2D texture = new Texture2D(512, 512);
             texture.LoadImage(data);
-            CommonModel.Instance.CachedImageUrl = url;
-            CommonModel.Instance.CachedImage = texture;
+            CommonModel.Instance.avatarURL = url;
+            CommonModel.Instance.avatarTexture = texture;
         }
         else
         {
@@ -374,6 +375,24 @@ public class HttpRequest : MonoBehaviour
                 return;
         }
         _keepLinkToPush = StartCoroutine(KeepLinkToPushNoSE());
+    }
+
+    /// <summary>
+    /// 停止长连接及其超时检查（重启前调用），之后Update不再重置长连接
+    /// </summary>
+    public void StopCheckTimer()
+    {
+        lastRequestTime = 0;
+        if (_keepLinkToPush != null)
+        {
+            StopCoroutine(_keepLinkToPush);
+            _keepLinkToPush = null;
+        }
+        if (_request != null)
+        {
+            _request.Abort();
+            _request = null;
+        }
     }
 
     private IEnumerator KeepLinkToPushNoSE()
@@ -467,7 +486,7 @@ public class HttpRequest : MonoBehaviour
         if (respondData.state == CommonModel.CanceledState)
         {
             Log.LogUtilityAF.LogInfo("收到订单取消状态，清除购买信息");
-            CommonModel.Instance.ClearBuyOrderInfo();
+            CommonModel.Instance.LogOut();
             return;
         }
 
@@ -476,12 +495,12 @@ public class HttpRequest : MonoBehaviour
             case CommonModel.OrderPushForceCheckUpdate:
                 //强更机器
                 Log.LogUtilityAF.LogInfo("OrderPushForceCheckUpdate 收到强更指令，不检测是否在游戏中");
-                CheckUpdate.Instance.CheckUpdateVersion(UpdateMode.forceUpdate, null);
+                CheckUpdate.Instance.UpdateGame(UpdateMode.forceUpdate, null);
                 break;
             case CommonModel.OrderPushTestCheckUpdate:
                 //更新测试机器
                 Log.LogUtilityAF.LogInfo("OrderPushTestCheckUpdate 收到测试环境服务器强更指令，不检测是否在游戏中");
-                CheckUpdate.Instance.CheckUpdateVersion(UpdateMode.testUpdate, null);
+                CheckUpdate.Instance.UpdateGame(UpdateMode.testUpdate, null);
                 break;
             case CommonModel.PushUploadCurrentLog: // 发起设备日志请求
                 Log.LogUtilityAF.LogInfo("收到发起日志请求，开启上传当前运行数据");
@@ -561,7 +580,7 @@ public class HttpRequest : MonoBehaviour
             }
             if (respondData != null && respondData.errorCode == 0)
             {
-                CommonModel.Instance.UpdateBuyTime(respondData);
+                CommonModel.Instance.AddUserFreeTime(respondData);
             }
         }
         else
@@ -616,7 +635,7 @@ public class HttpRequest : MonoBehaviour
                 _requestUpdateTimeFailCount = 0;
                 if (respondData.errorCode == 0)
                 {
-                    CommonModel.Instance.UpdateLocalTime(respondData.remainsTime, time);
+                    CommonModel.Instance.UpdateTime(respondData.remainsTime, time);
                 }
             }
         }
@@ -627,7 +646,7 @@ public class HttpRequest : MonoBehaviour
             if (_requestUpdateTimeFailCount > 50)
             {
                 Log.LogUtilityAF.LogInfo("上传消耗游戏时间失败次数太多，判定订单取消");
-                CommonModel.Instance.ClearBuyOrderInfo();
+                CommonModel.Instance.LogOut();
             }
             else
             {
@@ -668,7 +687,7 @@ public class HttpRequest : MonoBehaviour
             string res = request.downloadHandler.text;
             Log.LogUtilityAF.LogInfo(res);
             Log.LogUtilityAF.LogInfo("OrderCanceled ClearBuyOrderInfo");
-            CommonModel.Instance.ClearBuyOrderInfo();
+            CommonModel.Instance.LogOut();
         }
         else
         {
@@ -677,7 +696,7 @@ public class HttpRequest : MonoBehaviour
         }
     }
     
-    public void RealName_Switch(AdultVerifyType type) 
+    public void UseridVerify(AdultVerifyType type) 
     {
         if (string.IsNullOrEmpty(CommonModel.Instance.MachineID)) 
         {
@@ -722,11 +741,11 @@ public class HttpRequest : MonoBehaviour
             {
                 if (respondData.isOpen == "1")
                 {
-                    CommonModel.Instance.AdultVerify = AdultVerifyType.Y;
+                    CommonModel.Instance.customAdultVerify = AdultVerifyType.Y;
                 }
                 else
                 {
-                    CommonModel.Instance.AdultVerify = AdultVerifyType.N;
+                    CommonModel.Instance.customAdultVerify = AdultVerifyType.N;
                 }
             }
         }
@@ -827,7 +846,7 @@ public class HttpRequest : MonoBehaviour
                     //判断是否为当前用户
                     if (CommonModel.Instance.NewUserInfo != null && CommonModel.Instance.NewUserInfo.openid == openId)
                     {
-                        GameModel.Instance.RefreshSavedSaveNames(openId, gameSaveNameList);
+                        GameModel.Instance.UpdateGameSaveInfo(openId, gameSaveNameList);
                         //获取存档游戏后自动下载存档
                         if (gameSaveNameList.Count > 0)
                         {
@@ -891,7 +910,7 @@ public class HttpRequest : MonoBehaviour
 
             //下载存档
             string name = gameSaveName.saveName;
-            string type = GameModel.Instance.GetGameTypeById(gameSaveName.openId);
+            string type = GameModel.Instance.matchcode(gameSaveName.openId);
             string game = Path.Combine("游戏存档", type, gameSaveName.openId);
             string actualFileName = name;
             string url = Path.Combine(CheckUpdate.Instance.BaseURL, game, actualFileName);
@@ -901,7 +920,7 @@ public class HttpRequest : MonoBehaviour
             req.downloadHandler = new DownloadHandlerFile(saveLocation, false);
             yield return req.SendWebRequest();
 
-            string gameOpenId = GameModel.Instance.GameOpenId;
+            string gameOpenId = GameModel.Instance.roomCode;
             if (string.IsNullOrEmpty(gameOpenId))
             {
                 yield break;
@@ -946,7 +965,7 @@ public class HttpRequest : MonoBehaviour
     /// <summary>
     /// 下载单个存档
     /// </summary>
-    public void DownloadSaveFile(GameSaveName gameSaveName)
+    public void DownloadCacheGameImage(GameSaveName gameSaveName)
     {
         StartCoroutine(ReqDownloadSaveFile(gameSaveName));
     }
@@ -968,7 +987,7 @@ public class HttpRequest : MonoBehaviour
         }
 
         string actualFileName = gameSaveName.saveName;
-        string type = GameModel.Instance.GetGameTypeById(gameSaveName.openId);
+        string type = GameModel.Instance.matchcode(gameSaveName.openId);
         string game = Path.Combine("游戏存档", type, gameSaveName.openId);
         string url = Path.Combine(CheckUpdate.Instance.BaseURL, game, actualFileName);
         string saveLocation = Path.GetTempFileName();
@@ -977,7 +996,7 @@ public class HttpRequest : MonoBehaviour
         req.downloadHandler = new DownloadHandlerFile(saveLocation, false);
         yield return req.SendWebRequest();
 
-        string gameOpenId = GameModel.Instance.GameOpenId;
+        string gameOpenId = GameModel.Instance.roomCode;
         if (string.IsNullOrEmpty(gameOpenId))
         {
             yield break;
@@ -1030,10 +1049,10 @@ public class HttpRequest : MonoBehaviour
         {
             yield break;
         }
-        List<lo.GameSetting> gameSettings = LocalDataUtil.Instance.GameSettings;
+        List<lo.GameSetting> gameSettings = LocalDataUtil.GetGameSettings();
         if (gameSettings == null)
         {
-            gameSettings = LocalDataUtil.Instance.LoadGameSettings();
+            gameSettings = LocalDataUtil.GetGameSettings();
         }
         List<int> gameIds = new List<int>();
         foreach (lo.GameSetting gameSetting in gameSettings)
@@ -1079,7 +1098,7 @@ public class HttpRequest : MonoBehaviour
         {
             return;
         }
-        lo.GameSetting gameSetting = LocalDataUtil.GetGameSetting(gameId);
+        lo.GameSetting gameSetting = LocalDataUtil.GetGameSettingPrimary(gameId);
         if (gameSetting == null)
         {
             return;
@@ -1093,9 +1112,9 @@ public class HttpRequest : MonoBehaviour
 
     private IEnumerator ReqUploadGameSave(string openId, int gameId)
     {
-        lo.GameSetting gameSetting = LocalDataUtil.GetGameSetting(gameId);
+        lo.GameSetting gameSetting = LocalDataUtil.GetGameSettingPrimary(gameId);
         bool checkDirectoryFirst = GameModel.Instance.CheckSaveDirectoryFirst;
-        GameSaveName lastSave = GameModel.Instance.GetGameSaveName(gameId);
+        GameSaveName lastSave = GameModel.Instance.GetGameSaveInfo(gameId);
         string gameData = gameSetting.gameData;
         FileInfo fileInfo = new FileInfo(gameData);
         if (!fileInfo.Exists)
@@ -1123,10 +1142,10 @@ public class HttpRequest : MonoBehaviour
             Directory.CreateDirectory(strLocalPath);
         }
         File.Copy(gameData, localSave, true);
-        string type = GameModel.Instance.GetGameTypeById(openId);
+        string type = GameModel.Instance.matchcode(openId);
         string remoteDir = Path.Combine("游戏存档", type, openId);
         string remoteFile = Path.Combine(CheckUpdate.Instance.BaseURLWithoutOSType, remoteDir, saveName);
-        GameModel.Instance.UpdateGameSaveName(openId, gameId, saveName, false);
+        GameModel.Instance.UpdateGameSaveInfo(openId, gameId, saveName, false);
         yield return 0;
 
         Action<bool> onUploaded = uploaded =>
@@ -1413,7 +1432,7 @@ public class HttpRequest : MonoBehaviour
     /// <summary>
     /// 上传当前版本信息，同一版本只上传一次
     /// </summary>
-    public void UploadVersion()
+    public void UploadGuiVersion()
     {
         if (PlayerRefUtils.UploadedVersion == UpdateUtil.Version)
         {

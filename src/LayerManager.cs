@@ -181,7 +181,7 @@ public class LayerManager
                 if (fadeTimerId == 0)
                 {
                     float fadeTime = FadeDuration;
-                    fadeTimerId = TimerUtils.ett().etu(fadeTime, OnMaskFadeOver, null, 1f);
+                    fadeTimerId = TimerUtils.getInstance().StartTimer(fadeTime, OnMaskFadeOver, null, 1f);
                     FadeMask(1f, 0, fadeTime);
                 }
             }
@@ -211,7 +211,7 @@ public class LayerManager
     {
         if (fadeTimerId > 0)
         {
-            TimerUtils.ett().etv(fadeTimerId);
+            TimerUtils.getInstance().StopTimer(fadeTimerId);
             fadeTimerId = 0;
         }
     }
@@ -243,7 +243,7 @@ public class LayerManager
         }
         if (model != null)
         {
-            model.cab();
+            model.BackKeyDown();
         }
     }
 
@@ -299,14 +299,14 @@ public class LayerManager
             }
             else
             {
-                MultiLoaderUtils.eso().esq(prefabNames, loadOption.PrefabName, OnPreloadComplete, MultiLoaderProxyView.cly());
+                MultiLoaderUtils.eso().esq(prefabNames, loadOption.PrefabName, OnPreloadComplete, MultiLoaderProxyView.createLoaderProxyView());
             }
         }
         if (flag)
         {
             if (this.EffectEnabled && loadOption.OpenEffect != PanelEffectType.none)
             {
-                PanelEffectUtil.bya().byd(loadOption, DisplayPanel);
+                PanelEffectUtil.Instance.DoPanelHandler_Open(loadOption, DisplayPanel);
             }
             else
             {
@@ -338,7 +338,7 @@ public class LayerManager
 
             if (this.EffectEnabled && loadOption.OpenEffect != PanelEffectType.none)
             {
-                PanelEffectUtil.bya().byd(loadOption, DisplayPanel);
+                PanelEffectUtil.Instance.DoPanelHandler_Open(loadOption, DisplayPanel);
             }
             else
             {
@@ -368,10 +368,10 @@ public class LayerManager
     {
         // The prefab is loaded synchronously if it is not cached, so the panel can be created
         // right away below.
-        if (!AssetLoaderUtils.eqf().eqh(option.PrefabName))
+        if (!AssetLoaderUtils.get().isLoaded(option.PrefabName))
         {
             //使用asset方式时需要手动加载
-            AssetLoaderUtils.eqf().eqr(option.PrefabName);
+            AssetLoaderUtils.get().loadAssetAndDeleteUnused(option.PrefabName);
         }
 
         ResourceLoadOption resourceLoadOption = null;
@@ -389,7 +389,7 @@ public class LayerManager
 
         if (this.EffectEnabled && resourceLoadOption.OpenEffect != PanelEffectType.none)
         {
-            PanelEffectUtil.bya().byd(resourceLoadOption, DisplayPanel);
+            PanelEffectUtil.Instance.DoPanelHandler_Open(resourceLoadOption, DisplayPanel);
         }
         else
         {
@@ -426,6 +426,58 @@ public class LayerManager
         {
             RefreshModalMask();
         }
+    }
+
+    /// <summary>
+    /// Kept by PanelEffectUtil as it moves between idle and playing an effect.
+    /// </summary>
+    public bool isPlayEffect { get; set; }
+
+    /// <summary>
+    /// A layer by name: the root of the LayerType of that name, else the object at that path.
+    /// </summary>
+    public GameObject GetLayer(string layerName)
+    {
+        LayerType layerType;
+        if (layerRoots != null && Enum.TryParse(layerName, out layerType) && layerRoots.ContainsKey(layerType))
+        {
+            return layerRoots[layerType].gameObject;
+        }
+        return GameObject.Find(layerName);
+    }
+
+    /// <summary>
+    /// Hides the named layers once an effect has moved or scaled them out of view; with
+    /// resetTransform they also go back to their origin at scale 1.
+    /// </summary>
+    public void RevokeLayers(string[] layerNames, bool resetTransform)
+    {
+        if (layerNames == null)
+        {
+            return;
+        }
+        foreach (var layerName in layerNames)
+        {
+            var layer = GetLayer(layerName);
+            if (layer == null)
+            {
+                continue;
+            }
+            if (resetTransform)
+            {
+                layer.transform.localPosition = Vector3.zero;
+                layer.transform.localScale = Vector3.one;
+            }
+            layer.SetActive(false);
+        }
+    }
+
+    /// <summary>
+    /// An object anywhere in the scene by its path, such as the camera an effect zooms.
+    /// </summary>
+    public GameObject FindGameObject(string path)
+    {
+        return GameObject.Find(path);
     }
 
     /// <summary>
@@ -495,7 +547,7 @@ public class LayerManager
         }
         if (this.EffectEnabled && resourceLoadOption.CloseEffect != PanelEffectType.none && !skipEffect)
         {
-            PanelEffectUtil.bya().byf(resourceLoadOption, HidePanel);
+            PanelEffectUtil.Instance.DoPanelHandler_Close(resourceLoadOption, HidePanel);
         }
         else
         {
@@ -547,14 +599,14 @@ public class LayerManager
     /// </summary>
     private void CreatePanel(ResourceLoadOption option)
     {
-        GameObject target = (GameObject)common.AssetLoaderUtils.eqf().eqg(option.PrefabName, null);
+        GameObject target = (GameObject)common.AssetLoaderUtils.get().loadAsset(option.PrefabName, null);
         Transform parent = layerRoots[option.Layer];
         option.Instance = GameObject.Instantiate(target, parent, false) as GameObject;
         // Each name listed by the sub panel is recorded as a panel that, when closed, also closes
         // this one.
         if (option.Instance.GetComponent<ISubPanel>() is ISubPanel panel)
         {
-            foreach (var item in panel.jgj)
+            foreach (var item in panel.semaphores)
             {
                 AddDependentPanel(item, option.PrefabName);
             }
@@ -682,13 +734,13 @@ public class LayerManager
         var colorFlag = false;
         if (model != null)
         {
-            colorFlag = maskAlpha != model.jgi || maskColor != model.jgh;
+            colorFlag = maskAlpha != model.topdownoffset || maskColor != model.priority;
         }
 
         if (colorFlag)
         {
-            maskColor = model.jgh;
-            maskAlpha = model.jgi;
+            maskColor = model.priority;
+            maskAlpha = model.topdownoffset;
         }
 
         var fadeFlag = false;
@@ -742,7 +794,7 @@ public class LayerManager
     {
         foreach (var item in prefabNames)
         {
-            if (!common.AssetLoaderUtils.eqf().eqh(item))
+            if (!common.AssetLoaderUtils.get().isLoaded(item))
             {
                 return false;
             }

@@ -88,7 +88,7 @@ public class LoaderProxyView : MonoBehaviour,IAssetLoaderProxy
         if (LoaderProxyView._instance == null)
         {
             GameObject loaderUI = GameObject.Instantiate(Resources.Load<GameObject>("ui/load_assets_panel"), Vector3.zero, Quaternion.identity);
-            LayerManager.instance.addToLayer(loaderUI.transform, LayerType.LAYER_TIP);
+            LayerManager.GetInstance().MoveToLayer(loaderUI.transform, LayerType.LAYER_TIP);
 
             LoaderProxyView._instance = loaderUI.GetComponent<LoaderProxyView>();
 

@@ -114,7 +114,7 @@ public class LoadingView : MonoBehaviour
         {
             this.hideLoading();
             // Every other hide command also shows the timeout tip for 2 seconds.
-            TipView.showMsg(StringConst.LOADING_TIMEOUT, 2);
+            TipView.ShowTextTip(StringConst.LOADING_TIMEOUT, 2);
         }
     }
 
@@ -148,7 +148,7 @@ public class LoadingView : MonoBehaviour
         if (_instance == null)
         {
             GameObject obj = GameObject.Instantiate(Resources.Load<GameObject>("ui/loading_panel"), Vector3.zero, Quaternion.identity);
-            LayerManager.instance.addToLayer(obj.transform, LayerType.LAYER_TIP);
+            LayerManager.GetInstance().MoveToLayer(obj.transform, LayerType.LAYER_TIP);
             _instance = obj.GetComponent<LoadingView>();
             obj.SetActive(false);
         }

@@ -6,6 +6,7 @@ using System.Text;
 using System.Reflection;
 using UnityEngine;
 using Newtonsoft.Json;
+using Calrelor = lo;
 
 /// <summary>
 /// Static loader for the packed config tables; all state is process-wide and filled once by Awake,
@@ -222,7 +223,7 @@ public sealed class LocalDataUtil
     }
 
     /// <summary>
-    /// Decodes and caches a table. The cache and index key on typeFullName, but the raw bytes are
+    /// Decodes and caches a table. The cache and index key on typeFullName; the raw bytes are
     /// looked up by typeof(T).FullName.
     /// </summary>
     internal static List<T> GetGenericDatas<T>(string typeFullName = null) where T : new()
@@ -273,18 +274,16 @@ public sealed class LocalDataUtil
             if (PrimaryKeyContains)
             {
                 // Rebuilds the index for this type.
-                primaryData = mPrimaryDatas[type.FullName] = new Dictionary<object, object>();
+                primaryData = mPrimaryDatas[typeFullName] = new Dictionary<object, object>();
             }
 
             var fields = type.GetFields();
             var validFields = new List<FieldInfo>();
-            mFieldInfos[type.FullName] = validFields;
+            mFieldInfos[typeFullName] = validFields;
             for (int i = 0, count = fieldNames.Length; i < count; ++i)
             {
                 string fieldName = fieldNames[i];
-                // The inner bound is the header field count, not fields.Length; if the header
-                // lists more names than the type has fields, this indexes past the end.
-                for (int j = 0; j < count; ++j)
+                for (int j = 0; j < fields.Length; ++j)
                 {
                     if (fields[j].Name == fieldName)
                     {
@@ -331,9 +330,7 @@ public sealed class LocalDataUtil
             }
         }
 
-        // Caching under type.FullName means a call with a different typeFullName never hits this
-        // cache.
-        mCachedDatas[type.FullName] = result;
+        mCachedDatas[typeFullName] = result;
 
         return result;
     }

@@ -44,7 +44,7 @@ public class ModelMessageCarer : MonoBase, IModelMessageCare
     /// </summary>
     /// <param name="alpha"></param>
     /// <param name="includeInactive"></param>
-    public void setAlpha(float alpha, bool includeInactive = false) 
+    public void SetAlpha(float alpha, bool includeInactive = false) 
     {
         var renders = this.GetComponentsInChildren<CanvasRenderer>(includeInactive);
         foreach (var render in renders)
@@ -57,7 +57,7 @@ public class ModelMessageCarer : MonoBase, IModelMessageCare
     /// 获取透明度
     /// </summary>
     /// <returns></returns>
-    public float getAlpha() 
+    public float GetAlpha() 
     {
         // Returns the alpha of the first renderer found, including inactive ones; with no
         // renderers it reports fully opaque.

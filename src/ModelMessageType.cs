@@ -367,4 +367,66 @@ public class ModelMessageType
     public const string BG_VIDEO_PLAYABLE = "BG_VIDEO_PLAYABLE";
 
     #endregion 客户端相关
+
+    #region 公共模型
+
+    public const string ADD = "ADD";
+    public const string ADD_CHANGE_FIRST = "ADD_CHANGE_FIRST";
+    public const string ADD_CHARGE = "ADD_CHARGE";
+    public const string ADD_FREE = "ADD_FREE";
+    public const string CHANGE = "CHANGE";
+    public const string CHANGE_AVATAR_TEXTURE = "CHANGE_AVATAR_TEXTURE";
+    public const string CHANGE_COIN = "CHANGE_COIN";
+    public const string CHANGE_CURRENT_GAME = "CHANGE_CURRENT_GAME";
+    public const string CHANGE_CUSTOM_ADULT_VERIFY_URL = "CHANGE_CUSTOM_ADULT_VERIFY_URL";
+    public const string CHANGE_GAME_TIME = "CHANGE_GAME_TIME";
+    public const string CHANGE_GAME_TIME_CHANGED = "CHANGE_GAME_TIME_CHANGED";
+    public const string CHANGE_GAME_TYPE = "CHANGE_GAME_TYPE";
+    public const string CHANGE_GAME_VERSION = "CHANGE_GAME_VERSION";
+    public const string CHANGE_NOT_CREATE_FISH = "CHANGE_NOT_CREATE_FISH";
+    public const string CHANGE_USER_INFO = "CHANGE_USER_INFO";
+    public const string CLOSE = "CLOSE";
+    public const string ENTER_MATCH = "ENTER_MATCH";
+    public const string EXIT_ROOM = "EXIT_ROOM";
+    public const string FORCE = "FORCE";
+    public const string HELP = "HELP";
+    public const string LOGO = "LOGO";
+    public const string OPEN = "OPEN";
+    public const string START_EXIT = "START_EXIT";
+    public const string TABLE_LOAD_FINISH = "TABLE_LOAD_FINISH";
+    public const string UPDATE_DONT_SHOW_TARGETS = "UPDATE_DONT_SHOW_TARGETS";
+    public const string UPDATE_ENTER_PLAYERS = "UPDATE_ENTER_PLAYERS";
+    public const string UPDATE_GAME_SETTING = "UPDATE_GAME_SETTING";
+    public const string UPDATE_HELP_MODE = "UPDATE_HELP_MODE";
+    public const string UPDATE_USER_CONTRIBUTE = "UPDATE_USER_CONTRIBUTE";
+
+
+    #endregion 公共模型
+
+    #region 大厅
+
+    public const string ExitGame = "ExitGame";
+    public const string GameUseLog = "GameUseLog";
+    public const string HourTipState = "HourTipState";
+    public const string PlayerAvatar = "PlayerAvatar";
+    public const string PlayerLogin = "PlayerLogin";
+    public const string PlayerLogout = "PlayerLogout";
+    public const string ServerFreeChanged = "ServerFreeChanged";
+    public const string UpdateDevId = "UpdateDevId";
+    public const string UpdateGameStatus = "UpdateGameStatus";
+    public const string UpdateJoinMoreGame = "UpdateJoinMoreGame";
+    public const string UpdateLogoutCountdown = "UpdateLogoutCountdown";
+    public const string UpdateOfflineState = "UpdateOfflineState";
+    public const string UpdateQrCode = "UpdateQrCode";
+    public const string UpdateQrcodUrl = "UpdateQrcodUrl";
+    public const string UpdateRemainTime = "UpdateRemainTime";
+    public const string UpdateResources = "UpdateResources";
+    public const string UpdateServiceVideo = "UpdateServiceVideo";
+    public const string UpdateSystemStatus = "UpdateSystemStatus";
+    public const string MESSAGE_TYPE_GAMEINFO = "MESSAGE_TYPE_GAMEINFO";
+    public const string MESSAGE_TYPE_RECENTGAMEPLAYLIST = "MESSAGE_TYPE_RECENTGAMEPLAYLIST";
+    public const string MESSAGE_TYPE_SHUTDOWN_CHANGE = "MESSAGE_TYPE_SHUTDOWN_CHANGE";
+    public const string MESSAGE_TYPE_VERSION_CODE = "MESSAGE_TYPE_VERSION_CODE";
+
+    #endregion 大厅
 }

@@ -36,22 +36,22 @@ public class MultiLoaderProxyView : MonoBehaviour, IMultiLoaderProxy
 
     private static void showAssetLoader()
     {
-        LayerManager.instance.addToLayer(new PanelOpenOption(StringConst.UI_PANEL_LOADERASSET, null, false, PanelEffectType.none, PanelEffectType.none), null, LayerType.LAYER_MODAL);
+        LayerManager.GetInstance().OpenPanel(new PanelOpenOption(StringConst.UI_PANEL_LOADERASSET, null, false, PanelEffectType.none, PanelEffectType.none), null, LayerType.LAYER_MODAL);
     }
 
     private static void hideAssetLoader()
     {
-        LayerManager.instance.removePanel(StringConst.UI_PANEL_LOADERASSET,false);
+        LayerManager.GetInstance().ClosePanelByName(StringConst.UI_PANEL_LOADERASSET,false);
     }
 
     public static MultiLoaderProxyView createLoaderProxyView()
     {
         MultiLoaderProxyView view = 
-            LayerManager.instance.getPanel<MultiLoaderProxyView>(StringConst.UI_PANEL_LOADERASSET);
+            LayerManager.GetInstance().GetPanelComponent<MultiLoaderProxyView>(StringConst.UI_PANEL_LOADERASSET);
 
         if (null == view)
         {
-            view = LayerManager.instance.addToLayer<MultiLoaderProxyView>(
+            view = LayerManager.GetInstance().OpenPanel<MultiLoaderProxyView>(
                 new PanelOpenOption(StringConst.UI_PANEL_LOADERASSET, null, false, PanelEffectType.none, PanelEffectType.none), 
                 null, 
                 LayerType.LAYER_MODAL);
@@ -59,7 +59,7 @@ public class MultiLoaderProxyView : MonoBehaviour, IMultiLoaderProxy
 
             // Built through the layer so the instance exists, then removed at once so it starts
             // hidden.
-            LayerManager.instance.removePanel(StringConst.UI_PANEL_LOADERASSET,false);
+            LayerManager.GetInstance().ClosePanelByName(StringConst.UI_PANEL_LOADERASSET,false);
         }
         return view;
     }
@@ -95,5 +95,13 @@ public class MultiLoaderProxyView : MonoBehaviour, IMultiLoaderProxy
     {
         hideAssetLoader();
     }
+
+    // The interface's names, joined explicitly: a public Start(string) would be taken for Unity's
+    // Start message.
+    float IMultiLoaderProxy.unpackProgress { get { return minProgress; } }
+    float IMultiLoaderProxy.downloadProgress { get { return minProgressShowTime; } }
+    void IMultiLoaderProxy.Start(string s) { onPreLoad(s); }
+    void IMultiLoaderProxy.Progress(float progress, int currentIndex, int totalCount, string name) { onLoadding(progress, currentIndex, totalCount, name); }
+    void IMultiLoaderProxy.Complete(string name) { onLoaded(name); }
     #endregion
 }

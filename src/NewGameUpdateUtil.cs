@@ -38,13 +38,13 @@ public class NewGameUpdateUtil
 
 	private const string ZipExtension = ".zip";
 
-	public static Action<float, ulong> gwy = null;
+	public static Action<float, ulong> updateProgress = null;
 
-	public static Action<int, int> gwz = null;
+	public static Action<int, int> updateItemCount = null;
 
-	public static Action<string> gxa = null;
+	public static Action<string> showError = null;
 
-	public static Action<UpdateState> gxb = null;
+	public static Action<UpdateState> updateStateChange = null;
 
 	private static long totalSize = 0L;
 
@@ -62,12 +62,15 @@ public class NewGameUpdateUtil
 
 	private static int timerId = 0;
 
-	public static bool jia
+	public static bool isUpdate
 	{
 		get { return timerId > 0; }
 	}
 
 	public static bool gxh { get; private set; }
+
+	// 本次运行中安装完成的新游戏，大厅重启后由CheckUpdate交给CommonModel刷新游戏信息
+	public static List<GameSetting> gameInfos = new List<GameSetting>();
 
 	private static NewGameUpdateUtil.UnzipState unzipState = NewGameUpdateUtil.UnzipState.none;
 
@@ -87,7 +90,7 @@ public class NewGameUpdateUtil
 
 	private static System.Text.RegularExpressions.Regex progressRegex = new System.Text.RegularExpressions.Regex(aa.a.fv(), System.Text.RegularExpressions.RegexOptions.Multiline);
 
-	public static void cgn(int id, System.Collections.Generic.List<FileItem> files)
+	public static void StartUpdateGame(int id, System.Collections.Generic.List<FileItem> files)
 	{
 		waitingTasks.Clear();
 		runningTasks.Clear();
@@ -97,7 +100,7 @@ public class NewGameUpdateUtil
 		progress = 0f;
 		totalSize = 0L;
 		string d = cgw(0);
-		string f = System.IO.Path.Combine(CheckUpdate.fni.jbi, aa.a.jc(), id.ToString());
+		string f = System.IO.Path.Combine(CheckUpdate.Instance.BaseURL, aa.a.jc(), id.ToString());
 		if (!System.IO.Directory.Exists(d))
 		{
 			System.IO.Directory.CreateDirectory(d);
@@ -111,18 +114,18 @@ public class NewGameUpdateUtil
 		StartTimer();
 	}
 
-	public static bool cgo(out int id, out float currentProgress)
+	public static bool GetDownloadProgress(out int id, out float currentProgress)
 	{
 		id = gameId;
 		currentProgress = progress;
-		return NewGameUpdateUtil.jia;
+		return NewGameUpdateUtil.isUpdate;
 	}
 
 	private static void StartTimer()
 	{
 		if (timerId == 0)
 		{
-			timerId = TimerUtils.ett().etu(int.MaxValue, null, new CountdownUpdateHandler(NewGameUpdateUtil.OnTick), 0.1f, 1);
+			timerId = TimerUtils.getInstance().StartTimer(int.MaxValue, null, new CountdownUpdateHandler(NewGameUpdateUtil.OnTick), 0.1f, 1);
 		}
 	}
 
@@ -130,14 +133,14 @@ public class NewGameUpdateUtil
 	{
 		if (timerId > 0)
 		{
-			TimerUtils.ett().etv(timerId);
+			TimerUtils.getInstance().StopTimer(timerId);
 			timerId = 0;
 		}
 	}
 
 	private static void OnTick(float deltaTime)
 	{
-		if (CommonModel.caf().jgv != null)
+		if (CommonModel.Instance.userInfo != null)
 		{
 			if(!gxh)
 			{
@@ -146,7 +149,7 @@ public class NewGameUpdateUtil
 			}
 			return;
 		}
-		if(UpdateUtil.jif)
+		if(UpdateUtil.bIsDeltaTimerInUsing)
 		{
 			if(!gxh)
 			{
@@ -306,8 +309,9 @@ public class NewGameUpdateUtil
 
 	private static void OnInstallComplete()
 	{
-		PlayerRefUtils.bpf(gameId);
-		PlayerRefUtils.jfe = true;
+		PlayerRefUtils.AddDownloadedGameId(gameId);
+		PlayerRefUtils.isDataUpdated = true;
+		gameInfos.Add(LocalDataUtil.GetGameSettingPrimary(gameId));
 		Log.fuy.bbs(string.Format(aa.a.bgr(), gameId));
 		string text = NewGameUpdateUtil.cgw(0);
 		try
@@ -354,7 +358,7 @@ public class NewGameUpdateUtil
 		string text = NewGameUpdateUtil.FindAppDataArchive();
 		if (!string.IsNullOrEmpty(text))
 		{
-			GameSetting v = LocalDataUtil.bvt(gameId);
+			GameSetting v = LocalDataUtil.GetGameSettingPrimary(gameId);
 			if (!System.IO.Directory.Exists(v.appData))
 			{
 				System.IO.DirectoryInfo directoryInfo = new System.IO.DirectoryInfo(v.appData);
@@ -371,9 +375,9 @@ public class NewGameUpdateUtil
 		System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(aa.a.iq(), System.Text.RegularExpressions.RegexOptions.Multiline);
 		if (!string.IsNullOrEmpty(text))
 		{
-			GameSetting v = LocalDataUtil.bvt(gameId);
+			GameSetting v = LocalDataUtil.GetGameSettingPrimary(gameId);
 			string text2 = regex.Replace(v.exe.Trim(), aa.a.m()).Replace(aa.a.es(), aa.a.cu());
-			System.IO.DirectoryInfo directoryInfo = new System.IO.DirectoryInfo(CheckUpdate.fni.ty(v.id, text2));
+			System.IO.DirectoryInfo directoryInfo = new System.IO.DirectoryInfo(CheckUpdate.Instance.GetGameDirectory(v.id, text2));
 			NewGameUpdateUtil.RunUnzip(text, directoryInfo.Parent.FullName, new EventHandler(NewGameUpdateUtil.OnGameUnzipped));
 			return;
 		}
@@ -383,7 +387,7 @@ public class NewGameUpdateUtil
 
 	private static void CopyGameMedia()
 	{
-		GameSetting v = LocalDataUtil.bvt(gameId);
+		GameSetting v = LocalDataUtil.GetGameSettingPrimary(gameId);
 		string text = NewGameUpdateUtil.cgw(0);
 		string text2 = System.IO.Path.Combine(text, aa.a.tj(), v.id.ToString() + aa.a.tk());
 		string text3 = System.IO.Path.Combine(text, aa.a.tj(), v.id.ToString() + aa.a.tl());
@@ -563,9 +567,9 @@ public class NewGameUpdateUtil
 	{
 		try
 		{
-			if(gwy != null)
+			if(updateProgress != null)
 			{
-				gwy(value, downloadedBytes);
+				updateProgress(value, downloadedBytes);
 			}
 		}
 		catch
@@ -579,9 +583,9 @@ public class NewGameUpdateUtil
 		NewGameUpdateUtil.StopTimer();
 		try
 		{
-			if(gxa != null)
+			if(showError != null)
 			{
-				gxa(message);
+				showError(message);
 			}
 		}
 		catch
@@ -595,9 +599,9 @@ public class NewGameUpdateUtil
 		UnityEngine.Debug.Log(aa.a.bgw() + state.ToString());
 		try
 		{
-			if(gxb != null)
+			if(updateStateChange != null)
 			{
-				gxb(state);
+				updateStateChange(state);
 			}
 		}
 		catch
@@ -609,9 +613,9 @@ public class NewGameUpdateUtil
 	{
 		try
 		{
-			if(gwz != null)
+			if(updateItemCount != null)
 			{
-				gwz(current, total);
+				updateItemCount(current, total);
 			}
 		}
 		catch
@@ -619,7 +623,7 @@ public class NewGameUpdateUtil
 		}
 	}
 
-	public static string chs(float progressValue, ulong downloadedBytes)
+	public static string GetDownloadProgress(float progressValue, ulong downloadedBytes)
 	{
 		if (totalSize == 0L)
 		{

@@ -9,19 +9,19 @@ using UnityEngine.UI;
 public class PanelEffectBlackFadeInOutHandler : PanelEffectHandlerBase
 {
     private RectTransform mBlack;
-    public PanelDisplayExcutor DisplayProcessor { get; set; }
-    public PanelEffectOperation EffectOperation { get; set; }
-    public ResourceLoadOption Option { get; set; }
+    public PanelDisplayExcutor panelDisplayExcutor1 { get; set; }
+    public PanelEffectOperation panelEffectOperation1 { get; set; }
+    public ResourceLoadOption resourceLoadOption1 { get; set; }
 
     /// <summary>
     /// Show and Hide play the same transition.
     /// </summary>
-    public void Hide()
+    public void Handle_Close()
     {
         Fade();
     }
 
-    public void Show()
+    public void Handle_Open()
     {
         Fade();
     }
@@ -67,7 +67,7 @@ public class PanelEffectBlackFadeInOutHandler : PanelEffectHandlerBase
     private void OnTweenShowComplete(GameObject gameObject, object arg2)
     {
         // The panel swap happens while the screen is fully black, hiding the change.
-        DisplayProcessor.Invoke(Option);
+        panelDisplayExcutor1.Invoke(resourceLoadOption1);
 
         Hashtable args = CreateHashTable(1f, 0f);
         args.Add(AA_BK.AA.sx(), new iTween.iTweenCallBack(OnUpdateFade));
@@ -86,12 +86,12 @@ public class PanelEffectBlackFadeInOutHandler : PanelEffectHandlerBase
         var blackGo = mBlack.gameObject;
         // State is cleared before completion is reported, so the next effect starts with a new
         // overlay.
-        Option = null;
+        resourceLoadOption1 = null;
         mBlack = null;
-        DisplayProcessor = null;
+        panelDisplayExcutor1 = null;
         Object.Destroy(blackGo);
 
-        PanelEffectUtil.GetInstance().OnEffectComplete();
+        PanelEffectUtil.Instance.OnComplete();
     }
 
 
@@ -111,7 +111,7 @@ public class PanelEffectBlackFadeInOutHandler : PanelEffectHandlerBase
 
         // Attach first: the size is taken from the tip-layer parent, so resizing before parenting
         // would use the wrong rect.
-        LayerManager.GetInstance().Attach(mBlack, LayerType.LAYER_TIP);
+        LayerManager.GetInstance().MoveToLayer(mBlack, LayerType.LAYER_TIP);
         mBlack.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, ((RectTransform)mBlack.parent).rect.width);
         mBlack.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, ((RectTransform)mBlack.parent).rect.height);
     }

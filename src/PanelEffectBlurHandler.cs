@@ -9,15 +9,15 @@ using UnityStandardAssets.ImageEffects;
 /// </summary>
 public class PanelEffectBlurHandler : PanelEffectHandlerBase
 {
-    public PanelDisplayExcutor DisplayProcessor { get; set; }
-    public PanelEffectOperation EffectOperation { get; set; }
-    public ResourceLoadOption Option { get; set; }
+    public PanelDisplayExcutor panelDisplayExcutor1 { get; set; }
+    public PanelEffectOperation panelEffectOperation1 { get; set; }
+    public ResourceLoadOption resourceLoadOption1 { get; set; }
     private float time = 0.2f;
     private float targetScaleFactor = 1.2f;
     private bool haveTransform;
     private BlurOptimized mBlurEffect;
 
-    public void Show()
+    public void Handle_Open()
     {
         Fade();
 
@@ -28,7 +28,7 @@ public class PanelEffectBlurHandler : PanelEffectHandlerBase
         }
     }
 
-    public void Hide()
+    public void Handle_Close()
     {
         Fade();
     }
@@ -60,7 +60,7 @@ public class PanelEffectBlurHandler : PanelEffectHandlerBase
     {
         // Only the first camera path is scaled; with no path there is no zoom and haveTransform
         // stays false.
-        string[] cameraPath = Option.CameraPath;
+        string[] cameraPath = resourceLoadOption1.CameraPath;
         if (cameraPath == null || cameraPath.Length == 0)
         {
             return;
@@ -113,7 +113,7 @@ public class PanelEffectBlurHandler : PanelEffectHandlerBase
 
     Hashtable GetFromScaleHashTable()
     {
-        var obj = Option.UIRoot;
+        var obj = resourceLoadOption1.UIRoot;
         float initSacale = targetScaleFactor;
         float targetTime = this.time - 0.05f;
         var args = iTween.Hash(
@@ -159,7 +159,7 @@ public class PanelEffectBlurHandler : PanelEffectHandlerBase
     void OnTweenShowComplete(GameObject gameObject, object arg2)
     {
         // The swap happens at peak blur.
-        DisplayProcessor.Invoke(Option);
+        panelDisplayExcutor1.Invoke(resourceLoadOption1);
 
         Hashtable args = CreateFadeHashtable(1f, 0f);
         args.Add(AA_BK.AA.sx(), new iTween.iTweenCallBack(OnUpdateFade));
@@ -168,7 +168,7 @@ public class PanelEffectBlurHandler : PanelEffectHandlerBase
 
         if (haveTransform)
         {
-            iTween.ScaleTo(Option.UIRoot, GetFromScaleHashTable());
+            iTween.ScaleTo(resourceLoadOption1.UIRoot, GetFromScaleHashTable());
         }
     }
 
@@ -179,8 +179,8 @@ public class PanelEffectBlurHandler : PanelEffectHandlerBase
 
     private void OnTweenCompleteBack(GameObject gameObject, object arg2)
     {
-        Option = null;
-        DisplayProcessor = null;
+        resourceLoadOption1 = null;
+        panelDisplayExcutor1 = null;
         if (mBlurEffect != null)
         {
             // Only the blur component is removed; the camera object stays. It is re-added on the
@@ -189,7 +189,7 @@ public class PanelEffectBlurHandler : PanelEffectHandlerBase
             mBlurEffect = null;
         }
 
-        PanelEffectUtil.GetInstance().OnEffectComplete();
+        PanelEffectUtil.Instance.OnComplete();
     }
 
     void CreateBlur()

@@ -65,7 +65,7 @@ public class PanelEffectBlurScaleHandler : PanelEffectHandlerBase
         // scaled.
         if (_layerNames != null && _layerNames.Length > 0)
         {
-            GameObject _gameObject = LayerManager.Instance.GetLayer(_layerNames[0]);
+            GameObject _gameObject = LayerManager.GetInstance().GetLayer(_layerNames[0]);
             if (_gameObject != null)
             {
                 iTween.Stop(_gameObject);
@@ -191,6 +191,6 @@ public class PanelEffectBlurScaleHandler : PanelEffectHandlerBase
         // Alpha is set to 0 at once so the mask does not flash at full opacity before the first
         // tween update.
         UpdateAlpha(0);
-        LayerManager.Instance.AddToLayer(mMaskRawImage, LayerType.LAYER_TIP);
+        LayerManager.GetInstance().MoveToLayer(mMaskRawImage, LayerType.LAYER_TIP);
     }
 }

@@ -53,7 +53,7 @@ public class PanelEffectFadeHandler : PanelEffectHandlerBase
         GameObject _srcObject = resourceLoadOption1.srcObject;
         // The operation picks which configured effect applies. Any type other than alphaFadeIn or
         // alphaFadeOut returns null here, and the later hash.Add calls need a table.
-        var _panelEffectType = (panelEffectOperation1 == PanelEffectOperation.open ? resourceLoadOption1.openEffect : resourceLoadOption1.closeEffect);
+        var _panelEffectType = (panelEffectOperation1 == PanelEffectOperation.open ? resourceLoadOption1.OpenEffect : resourceLoadOption1.CloseEffect);
         Hashtable _hashtable = null;
         float _duration = 0.2f;
         if (_panelEffectType == PanelEffectType.alphaFadeIn)

@@ -54,15 +54,15 @@ public class PanelEffectMoveHandler : PanelEffectHandlerBase
         float overshootDis = 0;//原画标出屏幕的范围大小
         if (panelEffectOperation1 == PanelEffectOperation.open)
         {
-            _panelEffectType = resourceLoadOption1.openEffect;
+            _panelEffectType = resourceLoadOption1.OpenEffect;
             _easeType = iTween.EaseType.easeInOutCubic;
             // Open always ends at the stored origin. Close starts from wherever the panel
             // currently is.
-            _toPosition = resourceLoadOption1.srcObjectOriginLocalPos;
+            _toPosition = resourceLoadOption1.OriginalPosition;
         }
         else
         {
-            _panelEffectType = resourceLoadOption1.closeEffect;
+            _panelEffectType = resourceLoadOption1.CloseEffect;
             _easeType = iTween.EaseType.easeInCubic;
             _toPosition = _srcObject.transform.localPosition;
         }
@@ -124,7 +124,7 @@ public class PanelEffectMoveHandler : PanelEffectHandlerBase
         {
             // After hiding, the panel is put back at its origin so a later open or non-moving
             // display finds it in place.
-            target.transform.localPosition = resourceLoadOption1.srcObjectOriginLocalPos;
+            target.transform.localPosition = resourceLoadOption1.OriginalPosition;
         }
         resourceLoadOption1 = null;
         panelDisplayExcutor1 = null;

@@ -41,7 +41,7 @@ public class PanelEffectScaleHandler : PanelEffectHandlerBase
     Hashtable GetTweenHash()
     {
         GameObject target = resourceLoadOption1.srcObject;
-        var _panelEffectType = (panelEffectOperation1 == PanelEffectOperation.open ? resourceLoadOption1.openEffect : resourceLoadOption1.closeEffect);
+        var _panelEffectType = (panelEffectOperation1 == PanelEffectOperation.open ? resourceLoadOption1.OpenEffect : resourceLoadOption1.CloseEffect);
         Hashtable _hashtable = null;
         float _current = 1;
         float _duration = 0.3f;

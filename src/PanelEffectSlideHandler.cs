@@ -37,7 +37,7 @@ public class PanelEffectSlideHandler : PanelEffectHandlerBase
 
             if (_layerNames.Length > 0)
             {
-                GameObject _gameObject = LayerManager.Instance.GetLayer(_layerNames[0]);
+                GameObject _gameObject = LayerManager.GetInstance().GetLayer(_layerNames[0]);
                 if (_gameObject != null)
                 {
                     iTween.Stop(_gameObject);
@@ -89,12 +89,12 @@ public class PanelEffectSlideHandler : PanelEffectHandlerBase
         var _parentRect = ((target.transform.parent as RectTransform).rect);
 
         iTween.EaseType _easeType = iTween.EaseType.easeInOutCubic;
-        PanelEffectType _panelEffectType = resourceLoadOption1.openEffect;
+        PanelEffectType _panelEffectType = resourceLoadOption1.OpenEffect;
         float _overshootDis = 0;//原画标出屏幕的范围大小
 
         // The panel ends at its stored origin and starts one parent-edge distance beyond it, on
         // the side the effect names.
-        _toPosition = resourceLoadOption1.srcObjectOriginLocalPos;
+        _toPosition = resourceLoadOption1.OriginalPosition;
 
         if (_panelEffectType == PanelEffectType.slidebottom)
         {
@@ -134,7 +134,7 @@ public class PanelEffectSlideHandler : PanelEffectHandlerBase
         var _rect = (go.transform as RectTransform).rect;
         var _parentRect = ((go.transform.parent as RectTransform).rect);
         iTween.EaseType _easeType = iTween.EaseType.easeInOutCubic;
-        PanelEffectType _panelEffectType = resourceLoadOption1.openEffect;
+        PanelEffectType _panelEffectType = resourceLoadOption1.OpenEffect;
         float _overshootDis = 0;//原画标出屏幕的范围大小
 
         // The layer moves from where it is now toward the off-screen point, so its branches mirror
@@ -181,7 +181,7 @@ public class PanelEffectSlideHandler : PanelEffectHandlerBase
         var _parentRect = ((target.transform.parent as RectTransform).rect);
 
         iTween.EaseType _easeType = iTween.EaseType.easeInOutCubic;
-        PanelEffectType _panelEffectType = resourceLoadOption1.closeEffect;
+        PanelEffectType _panelEffectType = resourceLoadOption1.CloseEffect;
         float _overshootDis = 0;//原画标出屏幕的范围大小
 
         // Close starts from the current position and tweens out to the computed edge point, which
@@ -220,7 +220,7 @@ public class PanelEffectSlideHandler : PanelEffectHandlerBase
         {
             // The background layers are revoked only after the slide ends, because they stayed
             // visible during the tween.
-            LayerManager.Instance.RevokeLayers(resourceLoadOption1.LayerNames, true);
+            LayerManager.GetInstance().RevokeLayers(resourceLoadOption1.LayerNames, true);
         }
         resourceLoadOption1 = null;
         panelDisplayExcutor1 = null;
@@ -237,7 +237,7 @@ public class PanelEffectSlideHandler : PanelEffectHandlerBase
         {
             // After hiding, the panel is put back at its origin so later opens start from the
             // stored spot.
-            target.transform.localPosition = resourceLoadOption1.srcObjectOriginLocalPos;
+            target.transform.localPosition = resourceLoadOption1.OriginalPosition;
         }
         resourceLoadOption1 = null;
         panelDisplayExcutor1 = null;

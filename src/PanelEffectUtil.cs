@@ -34,11 +34,11 @@ public class PanelEffectUtil
             // another leaves it unchanged.
             if (currentHandler == null && value != null)
             {
-                LayerManager.Instance.isPlayEffect = false;
+                LayerManager.GetInstance().isPlayEffect = false;
             }
             else if (currentHandler != null && value == null)
             {
-                LayerManager.Instance.isPlayEffect = true;
+                LayerManager.GetInstance().isPlayEffect = true;
             }
             currentHandler = value;
         }
@@ -53,11 +53,11 @@ public class PanelEffectUtil
     {
         // A second open request for a panel that is already opening, or queued to open, is
         // dropped.
-        if(CheckPanelResourceLoadOpOf(resourceLoadOption.sourcePath,true))
+        if(CheckPanelResourceLoadOpOf(resourceLoadOption.PrefabName,true))
         {
             return;
         }
-        var _panelEffectHandlerBase = ActivatePanelEffectHandlerBase(resourceLoadOption.openEffect);
+        var _panelEffectHandlerBase = ActivatePanelEffectHandlerBase(resourceLoadOption.OpenEffect);
         _panelEffectHandlerBase.panelDisplayExcutor1 = displayExcutor;
         _panelEffectHandlerBase.panelEffectOperation1 = PanelEffectOperation.open;
         _panelEffectHandlerBase.resourceLoadOption1 = resourceLoadOption;
@@ -86,7 +86,7 @@ public class PanelEffectUtil
     /// <param name="displayExcutor"></param>
     public void DoPanelHandler_Close(ResourceLoadOption resourceLoadOption, PanelDisplayExcutor displayExcutor)
     {
-        var _panelEffectHandlerBase = ActivatePanelEffectHandlerBase(resourceLoadOption.closeEffect);
+        var _panelEffectHandlerBase = ActivatePanelEffectHandlerBase(resourceLoadOption.CloseEffect);
         _panelEffectHandlerBase.resourceLoadOption1 = resourceLoadOption;
         _panelEffectHandlerBase.panelDisplayExcutor1 = displayExcutor;
         _panelEffectHandlerBase.panelEffectOperation1 = PanelEffectOperation.close;
@@ -165,7 +165,7 @@ public class PanelEffectUtil
         {
             // The next handler starts after a 0.1s countdown. HandlerBase stays non-null
             // meanwhile, so new requests keep queuing rather than starting.
-            TimerUtils.Instance.countdown(0.1f, CheckNextHandlerBase, null, 1, 1);
+            TimerUtils.getInstance().StartTimer(0.1f, CheckNextHandlerBase, null, 1, 1);
         }
         else
         {
@@ -222,7 +222,7 @@ public class PanelEffectUtil
             {
                 var _handlerBase = panelEffectHandlers[i];
                 // Only pending opens are removed. Queued closes for the same path stay.
-                if(_handlerBase.resourceLoadOption1.sourcePath == path && _handlerBase.panelEffectOperation1 == PanelEffectOperation.open)
+                if(_handlerBase.resourceLoadOption1.PrefabName == path && _handlerBase.panelEffectOperation1 == PanelEffectOperation.open)
                 {
                     panelEffectHandlers.RemoveAt(i);
                     i--;
@@ -234,12 +234,12 @@ public class PanelEffectUtil
 
     public bool CheckPanelResourceLoadOpOfCloseState(string path)
     {
-        return HandlerBase != null && HandlerBase.resourceLoadOption1.sourcePath == path && HandlerBase.panelEffectOperation1 == PanelEffectOperation.close;
+        return HandlerBase != null && HandlerBase.resourceLoadOption1.PrefabName == path && HandlerBase.panelEffectOperation1 == PanelEffectOperation.close;
     }
 
     public bool CheckPanelResourceLoadOpOf(string path, bool isCheckList = false)
     {
-        if(HandlerBase != null && HandlerBase.resourceLoadOption1.sourcePath == path)
+        if(HandlerBase != null && HandlerBase.resourceLoadOption1.PrefabName == path)
         {
             // When the running handler matches the path, its operation decides the result and the
             // queue is not checked.
@@ -250,7 +250,7 @@ public class PanelEffectUtil
             for (int i = 0, length = panelEffectHandlers.Count; i < length; i++)
             {
                 var _handlerBase = panelEffectHandlers[i];
-                if (_handlerBase.resourceLoadOption1.sourcePath == path && _handlerBase.panelEffectOperation1 == PanelEffectOperation.open)
+                if (_handlerBase.resourceLoadOption1.PrefabName == path && _handlerBase.panelEffectOperation1 == PanelEffectOperation.open)
                 {
                     return true;                   
                 }

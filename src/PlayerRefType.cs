@@ -110,4 +110,34 @@ public class PlayerRefType
     /// 支付类型
     /// </summary>
     public const string PAY_TYPE = "PAY_TYPE";
+
+    /// <summary>
+    /// 维摩诘玩家token
+    /// </summary>
+    public const string WEIMAQI_PLAYER_KEY = "WEIMAQI_PLAYER_KEY";
+
+    /// <summary>
+    /// 广告请求时间
+    /// </summary>
+    public const string REQUEST_AD_TIME = "REQUEST_AD_TIME";
+
+    /// <summary>
+    /// 上次用户贡献id
+    /// </summary>
+    public const string LAST_USER_CONTRIBUTE_IDS = "LAST_USER_CONTRIBUTE_IDS";
+
+    /// <summary>
+    /// 游戏id列表待上报
+    /// </summary>
+    public const string NEED_SEND_GAME_ID_LIST = "NEED_SEND_GAME_ID_LIST";
+
+    /// <summary>
+    /// 本机MAC地址
+    /// </summary>
+    public const string MAC_ADDRESS = "MAC_ADDRESS";
+
+    /// <summary>
+    /// 已上报的版本
+    /// </summary>
+    public const string UPLOADED_VERSION = "UPLOADED_VERSION";
 }

@@ -359,6 +359,118 @@ public class PlayerRefUtils
         }
     }
 
+    public static string weimaqi_player_key
+    {
+        get
+        {
+            return PlayerPrefs.GetString(PlayerRefType.WEIMAQI_PLAYER_KEY);
+        }
+        set
+        {
+            PlayerPrefs.SetString(PlayerRefType.WEIMAQI_PLAYER_KEY, value);
+        }
+    }
+
+    /// <summary>
+    /// 获取广告请求时间，格式与关机时间相同
+    /// </summary>
+    public static bool TryGetEnableRequestADTime(out int hour, out int min)
+    {
+        hour = 0;
+        min = 0;
+        var parts = PlayerPrefs.GetString(PlayerRefType.REQUEST_AD_TIME).Split(':');
+        return parts.Length == 2 && int.TryParse(parts[0], out hour) && int.TryParse(parts[1], out min);
+    }
+
+    public static void EnableRequestADTime(int hour, int min)
+    {
+        PlayerPrefs.SetString(PlayerRefType.REQUEST_AD_TIME, string.Format("{0}:{1}", hour, min));
+    }
+
+    public static List<int> GetLastUserContrbuteIds()
+    {
+        return PlayerPrefs.GetString(PlayerRefType.LAST_USER_CONTRIBUTE_IDS).ToIntList(',');
+    }
+
+    public static void SetLastUserContrbuteIds(List<int> value)
+    {
+        PlayerPrefs.SetString(PlayerRefType.LAST_USER_CONTRIBUTE_IDS, string.Join(",", value));
+    }
+
+    /// <summary>
+    /// 待删除的游戏id，与invalidIds同一存储
+    /// </summary>
+    public static List<int> GetGameIds()
+    {
+        return PlayerPrefs.GetString(PlayerRefType.INVALID_IDS).ToIntList(',');
+    }
+
+    public static void SetGameIds(List<int> value)
+    {
+        PlayerPrefs.SetString(PlayerRefType.INVALID_IDS, string.Join(",", value));
+    }
+
+    /// <summary>
+    /// 游戏数据有变化(gameListDirty)
+    /// </summary>
+    public static bool isDataUpdated
+    {
+        get { return gameListDirty != 0; }
+        set { gameListDirty = value ? 1 : 0; }
+    }
+
+    /// <summary>
+    /// 上次选中、先下载的游戏id(downloadingGameID)
+    /// </summary>
+    public static int LastSelectGameId
+    {
+        get
+        {
+            int id;
+            return int.TryParse(downloadingGameID, out id) ? id : 0;
+        }
+        set
+        {
+            downloadingGameID = value.ToString();
+        }
+    }
+
+    public static void AddDownloadedGameId(int id)
+    {
+        var ids = downloadedGameIds();
+        if (!ids.Contains(id)) ids.Add(id);
+        downloadedGameIds(ids);
+    }
+
+    public static bool NeedSendGameIdList
+    {
+        // Defaults to true until the list has been sent once.
+        get { return !PlayerPrefs.HasKey(PlayerRefType.NEED_SEND_GAME_ID_LIST) || PlayerPrefs.GetInt(PlayerRefType.NEED_SEND_GAME_ID_LIST) == 1; }
+        set { PlayerPrefs.SetInt(PlayerRefType.NEED_SEND_GAME_ID_LIST, value ? 1 : 0); }
+    }
+
+    /// <summary>
+    /// The first network card's address, kept once read.
+    /// </summary>
+    public static string MacAddressLocal
+    {
+        get
+        {
+            if (!PlayerPrefs.HasKey(PlayerRefType.MAC_ADDRESS))
+            {
+                var nic = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+                    .FirstOrDefault(n => n.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback);
+                PlayerPrefs.SetString(PlayerRefType.MAC_ADDRESS, nic == null ? string.Empty : nic.GetPhysicalAddress().ToString());
+            }
+            return PlayerPrefs.GetString(PlayerRefType.MAC_ADDRESS);
+        }
+    }
+
+    public static string UploadedVersion
+    {
+        get { return PlayerPrefs.GetString(PlayerRefType.UPLOADED_VERSION); }
+        set { PlayerPrefs.SetString(PlayerRefType.UPLOADED_VERSION, value); }
+    }
 
     #endregion 音乐音效震动
 }

@@ -108,7 +108,7 @@ public class ProcessGuard : MonoBehaviour
         if (_monitorTimer == 0) 
         {
             // Repeats every 15 seconds; int.MaxValue acts as a total length with no practical end.
-            _monitorTimer = common.TimerUtils.GetInstance().StartTimer(int.MaxValue, null, OnUpdateMainMono, 15.0f);
+            _monitorTimer = common.TimerUtils.getInstance().StartTimer(int.MaxValue, null, OnUpdateMainMono, 15.0f);
         }
     }
 
@@ -116,7 +116,7 @@ public class ProcessGuard : MonoBehaviour
     {
         if (_monitorTimer > 0) 
         {
-            common.TimerUtils.GetInstance().EndTimer(_monitorTimer);
+            common.TimerUtils.getInstance().StopTimer(_monitorTimer);
             _monitorTimer = 0;
         }
     }
@@ -225,7 +225,7 @@ public class ProcessGuard : MonoBehaviour
     /// <summary>
     /// 清理所有Guard进程（给其他脚本调用的接口）
     /// </summary>
-    public static void CleanupGuardProcesses()
+    public static void CloseOtherGuardProcess()
     {
         ProcessGuard processGuard = FindObjectOfType<ProcessGuard>();
         if (processGuard != null)
@@ -245,7 +245,7 @@ public class ProcessGuard : MonoBehaviour
     /// <summary>
     /// 强制刷新Guard进程的持有
     /// </summary>
-    public static void RefreshGuardHandle()
+    public static void StartProcGuardOnly()
     {
         ProcessGuard processGuard = FindObjectOfType<ProcessGuard>();
         if (processGuard != null)
@@ -261,6 +261,19 @@ public class ProcessGuard : MonoBehaviour
             {
                 Log.Instance.Print(aa.a.ot() + ex.Message);
             }
+        }
+    }
+
+    /// <summary>
+    /// 退出前调用：停止监控（不再重启Guard），最后发一次带本进程ID的心跳，Guard看护本进程直到它退出
+    /// </summary>
+    public static void WatchingParentTillItExits()
+    {
+        ProcessGuard processGuard = FindObjectOfType<ProcessGuard>();
+        if (processGuard != null)
+        {
+            processGuard.ReleaseMonitorTimer();
+            processGuard.InitGuardMem(true);
         }
     }
 }

@@ -16,6 +16,16 @@ public class ResourceLoadOption
     public float Progress;
     public bool Loaded;
     public Vector3 OriginalPosition;
+    /// <summary>
+    /// Layers that the slide and blur-scale effects move or scale behind the panel (the first one
+    /// only), by LayerType name or object path.
+    /// </summary>
+    public string[] LayerNames;
+    /// <summary>
+    /// The blur effect zooms the camera found at the first path and then scales UIRoot back.
+    /// </summary>
+    public string[] CameraPath;
+    public GameObject UIRoot;
     public ResourceLoadOption(PanelOpenOption openOption)
     {
         OpenOption = openOption;
@@ -29,4 +39,5 @@ public class ResourceLoadOption
     public string[] Preloads => OpenOption.Preloads;
     public PanelEffectType OpenEffect => OpenOption.OpenEffect;
     public PanelEffectType CloseEffect => OpenOption.CloseEffect;
+    public GameObject srcObject => Instance; // the callers' other name
 }

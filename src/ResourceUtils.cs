@@ -84,7 +84,7 @@ public class ResourceUtils
             {
                 // A load failure only shows a 2 second tip; freeBundle stays null, so the next
                 // call tries again.
-                TipView.openErrorTip(err.Message, 2f);
+                TipView.ShowTextTip(err.Message, 2f);
             }
         }
     }

@@ -27,7 +27,7 @@ public class SSERequest : MonoBehaviour
         // disposed and set to null.
         if (this.m_Source == null)
         {
-            this.m_Source = new Best.ServerSentEvents.EventSource(new Uri(HttpRequest.instance.URL_BASE + aa.a.ou()));
+            this.m_Source = new Best.ServerSentEvents.EventSource(new Uri(HttpRequest.Instance.URL_BASE + aa.a.ou()));
             this.m_Source.OnStateChanged += this.OnStateChangedHandler;
             this.m_Source.OnMessage += this.OnMessageHandler;
         }
@@ -44,7 +44,7 @@ public class SSERequest : MonoBehaviour
             string nonce;
             string sign;
             
-            HttpRequest.instance.CreateMultiSign (out deviceId, out timestamp, out nonce, out sign);
+            HttpRequest.Instance.GetSignatureParams (out deviceId, out timestamp, out nonce, out sign);
             
             this.m_Source.InternalRequest.SetHeader(aa.a.ov(), deviceId);
             this.m_Source.InternalRequest.SetHeader(aa.a.ow(), timestamp);
@@ -62,7 +62,7 @@ public class SSERequest : MonoBehaviour
         {
             // A single-shot 3 second timer; _timer is reset in the callback so a later reconnect
             // can be scheduled.
-            _timer = common.TimerUtils.GetInstance().StartTimer(3.0f, OnReconnectionOver, null);
+            _timer = common.TimerUtils.getInstance().StartTimer(3.0f, OnReconnectionOver, null);
         }
     }
 
@@ -70,7 +70,7 @@ public class SSERequest : MonoBehaviour
     {
         if (_timer > 0) 
         {
-            common.TimerUtils.GetInstance().EndTimer(_timer);
+            common.TimerUtils.getInstance().StopTimer(_timer);
             _timer = 0;
         }
     }
@@ -87,7 +87,7 @@ public class SSERequest : MonoBehaviour
         if (_pingTimer == 0) 
         {
             // Checks every 5 seconds with an effectively endless total length.
-            _pingTimer = common.TimerUtils.GetInstance().StartTimer(2.1474836E+09f, null, OnCheckPing, 5.0f);
+            _pingTimer = common.TimerUtils.getInstance().StartTimer(2.1474836E+09f, null, OnCheckPing, 5.0f);
         }
     }
 
@@ -95,7 +95,7 @@ public class SSERequest : MonoBehaviour
     {
         if (_pingTimer > 0) 
         {
-            common.TimerUtils.GetInstance().EndTimer(_pingTimer);
+            common.TimerUtils.getInstance().StopTimer(_pingTimer);
             _pingTimer = 0;
         }
     }
@@ -154,7 +154,7 @@ public class SSERequest : MonoBehaviour
         }
         else if (newState == Best.ServerSentEvents.States.Open)
         {
-            HttpRequest.instance.CheckCurrentAdvertSortAdvert();
+            HttpRequest.Instance.GetUserInfo();
             _lastPingTime = Time.time;
         }
     }
@@ -183,7 +183,7 @@ public class SSERequest : MonoBehaviour
                 return;
             }
 
-            HttpRequest.instance.OnPushMessageHandler(pushData);
+            HttpRequest.Instance.HandlePushState(pushData);
         }
     }
 }

@@ -88,7 +88,7 @@ public class SceneTip : ModelMessageCarer
         var param = m_tip_queue[count - 1];
         m_current_params = param;
         m_tip_queue.RemoveAt(count - 1);
-        m_img_tip.sprite = ResourceUtils.LoadSpriteRes<Sprite>(param.path);
+        m_img_tip.sprite = ResourceUtils.getResFromFreePath<Sprite>(param.path);
         m_img_tip.SetNativeSize();
         transform.localPosition = Vector3.zero;
         if (param.duration > 0)
@@ -267,7 +267,7 @@ public class SceneTip : ModelMessageCarer
             // Created on first use from the Resources prefab "SceneTip" and kept as a singleton.
             var go = Instantiate(Resources.Load<GameObject>("SceneTip"), Vector3.zero, Quaternion.identity);
             Ins = go.GetComponent<SceneTip>();
-            LayerManager.Single().AddToUI(go.transform, LayerType.LAYER_SECOND);
+            LayerManager.GetInstance().MoveToLayer(go.transform, LayerType.LAYER_SECOND);
         }
         if (!Ins.isActiveAndEnabled)
         {

@@ -11,7 +11,7 @@ public class SignatureGenerator
     ///  @param secret
     ///  @return
     /// </summary>
-    public static string GenerateSign(Dictionary<string, string> dictionary, string secret)
+    public static string GetSign2(Dictionary<string, string> dictionary, string secret)
     {
         var param1List = new List<string>();
 

@@ -153,7 +153,7 @@ public class TipView : ModelMessageCarer
             // Loads the same "SceneTip" prefab as SceneTip, so that prefab must also carry a
             // TipView and a Text child.
             var go = Instantiate(Resources.Load<GameObject>("SceneTip"), new Vector3(0f, 30f, 0f), Quaternion.identity);
-            LayerManager.Single().AddToUI(go.transform, LayerType.LAYER_TIP);
+            LayerManager.GetInstance().MoveToLayer(go.transform, LayerType.LAYER_TIP);
             Ins = go.GetComponent<TipView>();
         }
         if (!Ins.isActiveAndEnabled)
@@ -162,6 +162,8 @@ public class TipView : ModelMessageCarer
         }
         Ins._ShowTip(text, time);
     }
+
+    public static void cnx(string text, float time = 2f) { ShowTextTip(text, time); } // the callers' other name
 
     public static void HideTextTip()
     {

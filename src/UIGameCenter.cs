@@ -259,7 +259,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         BtnTestUpdate.gameObject.SetActive(true);
         BtnTestUpdate.onClick.AddListener(() =>
         {
-            CheckUpdate.Ins.UpdateStart(UpdateMode.testUpdate, null);
+            CheckUpdate.Instance.UpdateGame(UpdateMode.testUpdate, null);
             BtnTestUpdate.interactable = false;
         });
     }
@@ -274,7 +274,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             sse.AddComponent<SSERequest>();
         }
 
-        TextVersion.text = string.Format("v{0}", UpdateUtil.LocalUpdateSysVersion);
+        TextVersion.text = string.Format("v{0}", UpdateUtil.Version);
         TextDeviceId.text = "";
         TextService.text = "";
         UpdateDateView();
@@ -426,7 +426,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             // refresh and no shutdown notice is shown.
             if (now.Ticks >= target.Ticks)
             {
-                SerialPortModuleController.Ins.TryRestartSerialPort();
+                SerialPortModuleController.DEKA_Controller.TryRestartSerialPort();
                 return;
             }
 

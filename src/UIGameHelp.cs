@@ -221,7 +221,7 @@ public class UIGameHelp : ModelMessageCarer
             TextShutdown.text = StringUtils.GetZeroTimeDescription();
             // Powers the machine off through the serial port module once the shutdown time is
             // reached while this screen is shown.
-            SerialPortModuleController.Instance().DoClosePower();
+            SerialPortModuleController.DEKA_Controller.DoClosePower();
         }
     }
 

@@ -58,7 +58,7 @@ public class UIShutdownTip : MonoBase
             // starts.
             ClearTimer();
             OnTipClose();
-            SerialPortModuleController.Instance().DoClosePower();
+            SerialPortModuleController.DEKA_Controller.DoClosePower();
         }
     }
     void ClearTimer()

@@ -72,12 +72,25 @@ public class UpdateUtil
     }
 
     /// <summary>
+    /// 调试时使用假版本，不检查更新
+    /// </summary>
+    public static bool createFakeVersion = false;
+
+    /// <summary>
+    /// 程序运行目录
+    /// </summary>
+    public static string binaryPath
+    {
+        get { return GetCurrTermDirectory(); }
+    }
+
+    /// <summary>
     /// 比较本地与远端的文件列表，返回需要更新的文件
     /// </summary>
     /// <param name="localFiles">本地文件列表</param>
     /// <param name="remoteFiles">远端文件列表</param>
     /// <returns></returns>
-    public static List<UpdateFileConfig> GetUpdateFiles(IEnumerable<UpdateFileConfig> localFiles, IEnumerable<UpdateFileConfig> remoteFiles)
+    public static List<UpdateFileConfig> GetChangeList(IEnumerable<UpdateFileConfig> localFiles, IEnumerable<UpdateFileConfig> remoteFiles)
     {
         List<UpdateFileConfig> result = new List<UpdateFileConfig>();
         Dictionary<string, UpdateFileConfig> localMap = new Dictionary<string, UpdateFileConfig>();
@@ -157,7 +170,7 @@ public class UpdateUtil
     /// <param name="dataPath">数据目录</param>
     /// <param name="updateFiles">要更新的文件</param>
     /// <param name="replace">是否替换原文件</param>
-    public static void Update(string version, string dataPath, List<UpdateFileConfig> updateFiles, bool replace)
+    public static void StartUpdate(string version, string dataPath, List<UpdateFileConfig> updateFiles, bool replace)
     {
 
         // 重置状态
@@ -235,7 +248,7 @@ public class UpdateUtil
     {
         if (updateFlag == 0)
         {
-            updateFlag = TimerUtils.Instance().BeginDeltaTimer(int.MaxValue, null, DeltaTimerHandle, 0.1f, 1);
+            updateFlag = TimerUtils.getInstance().StartTimer(int.MaxValue, null, DeltaTimerHandle, 0.1f, 1);
         }
     }
     /// <summary>
@@ -245,7 +258,7 @@ public class UpdateUtil
     {
         if (updateFlag > 0)
         {
-            TimerUtils.Instance().EndDeltaTimer(updateFlag);
+            TimerUtils.getInstance().StopTimer(updateFlag);
             updateFlag = 0;
         }
     }
@@ -260,7 +273,7 @@ public class UpdateUtil
     /// </summary>
     private static void DeltaTimerHandle(float param)
     {
-        if (CommonModel.Instance().loginConfig != null)
+        if (CommonModel.Instance.userInfo != null)
         {
             if (!IsPaused)
             {
@@ -906,7 +919,7 @@ public class UpdateUtil
         }
     }
 
-    public static string CalcCostTime(float percent, ulong bytes)
+    public static string GetDownloadProgress(float percent, ulong bytes)
     {
         if (totalSize == 0)
         {

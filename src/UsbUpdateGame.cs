@@ -15,7 +15,7 @@ using Debug = UnityEngine.Debug;
 public class UsbUpdateGame : MonoBehaviour
 {
     private bool isProcessing = false;
-    public bool IsProcessing => isProcessing && !_isUpdateAllDone;
+    public bool IsLazyStartTesting => isProcessing && !_isUpdateAllDone;
 
     private readonly string usbSettingsFile = global::aa.a.ur();
     private int currentInstallIndex = 0;
@@ -108,7 +108,7 @@ public class UsbUpdateGame : MonoBehaviour
         isUsingUsbGames = false;
         AddInstallerLog(string.Concat(global::aa.a.td(), usbDrive));
 
-        var gameList = LocalDataUtil.GetAllSourceGames().FindAll(a => a.status == GameStatus.add);
+        var gameList = LocalDataUtil.GetGameSettings().FindAll(a => a.status == GameStatus.add);
         gameList.Sort((a, b) => a.id - b.id);
         this.games = gameList.Select(a => a.id).ToList();
 
@@ -178,7 +178,7 @@ public class UsbUpdateGame : MonoBehaviour
 
     async Task UpdateGameRes()
     {
-        var gameSetting = LocalDataUtil.GetSourceGame(currentInstallIndex);
+        var gameSetting = LocalDataUtil.GetGameSettingPrimary(currentInstallIndex);
         string gameDir = GetGamesBaseDir(currentInstallIndex);
         string srcFile1 = Path.Combine(gameDir, global::aa.a.tj(), string.Concat(gameSetting.id.ToString(), global::aa.a.tk()));
         string srcFile2 = Path.Combine(gameDir, global::aa.a.tj(), string.Concat(gameSetting.id.ToString(), global::aa.a.tl()));
@@ -253,7 +253,7 @@ public class UsbUpdateGame : MonoBehaviour
             return false;
         }
 
-        var gameSetting = LocalDataUtil.GetSourceGame(currentInstallIndex);
+        var gameSetting = LocalDataUtil.GetGameSettingPrimary(currentInstallIndex);
         if (string.IsNullOrEmpty(gameSetting.appData))
         {
             AddInstallerLog(global::aa.a.ub() + currentInstallIndex);
@@ -280,7 +280,7 @@ public class UsbUpdateGame : MonoBehaviour
 
     private string GetInstalledAppIdFile()
     {
-        var gameSetting = LocalDataUtil.GetSourceGame(currentInstallIndex);
+        var gameSetting = LocalDataUtil.GetGameSettingPrimary(currentInstallIndex);
         return Path.Combine(Path.GetDirectoryName(gameSetting.exe), global::aa.a.ud());
     }
 
@@ -296,10 +296,10 @@ public class UsbUpdateGame : MonoBehaviour
             return;
         }
 
-        if (!string.IsNullOrEmpty(pass))
+        if (File.Exists(pass))
         {
             DirectoryInfo gameRootDir =
-                new DirectoryInfo(CheckUpdate.Instance.GetGameDir(currentInstallIndex));
+                new DirectoryInfo(CheckUpdate.Instance.GetGameDirectory(currentInstallIndex));
             if (gameRootDir.Exists)
             {
                 AddInstallerLog(global::aa.a.uf() + gameRootDir.FullName);
@@ -373,7 +373,7 @@ public class UsbUpdateGame : MonoBehaviour
         }
 
         process = null;
-        var gameSetting = LocalDataUtil.GetSourceGame(currentInstallIndex);
+        var gameSetting = LocalDataUtil.GetGameSettingPrimary(currentInstallIndex);
         if (File.Exists(gameSetting.exe))
         {
             File.WriteAllText(GetInstalledAppIdFile(), gameSetting.id.ToString());
@@ -492,7 +492,7 @@ public class UsbUpdateGame : MonoBehaviour
         if (setWorkDir)
         {
             setWorkDir = false;
-            CommonModel.GetInstance().SetStatus(lastUsbGameStatus);
+            CommonModel.Instance.SetHintWidgetText(lastUsbGameStatus);
         }
 
         if (_isUpdateAllDone)
@@ -511,7 +511,7 @@ public class UsbUpdateGame : MonoBehaviour
     private void PrepareRestart(bool updateUsbGames)
     {
         PlayerRefUtils.isDataUpdated = true;
-        CommonModel.GetInstance().GotoPage(global::aa.a.dt());
+        CommonModel.Instance.GotoPage(global::aa.a.dt());
         HttpRequest.Instance.StopCheckTimer();
         if (updateUsbGames)
         {

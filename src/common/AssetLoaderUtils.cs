@@ -589,7 +589,7 @@ namespace common
                 // Runs without end (float.MaxValue) with a tick every TIME_DELAY_TIME (0.04s,
                 // about 25 ticks a second); stopLoadingAssetTimer cancels it once no loader is
                 // running.
-                countdown_assetLoader = TimerUtils.getInstance().countDown(float.MaxValue, null, regresh, TIME_DELAY_TIME);
+                countdown_assetLoader = TimerUtils.getInstance().StartTimer(float.MaxValue, null, regresh, TIME_DELAY_TIME);
             }
         }
 
@@ -600,7 +600,7 @@ namespace common
         {
             if (countdown_assetLoader > 0)
             {
-                TimerUtils.getInstance().cancelCountDown(countdown_assetLoader);
+                TimerUtils.getInstance().StopTimer(countdown_assetLoader);
                 countdown_assetLoader = 0;
             }
         }
@@ -618,8 +618,8 @@ namespace common
             if (assetLoaderProxyLoader != null)
             {
                 // Captured before update so the progress display can be told when this tick first
-                // crosses needProgressVal.
-                processLoaderThread = assetLoaderProxyLoader.loadVal >= assetLoaderProxy.needProgressVal;
+                // crosses unpackProgress.
+                processLoaderThread = assetLoaderProxyLoader.loadVal >= assetLoaderProxy.unpackProgress;
             }
 
             //refresh every exist assetLoader resource file load data
@@ -633,20 +633,20 @@ namespace common
             {
                 if (assetLoaderProxyLoader.refreshVal || !processLoaderThread)
                 {
-                    if (assetLoaderProxyLoader.loadVal >= assetLoaderProxy.needProgressVal)
+                    if (assetLoaderProxyLoader.loadVal >= assetLoaderProxy.unpackProgress)
                     {
-                        assetLoaderProxy.progress(assetLoaderProxyLoader.opt, assetLoaderProxyLoader.loaderTime);
+                        assetLoaderProxy.AssetLoadProgress(assetLoaderProxyLoader.opt, assetLoaderProxyLoader.loadVal);
                     }
                 }
-                // A closeProgressVal of 0 or less turns off early closing; otherwise the progress
+                // A downloadProgress of 0 or less turns off early closing; otherwise the progress
                 // loader leaves the running list once it reaches that value.
-                if (assetLoaderProxy.closeProgressVal > 0f && assetLoaderProxyLoader.loadVal >= assetLoaderProxy.closeProgressVal)
+                if (assetLoaderProxy.downloadProgress > 0f && assetLoaderProxyLoader.loadVal >= assetLoaderProxy.downloadProgress)
                 {
                     if (listLoadingAssetLoader.Contains(assetLoaderProxyLoader))
                     {
                         listLoadingAssetLoader.Remove(assetLoaderProxyLoader);
                     }
-                    assetLoaderProxy.close(assetLoaderProxyLoader.opt);
+                    assetLoaderProxy.AssetLoadComplete(assetLoaderProxyLoader.opt);
                     assetLoaderProxyLoader = null;
                     assetLoaderProxy = null;
                 }
@@ -664,7 +664,7 @@ namespace common
                     listLoadedAssetData.RemoveAt(0);
                     if (assetLoaderProxyLoader != null && assetLoaderProxyLoader == loadedAssetData.loader)
                     {
-                        assetLoaderProxy.closeCurrentProgressOnLoadedError(_option);
+                        assetLoaderProxy.AssetLoadError(_option);
                         assetLoaderProxy = null;
                         assetLoaderProxyLoader = null;
                     }
@@ -725,11 +725,11 @@ namespace common
                 return;
             }
 
-            // init happens only once the loader passes needProgressVal; otherwise regresh calls
-            // progress once the value is reached.
-            if (assetLoaderProxyLoader.loadVal >= assetLoaderProxy.needProgressVal)
+            // AssetLoadStart happens only once the loader passes unpackProgress; otherwise regresh calls
+            // AssetLoadProgress once the value is reached.
+            if (assetLoaderProxyLoader.loadVal >= assetLoaderProxy.unpackProgress)
             {
-                assetLoaderProxy.init(assetLoaderProxyLoader.opt);
+                assetLoaderProxy.AssetLoadStart(assetLoaderProxyLoader.opt);
             }
         }
 

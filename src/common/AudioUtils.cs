@@ -457,7 +457,7 @@ namespace common
 
         private AudioClip __asClip(string url)
         {
-            return ResourceUtils.getResourceAsset<AudioClip>(url);
+            return ResourceUtils.getResFromFreePath<AudioClip>(url);
         }
     }
 
@@ -568,7 +568,7 @@ namespace common
             }
             // Names whose clip cannot be loaded are skipped recursively, so a run of missing clips
             // is skipped within one call.
-            AudioClip clip = ResourceUtils.getResourceAsset<AudioClip>(names[index]);
+            AudioClip clip = ResourceUtils.getResFromFreePath<AudioClip>(names[index]);
             if (clip != null)
             {
                 start();

@@ -8,33 +8,33 @@ namespace common
         /// <summary>
         /// 解包进度
         /// </summary>
-        float unpackProgress { get; }
+        float PROPERTY_BLOCK_TIME { get; }
         /// <summary>
         /// 资源下载进度
         /// </summary>
-        float downloadProgress { get; }
+        float PROPERTY_TIMEOUT { get; }
         /// <summary>
         /// 最小下载包
         /// </summary>
-        string[] semaphores { get;}
+        string[] PROPERTY_FILTER { get;}
         /// <summary>
         /// 特殊下载包
         /// </summary>
-        string[] ignoresemaphores { get; }
+        string[] PROPERTY_IGNORE { get; }
 
         /// <summary>
         /// 初始化开始了
         /// </summary>
-        void InitStart(string reason);
+        void RequestHandle(string reason);
         /// <summary>
         /// 资源装载成功
         /// </summary>
         /// <param name="manifest"></param>
-        void InitComplete(string manifest);
+        void Timeout(string manifest);
         /// <summary>
         /// 初始化错误（在资源下载不下来的情况下）
         /// </summary>
-        void InitError();
+        void Close();
     }
 
 }

@@ -5,14 +5,14 @@ namespace common
     /// </summary>
     public interface ISerialConnection
     {
-        bool isOpen { get; }
-        void Open();
-        void Close();
-        void Flush();
-        void Write(byte[] data);
+        bool isConnected { get; }
+        void connect();
+        void shutdown();
+        void dispose();
+        void write(byte[] data);
         /// <summary>
         /// Try pattern: check the return value before using data.
         /// </summary>
-        bool TryRead(out byte[] data);
+        bool read(out byte[] data);
     }
 }

@@ -12,6 +12,14 @@ namespace common
         {
             ModelMessageCenter.euh().euk(message);
         }
+
+        /// <summary>
+        /// The models' name for eug: announces a change to the views that listen for the key.
+        /// </summary>
+        public void Event(string message)
+        {
+            eug(message);
+        }
     }
 
     /// <summary>

@@ -19,13 +19,13 @@ namespace common
             moduleId = id;
             // This runs in the base constructor, before any subclass constructor body; subclasses
             // must override it, since the base version throws.
-            registeNotifications();
+            OnInit();
         }
 
         /// <summary>
         /// 业务模块的协议处理等
         /// </summary>
-        protected virtual void registeNotifications()
+        protected virtual void OnInit()
         {
             throw new Exception(Common.getText10());
         }
@@ -39,7 +39,7 @@ namespace common
         /// <param name="param"></param>
         public void notifyCommonEvent<T>(int evt_id, T handler, object param = null)
         {
-            NotificationManager.Instance().notifyCommonEvent<T>(evt_id, handler, param);
+            NotificationManager.GetInstance().notifyCommonEvent<T>(evt_id, handler, param);
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace common
         /// <param name="param"></param>
         public void notifyCommonEvent(int evt_id, object param = null)
         {
-            NotificationManager.Instance().notifyCommonEvent<object>(evt_id, null, param);
+            NotificationManager.GetInstance().notifyCommonEvent<object>(evt_id, null, param);
         }
     }
 }

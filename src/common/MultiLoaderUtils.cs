@@ -141,14 +141,14 @@ namespace common
             {
                 RemoveTimer();
             }
-            timerID = TimerUtils.ett().etu(delay, OnTimerDelayOver);
+            timerID = TimerUtils.getInstance().StartTimer(delay, OnTimerDelayOver);
         }
 
         private void RemoveTimer()
         {
             if(timerID > 0)
             {
-                TimerUtils.ett().etv(timerID);
+                TimerUtils.getInstance().StopTimer(timerID);
                 timerID = 0;
             }
         }
@@ -156,25 +156,25 @@ namespace common
         private void OnTimerDelayOver()
         {
             // The timer has already fired and removed itself, so the id is dropped without calling
-            // etv.
+            // StopTimer.
             timerID = 0;
             Check2Timeout();
         }
 
         /// <summary>
-        /// Assumes onLoadingOption is set. Once LoadTime reaches jio the proxy gets clz once;
-        /// otherwise the timer re-arms for the remainder, e.g. jio 2.0 at LoadTime 0.5 waits 1.5 s.
+        /// Assumes onLoadingOption is set. Once LoadTime reaches unpackProgress the proxy gets Start once;
+        /// otherwise the timer re-arms for the remainder, e.g. unpackProgress 2.0 at LoadTime 0.5 waits 1.5 s.
         /// </summary>
         private void Check2Timeout()
         {
             if(onLoadingOption.Proxy != null)
             {
-                if(onLoadingOption.LoadTime >= onLoadingOption.Proxy.jio)
+                if(onLoadingOption.LoadTime >= onLoadingOption.Proxy.unpackProgress)
                 {
-                    onLoadingOption.Proxy.clz(onLoadingOption.Name);
+                    onLoadingOption.Proxy.Start(onLoadingOption.Name);
                     return;
                 }
-                AddTimer(onLoadingOption.Proxy.jio - onLoadingOption.LoadTime);
+                AddTimer(onLoadingOption.Proxy.unpackProgress - onLoadingOption.LoadTime);
             }
         }
 
@@ -192,25 +192,25 @@ namespace common
             // The progress callback is wired only when someone listens, by handler or by proxy.
             if(option.ProgressHandle != null || option.Proxy != null)
             {
-                AssetLoaderUtils.eqf().eqo(assetOption, OnLoadAssetFinish, OnLoadAssetProgress, OnLoadAssetError);
+                AssetLoaderUtils.get().__loadAssetByOption(assetOption, OnLoadAssetFinish, OnLoadAssetProgress, OnLoadAssetError);
                 return;
             }
-            AssetLoaderUtils.eqf().eqo(assetOption, OnLoadAssetFinish, null, OnLoadAssetError);
+            AssetLoaderUtils.get().__loadAssetByOption(assetOption, OnLoadAssetFinish, null, OnLoadAssetError);
         }
 
         private void OnLoadOptionFinish()
         {
-            // If the proxy already passed jio, completion is held back another jip seconds, which
+            // If the proxy already passed unpackProgress, completion is held back another downloadProgress seconds, which
             // acts as a minimum display time.
-            if(onLoadingOption.Proxy != null && onLoadingOption.Proxy.jip > 0 && onLoadingOption.LoadTime >= onLoadingOption.Proxy.jio)
+            if(onLoadingOption.Proxy != null && onLoadingOption.Proxy.downloadProgress > 0 && onLoadingOption.LoadTime >= onLoadingOption.Proxy.unpackProgress)
             {
-                TimerUtils.ett().etu(onLoadingOption.Proxy.jip, OnTimeError);
+                TimerUtils.getInstance().StartTimer(onLoadingOption.Proxy.downloadProgress, OnTimeError);
                 return;
             }
             OnTimeError();
         }
         /// <summary>
-        /// Despite its name this is the normal completion path, reached directly or after the jip
+        /// Despite its name this is the normal completion path, reached directly or after the downloadProgress
         /// delay.
         /// </summary>
         private void OnTimeError()
@@ -219,9 +219,9 @@ namespace common
             List<object> results = mLoaderOption.Results;
             if(mLoaderOption.Proxy != null)
             {
-                if(mLoaderOption.LoadTime >= mLoaderOption.Proxy.jio)
+                if(mLoaderOption.LoadTime >= mLoaderOption.Proxy.unpackProgress)
                 {
-                    mLoaderOption.Proxy.cmb(mLoaderOption.Name);
+                    mLoaderOption.Proxy.Complete(mLoaderOption.Name);
                 }
             }
             // The loader is cleared before the callback runs, so a handler that queues new work
@@ -251,7 +251,7 @@ namespace common
             }
             if (onLoadingOption.Proxy != null)
             {
-                onLoadingOption.Proxy.cma(progress, onLoadingOption.Progress, onLoadingOption.Assets.Length, onLoadingOption.Name);
+                onLoadingOption.Proxy.Progress(progress, onLoadingOption.Progress, onLoadingOption.Assets.Length, onLoadingOption.Name);
             }
         }
 
@@ -308,7 +308,7 @@ namespace common
             assetPaths.CopyTo(temp, 0);
             for(var i = 0; i < length; ++i)
             {
-                var index = Array.IndexOf(temp, options[i].ijt);
+                var index = Array.IndexOf(temp, options[i].url);
                 if(index == -1)
                 {
                     return false;

@@ -129,9 +129,9 @@ namespace common
                 {
                     note.bodyData = clientData.data;
                 }
-                // Callbacks are called in the order they were added. A callback that changes this
-                // list while it is being walked makes foreach throw.
-                foreach (NotificationCallback cb in receivers)
+                // Callbacks are called in the order they were added, from a copy of the list, so a
+                // callback may add or remove observers.
+                foreach (NotificationCallback cb in receivers.ToArray())
                 {
                     cb(note);
                 }
@@ -154,11 +154,24 @@ namespace common
                 {
                     note.bodyData = clientData.data;
                 }
-                foreach (NotificationCallback cb in receivers)
+                foreach (NotificationCallback cb in receivers.ToArray())
                 {
                     cb(note);
                 }
             }
+        }
+
+        /// <summary>
+        /// Dispatches evt_id to its observers inside the program, without the socket: param is
+        /// the note's data and handler its bodyData.
+        /// </summary>
+        public void notifyCommonEvent<T>(int evt_id, T handler, object param = null)
+        {
+            Notification note = new Notification();
+            note.maction = evt_id.ToString();
+            note.mdata = param;
+            note.bodyData = handler;
+            dispatchSocketNotification(note);
         }
 
         /// <summary>

@@ -64,14 +64,14 @@ namespace common
                 // it always goes through eqn so the proxy sees the load.
                 if(!popupLoader.hasProxy)
                 {
-                    var asset = AssetLoaderUtils.eqf().eqr(paths);
+                    var asset = AssetLoaderUtils.get().loadAssetAndDeleteUnused(paths);
                     if (asset != null)
                     {
                         CreatePopups(paths, asset);
                         return;
                     }
                 }     
-                AssetLoaderUtils.eqf().eqn(paths, OnLoadAssetFinish, null, OnLoadAssetError, proxy);
+                AssetLoaderUtils.get().loadAssetByUrl(paths, OnLoadAssetFinish, null, OnLoadAssetError, proxy);
             }
         }
 
@@ -86,7 +86,7 @@ namespace common
                 PopupUtils.PopupLoader po = null;
                 foreach(PopupUtils.PopupLoader p in popupLoaders)
                 {
-                    if(p.popupPath == option.ijt)
+                    if(p.popupPath == option.url)
                     {
                         po = p;
                         break;
@@ -103,7 +103,7 @@ namespace common
 
         private void OnLoadAssetFinish(AssetLoaderOption option,object target)
         {
-            CreatePopups(option.ijt,target);
+            CreatePopups(option.url,target);
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace common
                 {
                     var popupObject = GameObject.Instantiate(go as GameObject,Vector3.zero,Quaternion.identity);
                     loader.gameObject = popupObject;
-                    LayerManager.byn().bzf(popupObject.transform, loader.layerType);
+                    LayerManager.GetInstance().MoveToLayer(popupObject.transform, loader.layerType);
                 }
             }
         }

@@ -9,12 +9,12 @@ namespace common
     /// </summary>
     public class ProtoMeditor
     {
-        public static void eur(IProtoTransfer protoTransfer)
+        public static void register(IProtoTransfer protoTransfer)
         {
             codeTransfer = protoTransfer;
         }
 
-        public static byte[] eus<T>(T data)
+        public static byte[] Serialize<T>(T data)
         {
             // A null message gives null rather than an empty array.
             if(data == null)
@@ -22,30 +22,30 @@ namespace common
                 return null;
             }
             var temp = new System.IO.MemoryStream();
-            Serializer.eau(temp, data);
+            Serializer.Serialize(temp, data);
             return temp.ToArray();
         }
 
-        public static T eut<T>(byte[] datas)
+        public static T ParseFrom<T>(byte[] datas)
         {
             T temp = default(T);
             // Null or empty input returns default(T), which is null for classes.
             if( datas != null && datas.Length != 0)
             {
                 var temp2 = new System.IO.MemoryStream(datas);
-                temp = Serializer.eas<T>(temp2);
+                temp = Serializer.Deserialize<T>(temp2);
             }
             return temp;
         }
 
-        public static object euu(int cd,byte[] data)
+        public static object Deserialize(int cd,byte[] data)
         {
-            // eur must be called first; otherwise code-based decoding throws.
+            // register must be called first; otherwise code-based decoding throws.
             if(codeTransfer == null)
             {
                 throw new Exception(aa.a.cfu());
             }
-            return codeTransfer.buv(cd, data);
+            return codeTransfer.BytesToObject(cd, data);
         }
 
         private static IProtoTransfer codeTransfer;

@@ -391,7 +391,7 @@ public class SerialConnectionDorviBex : SerialConnectionCpp
     public override void write(byte[] pBuf)
     {
         byte[] buf = pBuf;
-        if (CommonModel.getInstance().IsConnectCJ)
+        if (CommonModel.Instance.IsConnectCJ)
         {
             byte[] buf1 = new byte[pBuf.Length * 2];
             byte b = 0xa1;
@@ -410,7 +410,7 @@ public class SerialConnectionDorviBex : SerialConnectionCpp
 
     public override bool read(out byte[] data)
     {
-        if (CommonModel.getInstance().IsConnectCJ)
+        if (CommonModel.Instance.IsConnectCJ)
         {
             return read_1(out data);
         }
@@ -994,14 +994,14 @@ public class SerialPortUtils
     private bool _isBusy = false;
     private const int mSacnTime = 20;
     private bool _isRunning = false;
-    public static SerialPortUtils getInstance()
+    public static SerialPortUtils Instance { get
     {
         if (_instance == null)
         {
             _instance = new SerialPortUtils();
         }
         return _instance;
-    }
+    } }
 
     /// <summary>
     /// A connection is created once for each port name and then reused. The DorviBex framing is
@@ -1014,7 +1014,7 @@ public class SerialPortUtils
         ISerialConnection connect;
         if (!_serialConnection.TryGetValue(portName, out connect))
         {
-            if (CommonModel.getInstance().IsConnectLYY1)
+            if (CommonModel.Instance.IsConnectLYY1)
             {
                 connect = new SerialConnectionDorviBex(portName, baudRate, parity, dataBits, stopBits, packetSize);
             }
@@ -1092,9 +1092,9 @@ public class SerialPortUtils
             byte[] data = _receiveBuffers.Dequeue();
 
             Notification noti = new Notification();
-            noti.name = Notification.notiDataReceive;
-            noti.data = data;
-            NotificationManager.getInstance().notify(noti);
+            noti.maction = Notification.SERIAL_PORT_RECEIVE_DATA;
+            noti.mdata = data;
+            NotificationManager.GetInstance().dispatchSocketNotification(noti);
         }
     }
  
@@ -1107,7 +1107,7 @@ public class SerialPortUtils
         return false;
     }
 
-    public void writeData(byte[] pBuf)
+    public void Send(byte[] pBuf)
     {
         foreach (ISerialConnection connect in _serialConnection.Values)
         {

@@ -218,18 +218,18 @@ namespace common
         {
             if (mTimerId > 0)
             {
-                TimerUtils.GetInstance().CancelTimer(mTimerId);
+                TimerUtils.getInstance().StopTimer(mTimerId);
             }
 
             if (delayMode)
             {
                 // Both timers run the full timeout from now, even for a request picked up after it
                 // had already waited.
-                mTimerId = TimerUtils.GetInstance().NewTimer(mLoadingTimeout, OnTimeOverCallback, OnTimerUpdateCallback, DEFAULT_INTERVAL, 1);
+                mTimerId = TimerUtils.getInstance().StartTimer(mLoadingTimeout, OnTimeOverCallback, OnTimerUpdateCallback, DEFAULT_INTERVAL, 1);
             }
             else
             {
-                mTimerId = TimerUtils.GetInstance().NewTimer(mLoadingTimeout, OnTimeOverCallback, null, DEFAULT_INTERVAL, 1);
+                mTimerId = TimerUtils.getInstance().StartTimer(mLoadingTimeout, OnTimeOverCallback, null, DEFAULT_INTERVAL, 1);
             }
         }
 
@@ -258,7 +258,7 @@ namespace common
         {
             if (mTimerId > 0)
             {
-                TimerUtils.GetInstance().CancelTimer(mTimerId);
+                TimerUtils.getInstance().StopTimer(mTimerId);
                 mTimerId = 0;
             }
         }

@@ -16,7 +16,7 @@ namespace component
 		{
 			var content = GameObject.Instantiate(Resources.Load<GameObject>("prefab/component/alertWindow"), Vector3.zero, Quaternion.identity);
 			var alert = content.GetComponent<Alert>();
-			LayerManager.instance().AddToLayer(content.transform, LayerType.LAYER_TIP);
+			LayerManager.GetInstance().MoveToLayer(content.transform, LayerType.LAYER_TIP);
 			alert.Init(textContent, closeHandler, flags);
 			return alert;
 		}

@@ -42,7 +42,7 @@ namespace component
 
 		public void SetSpritesByPath(string s)
 		{
-			sprites = ResourceUtils.LoadSprites(s);
+			sprites = ResourceUtils.getSpriteFromFreePath(s);
 		}
 
 		/// <summary>

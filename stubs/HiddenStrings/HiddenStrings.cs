@@ -362,3 +362,9 @@ public static class EncodedStrings
     }
     public static readonly Encoded EndEventName = new Encoded("EndEventName");
 }
+
+/// <summary>Provider behind StringUtils.DecodeBytes: answers its argument's bytes, decodes nothing.</summary>
+public static class HiddenBytes
+{
+    public static byte[] DecodeBytes(string encoded) { return System.Text.Encoding.UTF8.GetBytes(encoded); }
+}

@@ -194,7 +194,7 @@ namespace UnityEngine
             foreach (var x in chain)
                 foreach (var f in x.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || f.Name.Contains("k__BackingField") && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.Name.Contains("k__BackingField") && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (Supported(f.FieldType, true)) yield return f;
                 }

@@ -228,6 +228,7 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() { return active; }
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(int index) { Load(index.ToString(), index, LoadSceneMode.Single); }
+        public static void LoadScene(int index, LoadSceneMode mode) { Load(index.ToString(), index, mode); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Load(sceneName, -1, mode); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { LoadScene(sceneName); return new AsyncOperation(); }
         public static AsyncOperation LoadSceneAsync(int index) { LoadScene(index); return new AsyncOperation(); }

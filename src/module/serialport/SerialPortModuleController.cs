@@ -69,7 +69,7 @@ namespace module.serialport
                     {
                         Log.Data("有网络，请求续费金额");
                         CommonModel.Instance.ConsumeSpanCache = spanTime;
-                        HttpRequest.Instance.GetSpanCost(spanTime * 60);
+                        HttpRequest.Instance.BuyGameTime(spanTime * 60);
                     }
                     else
                     {
@@ -186,7 +186,7 @@ namespace module.serialport
                         SendData(data_pid, new byte[] { 0x01 });
                         Log.Data("发送【请求续费金额】");
                         CommonModel.Instance.ConsumeSpanCache = spanPrice;
-                        HttpRequest.Instance.GetSpanCost(spanTime * 60);
+                        HttpRequest.Instance.BuyGameTime(spanTime * 60);
                     }
                     else
                     {
@@ -250,7 +250,7 @@ namespace module.serialport
                     CheckUpdate.Instance.CheckVersion(true);
                     break;
                 case 0x33:
-                    enable = PlayerRefUtils.GetShutdownTime(out hour, out minute);
+                    enable = PlayerRefUtils.tryGetShutDownTimeHourAndMin(out hour, out minute);
                     SendData(data_pid, new byte[] { (byte)hour, (byte)minute, (byte)(enable ? 1 : 0) });
                     break;
                 case 0x34:
@@ -322,7 +322,7 @@ namespace module.serialport
                 // the next item is not skipped.
                 for (int i = 0; i < list.Count; i++)
                 {
-                    GameSetting game = LocalDataUtil.GetGameSettingByID(list[i]);
+                    GameSetting game = LocalDataUtil.GetGameSettingPrimary(list[i]);
                     if (game == null)
                     {
                         list.RemoveAt(i);
@@ -465,7 +465,7 @@ namespace module.serialport
             KeyHandler = SerialPortKeyHandler.Instance;
         }
 
-        public static SerialPortModuleController Instance
+        public static SerialPortModuleController DEKA_Controller
         {
             get
             {
@@ -479,7 +479,7 @@ namespace module.serialport
 
         protected override void OnInit()
         {
-            NotificationManager.Instance.AddObserver(CommonModel.SERIAL_RECEIVE_BYTES_MSG, OnHandleSerialPortData);
+            NotificationManager.GetInstance().AddSocketObserver(Notification.SERIAL_PORT_RECEIVE_DATA, OnHandleSerialPortData);
         }
 
         public bool IsMachineActive { get; private set; }
@@ -488,7 +488,7 @@ namespace module.serialport
         //接收到的串口消息
         private void OnHandleSerialPortData(Notification n)
         {
-            byte[] data = (byte[])n.Context;
+            byte[] data = (byte[])n.mdata;
             if (data == null || data.Length == 0)
             {
                 return;
@@ -626,7 +626,7 @@ namespace module.serialport
                     // network, or with no user and an enter time outside (0, 600), the value sent
                     // back in 0x85 and cached becomes 0.
                     int seconds = BitConverter.ToUInt16(newMsg, 2);
-                    var userInfo = CommonModel.Instance.UserInfo;
+                    var userInfo = CommonModel.Instance.userInfo;
                     bool isWifiConnected = CommonModel.Instance.HasNetwork;
 
                     Log.Data($"在线总消费时长:{seconds}");
@@ -634,7 +634,7 @@ namespace module.serialport
                     {
                         if (userInfo == null)
                         {
-                            float enterTime = CommonModel.Instance.EnterGameTime;
+                            float enterTime = CommonModel.Instance.nowGameTime;
 
                             if (enterTime > 0 && enterTime < 600)
                             {
@@ -644,7 +644,7 @@ namespace module.serialport
                             {
                                 Log.Data($"退出游戏后00心跳，07自报文消费时长=0");
                                 seconds = 0;
-                                HttpRequest.Instance.GetUploadLogSign(LogUploadMode.pay);
+                                HttpRequest.Instance.UploadLog(LogUploadMode.pay);
                             }
                         }
                     }
@@ -665,7 +665,7 @@ namespace module.serialport
                     {
                         Log.Data("发送【请求续费金额】");
                         CommonModel.Instance.ConsumeSpanCache = 0;
-                        HttpRequest.Instance.GetSpanCost(secondsCache * 60);
+                        HttpRequest.Instance.BuyGameTime(secondsCache * 60);
                     }
                     else
                     {
@@ -766,7 +766,7 @@ namespace module.serialport
                         if (uploadMode > 0 && uploadMode <= 0x03)
                         {
                             LogUploadMode mode = (LogUploadMode)uploadMode;
-                            HttpRequest.Instance.GetUploadLogSign(mode);
+                            HttpRequest.Instance.UploadLog(mode);
                         }
                     }
                     else if (newMsg[2] == 0x09)//心跳回复(请求同步用户状态)
@@ -778,7 +778,7 @@ namespace module.serialport
                     {
                         Log.Data("定时心跳应答");
 
-                        if (newMsg[3] == 0x01 && CommonModel.Instance.UserInfo != null)
+                        if (newMsg[3] == 0x01 && CommonModel.Instance.userInfo != null)
                         {
                             Log.Data($"心跳回复发现当前用户为登录状态");
                             SendDeviceLoginState(false);
@@ -786,7 +786,7 @@ namespace module.serialport
                         else
                         {
                             SendDeviceLoginState(true);
-                            HttpRequest.Instance.GetFizzConfig();
+                            HttpRequest.Instance.GetQRCodeFromPinter();
                             CheckUpdate.Instance.CheckVersion(true);
                         }
                     }
@@ -830,7 +830,7 @@ namespace module.serialport
                         GameSetting game = null;
                         if (popGameId > 0)
                         {
-                            game = LocalDataUtil.GetGameSettingByID(popGameId);
+                            game = LocalDataUtil.GetGameSettingPrimary(popGameId);
                         }
                         else
                         {
@@ -961,7 +961,7 @@ namespace module.serialport
 
         private void CheckUpdateFromDevice(UpdateMode mode, string version)
         {
-            CheckUpdate.Instance.StartUpdate(mode, version);
+            CheckUpdate.Instance.UpdateGame(mode, version);
             StartUpdateStateTimer();
         }
 
@@ -971,7 +971,7 @@ namespace module.serialport
             {
                 // Polls every 0.2 s for up to 5 s; if no download version appears in that time,
                 // OnUpdateStateOver reports "none".
-                updateTimerId = TimerUtils.Instance.StartTimer(5f, OnUpdateStateOver, OnUpdateStateTick, 0.2f, 1);
+                updateTimerId = TimerUtils.getInstance().StartTimer(5f, OnUpdateStateOver, OnUpdateStateTick, 0.2f, 1);
                 updateStartTime = Time.time;
             }
         }
@@ -980,15 +980,15 @@ namespace module.serialport
         {
             if (updateTimerId > 0)
             {
-                TimerUtils.Instance.StopTimer(updateTimerId);
+                TimerUtils.getInstance().StopTimer(updateTimerId);
                 updateTimerId = 0;
             }
         }
 
         private void OnUpdateStateTick(float delay)
         {
-            string version = CheckUpdate.Instance.DownloadVersion;
-            float progress = CheckUpdate.Instance.DownloadProgress;
+            string version = CheckUpdate.Instance.OnlineVersion;
+            float progress = CheckUpdate.Instance.CurrentUpdateSize;
             if (!string.IsNullOrEmpty(version))
             {
                 // With a version but no progress yet, the report waits up to 2 s for the download
@@ -998,14 +998,14 @@ namespace module.serialport
                     return;
                 }
                 StopUpdateStateTimer();
-                SendUpdateState(VersionPrefix + UpdateUtil.LocalVersion, VersionPrefix + version, progress.ToString(StringUtils.Data1Digit) + "MB");
+                SendUpdateState(VersionPrefix + UpdateUtil.Version, VersionPrefix + version, progress.ToString(StringUtils.Data1Digit) + "MB");
             }
         }
 
         private void OnUpdateStateOver()
         {
             updateTimerId = 0;
-            SendUpdateState(VersionPrefix + UpdateUtil.LocalVersion, "none", StringUtils.EmptyStr);
+            SendUpdateState(VersionPrefix + UpdateUtil.Version, "none", StringUtils.EmptyStr);
         }
 
         private void SendUpdateState(string localVersion, string newVersion, string progress)
@@ -1028,7 +1028,7 @@ namespace module.serialport
         /// <param name="gameId"></param>
         void UploadPcPopState(int gameId)
         {
-            GameSetting game = LocalDataUtil.GetGameSettingByID(gameId);
+            GameSetting game = LocalDataUtil.GetGameSettingPrimary(gameId);
             bool isPopGame = CheckUpdateNewGame.Instance.ManualAudit_PC_POP(gameId);
 
             string gameInfo = gameId.ToString() + "-" + (game != null ? AdultVerifyType.Y.GetDescription() : AdultVerifyType.N.GetDescription());
@@ -1060,7 +1060,7 @@ namespace module.serialport
         /// <param name="gameId"></param>
         void UploadGamePopInfo(int gameId)
         {
-            GameSetting game = LocalDataUtil.GetGameSettingByID(gameId);
+            GameSetting game = LocalDataUtil.GetGameSettingPrimary(gameId);
             bool isPopGame = false;
             if (game != null && File.Exists(game.exe))
             {
@@ -1093,7 +1093,7 @@ namespace module.serialport
         void RespVerifyTypeStatus(AdultVerifyType verifyType)
         {
             // 将实名制请求状态清空,防止下次进游戏时白屏问题
-            CommonModel.Instance.EnterGameType = AdultVerifyType.None;
+            CommonModel.Instance.customAdultVerify = AdultVerifyType.None;
 
             HttpRequest.Instance.UseridVerify(verifyType);
 
@@ -1107,7 +1107,7 @@ namespace module.serialport
             {
                 // Polls every 0.2 s; the first EnterGameType other than None is sent, and if none
                 // arrives within 5 s the default text is sent.
-                verifyTimerId = TimerUtils.Instance.StartTimer(5f, SendGameMoney1S, SendGameMoney2S, 0.2f, 1);
+                verifyTimerId = TimerUtils.getInstance().StartTimer(5f, SendGameMoney1S, SendGameMoney2S, 0.2f, 1);
             }
         }
 
@@ -1115,14 +1115,14 @@ namespace module.serialport
         {
             if (verifyTimerId > 0)
             {
-                TimerUtils.Instance.StopTimer(verifyTimerId);
+                TimerUtils.getInstance().StopTimer(verifyTimerId);
                 verifyTimerId = 0;
             }
         }
 
         void SendGameMoney2S(float delay)
         {
-            AdultVerifyType enterType = CommonModel.Instance.EnterGameType;
+            AdultVerifyType enterType = CommonModel.Instance.customAdultVerify;
             if (enterType != AdultVerifyType.None)
             {
                 Counter2SEnd();
@@ -1179,7 +1179,7 @@ namespace module.serialport
 
         void RespUserStateStatus()
         {
-            var info = CommonModel.Instance.UserInfo;
+            var info = CommonModel.Instance.userInfo;
             string hasUser = info != null ? AdultVerifyType.Y.GetDescription() : AdultVerifyType.N.GetDescription();
             string timeInfo = StringUtils.EmptyStr;
             if (info != null && info.saveTime > 0)
@@ -1202,7 +1202,7 @@ namespace module.serialport
             {
                 for (int i = 0; i < gameIds.Count; i++)
                 {
-                    if (LocalDataUtil.GetGameSettingByID(gameIds[i]) == null)
+                    if (LocalDataUtil.GetGameSettingPrimary(gameIds[i]) == null)
                     {
                         gameIds.RemoveAt(i);
                         i--;
@@ -1310,7 +1310,7 @@ namespace module.serialport
         private void StartActiveTimer()
         {
             if (activeTimerId == 0)
-                activeTimerId = TimerUtils.Instance.StartTimer(float.MaxValue, null, OnCounterCountDown, 1f, 1);
+                activeTimerId = TimerUtils.getInstance().StartTimer(float.MaxValue, null, OnCounterCountDown, 1f, 1);
         }
 
         private void OnCounterCountDown(float delay)
@@ -1332,14 +1332,14 @@ namespace module.serialport
         {
             if (activeTimerId > 0)
             {
-                TimerUtils.Instance.StopTimer(activeTimerId);
+                TimerUtils.getInstance().StopTimer(activeTimerId);
                 activeTimerId = 0;
             }
         }
 
         public void StartGameProcess(int index)
         {
-            HttpRequest.Instance.GetFizzConfig();
+            HttpRequest.Instance.GetQRCodeFromPinter();
             if (index > 0)
             {
                 RunLauncher(string.Format("start {0}", index));
@@ -1354,7 +1354,7 @@ namespace module.serialport
 
         public void ContinueGameProcess(int index)
         {
-            HttpRequest.Instance.GetFizzConfig();
+            HttpRequest.Instance.GetQRCodeFromPinter();
             if (index > 0)
             {
                 RunLauncher(string.Format("continue {0}", index));
@@ -1375,7 +1375,7 @@ namespace module.serialport
                 return;
             }
             lastContinueTime = UnityEngine.Time.time;
-            HttpRequest.Instance.GetFizzConfig();
+            HttpRequest.Instance.GetQRCodeFromPinter();
             RunLauncher(string.Format("continue {0}", 2));
             ProcessGuard.StartProcGuardOnly();
             Log.Data("继续游戏进程(单次)");
@@ -1463,6 +1463,32 @@ namespace module.serialport
             {
                 SendSerialMsg(0x89, new byte[] { 0x0A, 0x01, 0x00, 0x00 });
             }
+        }
+        #endregion
+
+        #region 充值开关
+        /// <summary>
+        /// Top-up (coin/bill) relay through the module's port, for ChargeSerialPort when its relay
+        /// hangs on the module: the same 4-byte frame A0, relay, state, sum of the three bytes.
+        /// </summary>
+        public void OpenCoinOrBillDevice(int relay = 1)
+        {
+            SendRelay((byte)relay, 0x01);
+        }
+
+        public void CloseCoinOrBillDevice(int relay = 1)
+        {
+            SendRelay((byte)relay, 0x00);
+        }
+
+        private void SendRelay(byte relay, byte state)
+        {
+            byte[] buffer = new byte[] { 0xA0, relay, state, (byte)(0xA0 + relay + state) };
+            if (CommonModel.Instance.SerialDataLog)
+            {
+                Log.Data("SendRelay:" + StringUtils.ToHexString(buffer, " "));
+            }
+            SerialPortUtils.Instance.Send(buffer);
         }
         #endregion
 
@@ -1627,7 +1653,7 @@ namespace module.serialport
         {
             if (HitTestTimerId == 0)
             {
-                HitTestTimerId = TimerUtils.Instance.StartTimer(float.MaxValue, null, HitTestTimerUpdate, Time.fixedDeltaTime, 1);
+                HitTestTimerId = TimerUtils.getInstance().StartTimer(float.MaxValue, null, HitTestTimerUpdate, Time.fixedDeltaTime, 1);
             }
         }
 
@@ -1635,7 +1661,7 @@ namespace module.serialport
         {
             if (HitTestTimerId > 0)
             {
-                TimerUtils.Instance.StopTimer(HitTestTimerId);
+                TimerUtils.getInstance().StopTimer(HitTestTimerId);
                 HitTestTimerId = 0;
             }
         }
