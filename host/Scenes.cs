@@ -20,6 +20,9 @@ namespace Host
         public static void Start(string runtimeFolder, string scene)
         {
             Engine.Reset(runtimeFolder);
+            // The program's own files (Environment's application data, relative paths) live
+            // under the runtime folder too.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(runtimeFolder, "config"));
             System.IO.Directory.SetCurrentDirectory(runtimeFolder);
             TablePack.Write(System.IO.File.ReadAllText(TablePack.SourceFile));
             Engine.SceneBuilder = Build;

@@ -1152,9 +1152,6 @@ public class CommonModel : common.ModelBase
 
     public void WritePortConfig(PortConfig value)
     {
-       
-        // The write goes to the path as given, without the executable folder that ReadPortConfig
-        // adds.
         var filePath = Config.PortConfigPath;
 
         FileInfo file = new FileInfo(filePath);

@@ -62,6 +62,10 @@ public class PortConfig
     public bool DeviceStyleS;
     public bool ConnectCJ;
     public bool ConnectLYY1;
+    //服务器、云游戏接口、更新服务器地址，空时用代码自带的地址
+    public string ServerUrl;
+    public string CloudApiUrl;
+    public string UpdateUrl;
 }
 
 //游戏存档名字
