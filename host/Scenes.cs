@@ -22,7 +22,7 @@ namespace Host
             Engine.Reset(runtimeFolder);
             // The program's own files (Environment's application data, relative paths) live
             // under the runtime folder too.
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(runtimeFolder, "config"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Directory.CreateDirectory(System.IO.Path.Combine(runtimeFolder, "config")).FullName);
             System.IO.Directory.SetCurrentDirectory(runtimeFolder);
             TablePack.Write(System.IO.File.ReadAllText(TablePack.SourceFile));
             Engine.SceneBuilder = Build;
@@ -47,6 +47,8 @@ namespace Host
             var root = new GameObject("GameCenter");
             root.AddComponent<Log>();
             root.AddComponent<AppRoot>();
+            SocketScene.Register();
+            PanelScene.Build();
         }
 
         /// <summary>Finds an active object by its path from the root ("Canvas/Panel/Button").</summary>

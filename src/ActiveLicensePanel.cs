@@ -32,7 +32,7 @@ public class ActiveLicensePanel : CanvasRaycaster
     /// </summary>
     void OnLoginClick()
     {
-        if (RayHitTest.IsMouseCliked) return;
+        if (RayHitTest.IsOvertime) return;
 
         OnLoginClick2();
     }
@@ -115,7 +115,7 @@ public class ActiveLicensePanel : CanvasRaycaster
                 textMsg.text = Language.check_messange5() + Convert.ToString(result, 16);
             }
             // Blocks further clicks for two seconds after every network attempt.
-            RayHitTest.ClickStop(2f);
+            RayHitTest.SetOvertime(2f);
         }
     }
 
@@ -124,7 +124,7 @@ public class ActiveLicensePanel : CanvasRaycaster
     /// </summary>
     void LoadGameData()
     {
-        CommonModel.instance().LoginToLoadingScene();
+        CommonModel.Instance.LoginToLoadingScene();
         Destroy(gameObject);
     }
 }

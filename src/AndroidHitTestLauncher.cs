@@ -54,9 +54,9 @@ public class AndroidHitTestLauncher : MonoBehaviour
         {
             UpdateMsg(Language.msg_camera_open());
             hitInput = new TcpCameraHitTestInput();
-            hitInput.Original = OnOriginalMessageFeedBack;
-            hitInput.Message = UpdateMsg;
-            hitInput.StartTestHit();
+            hitInput.OnCall = OnOriginalMessageFeedBack;
+            hitInput.OnPrint = UpdateMsg;
+            hitInput.InitialDetectArea();
         }
         else
         {
@@ -134,6 +134,6 @@ public class AndroidHitTestLauncher : MonoBehaviour
             ShowMsg();
         }
         // Hit testing runs whether or not messages are shown.
-        RayHitTest.Instance.CheckHitTest(lst);
+        RayHitTest.Instance.SetOcasionalPoints(lst);
     }
 }

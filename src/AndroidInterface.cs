@@ -126,4 +126,13 @@ public class AndroidInterface
     public static void ExitApplication()
     {
     }
+
+    /// <summary>
+    /// Ends the program (the trial timer's end). ExitApplication, the Android app's exit, does
+    /// nothing off a device.
+    /// </summary>
+    public static void Exit()
+    {
+        Application.Quit();
+    }
 }

@@ -7,6 +7,37 @@ using UnityEngine;
 /// </summary>
 public class AppRoot : MonoBehaviour
 {
+    void Awake()
+    {
+        LayerManager.GetInstance().Init(Screen.width, Screen.height);
+        ProtoMeditor.register(new VoTransfer());
+        ModuleInitor.Init();
+        SocketLoadingProxy.GetInstance().SetAdapter(LoadingProxy.getInstance());
+        CommonModel.Instance.MachineID = SystemInfo.deviceUniqueIdentifier;
+        CommonModel.Instance.OrderURL = CommonModel.Instance.MachineID;
+    }
+
+    void Start()
+    {
+        var portConfig = CommonModel.Instance.ReadPortConfig();
+        if (!string.IsNullOrEmpty(portConfig.SocketHost))
+        {
+            SocketConnection.GetInstance().Connect(portConfig.SocketHost, portConfig.SocketPort);
+        }
+        if (HttpRequest.Instance != null)
+        {
+            HttpRequest.Instance.GetQRCodeFromPinter();
+            HttpRequest.Instance.SendGameIdList();
+        }
+    }
+
+    void Update()
+    {
+        SocketConnection.GetInstance().update();
+        TcpHitTestConnection.Instance().update();
+        DorvibexTcpConnection.GetInstance().update();
+    }
+
     void FixedUpdate()
     {
         TimerUtils.getInstance().etx();

@@ -31,9 +31,9 @@ public class AssetsGC : ModelMessageCarer
     List<GameObject> list = new List<GameObject>();
 
 
-    public override string[] acceptableMessages => new string[] { aa.a.bg() };
+    public override string[] interests => new string[] { aa.a.bg() };
 
-    public override void DealMessage(string message)
+    public override void handleMessage(string message)
     {
         if (message == aa.a.bg())
         {

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Plays looping background music on one source and sound effects on a second source. Volumes are
-/// clamped to 0..PlayerRefUtils.musicMax.
+/// clamped to 0..PlayerRefUtils.VOLUMN_MULTIPLE.
 /// </summary>
 public class AudioPlayer : MonoBehaviour
 {
@@ -32,9 +32,9 @@ public class AudioPlayer : MonoBehaviour
             {
                 value = 0;
             }
-            else if (value > PlayerRefUtils.musicMax)
+            else if (value > PlayerRefUtils.VOLUMN_MULTIPLE)
             {
-                value = PlayerRefUtils.musicMax;
+                value = PlayerRefUtils.VOLUMN_MULTIPLE;
             }
             playerMusicValue = value;
             if (playerMusics != null)
@@ -66,9 +66,9 @@ public class AudioPlayer : MonoBehaviour
             {
                 value = 0;
             }
-            else if (value > PlayerRefUtils.musicMax)
+            else if (value > PlayerRefUtils.VOLUMN_MULTIPLE)
             {
-                value = PlayerRefUtils.musicMax;
+                value = PlayerRefUtils.VOLUMN_MULTIPLE;
             }
             playerActionValue = value;
             if (playerActions != null)
@@ -93,12 +93,6 @@ public class AudioPlayer : MonoBehaviour
                 return;
             }
             isMusicUnable = value;
-            // While effects are off, music changes only the flag and does not stop or restart
-            // anything.
-            if (IsActionUnable)
-            {
-                return;
-            }
             if (isMusicUnable)
             {
                 if (playerMusics != null && playerMusics.isPlaying)
@@ -129,20 +123,9 @@ public class AudioPlayer : MonoBehaviour
                 return;
             }
             isActionUnable = value;
-            if (IsMusicUnable)
-            {
-                return;
-            }
             if (isActionUnable)
             {
-                if (playerMusics != null && playerMusics.isPlaying)
-                {
-                    StopPlayMusic();
-                }
-            }
-            else
-            {
-                PlayMusic(currentAudioName, temp_time);
+                StopAllAction();
             }
         }
     }
@@ -209,9 +192,9 @@ public class AudioPlayer : MonoBehaviour
     /// </summary>
     private void StopPlayMusic()
     {
-        // It only really stops, saving the position, when music or effects are off; otherwise it
-        // restarts the current clip.
-        if (IsMusicUnable || IsActionUnable)
+        // It only really stops, saving the position, when music is off; otherwise it restarts the
+        // current clip.
+        if (IsMusicUnable)
         {
             if (playerMusics.isPlaying)
             {
@@ -234,7 +217,7 @@ public class AudioPlayer : MonoBehaviour
     /// <param name="name"></param>
     public void PlayActionOneShort(string name)
     {
-        if (PlayerActionValue <= 0)
+        if (PlayerActionValue <= 0 || IsActionUnable)
         {
             return;
         }
@@ -273,12 +256,21 @@ public class AudioPlayer : MonoBehaviour
     }
 
     /// <summary>
+    /// 语音播报: the announcement is the clip named by its text, played as a sound effect.
+    /// </summary>
+    /// <param name="text"></param>
+    public void SwitchCRadio(string text)
+    {
+        PlayActionOneShort(text);
+    }
+
+    /// <summary>
     /// 播放action动作可控
     /// </summary>
     /// <param name="name"></param>
     public void PlayAction(string name, bool isLoop, float time = 0)
     {
-        if (PlayerActionValue <= 0)
+        if (PlayerActionValue <= 0 || IsActionUnable)
         {
             return;
         }
@@ -403,10 +395,10 @@ public class AudioPlayer : MonoBehaviour
 
     void Start()
     {
-        PlayerMusicValue = PlayerRefUtils.musicValue;
-        PlayerActionValue = PlayerRefUtils.actionValue;
-        // Sets every AudioSource in the scene, including effect sources, to the music volume.
-        UpdateAllAudioSourcesVolume(PlayerMusicValue);
+        PlayerMusicValue = PlayerRefUtils.backgroundMusicVolumn;
+        PlayerActionValue = PlayerRefUtils.effectSoundVolumn;
+        // Sets every AudioSource in the scene but the music to the effects volume.
+        UpdateAllAudioSourcesVolume(PlayerActionValue);
     }
 
     /// <summary>
@@ -419,7 +411,7 @@ public class AudioPlayer : MonoBehaviour
 
         for (int index = 0; index < sources.Length; index++)
         {
-            sources[index].volume = volume;
+            if (sources[index] != playerMusics) sources[index].volume = volume;
         }
     }
 

@@ -49,6 +49,18 @@ public class BrocastView : ModelMessageCarer
         this.layoutMove(0,1,0.5f);
     }
 
+    /// <summary>
+    /// Spans the ticker across its parent from anchor x minX to maxX with its pivot at pivotX, so
+    /// screenWidth is the width the messages cross.
+    /// </summary>
+    private void layoutMove(float minX, float maxX, float pivotX)
+    {
+        var rt = this.transform as RectTransform;
+        rt.anchorMin = new Vector2(minX, rt.anchorMin.y);
+        rt.anchorMax = new Vector2(maxX, rt.anchorMax.y);
+        rt.pivot = new Vector2(pivotX, rt.pivot.y);
+    }
+
     private void OnResize(Transform tr)
     {
         RectTransform rectTransform = tr as RectTransform;

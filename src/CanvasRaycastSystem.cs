@@ -11,13 +11,13 @@ public class CanvasRaycastSystem : MonoBehaviour
         // Clicks are routed only while a game is running and not paused, unless this flag is off.
         if (this.UseOnlyGamePlaying)
         {
-            var gameData = CommonModel.GetInstance();
+            var gameData = CommonModel.Instance;
             if (!gameData.gameStartPlaying || gameData.isPause )
             {
                 return;
             }
         }
-        if (RayHitTest.uiHasClicked)
+        if (RayHitTest.IsOccasionalEnable)
         {
             if (isRefreshSort)
             {

@@ -113,15 +113,14 @@ public class CanvasRaycaster : ModelMessageCarer
                 obj = beRaycastedResult.gameObject;//如果有点中才能取值
                 return true;
             }
-            // With pixel testing on but no opaque hit, obj still gets the front result while the
-            // method returns true, because the return value only checks the count.
-            obj = raycastResults[0].gameObject;
+            // With pixel testing on but no opaque hit, nothing is hit.
+            obj = this.IgnoreImageTransparentPixels ? null : raycastResults[0].gameObject;
         }
         else
         {
             obj = null;
         }
-        return raycastResults.Count > 0;
+        return obj != null;
     }
     public bool HitTest(Vector3 position, out RaycastResult raycastResult)
     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using common;
@@ -16,6 +17,7 @@ public class ChargeSerialPort : MonoBehaviour
 
 	private void Start()
 	{
+		base.StartCoroutine(this.RestartCharge());
 		if (CommonModel.Instance.jgn)
 		{
 			this.moduleMode = true;
@@ -109,7 +111,7 @@ public class ChargeSerialPort : MonoBehaviour
 		{
 			try
 			{
-				this.readThread.Abort();
+				this.readThread.Join();
 			}
 			catch
 			{
@@ -135,9 +137,10 @@ public class ChargeSerialPort : MonoBehaviour
 	/// </summary>
 	private void Update()
 	{
-		while (this.receivedQueue.Count > 0)
+		byte[] item;
+		while (this.receivedQueue.TryDequeue(out item))
 		{
-			string text = StringUtils.ToHexString(this.receivedQueue.Dequeue(), aa.a.m());
+			string text = StringUtils.ToHexString(item, aa.a.m());
 			if (!(text == aa.a.gn()))
 			{
 				if (text == aa.a.go())
@@ -300,9 +303,13 @@ public class ChargeSerialPort : MonoBehaviour
 
 	private void OnApplicationQuit()
 	{
-		// The off command is only queued as a coroutine, so this call sends nothing before the
-		// port is closed below.
+		// The queued off command would go out only after the port is closed below, so unless the
+		// relay already reported off it is written here at once.
 		this.SwitchOff();
+		if (this.connection != null && this.switchState != ChargeSwitchState.closed)
+		{
+			this.connection.write(StringUtils.HexStringToBytes(CloseResponse));
+		}
 		this.ClosePort();
 		if (this.loggingEnabled)
 		{
@@ -312,7 +319,7 @@ public class ChargeSerialPort : MonoBehaviour
 
 	public static ChargeSerialPort Instance;
 
-	private Queue<byte[]> receivedQueue = new Queue<byte[]>();
+	private ConcurrentQueue<byte[]> receivedQueue = new ConcurrentQueue<byte[]>();
 
 	private Thread readThread;
 

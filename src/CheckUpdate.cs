@@ -43,7 +43,15 @@ public class CheckUpdate : MonoBehaviour
     bool _restart_standalone_update;
     int lazy_check_timer_id;
     Coroutine check_and_start_logic_coroutine;
-    public static readonly string HTTP_BASE_URL = AppLanguageDefine.g_http_192_168_3_101_86866_ + AppLanguageDefine.g_talrilio__640whitegameoftoday_upd_;
+    // 更新服务器地址：设置PortConfig.UpdateUrl，空时用自带的地址
+    public static string HTTP_BASE_URL
+    {
+        get
+        {
+            string url = CommonModel.Instance.ReadPortConfig().UpdateUrl;
+            return string.IsNullOrEmpty(url) ? AppLanguageDefine.g_http_192_168_3_101_86866_ + AppLanguageDefine.g_talrilio__640whitegameoftoday_upd_ : url;
+        }
+    }
     public static readonly string FTP_BASE_URL = AppLanguageDefine.g_ftp_updater_host + AppLanguageDefine.g_game_updater_;
     public static readonly string HTTP_ROOT_URL = AppLanguageDefine.g_http_192_168_3_101_86866;
 
@@ -292,14 +300,14 @@ public class CheckUpdate : MonoBehaviour
                             Log.Data(AppLanguageDefine.g_Directory_Delete_Exception + e.Message);
                         }
                     }
-                    else if (update_type != UpdateMode.forceUpdate)
+                    else if (update_type == UpdateMode.lazyUpdate)
                     {//这种情况强制更新，因为已经有文件解压到临时目录中
                         update_type = UpdateMode.forceUpdate;
                         Log.Data(String.Format(AppLanguageDefine.g_Ver0_try_force_update, online_ver.ToString()));
                     }
                 }
 
-                if (update_type == UpdateMode.forceUpdate)
+                if (update_type == UpdateMode.checkOnly)
                 {
                     yield break;
                 }

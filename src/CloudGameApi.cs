@@ -68,7 +68,15 @@ public class GameInfo
 }
 public class CloudGameApi : MonoBehaviour
 {
-    public static readonly string Host = "https://api.cloudgame.example";
+    //云游戏接口地址：PortConfig的CloudApiUrl，空时用代码自带的地址
+    public static string Host
+    {
+        get
+        {
+            string url = CommonModel.Instance.ReadPortConfig().CloudApiUrl;
+            return string.IsNullOrEmpty(url) ? "https://api.cloudgame.example" : url.TrimEnd('/');
+        }
+    }
     private static readonly string AppMainKey = "<APP_SECRET>";
     private static readonly string AppBackupKey = "<APP_CLIENT_ID>";
     private static readonly string GetDepartmentUrl = "/api/company/dpt";
@@ -79,7 +87,7 @@ public class CloudGameApi : MonoBehaviour
     private static readonly string GetUserTokenUrl = "/api/user/getUserToken";
     private static readonly string SetFavGamesUrl = "/api/game/favorite";
     private static readonly string GetGameListUrl = "/api/game/listGames";
-    private static readonly string GetGameInfoUrl = "/api/game/gameInfo?deviceSn={0}";
+    private static readonly string GetGameInfoUrl = "/api/game/gameInfo?deviceSn={0}&gameId={1}";
 
     public static CloudGameApi I { get; private set; }
     private float lastRegisterDevice;
@@ -188,7 +196,7 @@ public class CloudGameApi : MonoBehaviour
 
     public void GetDepartment()
     {
-      
+        StartCoroutine(GetDepartmentCoroutine());
     }
     
     private IEnumerator GetDepartmentCoroutine()
@@ -214,6 +222,10 @@ public class CloudGameApi : MonoBehaviour
             catch (Exception ex)
             {
                 Debug.Log("解析数据失败" + ex.Message);
+            }
+            if (data != null)
+            {
+                CloudGameModel.I.SetDepartment(data);
             }
         }
         else
@@ -582,9 +594,9 @@ public class CloudGameApi : MonoBehaviour
                 
                 foreach (var game in data.games)
                 {
-                    // A game without a paas object throws here and ends the coroutine before any
-                    // data is stored. data.games or data.tags being null does the same.
-                    var provider = game.paas.provider;
+                    // A game without a paas object has no provider and is left out. data.games or
+                    // data.tags being null ends the coroutine before any data is stored.
+                    var provider = game.paas?.provider;
                     if (providerList.Contains(provider) && game.status == CloudGameAppConfig.GAME_LIST_ENABLE_STATUS)
                     {
                         bAppGames.Add(game.id);
@@ -645,6 +657,15 @@ public class CloudGameApi : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Logs when a cloud game goes online and when the player's remaining seconds end (ms).
+    /// </summary>
+    public void OnlineTimeStamp(int remainSeconds)
+    {
+        long onlineTime = DateUtil.GetTimeStamp(DateTime.Now);
+        ShowLog("OnlineTimeStamp: " + onlineTime + " end=" + (onlineTime + remainSeconds * 1000L));
+    }
+
     public void GetGameImage(int gameId)
     {
         StartCoroutine(GetGameImageCoroutine(gameId));
@@ -652,9 +673,8 @@ public class CloudGameApi : MonoBehaviour
     
     private IEnumerator GetGameImageCoroutine(int gameId)
     {
-        // GetGameInfoUrl has a single deviceSn placeholder, so the game id is what fills it. The
-        // request is unsigned.
-        UnityWebRequest request = UnityWebRequest.Get(string.Format( Host + GetGameInfoUrl , gameId));
+        // The request is unsigned.
+        UnityWebRequest request = UnityWebRequest.Get(string.Format( Host + GetGameInfoUrl , GetDeviceSn(), gameId));
         ShowLog(request.url);
         yield return request.SendWebRequest();
         if (string.IsNullOrEmpty(request.error))

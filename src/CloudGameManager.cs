@@ -156,6 +156,7 @@ public class CloudGameManager : MonoBehaviour
         {
             iconsLoaded = true;
         }
+        CloudGameModel.GetInstance().UpdateCloudGameSettings();
         CommonModel.Instance.eug(aa.a.dt());
         
         yield return null;
@@ -347,6 +348,64 @@ public class CloudGameManager : MonoBehaviour
         else
         {
             CloudGameApi.I.UpdateQueueInfo();
+        }
+    }
+
+    /// <summary>
+    /// The info panel shows the selected cloud game: follow the state and queue of its paas game.
+    /// </summary>
+    public void StartRealtimePing()
+    {
+        CloudGameModel model = CloudGameModel.GetInstance();
+        model.UpdatePaasGame(model.GetPaasGameId(CommonModel.Instance.gameSetting.id));
+    }
+
+    /// <summary>
+    /// The info panel shows the selected cloud game: follow the queue of its provider.
+    /// </summary>
+    public void StartSseReconnect()
+    {
+        CloudGameModel model = CloudGameModel.GetInstance();
+        GameInfo game = model.gameData == null ? null : model.gameData.games.Find(g => g.id == CommonModel.Instance.gameSetting.id);
+        if (game != null && game.paas != null)
+        {
+            model.UpdateProvider(game.paas.provider);
+        }
+    }
+
+    /// <summary>
+    /// No user token for the launch: ask for the department first, else the user id (then a token).
+    /// </summary>
+    public void TryGetCloudGameIdentityToken()
+    {
+        CloudData data = CloudGameModel.GetInstance().cloudData;
+        if (string.IsNullOrEmpty(data.DepartmentId))
+        {
+            CloudGameApi.I.GetDepartment();
+        }
+        else if (data.UserId == 0)
+        {
+            CloudGameApi.I.RequestUserId();
+        }
+        else
+        {
+            CloudGameApi.I.GetUserToken();
+        }
+    }
+
+    /// <summary>
+    /// No instance code (the device serial) for the launch: ask for the department first, else
+    /// register the device again.
+    /// </summary>
+    public void TryGetCloudGameAppCode()
+    {
+        if (string.IsNullOrEmpty(CloudGameModel.GetInstance().cloudData.DepartmentId))
+        {
+            CloudGameApi.I.GetDepartment();
+        }
+        else
+        {
+            CloudGameApi.I.RegisterDevice();
         }
     }
 

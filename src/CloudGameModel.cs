@@ -98,6 +98,10 @@ public class CloudGameModel : common.ModelBase
     {
         UnityEngine.PlayerPrefs.SetString("CloudGameDeviceSn_" + departmentName, sn);
         UnityEngine.PlayerPrefs.Save();
+        if (cloudData.DepartmentName == departmentName)
+        {
+            cloudData.cloudappinstancecode = sn;
+        }
     }
 
     /// <summary>
@@ -121,10 +125,53 @@ public class CloudGameModel : common.ModelBase
     {
         UnityEngine.PlayerPrefs.SetString("CloudGameUserToken_" + departmentId + "_" + userId, token ?? string.Empty);
         UnityEngine.PlayerPrefs.Save();
+        if (cloudData.DepartmentId == departmentId && cloudData.UserId == userId)
+        {
+            cloudData.cloudidentitytoken = token;
+        }
     }
 
     /// <summary>
-    /// Enabling calls CloudGameManager.Instance, so a manager must already have run Awake.
+    /// The department the cloud API answered for this app: its saved device serial, user id and
+    /// token become current, then the device registers (and binds) and a known user asks for its id.
+    /// </summary>
+    public void SetDepartment(DepartmentData department)
+    {
+        cloudData.DepartmentId = department.id.ToString();
+        cloudData.DepartmentName = department.title;
+        cloudData.cloudappinstancecode = UnityEngine.PlayerPrefs.GetString("CloudGameDeviceSn_" + cloudData.DepartmentName);
+        cloudData.UserId = UnityEngine.PlayerPrefs.GetInt("CloudGameUserId_" + cloudData.DepartmentId);
+        cloudData.cloudidentitytoken = UnityEngine.PlayerPrefs.GetString("CloudGameUserToken_" + cloudData.DepartmentId + "_" + cloudData.UserId);
+        CloudGameApi.I.RegisterDevice();
+        if (!string.IsNullOrEmpty(cloudData.OpenId))
+        {
+            CloudGameApi.I.RequestUserId();
+        }
+    }
+
+    /// <summary>
+    /// The client program that mounts a cloud game (the self-extracted program).
+    /// </summary>
+    public string VirtualDrvFile { get { return SelfExtractorPath; } }
+
+    /// <summary>
+    /// The lobby's rows of the kept cloud games, listed beside the local ones while cloud gaming is on.
+    /// </summary>
+    public void UpdateCloudGameSettings()
+    {
+        cloudGameSettings.Clear();
+        if (!cloudGameEnabled || gameData == null)
+        {
+            return;
+        }
+        foreach (GameInfo game in gameData.games)
+        {
+            cloudGameSettings.Add(new GameSetting { id = game.id, name = game.name, intro = game.introduction ?? string.Empty, status = GameStatus.cloud, sort = cloudGameSettings.Count });
+        }
+    }
+
+    /// <summary>
+    /// Enabling calls CloudGameManager.Instance and CloudGameApi.I, so both must already have run Awake.
     /// </summary>
     public void SetCloudGameEnabled(bool status)
     {
@@ -136,6 +183,7 @@ public class CloudGameModel : common.ModelBase
         if (status)
         {
             // 启用云游戏
+            CloudGameApi.I.GetDepartment(); // 设备与用户
             CloudGameManager.Instance.CheckAllGamesIcon(); // 加载游戏
             CloudGameManager.Instance.CheckCloudInfo(); // 加载云端数据
             CloudGameManager.Instance.CheckGameServerData(); // 加载游戏服数据
@@ -290,4 +338,6 @@ public class CloudData
     public int UserId;
     public string DeviceToken;
     public string OpenId;
+    public string cloudidentitytoken;
+    public string cloudappinstancecode;
 }

@@ -15,8 +15,8 @@ public class CloudGameOnly : MonoBehaviour
 
     private void OnEnable()
     {
-        GameSetting gameSetting = CommonModel.caf().gsd;
-        bool cloudGameRunning = CommonModel.caf().caz(gameSetting != null ? gameSetting.id : 0);
+        GameSetting gameSetting = CommonModel.Instance.gameSetting;
+        bool cloudGameRunning = CommonModel.Instance.IsCloudGame(gameSetting != null ? gameSetting.id : 0);
         if (gameObjects.Length > 0)
         {
             foreach (GameObject item in gameObjects)

@@ -40,7 +40,7 @@ public class CommonGameOver : ModelMessageCarer
         // Visible for 3 s, then a 0.5 s exit; the 1 s wait leaves the exit time to finish before
         // destroying.
         yield return new WaitForSeconds(3f);
-        ExitThenDestroy(0f, 0.5f);
+        doAlpha(0f, 0.5f);
 
         yield return new WaitForSeconds(1f);
         Destroy(gameObject);

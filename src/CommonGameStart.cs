@@ -67,7 +67,7 @@ public class CommonGameStart:ModelMessageCarer
 
         BottomLight.DOLocalMoveX(-p.x, 2.5f).SetEase(Ease.InOutCubic);
 
-        var step = CommonModel.instance.step;
+        var step = CommonModel.Instance.step;
         // A step of 0 keeps the last marker's authored sprite; otherwise step is 1-based into
         // RoundIndexSprites.
         if(step>0)
@@ -94,7 +94,7 @@ public class CommonGameStart:ModelMessageCarer
             Rounds[i].DOLocalMoveX(-p.x, 0.5f).SetDelay(i * 0.1f);
         }
 
-        ExitThenDestroy(0f, 1f);
+        doAlpha(0f, 1f);
 
         // Destroy at 1.5 s, after the 1 s exit and the markers' slide.
         DOTween.Sequence()

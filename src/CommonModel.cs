@@ -119,6 +119,9 @@ public class CommonModel : common.ModelBase
         InitADTime();
     }
 
+    // The lobby's other name for the instance.
+    public static CommonModel Ins => Instance;
+
     public static CommonModel Instance
     {
         get
@@ -489,6 +492,7 @@ public class CommonModel : common.ModelBase
         }
 
         _userInfo.saveTime = data.gameTime;
+        triggerLogout = 0;
         // Both timers are zeroed because the user now has saved time. This stops the activity tick
         // and the remaining-time clock.
         _lastUpdateSaveTime = _remainingTime = 0;
@@ -521,6 +525,8 @@ public class CommonModel : common.ModelBase
         // When time runs out, both clocks restart so the activity tick can begin again.
         if (_userInfo.saveTime == 0)
             _lastUpdateSaveTime = _remainingTime = Time.time;
+        // Time used up starts the logout countdown.
+        triggerLogout = _userInfo.saveTime == 0 ? Time.time : 0;
         Event(EventID.ADD_CHARGE);
     }
 
@@ -571,6 +577,7 @@ public class CommonModel : common.ModelBase
         lastGameTime = 0;
         _lastUpdateSaveTime = 0;
         _remainingTime = 0;
+        triggerLogout = 0;
         Event(EventID.USER_LOGOUT);
     }
 
@@ -1153,6 +1160,7 @@ public class CommonModel : common.ModelBase
     public void WritePortConfig(PortConfig value)
     {
         var filePath = Config.PortConfigPath;
+        filePath = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), filePath);
 
         FileInfo file = new FileInfo(filePath);
         if (!file.Directory.Exists)
@@ -1303,6 +1311,7 @@ public class CommonModel : common.ModelBase
         var now = DateTime.Now;
         shutdownTime = new DateTime(now.Year, now.Month, now.Day, hour, minute, 0);
         if (shutdownTime <= now) shutdownTime = shutdownTime.AddDays(1);
+        Event(MsgNames.HourTipState);
     }
 
     //机台租用的游戏
@@ -1329,6 +1338,24 @@ public class CommonModel : common.ModelBase
     //机台是否激活
     public bool IsMachineActive { get; set; }
 
+    //充值继电器经由机台串口板
+    public bool jgn { get { return ReadPortConfig().ChargeViaModule; } }
+    public bool jgo { get { return ReadPortConfig().ChargeNegativeViaModule; } }
+
+    //游戏菜单可以开始游戏(没有正在退出)
+    public bool iold { get { return !exitGame; } }
+
+    //场景规则轮次
+    public int step { get { return _machSceneRule; } }
+
+    /// <summary>
+    /// After the licence check: the built-in game's menu.
+    /// </summary>
+    public void LoginToLoadingScene()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("menu");
+    }
+
     //状态提示
     public string gameStatusTxt { get; private set; }
 
@@ -1342,15 +1369,12 @@ public class CommonModel : common.ModelBase
     }
 
     /// <summary>
-    /// A new game is in place: the message is shown and the lobby must reload its list.
+    /// A sign for the player (a new game is in place, a preview plays) in the status line.
     /// </summary>
     public void SetRestartGameSign(string msg)
     {
-        restartGameSign = true;
         SetHintWidgetText(msg);
     }
-
-    public bool restartGameSign { get; private set; }
 
     //机台标签(串口上报的版本)
     public string GetSysAbout()
@@ -1417,7 +1441,11 @@ public class CommonModel : common.ModelBase
     public string MachineID
     {
         get => DeviceID;
-        set => DeviceID = value;
+        set
+        {
+            DeviceID = value;
+            Event(MsgNames.UpdateDevId);
+        }
     }
 
     //下单二维码地址
@@ -1447,6 +1475,137 @@ public class CommonModel : common.ModelBase
 
     //进行中的扣时请求的时间
     public float RequestCostTimeTime { get; set; }
+
+    //与游戏服务器的连接状态
+    private bool _serviceConnectedState;
+    public bool serviceConnectedState
+    {
+        get => _serviceConnectedState;
+        set
+        {
+            _serviceConnectedState = value;
+            Event(MsgNames.UpdateOfflineState);
+        }
+    }
+
+    //服务器空闲(无人下单)
+    private bool _serverIsFree;
+    public bool serverIsFree
+    {
+        get => _serverIsFree;
+        set
+        {
+            _serverIsFree = value;
+            Event(MsgNames.ServerFreeChanged);
+        }
+    }
+
+    //推送连接的时长
+    public float sseConnectTime { get; set; }
+
+    //本地时间用完但未收到登出通知
+    public bool isDirtyNotLogout { get; set; }
+
+    //登出倒计时开始的时间(Time.time)，0为无
+    private float _triggerLogout;
+    public float triggerLogout
+    {
+        get => _triggerLogout;
+        set
+        {
+            _triggerLogout = value;
+            Event(MsgNames.UpdateLogoutCountdown);
+        }
+    }
+
+    //游戏中提醒剩余时长
+    public bool gseconutdown { get; set; } = true;
+    public int helpReminderSeconds { get; set; } = 60;
+
+    //扣时上报间隔(秒)
+    public int diffSaveInSeconds { get; set; } = 60;
+
+    //进入游戏后上报游戏id的间隔(秒)
+    public float playGameSendInterval { get; set; } = 5f;
+    public bool isEnter { get; set; }
+
+    //客服视频
+    private bool _enableServiceVideo;
+    public bool enableServiceVideo
+    {
+        get => _enableServiceVideo;
+        set
+        {
+            _enableServiceVideo = value;
+            Event(MsgNames.UpdateServiceVideo);
+        }
+    }
+
+    //整点提示的游戏
+    public HashSet<int> gHourTimeTipIds { get; set; } = new HashSet<int>();
+
+    //测试环境
+    public bool isDebug { get; set; }
+    public PayType serverPayType { get; set; }
+    public string gameQrcodeUrl { get; set; }
+
+    //云游戏网关二维码
+    private string _gatewayQrcodeUrl;
+    public string gatewayQrcodeUrl
+    {
+        get => _gatewayQrcodeUrl;
+        set
+        {
+            _gatewayQrcodeUrl = value;
+            Event(MsgNames.UpdateQrcodUrl);
+        }
+    }
+
+    //软件版本
+    public string softVersion
+    {
+        get { return UpdateUtil.Version; }
+    }
+
+    //激活类型
+    public Activation.ActivationType activationType { get; private set; }
+
+    /// <summary>
+    /// The pay type the server asks for may have changed while idle: refresh the QR code.
+    /// </summary>
+    public void UpdateServerPayTypeNotify()
+    {
+        Event(MsgNames.UpdateQrCode);
+    }
+
+    //游戏进行中、暂停(命中检测只在游戏进行中生效)
+    public bool gameStartPlaying { get; set; }
+    public bool isPause { get; set; }
+
+    /// <summary>
+    /// Escape on the hit-test screen: ends the camera link (it reconnects as after a drop).
+    /// </summary>
+    public void EndConnect()
+    {
+        TcpHitTestConnection.Instance().Close();
+    }
+
+    //有存档的游戏
+    public bool IsMyGames(int gameId)
+    {
+        return GameModel.Instance.GetGameSaveInfo(gameId) != null;
+    }
+
+    public bool IsCloudGame(int gameId)
+    {
+        return CloudGameModel.GetInstance().cloudGameSettings.Exists(g => g.id == gameId);
+    }
+
+    //不播放待机视频的游戏
+    public List<int> DisableGameIds
+    {
+        get { return LocalDataUtil.GetGameSettings().FindAll(g => !g.idleVideo).ConvertAll(g => g.id); }
+    }
 
     #endregion
 

@@ -169,7 +169,7 @@ public class DorvibexTcpConnection
     private void ReadLoop()
     {
         bool overflow = false;
-        while (true)
+        while (thr == Thread.CurrentThread)
         {
             if (Connected)
             {
@@ -184,7 +184,7 @@ public class DorvibexTcpConnection
                 }
                 // Reads one byte at a time so each byte can be checked for the CRLF terminator.
                 // The call blocks until data arrives.
-                int count = sock.Receive(buf, bufIndex, 1, 0);
+                int count = Receive();
                 if (count > 0)
                 {
                     bufIndex += count;
@@ -213,6 +213,22 @@ public class DorvibexTcpConnection
                 }
             }
             Thread.Sleep(50);
+        }
+    }
+
+    /// <summary>
+    /// A read that fails because the socket was closed or reset reads nothing; the loop then
+    /// waits, and ends once Shutdown has let go of its thread.
+    /// </summary>
+    private int Receive()
+    {
+        try
+        {
+            return sock.Receive(buf, bufIndex, 1, 0);
+        }
+        catch (Exception)
+        {
+            return 0;
         }
     }
 
@@ -291,7 +307,6 @@ public class DorvibexTcpConnection
         {
             // The socket is left to the caller; sock is nulled, so the next Connect builds a new
             // socket and a new reader thread.
-            thr.Abort();
             thr = null;
         }
         if (sock == null)
@@ -335,22 +350,22 @@ public class DorvibexTcpConnection
             }
             count--;
 
-            if (notification.name == onConnect)
+            if (notification.maction == onConnect)
             {
                 // ConnectionHandler and ExceptionHandler are called without a null check.
                 // Notifications of these kinds are only queued when the matching handler was set,
                 // so clearing a handler later throws here.
-                ConnectionHandler((bool)notification.obj);
+                ConnectionHandler((bool)notification.mdata);
             }
-            else if (notification.name == onException)
+            else if (notification.maction == onException)
             {
-                ExceptionHandler((Exception)notification.obj);
+                ExceptionHandler((Exception)notification.mdata);
             }
             else
             {
                 if (MessageInvocation != null)
                 {
-                    MessageInvocation((string)notification.obj);
+                    MessageInvocation((string)notification.mdata);
                 }
             }
         }
@@ -359,18 +374,18 @@ public class DorvibexTcpConnection
     private void EnqueueNotification(string name, int cmd, int seq, object obj)
     {
         common.Notification item = new common.Notification();
-        item.name = name;
-        item.cmd = cmd;
-        item.seq = seq;
-        item.obj = obj;
+        item.maction = name;
+        item.mstatus = cmd;
+        item.mclientId = seq;
+        item.mdata = obj;
         notificationQueue.Enqueue(item);
     }
 
     private void EnqueueNotification(string name, object obj)
     {
         common.Notification item = new common.Notification();
-        item.obj = obj;
-        item.name = name;
+        item.mdata = obj;
+        item.maction = name;
         notificationQueue.Enqueue(item);
     }
 

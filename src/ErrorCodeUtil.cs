@@ -28,7 +28,7 @@ public class ErrorCodeUtil
     public static void LoadErrorCodeMaps()
     {
         // Each call replaces the whole map, so entries from an earlier load are not kept.
-        errorCodeMap = ErrorCodeType.GetAllErrorCode();
+        errorCodeMap = ErrorCodeType.ErrorDict();
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ public class FireworksGroup : MonoBehaviour
 	/// </summary>
 	private void LaunchFirework()
 	{
-		GameObject gameObject = Globe.GameObjectPool.instance.ezb(this.FireworksPrefab.name, this.FireworksPrefab, base.transform);
+		GameObject gameObject = Globe.GameObjectPool.instance.CreateInstance(this.FireworksPrefab.name, this.FireworksPrefab, base.transform);
 		Fireworks component = gameObject.GetComponent<Fireworks>();
 		int num = Random.Range(0, this.Clips.Length);
 		component.PlayClip(this.Clips[num], 1f);
@@ -43,8 +43,7 @@ public class FireworksGroup : MonoBehaviour
 		// The end y can overshoot the top by up to 300 units.
 		vector2.y = Random.Range(-num3, num3 + 300f);
 		gameObject.transform.DOLocalMove(vector2, num4, false);
-		// aa and cpf are used as they stand.
-		AudioPlayer.instance.cpf(aa.a.l());
+		AudioPlayer.instance.PlayActionOneShort(aa.a.l());
 	}
 
 	public GameObject FireworksPrefab;

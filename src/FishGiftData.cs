@@ -17,25 +17,26 @@ public class FishGiftData
         _fish = value;
     }
 
-    public uint fischID => _fish.fishId;
+    public uint fischID => _fish.id;
 
     public string fishName
     {
         get
         {
             // Names longer than 8 characters are cut to 8 characters and end in "...".
-            var len = _fish.fishName.Length;
+            var len = _fish.name.Length;
             if (len > 8)
-                return _fish.fishName.Substring(0, 8) + "...";
-            return _fish.fishName;
+                return _fish.name.Substring(0, 8) + "...";
+            return _fish.name;
         }
     }
 
-    public string fishOPName => _fish.op_fish_name;
+    // p_fish_info does not carry these: the gift's own data, set by whoever makes it.
+    public string fishOPName;
 
-    public uint probability => _fish.probability;
+    public uint probability;
 
-    public float fish_create_time => _fish.fish_create_time;
+    public float fish_create_time;
 
-    public float fish_offline_time => _fish.fish_offline_time;
+    public float fish_offline_time;
 }

@@ -27,6 +27,7 @@ public enum GameHelpMode
     help = 0,
     renew = 1,
     shutdown = 2,
+    none = 3,
 }
 
 /// <summary>

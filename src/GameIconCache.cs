@@ -28,6 +28,18 @@ public class GameIconCache
         }
     }
 
+    /// <summary>
+    /// Cloud games' icons and joystick images, cached beside the other game media.
+    /// </summary>
+    public static string GameJoystickCacheDir
+    {
+        get
+        {
+            Directory.CreateDirectory(GameRes);
+            return GameRes;
+        }
+    }
+
     static Dictionary<string, Texture2D> gameIconCache = new Dictionary<string, Texture2D>();
 
     /// <param name="path">读取路径 为空时使用gameId加载</param>

@@ -18,6 +18,7 @@ public class GameIdleVideoPlayer : ModelMessageCarer
     VideoPlayer Video;
     RawImage Raw;
     public static GameIdleVideoPlayer Instance { get; private set; }
+    public static GameIdleVideoPlayer Ins => Instance; // the lobby's other name
 
     protected override void Awake()
     {
@@ -59,11 +60,11 @@ public class GameIdleVideoPlayer : ModelMessageCarer
         UIEventPlayNext();
     }
 
-    public override string[] CarerMeId
+    public override string[] interests
     {
         get { return new string[] { "GameIdleVideoPlayer" }; }
     }
-    public override void OnCarerMessage(string id)
+    public override void handleMessage(string id)
     {
         if (id == "GameIdleVideoPlayer") OnCarerMe();
     }
@@ -92,7 +93,7 @@ public class GameIdleVideoPlayer : ModelMessageCarer
     {
         int maxTry = 10;
         var findList = CommonModel.Instance.DisableGameIds;
-        var gameSettings = LocalDataUtil.DataSource.GameSetting;
+        var gameSettings = LocalDataUtil.GetGameSettings();
         if (gameSettings == null || gameSettings.Count == 0)
         {
             Log.Debug("游戏列表为空");

@@ -1,4 +1,5 @@
 using UnityEngine;
+using lo;
 using UnityEngine.UI;
 using UnityEngine.Video;
 

@@ -66,6 +66,14 @@ public class PortConfig
     public string ServerUrl;
     public string CloudApiUrl;
     public string UpdateUrl;
+    //长连接服务器，空时不连接
+    public string SocketHost;
+    public int SocketPort;
+    //充值继电器接在机台串口板上
+    public bool ChargeViaModule;
+    public bool ChargeNegativeViaModule;
+    //存档、日志的FTP地址，空时用代码自带的地址
+    public string FtpUrl;
 }
 
 //游戏存档名字

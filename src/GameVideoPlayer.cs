@@ -99,4 +99,3 @@ public class GameVideoPlayer : MonoBehaviour
     }
 }
 
-public delegate void GameVideoState(int id);

@@ -52,7 +52,15 @@ public class HttpRequest : MonoBehaviour
     
     public static HttpRequest Instance { get; private set; }
     public static HttpRequest Ins => Instance; // the callers' other name
-    public readonly string URL_BASE = "http://server.example:9001/";
+    //服务器地址：PortConfig的ServerUrl，空时用代码自带的地址
+    public string URL_BASE
+    {
+        get
+        {
+            string url = CommonModel.Instance.ReadPortConfig().ServerUrl;
+            return string.IsNullOrEmpty(url) ? "http://server.example:9001/" : url;
+        }
+    }
     private string _ftpUserName = "<FTP_USER_NAME>";
     private string _ftpPassword = string.Empty;
     private string _signKey = string.Empty;
@@ -517,7 +525,7 @@ public class HttpRequest : MonoBehaviour
                     return;
                 }
                 Log.LogUtilityAF.LogInfo("当前无用户，取消订单");
-                Instance.OrderCanceled();
+                StartCoroutine(ReqOrderCanceled());
                 CheckUpdate.Instance.OnGetOrderFailed(true);
                 break;
             case CommonModel.PushCancelOrder:
@@ -651,7 +659,9 @@ public class HttpRequest : MonoBehaviour
             else
             {
                 yield return new WaitForSeconds(2);
-                GetUserInfo();
+                CommonModel.Instance.RequestCostTimeTime = Time.time;
+                yield return ReqCostTimeUntil(gameId, time);
+                yield break;
             }
         }
 
@@ -661,6 +671,14 @@ public class HttpRequest : MonoBehaviour
             yield return new WaitForSeconds(3);
         }
         CommonModel.Instance.RequestCostTimeTime = 0;
+    }
+
+    /// <summary>
+    /// 游戏加载中定时上报所玩的游戏id：消耗0秒的扣时请求，服务器记下游戏并返回剩余时长
+    /// </summary>
+    public void SendPlayGameIdRequest(int gameId)
+    {
+        CostTime(gameId, 0);
     }
 
     public void OrderCanceled()
@@ -692,7 +710,8 @@ public class HttpRequest : MonoBehaviour
         else
         {
             Log.LogUtilityAF.LogInfo("上传消耗游戏时间失败，等待后重试" + request.error);
-            GetUserInfo();
+            yield return new WaitForSeconds(2);
+            OrderCanceled();
         }
     }
     
@@ -830,7 +849,7 @@ public class HttpRequest : MonoBehaviour
                 if (respondData.status == 200)
                 {
                     List<GameSaveName> gameSaveNameList = new List<GameSaveName>();
-                    if (respondData.data.Count > 0)
+                    if (respondData.data != null && respondData.data.Count > 0)
                     {
                         foreach (var data in respondData.data)
                         {

@@ -9,28 +9,27 @@ public interface IHitTestInput
     /// <summary>
     /// 打开
     /// </summary>
-    void Open();
+    void InitialDetectArea();
     /// <summary>
     /// 关闭
     /// </summary>
-    void Close();
+    void UnInitialDetectArea();
     /// <summary>
     /// hit test的结果会传人点数组
     /// </summary>
-    HitTestInputCall onHittest { get; set; }
+    HitTestInputCall OnCall { get; set; }
     /// <summary>
     /// 有报文送回
     /// </summary>
-    HitTestMsgCall onMsg { get; set; }
+    HitTestMsgCall OnPrint { get; set; }
     /// <summary>
-    /// Settable as well as readable, so whoever sets it directly must keep it consistent with Open
-    /// and Close.
+    /// Whether the received points are also written out as text (PrintStr).
     /// </summary>
-    bool isOpen { get; set; }
+    bool IsPrint { get; set; }
     /// <summary>
     /// 与客户端的通讯报文，比如某debug报文
     /// </summary>
-    string msg { get; }
+    string PrintStr { get; }
 
 
 

@@ -12,5 +12,9 @@ public interface IModalView
     /// themselves.
     /// </summary>
     void DoResize();
+    /// <summary>
+    /// The view's close callback, called when its background (ModalPanelBg) is clicked.
+    /// </summary>
+    void onCloseBtnClick();
 
 }

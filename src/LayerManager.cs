@@ -21,7 +21,7 @@ public class LayerManager
 
     public static LayerManager GetInstance()
     {
-        return instance;
+        return instance ?? (instance = new LayerManager());
     }
 
     private bool initialized = false;

@@ -59,6 +59,15 @@ public class LoaderProxyView : MonoBehaviour,IAssetLoaderProxy
     {
         LoaderProxyView.hideAssetLoader();
     }
+
+    // The interface's names, joined explicitly as in MultiLoaderProxyView: a start shows the panel
+    // at 0 and each progress shows it again with the new value.
+    float IAssetLoaderProxy.unpackProgress { get { return minProgress; } }
+    float IAssetLoaderProxy.downloadProgress { get { return minProgressShowTime; } }
+    void IAssetLoaderProxy.AssetLoadStart(AssetLoaderOption a) { onBeginLoadAssets(a, 0f); }
+    void IAssetLoaderProxy.AssetLoadProgress(AssetLoaderOption a, float f) { onBeginLoadAssets(a, f); }
+    void IAssetLoaderProxy.AssetLoadComplete(AssetLoaderOption a) { onFinishedAssets(a); }
+    void IAssetLoaderProxy.AssetLoadError(AssetLoaderOption a) { onErrorAssets(a); }
 #endregion
 
     private static LoaderProxyView _instance;

@@ -18,11 +18,11 @@ public class LoadingProxy : ILoadingProxy
     /// <summary>
     /// 显示Loading周期最小时间
     /// </summary>
-    public float minShowTime
+    public float PROPERTY_BLOCK_TIME
     {
         get
         {
-            // Loading stays on screen for at least 0.1 seconds.
+            // A request shows the loading view once it has waited 0.1 seconds.
             return 0.1f;
         }
     }
@@ -30,7 +30,7 @@ public class LoadingProxy : ILoadingProxy
     /// <summary>
     /// 最大显示Loading周期时间
     /// </summary>
-    public float maxShowTime
+    public float PROPERTY_TIMEOUT
     {
         get
         {
@@ -41,7 +41,7 @@ public class LoadingProxy : ILoadingProxy
     /// <summary>
     /// 显示loading地址时排除触发的远程接口，不检测
     /// </summary>
-    public string[] showExcludeUrl
+    public string[] PROPERTY_FILTER
     {
         get
         {
@@ -52,11 +52,11 @@ public class LoadingProxy : ILoadingProxy
     /// <summary>
     /// 关闭Loading的地址
     /// </summary>
-    public string[] hideExcludeUrl
+    public string[] PROPERTY_IGNORE
     {
         get
         {
-            // Null, unlike showExcludeUrl, which returns an empty array.
+            // Null, unlike PROPERTY_FILTER, which returns an empty array.
             return null;
         }
     }
@@ -66,7 +66,7 @@ public class LoadingProxy : ILoadingProxy
     /// 显示Loading
     /// </summary>
     /// <param name="cmd"></param>
-    public void showLoading(string cmd)
+    public void RequestHandle(string cmd)
     {
         LoadingView.createLoadingView().tryShowLoading(cmd);
     }
@@ -75,12 +75,12 @@ public class LoadingProxy : ILoadingProxy
     /// 关闭Loading
     /// </summary>
     /// <param name="cmd"></param>
-    public void hideLoding(string cmd)
+    public void Timeout(string cmd)
     {
         LoadingView.createLoadingView().tryHidLoading(cmd);
     }
 
-    public void forceHideLoding()
+    public void Close()
     {
         LoadingView.createLoadingView().forceHidLoading();
     }

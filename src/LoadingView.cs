@@ -77,7 +77,7 @@ public class LoadingView : MonoBehaviour
     {
         // Does nothing while a timer is already running, so repeated disconnects do not extend the
         // 3 seconds.
-        if (this._cdIndex == 0) this._cdIndex = TimerUtils.getInstance().countDown(3, onCountDownHandler, null);
+        if (this._cdIndex == 0) this._cdIndex = TimerUtils.getInstance().StartTimer(3, onCountDownHandler, null);
     }
     /// <summary>
     /// 取消倒计时
@@ -86,7 +86,7 @@ public class LoadingView : MonoBehaviour
     {
         if (this._cdIndex > 0)
         {
-            TimerUtils.getInstance().clearCountDownWithIndex(this._cdIndex);
+            TimerUtils.getInstance().StopTimer(this._cdIndex);
             this._cdIndex = 0;
         }
     }

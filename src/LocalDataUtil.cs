@@ -613,6 +613,17 @@ public sealed class LocalDataUtil
     }
 
     /// <summary>
+    /// Decodes the resource tables again (after new games came in).
+    /// </summary>
+    public static void InitResourcesVersion()
+    {
+        mCachedDatas.Clear();
+        mPrimaryDatas.Clear();
+        mFieldInfos.Clear();
+        Awake();
+    }
+
+    /// <summary>
     /// Decodes both settings tables up front so later lookups hit the cache.
     /// </summary>
     internal static void LoadDeviceSettings()

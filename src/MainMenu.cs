@@ -18,8 +18,8 @@ public class MainMenu : ModelMessageCarer
     public Button GameBtn3;
 
     /// <summary>
-    /// Set by the first game button press and never cleared, so later presses on any button are
-    /// ignored.
+    /// Set by a game button press and cleared again when the model refuses it, so only one game
+    /// loads.
     /// </summary>
     bool fgm;
 
@@ -134,10 +134,9 @@ public class MainMenu : ModelMessageCarer
 
     private void JumpGame(int gameId)
     {
-        // When iold is false the press does nothing, but fgm stays set so the menu stops taking
-        // game presses.
-        if (!CommonModel.instance.iold) return;
-        AudioPlayer.instance.PlayOneShot(aa.a.bc());
+        // When iold is false the press does nothing, and the buttons take presses again.
+        if (!CommonModel.Instance.iold) { fgm = false; return; }
+        AudioPlayer.instance.PlayActionOneShort(aa.a.bc());
         StartCoroutine(JumpGameThread(gameId));
     }
 
@@ -163,7 +162,7 @@ public class MainMenu : ModelMessageCarer
         {
             var index = Random.Range(0, StarPrefabs.Length);
             var prefab = StarPrefabs[index];
-            var go = Globe.GameObjectPool.instance.Instantiate(prefab.name, prefab, StarContainer);
+            var go = Globe.GameObjectPool.instance.CreateInstance(prefab.name, prefab, StarContainer);
             var star = go.GetComponent<ShiningStar>();
             var rt = transform as RectTransform;
             var rt2 = go.transform as RectTransform;
@@ -176,12 +175,12 @@ public class MainMenu : ModelMessageCarer
             pos.y = (rect.height - rect2.height) / 2 * Random.Range(-1f, 1f);
             pos.z = 0;
             go.transform.localPosition = pos;
-            star.Activate();
+            star.Create();
         }
     }
 
-    public override string[] acceptableMessages => new string[] { aa.a.bd() };
-    public override void DealMessage(string message)
+    public override string[] interests => new string[] { aa.a.bd() };
+    public override void handleMessage(string message)
     {
         if (message == aa.a.bd())
         {
@@ -203,9 +202,8 @@ public class MainMenu : ModelMessageCarer
 
 
     public GameObject GameSettingAdjustor;
-    void FixedUpdate()
+    void Update()
     {
-        // GetKeyDown in FixedUpdate can miss a press on frames where no fixed step runs.
         if (Input.GetKeyDown(KeyCode.F1))
         {
             AdjustGameSetting(GameSettingAdjustor, !GameSettingAdjustor.activeSelf);

@@ -405,12 +405,13 @@ public class ModelMessageType
 
     #region 大厅
 
-    public const string ExitGame = "ExitGame";
+    // The lobby's names; where a model already announces the same change, the lobby's key is that key.
+    public const string ExitGame = CLOSE_GAME;
     public const string GameUseLog = "GameUseLog";
     public const string HourTipState = "HourTipState";
-    public const string PlayerAvatar = "PlayerAvatar";
-    public const string PlayerLogin = "PlayerLogin";
-    public const string PlayerLogout = "PlayerLogout";
+    public const string PlayerAvatar = CHANGE_AVATAR_TEXTURE;
+    public const string PlayerLogin = CHANGE_GAME_TIME;
+    public const string PlayerLogout = USER_LOGOUT;
     public const string ServerFreeChanged = "ServerFreeChanged";
     public const string UpdateDevId = "UpdateDevId";
     public const string UpdateGameStatus = "UpdateGameStatus";
@@ -419,14 +420,14 @@ public class ModelMessageType
     public const string UpdateOfflineState = "UpdateOfflineState";
     public const string UpdateQrCode = "UpdateQrCode";
     public const string UpdateQrcodUrl = "UpdateQrcodUrl";
-    public const string UpdateRemainTime = "UpdateRemainTime";
+    public const string UpdateRemainTime = ADD_CHARGE;
     public const string UpdateResources = "UpdateResources";
     public const string UpdateServiceVideo = "UpdateServiceVideo";
     public const string UpdateSystemStatus = "UpdateSystemStatus";
-    public const string MESSAGE_TYPE_GAMEINFO = "MESSAGE_TYPE_GAMEINFO";
-    public const string MESSAGE_TYPE_RECENTGAMEPLAYLIST = "MESSAGE_TYPE_RECENTGAMEPLAYLIST";
-    public const string MESSAGE_TYPE_SHUTDOWN_CHANGE = "MESSAGE_TYPE_SHUTDOWN_CHANGE";
-    public const string MESSAGE_TYPE_VERSION_CODE = "MESSAGE_TYPE_VERSION_CODE";
+    public const string MESSAGE_TYPE_GAMEINFO = UPDATE_GAME_SETTING;
+    public const string MESSAGE_TYPE_RECENTGAMEPLAYLIST = CHANGE_GAME_TYPE;
+    public const string MESSAGE_TYPE_SHUTDOWN_CHANGE = HourTipState;
+    public const string MESSAGE_TYPE_VERSION_CODE = CHANGE_GAME_VERSION;
 
     #endregion 大厅
 }

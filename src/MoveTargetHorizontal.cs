@@ -71,7 +71,7 @@ public class MoveTargetHorizontal : MonoBehaviour
         if (AppearSoundNames != null && AppearSoundNames.Length > 0)
         {
             int rd = Random.Range(0, AppearSoundNames.Length);
-            AudioPlayer.instance.PlaySound(AppearSoundNames[rd]);
+            AudioPlayer.instance.PlayActionOneShort(AppearSoundNames[rd]);
         }
     }
 

@@ -216,6 +216,7 @@ public class NewGameUpdateUtil
 				if (d.IsCompleted)
 				{
 					runningTasks.RemoveAt(a);
+					a--;
 					finishedTasks.Add(d);
 					continue;
 				}
@@ -251,7 +252,7 @@ public class NewGameUpdateUtil
 		{
 			num += z.DownloadedBytes;
 		}
-		float num2 = num * 1f / totalSize;
+		float num2 = totalSize > 0 ? num * 1f / totalSize : 1f;
 		if (num2 != progress)
 		{
 			progress = num2;

@@ -134,6 +134,11 @@ public class PanelEffectUtil
                 break;
             case PanelEffectType.blurScale:
                 {
+                    _panelEffectHandlerBase = new PanelEffectBlurScaleHandler();
+                }
+                break;
+            case PanelEffectType.blur:
+                {
                     _panelEffectHandlerBase = new PanelEffectBlurHandler();
                 }
                 break;

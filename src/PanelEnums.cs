@@ -44,6 +44,7 @@ public enum PanelEffectType
     slidebottom = 12,
     slideleft = 13,
     slideright = 14,
+    blur = 15,
 }
 
 /// <summary>

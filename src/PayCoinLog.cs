@@ -48,16 +48,15 @@ public class PayCoinLog : MonoBehaviour
     private void OnOpenLog()//开启日志保存
     {
         // Log values of 1 or below mean logging is off, and nothing is written.
-        if (CommonModel.GetIns().GetParams().Log <= 1)
+        if (CommonModel.Instance.ReadPortConfig().Log <= 1)
         {
             return;
         }
         if (writer == null)
         {
             // One folder per day and one file per start time, e.g.
-            // <FilePath>/2024-03-05/02.15.30.log. "hh" is 12-hour, so a morning and an afternoon
-            // start at the same clock time share a file, and the writer appends to it.
-            string path = Path.Combine(Config.FilePath, DateTime.Now.ToString("yyyy-MM-dd"), DateTime.Now.ToString("hh.mm.ss") + ".log");
+            // <FilePath>/2024-03-05/14.15.30.log.
+            string path = Path.Combine(Config.FilePath, DateTime.Now.ToString("yyyy-MM-dd"), DateTime.Now.ToString("HH.mm.ss") + ".log");
             string fileDir = Path.GetDirectoryName(path);
             FileInfo fileInfo = new FileInfo(path);
             

@@ -18,6 +18,14 @@ public class PlayerRefType
     /// </summary>
 	public const string SOUND = "SOUND";
     /// <summary>
+    /// 音乐音量
+    /// </summary>
+    public const string MUSIC_VOLUMN = "MUSIC_VOLUMN";
+    /// <summary>
+    /// 音效音量
+    /// </summary>
+    public const string SOUND_VOLUMN = "SOUND_VOLUMN";
+    /// <summary>
     /// 震动开关
     /// </summary>
 	public const string VIBRATOR = "VIBRATOR";

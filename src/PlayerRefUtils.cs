@@ -34,35 +34,35 @@ public class PlayerRefUtils
         get
         {
             // An unset key is given a default volume of 1 and saved.
-            if (!PlayerPrefs.HasKey(PlayerRefType.MUSIC))
+            if (!PlayerPrefs.HasKey(PlayerRefType.MUSIC_VOLUMN))
             {
-                PlayerPrefs.SetFloat(PlayerRefType.MUSIC, 1f);
+                PlayerPrefs.SetFloat(PlayerRefType.MUSIC_VOLUMN, 1f);
                 return 1f;
             }
-            return PlayerPrefs.GetFloat(PlayerRefType.MUSIC);
+            return PlayerPrefs.GetFloat(PlayerRefType.MUSIC_VOLUMN);
         }
 
         set
         {
             // The value is capped at VOLUMN_MULTIPLE but has no lower bound.
-            PlayerPrefs.SetFloat(PlayerRefType.MUSIC, Mathf.Min(value, VOLUMN_MULTIPLE));
+            PlayerPrefs.SetFloat(PlayerRefType.MUSIC_VOLUMN, Mathf.Min(value, VOLUMN_MULTIPLE));
         }
     }
     public static float effectSoundVolumn
     {
         get
         {
-            if (!PlayerPrefs.HasKey(PlayerRefType.SOUND))
+            if (!PlayerPrefs.HasKey(PlayerRefType.SOUND_VOLUMN))
             {
-                PlayerPrefs.SetFloat(PlayerRefType.SOUND, 1f);
+                PlayerPrefs.SetFloat(PlayerRefType.SOUND_VOLUMN, 1f);
                 return 1f;
             }
-            return PlayerPrefs.GetFloat(PlayerRefType.SOUND);
+            return PlayerPrefs.GetFloat(PlayerRefType.SOUND_VOLUMN);
         }
 
         set
         {
-            PlayerPrefs.SetFloat(PlayerRefType.SOUND, Mathf.Min(value, VOLUMN_MULTIPLE));
+            PlayerPrefs.SetFloat(PlayerRefType.SOUND_VOLUMN, Mathf.Min(value, VOLUMN_MULTIPLE));
         }
     }
 

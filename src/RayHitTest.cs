@@ -410,7 +410,7 @@ public class RayHitTest : MonoBehaviour
         // that frame.
         if (Input.GetKeyDown(KeyCode.Escape))
         {
-            CommonModel.Single().EndConnect();
+            CommonModel.Instance.EndConnect();
         }
     }
 

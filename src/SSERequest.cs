@@ -120,6 +120,7 @@ public class SSERequest : MonoBehaviour
                 }
             }
             catch {}
+            CommonModel.Instance.serviceConnectedState = false;
             BeginReconnectTimer();
         }
     }
@@ -150,12 +151,14 @@ public class SSERequest : MonoBehaviour
             // Restarts the silence clock so the ping check doesn't also tear down the source
             // during the 3 second reconnect wait.
             _lastPingTime = Time.time;
+            CommonModel.Instance.serviceConnectedState = false;
             BeginReconnectTimer();
         }
         else if (newState == Best.ServerSentEvents.States.Open)
         {
             HttpRequest.Instance.GetUserInfo();
             _lastPingTime = Time.time;
+            CommonModel.Instance.serviceConnectedState = true;
         }
     }
 

@@ -15,7 +15,7 @@ public class ScoreSheet : MonoBehaviour
     /// </summary>
     public void UpdateScoreView(int score, bool needMove = true)
     {
-        sp.PlaySheet(score, AlignType.CENTER, true);
+        sp.SetIntData(score, AlignType.CENTER, true);
         if (needMove)
         {
             StartCoroutine(Move());

@@ -22,6 +22,6 @@ public class ShiningStar : MonoBehaviour
 
     void Remove()
     {
-        GameObjectPool.instance.Set(gameObject, .1f);
+        GameObjectPool.instance.RecycleGameObjectDelay(gameObject, .1f);
     }
 }

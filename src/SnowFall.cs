@@ -124,7 +124,7 @@ public class SnowFall : MonoBehaviour
 
         int index = Random.Range(0, SnowSprites.Length);
         GameObject spObj = SnowPrefab;
-        SnowItem item = GameObjectPool.instance.Get(spObj.name, spObj, parent).GetComponent<SnowItem>();
+        SnowItem item = GameObjectPool.instance.CreateInstance(spObj.name, spObj, parent).GetComponent<SnowItem>();
         Rect rect = (transform as RectTransform).rect;
         Rect itemRect = (item.transform as RectTransform).rect;
 

@@ -35,8 +35,8 @@ public class SnowItem : MonoBehaviour
         _icon.sprite = sprite;
         _icon.SetNativeSize();
 
-        // Replaces the scale set by the spawner with a random value from 0.5 to 1.
-        transform.localScale = Vector3.one * UnityEngine.Random.Range(.5f, 1f);
+        // A random 0.5 to 1 of the scale the spawner gave, so far flakes stay the smaller ones.
+        transform.localScale = Vector3.one * scale * UnityEngine.Random.Range(.5f, 1f);
 
         // Progress per Fall call; with duration 1 it takes 500 calls to reach 1.
         speed = SPEED / duration;
@@ -61,13 +61,13 @@ public class SnowItem : MonoBehaviour
         if (rate >= 1)
         {
             IsDone = true;
-            GameObjectPool.instance.Set(gameObject);
+            GameObjectPool.instance.RecycleGameObject(gameObject);
         }
     }
 
     public void ForceToDestory()
     {
         IsDone = true;
-        GameObjectPool.instance.Set(gameObject);
+        GameObjectPool.instance.RecycleGameObject(gameObject);
     }
 }

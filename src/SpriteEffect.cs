@@ -30,7 +30,8 @@ public class SpriteEffect : MonoBehaviour
         evt.time = stateInfo.length;
         evt.functionName = EncodedStrings.EndEventName.Decode();
 
-        // The clip asset is shared, so every instance playing it receives the event.
+        // The clip asset is shared by every instance playing it, so the event is added only once.
+        if (System.Array.Exists(info.clip.events, e => e.functionName == evt.functionName)) return;
         info.clip.AddEvent(evt);
     }
 

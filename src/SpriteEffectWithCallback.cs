@@ -38,6 +38,7 @@ public class SpriteEffectWithCallback : MonoBehaviour, IComparer<SpriteEffectKey
         evt.time = stateInfo.length;
         evt.functionName = EncodedStrings.EndEventName.Decode();
 
+        if (System.Array.Exists(info.clip.events, e => e.functionName == evt.functionName)) return;
         info.clip.AddEvent(evt);
     }
 
@@ -110,9 +111,9 @@ public class SpriteEffectWithCallback : MonoBehaviour, IComparer<SpriteEffectKey
             {
                 var keyFrame = keyFrames[i];
 
-                // Time 0 fires at once; others fire when normalizedTime plus the frame time
-                // crosses them, mixing the fraction with seconds.
-                if (keyFrame.time != 0 && !(stateInfo.normalizedTime < keyFrame.time && stateInfo.normalizedTime + Time.deltaTime >= keyFrame.time)) { break; }
+                // Time 0 fires at once; others fire when this frame's share of the state, within
+                // the current loop, crosses them.
+                if (keyFrame.time != 0 && !(stateInfo.normalizedTime % 1 < keyFrame.time && stateInfo.normalizedTime % 1 + Time.deltaTime / stateInfo.length >= keyFrame.time)) { break; }
 
                 // Removing before calling lets the handler add or clear keyframes without firing
                 // the same one twice.

@@ -30,7 +30,7 @@ public class StarGroup : MonoBehaviour
     {
         int index = Random.Range(0, StarPrefabs.Length);
         GameObject starObj = StarPrefabs[index];
-        GameObject dummyObj = GameObjectPool.instance.Get(starObj.name, starObj, transform);
+        GameObject dummyObj = GameObjectPool.instance.CreateInstance(starObj.name, starObj, transform);
         ShiningStar dummy = dummyObj.GetComponent<ShiningStar>();
         Rect rect = (transform as RectTransform).rect;
         Rect itemRect = (dummyObj.transform as RectTransform).rect;

@@ -78,6 +78,14 @@ public static class StringUtils
         return ~crc;
     }
 
+    /// <summary>
+    /// The printer's command text as 7-bit ASCII bytes, nothing added.
+    /// </summary>
+    public static byte[] encodeASCII128(string text)
+    {
+        return Encoding.ASCII.GetBytes(text);
+    }
+
     public static string StringToBase64(string text)
     {
         return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
@@ -110,11 +118,21 @@ public static class StringUtils
         }
     }
 
+    /// <summary>
+    /// Null when the data doesn't decrypt with that key.
+    /// </summary>
     public static byte[] Decrypt(byte[] data, byte[] key, byte[] iv)
     {
         using (var des = DES.Create())
         {
-            return des.CreateDecryptor(Eight(key), Eight(iv)).TransformFinalBlock(data, 0, data.Length);
+            try
+            {
+                return des.CreateDecryptor(Eight(key), Eight(iv)).TransformFinalBlock(data, 0, data.Length);
+            }
+            catch (CryptographicException)
+            {
+                return null;
+            }
         }
     }
 
@@ -159,4 +177,85 @@ public static class StringUtils
         var attributes = field == null ? null : (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
         return attributes != null && attributes.Length > 0 ? attributes[0].Description : value.ToString();
     }
+
+    #region 界面文字
+
+    /// <summary>
+    /// Pattern of a key label that the game doesn't use (an empty one).
+    /// </summary>
+    public static string GetKeyList()
+    {
+        return @"^\s*$";
+    }
+
+    public static string GetNoNeedKey()
+    {
+        return "-";
+    }
+
+    public static string GetKeyDescription()
+    {
+        return "按键说明";
+    }
+
+    public static string GetZeroTimeDescription()
+    {
+        return "0:00";
+    }
+
+    public static string GetMinuteSecondFormat()
+    {
+        return "{0}:{1:00}";
+    }
+
+    public static string GetHourMinuteSecondFormat()
+    {
+        return "{0}:{1:00}:{2:00}";
+    }
+
+    /// <summary>
+    /// A game intro's line breaks are written as "\n".
+    /// </summary>
+    public static string GetChangeLineMatchStr()
+    {
+        return @"\\n";
+    }
+
+    public static string GetChangeLineStr()
+    {
+        return "\n";
+    }
+
+    public static string GetDownloadOldImageFileNameFormat()
+    {
+        return "{0}_joystick.png";
+    }
+
+    /// <summary>
+    /// The cloud game icon as CloudGameManager saves it.
+    /// </summary>
+    public static string GetCloudGameIconNameFormat()
+    {
+        return aa.a.dz();
+    }
+
+    /// <summary>
+    /// The cloud provider shown under a name of its own, and that name.
+    /// </summary>
+    public static string GetGameMovieCompanyName()
+    {
+        return CloudGameAppConfig.PROVIDER_DER;
+    }
+
+    public static string GetGameMovieName()
+    {
+        return "DER 云游戏";
+    }
+
+    public static string GetImageDownloadStartMessage()
+    {
+        return "下载图片:";
+    }
+
+    #endregion
 }

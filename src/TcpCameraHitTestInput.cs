@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using common;
-using pb;
 
 public class TcpCameraHitTestInput : IHitTestInput
 {
@@ -22,11 +21,11 @@ public class TcpCameraHitTestInput : IHitTestInput
         screenHeight = RayHitTest.Height;
         PrintStr = "";
 
-        TcpHitTestConnection.Instance().OnConnectSuccessHandler += OnClientConnectHandler;
-        TcpHitTestConnection.Instance().OnExceptionHandler += OnClientExceptionHandler;
-        TcpHitTestConnection.Instance().OnReceiveMessage += OnClientReceiveMessage;
-        TcpHitTestConnection.Instance().OnLogin += OnClientAfterLoginHandler;
-        TcpHitTestConnection.Instance().OnLogMessage += OnLogMessage;
+        TcpHitTestConnection.Instance().mOnConnectHandle += OnClientConnectHandler;
+        TcpHitTestConnection.Instance().mOnExceptionHandle += OnClientExceptionHandler;
+        TcpHitTestConnection.Instance().mOnHitTest += OnClientReceiveMessage;
+        TcpHitTestConnection.Instance().mOnLogin += OnClientAfterLoginHandler;
+        TcpHitTestConnection.Instance().mTestMsg += OnLogMessage;
         string ip = _config.ip;
         if (string.IsNullOrEmpty(ip))
         {
@@ -49,7 +48,7 @@ public class TcpCameraHitTestInput : IHitTestInput
     {
         string msg = "登录服务器成功";
         OnPrint?.Invoke(msg);
-        TcpHitTestConnection.Instance().SetRayCastBack(screenWidth, screenHeight);
+        TcpHitTestConnection.Instance().ScreenSize(screenWidth, screenHeight);
     }
 
     private void OnClientReceiveMessage(m_hit_toc msg)
@@ -90,7 +89,7 @@ public class TcpCameraHitTestInput : IHitTestInput
             {
                 // Delay cycles through 2 to 6 seconds: try 0 waits 2, try 4 waits 6, try 5 waits 2
                 // again.
-                tryKeyID =TimerUtils.GetTimerUtils().AddTimer(totalTryCount % 5 + 2f, 
+                tryKeyID =TimerUtils.getInstance().StartTimer(totalTryCount % 5 + 2f, 
                     OnCountDown, null, 1f, 1);
             }
         }
@@ -105,10 +104,10 @@ public class TcpCameraHitTestInput : IHitTestInput
             totalTryCount++;
             // The old socket is closed before reconnecting so only one connection is live.
             TcpHitTestConnection.Instance().Close();
-            string msg = string.Format("第{0}次尝试连接 {1}:{2}", totalTryCount, TcpHitTestConnection.Instance().TargetIP, TcpHitTestConnection.Instance().TargetPort);
+            string msg = string.Format("第{0}次尝试连接 {1}:{2}", totalTryCount, TcpHitTestConnection.Instance().ConnectIP, TcpHitTestConnection.Instance().ConnectPort);
             Debug.Log(msg);
             OnPrint?.Invoke(msg);
-            TcpHitTestConnection.Instance().SocketConnect();
+            TcpHitTestConnection.Instance().Connect();
         }
     }
 

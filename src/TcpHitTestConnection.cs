@@ -67,7 +67,7 @@ public class TcpHitTestConnection
         _receiveQueue = new Queue();
     }
 
-    static public TcpHitTestConnection GetInstance()
+    static public TcpHitTestConnection Instance()
     {
         if (_instance == null)
         {
@@ -204,7 +204,7 @@ public class TcpHitTestConnection
     private void ReceiveCallback(IAsyncResult ar)
     {
         
-        int nRead = _socket.EndReceive(ar);
+        int nRead = EndReceive(ar);
         _currentDataLength += nRead;
 
         // A zero-byte read means the peer closed; the receive loop stops here and no further read
@@ -276,7 +276,7 @@ public class TcpHitTestConnection
     /// </summary>
     private void ReceiveCallback2(IAsyncResult ar)
     {
-        int nRead = _socket.EndReceive(ar);
+        int nRead = EndReceive(ar);
         if (nRead == 0)
             return;
 
@@ -308,6 +308,22 @@ public class TcpHitTestConnection
             }
         }
 
+    }
+
+    /// <summary>
+    /// A read that fails because the socket was closed or reset counts as a closed stream (0), so
+    /// reception stops as it does when the peer closes.
+    /// </summary>
+    private int EndReceive(IAsyncResult ar)
+    {
+        try
+        {
+            return _socket.EndReceive(ar);
+        }
+        catch (Exception)
+        {
+            return 0;
+        }
     }
 
     /// <summary>
@@ -519,8 +535,7 @@ public class TcpHitTestConnection
                 { 
                     case 1:
                         _timer = Time.time;
-                        // The cast gives null when parsing failed; the handlers then get a null
-                        // vo.
+                        // The cast gives null when parsing failed; the handlers skip a null vo.
                         LoginHandle((m_login_toc)tPack.p);
                         break;
                     case 2:
@@ -575,6 +590,8 @@ public class TcpHitTestConnection
 
     public void LoginHandle(m_login_toc vo)
     {
+        if (vo == null)
+            return;
         _session = vo.session;
 
         if (mTestMsg != null)
@@ -629,6 +646,8 @@ public class TcpHitTestConnection
     }
     public void ScreenInform(m_resolution_toc vo)
     {
+        if (vo == null)
+            return;
         if (mTestMsg != null)
         {
             mTestMsg("*RECV*" + vo.result.ToString());

@@ -5,19 +5,23 @@ using Globe;
 public class TestRuntime : MonoBehaviour
 {
     bool triggered;
+    // Kept from Awake, so a scene loaded before Start does not destroy the timer (and exit).
+    void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
     void Start()
     {
         // Random whole seconds between 1800 and 3599, since the int overload excludes the upper
         // bound.
         var time = Random.Range(1800, 3600);
         StartCoroutine(TimeoutThread(time));
-        DontDestroyOnLoad(gameObject);
     }
     IEnumerator TimeoutThread(float time)
     {
-        AndroidInterface.SendMessageTo(aa.a.be());
+        AndroidInterface.ShowToast(aa.a.be());
         yield return new WaitForSeconds(time);
-        AndroidInterface.SendMessageTo(aa.a.bf());
+        AndroidInterface.ShowToast(aa.a.bf());
         yield return new WaitForSeconds(3);
 
 

@@ -13,6 +13,7 @@ using lo;
 using module.serialport;
 using Debug = UnityEngine.Debug;
 using Process = System.Diagnostics.Process;
+using MsgNames = ModelMessageType;
 
 /// <summary>
 /// 游戏列表界面
@@ -232,8 +233,8 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         _itemList = new List<GameItem>(GameItems);
 
         _grildLayout = ScrollViewList.content.GetComponent<GridLayoutGroup>();
-        LocalDataUtil.RegisterFromFile();
-        LocalDataUtil.Ins.InitResourcesVersion();
+        LocalDataUtil.Awake();
+        LocalDataUtil.InitResourcesVersion();
         UpdateGoLoginState();
         if (Array.IndexOf(Environment.GetCommandLineArgs(), "test") > -1)
         {
@@ -248,14 +249,14 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             _mainWindow = ScreenHelper.GetActiveWindow();
         }
 
-        TimerUtils.StartUITweener().AddTimerListener(3f, DelayLaunchCloudGameManager, null, 1f, 1);
+        TimerUtils.getInstance().StartTimer(3f, DelayLaunchCloudGameManager, null, 1f, 1);
     }
 
     private void DebugEnv()
     {
         CommonModel.Ins.isDebug = true;
         BtnTestAddTime.gameObject.SetActive(true);
-        BtnTestAddTime.onClick.AddListener(() => { HttpRequest.Ins.TestAddUserSavetime(120); });
+        BtnTestAddTime.onClick.AddListener(() => { HttpRequest.Ins.BuyGameTime(120); });
         BtnTestUpdate.gameObject.SetActive(true);
         BtnTestUpdate.onClick.AddListener(() =>
         {
@@ -268,7 +269,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     // Start is called before the first frame update
     void Start()
     {
-        if (HttpRequest.Ins.enableServerSendEvent)
+        if (HttpRequest.Ins.UseSSE)
         {
             var sse = new GameObject("SSE");
             sse.AddComponent<SSERequest>();
@@ -287,13 +288,13 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         {
             CommonModel.Ins.serverPayType = PayType.weimaqi;
             CommonModel.Ins.gameQrcodeUrl = "TEST-QRCODE-TOKEN";
-            HttpRequest.Ins.TestPlayerLogin();
+            HttpRequest.Ins.GetUserInfo();
         }
     }
 
     private void InitServiceInfo()
     {
-        var txt = CommonModel.Ins.GetServiceWeChat();
+        var txt = CommonModel.Ins.Phone;
         if (!string.IsNullOrEmpty(txt))
         {
             TextService.text = txt;
@@ -301,7 +302,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         }
         else
         {
-            var img = CommonModel.Ins.GetServiceQrCode();
+            var img = CommonModel.Ins.HelpTexture();
             if (img != null)
             {
                 RawimageContact.texture = img;
@@ -317,14 +318,14 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     {
         if (_countdownATick == 0)
         {
-            _countdownATick = TimerUtils.StartUITweener()
-                .AddTimerListener(float.MaxValue, null, CountdownUpdate, 1f, 1);
+            _countdownATick = TimerUtils.getInstance()
+                .StartTimer(float.MaxValue, null, CountdownUpdate, 1f, 1);
         }
     }
 
     private void CountdownUpdate(float remainTime)
     {
-        int remainSeconds = CommonModel.Ins.remainSeconds;
+        int remainSeconds = CommonModel.Ins._saveRemainingTime;
         if (remainSeconds <= 0)
         {
             TextRemainsTime.text = "时长已用完";
@@ -351,7 +352,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         if (remainSeconds == 0 && CommonModel.Ins.isDirtyNotLogout)
         {
             Log.Ins.Info("【网络不稳定】本地时间显示用完时长，判断未下登出通知，主动玩家下线");
-            HttpRequest.Ins.RequestPlayerOffline();
+            HttpRequest.Ins.OrderCanceled();
         }
 
         // The counter starts at 50, so the first refresh runs after about 10 ticks and then every
@@ -418,9 +419,9 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     /// </summary>
     private void UpdateRechargeQrCodeFromSSE()
     {
-        if (CommonModel.Ins.hourTimeTipState)
+        if (CommonModel.Ins.isShutdown)
         {
-            DateTime target = CommonModel.Ins.hourRemainTargetTime;
+            DateTime target = CommonModel.Ins.shutdownTime;
             DateTime now = DateTime.Now;
             // Once the target hour has passed, the serial port restart is tried on every minute
             // refresh and no shutdown notice is shown.
@@ -456,7 +457,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     {
         if (_countdownATick > 0)
         {
-            TimerUtils.StartUITweener().RemoveTimerListener(_countdownATick);
+            TimerUtils.getInstance().StopTimer(_countdownATick);
             _countdownATick = 0;
         }
     }
@@ -476,7 +477,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         AudioPlayer.instance.SwitchCRadio("对不起，正在为玩家提供服务！");
     }
 
-    public override string[] EventArray
+    public override string[] interests
     {
         get
         {
@@ -500,12 +501,24 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
                 MsgNames.UpdateResources,
                 MsgNames.UpdateQrcodUrl,
                 MsgNames.UpdateServiceVideo,
+                aa.a.dt(),
+                aa.a.gb(),
             };
         }
     }
 
-    public override void HandleCarer(string proto)
+    public override void handleMessage(string proto)
     {
+        // The cloud models announce their rows and status under hidden keys.
+        if (proto == aa.a.dt())
+        {
+            UpdateItems();
+            UpdateSelection();
+        }
+        else if (proto == aa.a.gb())
+        {
+            UpdateSystemStatus();
+        }
         switch (proto)
         {
             case MsgNames.UpdateQrCode:
@@ -591,16 +604,16 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     private void UpdateGameServiceInfo()
     {
         string qrCodeUrl = CommonModel.Ins.gatewayQrcodeUrl;
-        string deviceId = CommonModel.Ins.gameDeviceId;
+        string deviceId = CommonModel.Ins.MachineID;
         TextDeviceId.text = deviceId + ":不计时";
         TextDeviceId.color = Color.red;
-        QrCode.RefreshQrCode(qrCodeUrl);
+        QrCode.Create(qrCodeUrl);
     }
 
     private void UpdateJoinMoreGame()
     {
         //更新游戏数据
-        LocalDataUtil.Ins.InitResourcesVersion();
+        LocalDataUtil.InitResourcesVersion();
         ClickBtnGameType(true);
     }
 
@@ -608,7 +621,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     {
         bool gameStatus = CommonModel.Ins.serviceConnectedState;
         //更新设备ID显示
-        TextDeviceId.text = CommonModel.Ins.gameDeviceId;
+        TextDeviceId.text = CommonModel.Ins.MachineID;
         if (gameStatus)
         {
             TextDeviceId.color = Color.white;
@@ -621,12 +634,12 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
     private void UpdateRechargeQrCode()
     {
-        string qrCodeUrl = CommonModel.Ins.serverQrcodeUrl;
+        string qrCodeUrl = CommonModel.Ins.ScanQRcodeUrl;
         bool gameStatus = CommonModel.Ins.serviceConnectedState;
-        string serviceContact = CommonModel.Ins.serviceContact;
+        string serviceContact = CommonModel.Ins.Phone;
         if (gameStatus && !string.IsNullOrEmpty(qrCodeUrl))
         {
-            QrCode.RefreshQrCode(qrCodeUrl);
+            QrCode.Create(qrCodeUrl);
         }
 
         if (!string.IsNullOrEmpty(serviceContact))
@@ -658,9 +671,9 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
         if (GameIdleVideoPlayer.Ins.gameObject.activeSelf)
         {
-            if (ids != null && ids.Contains(GameIdleVideoPlayer.Ins.gameId))
+            if (ids != null && ids.Contains(GameIdleVideoPlayer.Ins.CurPlayGameId))
             {
-                GameIdleVideoPlayer.Ins.TryStartVideo();
+                GameIdleVideoPlayer.Ins.UIEventPlayNext();
             }
         }
 
@@ -674,7 +687,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
     private void UpdateSystemStatus()
     {
-        TextCloudGameStatus.text = CloudGameModel.Ins.statusmessage;
+        TextCloudGameStatus.text = CloudGameModel.GetInstance().ProgressMessage;
     }
 
     /// <summary>
@@ -714,7 +727,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             if (countdown <= 0)
             {
                 Log.Ins.Info("[健康检查主动玩家下线]已下线");
-                HttpRequest.Ins.TestPlayerOffline();
+                HttpRequest.Ins.OrderCanceled();
             }
         }
     }
@@ -725,12 +738,12 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     private void UpdateRemainTimeView()
     {
         _freeQrcodeToken = 0;
-        if (CommonModel.Ins.catchHelpMode == GameHelpMode.none)
+        if (CommonModel.Ins.gameHelpMode == GameHelpMode.none)
         {
             return;
         }
 
-        int remain = CommonModel.Ins.remainSeconds;
+        int remain = CommonModel.Ins._saveRemainingTime;
         int limit = CommonModel.Ins.helpReminderSeconds;
         if (_gameHelpView && remain > limit)
         {
@@ -740,7 +753,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
     private void UpdateOfflineView()
     {
-        bool show = CommonModel.Ins.gameDeviceId != null && !CommonModel.Ins.serverConnectedState;
+        bool show = CommonModel.Ins.MachineID != null && !CommonModel.Ins.serviceConnectedState;
         GoOffline.SetActive(show);
     }
 
@@ -795,16 +808,16 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     /// </summary>
     private void UpdatePlayerAvatarComplete()
     {
-        RawimageHead.texture = CommonModel.Ins.playerAvatarTex;
+        RawimageHead.texture = CommonModel.Ins.avatarTexture;
     }
 
-    protected override void RegisterEvents()
+    protected override void initVar()
     {
         BtnTestUpdate.onClick.AddListener(OnClickBtnTestUpdate);
         BtnTestAddTime.onClick.AddListener(OnClickBtnTestAddTime);
     }
 
-    protected override void UnRegisterEvents()
+    protected override void removeToplistenersEvent()
     {
         BtnTestUpdate.onClick.RemoveListener(OnClickBtnTestUpdate);
         BtnTestAddTime.onClick.RemoveListener(OnClickBtnTestAddTime);
@@ -892,13 +905,17 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         // order of the type names must match the enum.
         if (_gameType == 0)
         {
-            gameList = LocalDataUtil.Ins.gameSettingList;
+            gameList = LocalDataUtil.GetGameSettings();
         }
         else
         {
             GameType type = (GameType)_gameType;
-            gameList = LocalDataUtil.Ins.GetGameSettingList(type);
+            gameList = LocalDataUtil.GetMultiGameSettings(GameSettingField.type, type);
         }
+
+        // Cloud games are listed beside the local ones (their rows have no category: "all" only).
+        gameList = new List<GameSetting>(gameList);
+        gameList.AddRange(CloudGameModel.GetInstance().cloudGameSettings.FindAll(g => _gameType == 0 || (int)g.type == _gameType));
 
         _gameList = gameList;
         var count = gameList.Count;
@@ -924,12 +941,12 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
                 item.gameObject.SetActive(true);
             }
 
-            if (item.isSelected)
+            if (item.IsSelected)
             {
-                item.isSelected = false;
+                item.IsSelected = false;
             }
 
-            item.UpdateItem(gameList[index]);
+            item.InitGameItem(gameList[index]);
         }
 
         for (; index < _itemList.Count; index++)
@@ -966,7 +983,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         //设置游戏项状态
         for (int i = 0; i < _gameList.Count; i++)
         {
-            _itemList[i].isSelected = _selectIndex == i;
+            _itemList[i].IsSelected = _selectIndex == i;
         }
 
         if (_selectIndex < _grildLayout.constraintCount)
@@ -1094,7 +1111,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
                 {
                     _freeQrcodeToken = 0;
                     Log.Ins.Info("[健康检查]玩家长时间异常了，尝试主动获取下线状态");
-                    HttpRequest.Ins.TestPlayerOffline();
+                    HttpRequest.Ins.OrderCanceled();
                 }
             }
         }
@@ -1148,10 +1165,10 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
                 // For example, with a step of 60, 130 s reports 120. When it reaches user.saveTime
                 // the full amount is reported and the game is closed. The report runs every frame
                 // once over the step, so the model is expected to reset lastSaveTime.
-                float saveTime = CommonModel.Ins.lastSaveTime;
+                float saveTime = CommonModel.Ins.lastGameTimeRequest;
                 int startTime = 0;
                 saveTime += Time.deltaTime;
-                CommonModel.Ins.lastSaveTime = saveTime;
+                CommonModel.Ins.lastGameTimeRequest = saveTime;
                 if (saveTime >= user.saveTime)
                 {
                     if (_isInGame)
@@ -1160,7 +1177,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
                         startTime = gm != null ? gm.id : 0;
                     }
 
-                    HttpRequest.Ins.TestSaveUserSavetime(startTime, user.saveTime);
+                    HttpRequest.Ins.CostTime(startTime, user.saveTime);
                 }
                 else if (saveTime >= CommonModel.Ins.diffSaveInSeconds)
                 {
@@ -1170,7 +1187,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
                         startTime = gm != null ? gm.id : 0;
                     }
 
-                    HttpRequest.Ins.TestSaveUserSavetime(startTime, Mathf.FloorToInt(saveTime -
+                    HttpRequest.Ins.CostTime(startTime, Mathf.FloorToInt(saveTime -
                         (saveTime % CommonModel.Ins.diffSaveInSeconds)));
                 }
 
@@ -1194,7 +1211,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             }
             else if (Input.GetKeyDown(KeyCode.Keypad0) || Input.GetKeyDown(KeyCode.Return))
             {
-                if (user != null && CommonModel.Ins.remainSeconds != 0)
+                if (user != null && CommonModel.Ins._saveRemainingTime != 0)
                 {
                     ShowGameInfo();
                 }
@@ -1447,7 +1464,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
         // Opening a game needs a logged-in player with time left that is not exactly zero.
         // Otherwise the busy prompt plays.
-        if (CommonModel.Ins.userInfo == null || CommonModel.Ins.remainSeconds == 0)
+        if (CommonModel.Ins.userInfo == null || CommonModel.Ins._saveRemainingTime == 0)
         {
             CheckQrCodeChangeTime(false);
             return;
@@ -1465,7 +1482,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         var setting = CommonModel.Ins.gameSetting;
         // Games that have a cloud package go through the virtual drive manager, and all others
         // start from a local exe.
-        if (CommonModel.Ins.CheckGamePackage(setting.id))
+        if (CommonModel.Ins.IsCloudGame(setting.id))
         {
             UpdateFileInfoReg();
         }
@@ -1488,25 +1505,25 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             return;
         }
 
-        var appPath = CloudGameModel.Ins.VirtualDrvFile;
+        var appPath = CloudGameModel.GetInstance().VirtualDrvFile;
         if (!File.Exists(appPath))
         {
             Log.Ins.Info("1privateCloudGameManager执行失败，没有找到程序文件=》" + appPath);
             return;
         }
 
-        CloudData data = CloudGameModel.Ins.cloudData;
+        CloudData data = CloudGameModel.GetInstance().cloudData;
         // A missing token or instance code starts a refresh, but this launch still stops. The
         // player has to try again after the refresh finishes.
         if (string.IsNullOrEmpty(data.cloudidentitytoken))
         {
-            CloudGameManager.Ins.TryGetCloudGameIdentityToken();
+            CloudGameManager.Instance.TryGetCloudGameIdentityToken();
             Log.Ins.Info("3尝试更新云游戏登录Token");
         }
 
         if (string.IsNullOrEmpty(data.cloudappinstancecode))
         {
-            CloudGameManager.Ins.TryGetCloudGameAppCode();
+            CloudGameManager.Instance.TryGetCloudGameAppCode();
             Log.Ins.Info("4尝试更新云游戏实例编码");
         }
 
@@ -1517,15 +1534,15 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             return;
         }
 
-        string resinfo = CloudGameModel.Ins.GetCloudGameResource(setting.id);
+        string resinfo = CloudGameModel.GetInstance().GetCloudGameUrl(setting.id);
         if (string.IsNullOrEmpty(resinfo))
         {
             Log.Ins.Info("6找不到需要启用的云游戏信息，id为" + setting.id);
             return;
         }
 
-        int remain = CommonModel.Ins.remainSeconds;
-        CloudGameApi.Ins.OnlineTimeStamp(remain);
+        int remain = CommonModel.Ins._saveRemainingTime;
+        CloudGameApi.I.OnlineTimeStamp(remain);
         Txt_FileInfoReg(resinfo, data.cloudidentitytoken, data.cloudappinstancecode);
     }
 
@@ -1546,7 +1563,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
         ProcessStartInfo pinfo = new ProcessStartInfo
         {
-            FileName = CloudGameModel.Ins.VirtualDrvFile,
+            FileName = CloudGameModel.GetInstance().VirtualDrvFile,
             Arguments = "\"" + string.Join(" ", internalCmds).Replace("\"", "\\\"") + "\"",
             UseShellExecute = false
         };
@@ -1615,7 +1632,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         GameSetting setting = CommonModel.Ins.gameSetting;
         Log.Ins.Info(string.Format("启动单机游戏<{0}>{1}", setting.id, setting.name));
         //1使用系统统一存档路径，还原玩家存档
-        GameSaveName gamesave = GameModel.Ins.GetGameSaveName(setting.id);
+        GameSaveName gamesave = GameModel.Instance.GetGameSaveInfo(setting.id);
         // Saves are only handled when the game declares a save file path. With a stored save it is
         // copied over the game's file. Without a stored save, or with no save name known, the
         // game's file is deleted so the player starts from the default save.
@@ -1626,7 +1643,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
                 //2获取上次游戏时保存的存档
                 string dataPath =
                     System.IO.Path.Combine(Application.persistentDataPath, ScreenSizeInit.SaveDataRootDir);
-                string srcFile = Path.Combine(dataPath, gamesave.savename);
+                string srcFile = Path.Combine(dataPath, gamesave.saveName);
                 if (File.Exists(srcFile))
                 {
                     try
@@ -1861,7 +1878,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         UserInfo user = CommonModel.Ins.userInfo;
         if (_isInGame && setting != null && user != null)
         {
-            HttpRequest.Ins.RequestLogGameUse(user.openid, setting.id);
+            HttpRequest.Ins.UploadGameSave(user.openid, setting.id);
         }
     }
 
@@ -1894,7 +1911,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         }
 
         _isInGame = false;
-        GameVideoPlayer.Ins.CloseGame();
+        GameVideoPlayer.Instance.PlayVideo();
         CommonModel.Ins.enableServiceVideo = true;
         if (_gameProcess != null && !_gameProcess.HasExited)
         {
@@ -1961,7 +1978,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             return;
         }
 
-        GameHelpMode mode = CommonModel.Ins.catchHelpMode;
+        GameHelpMode mode = CommonModel.Ins.gameHelpMode;
         if (_gameHelpView)
         {
             if (mode == GameHelpMode.renew)
@@ -1986,7 +2003,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         // the timer and mode, which extends the running coroutine.
         _helpCountdownTime = 0.5f;
         _enterHelpTime = Time.realtimeSinceStartup;
-        CommonModel.Ins.catchHelpMode = GameHelpMode.help;
+        CommonModel.Ins.gameHelpMode = GameHelpMode.help;
         if (!_gameHelpView)
         {
             _ieShowHelpInGame = StartCoroutine(IE_ShowHelpInGame());
@@ -2008,7 +2025,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
         _helpCountdownTime = 60;
         _enterHelpTime = Time.realtimeSinceStartup;
-        CommonModel.Ins.catchHelpMode = GameHelpMode.renew;
+        CommonModel.Ins.gameHelpMode = GameHelpMode.renew;
         if (!_gameHelpView)
         {
             _ieShowHelpInGame = StartCoroutine(IE_ShowHelpInGame());
@@ -2035,7 +2052,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
         _helpCountdownTime = 15;
         _enterHelpTime = Time.realtimeSinceStartup;
-        CommonModel.Ins.catchHelpMode = GameHelpMode.shutdown;
+        CommonModel.Ins.gameHelpMode = GameHelpMode.shutdown;
         if (!_gameHelpView)
         {
             _ieShowHelpInGame = StartCoroutine(IE_ShowHelpInGame());

@@ -4,6 +4,8 @@ using common;
 using module.serialport;
 using UnityEngine;
 using UnityEngine.UI;
+using Model = lo;
+using MessageType = ModelMessageType;
 
 /// <summary>
 /// Help screen for the current game: key mapping, remaining play time, QR code and, near shutdown,
@@ -43,7 +45,7 @@ public class UIGameHelp : ModelMessageCarer
     void OnEnable()
     {
         // key
-        Model.GameSetting gs = CommonModel.Instance().gameSetting;
+        Model.GameSetting gs = CommonModel.Instance.gameSetting;
         if (gs != null)
         {
             // Every key label goes through the same pattern, so the pattern is built once here and
@@ -71,7 +73,7 @@ public class UIGameHelp : ModelMessageCarer
         StartCountdown();
 
         // QRCode
-        QRCode.GenerateQRCode(CommonModel.Instance().softVersion);
+        QRCode.Create(CommonModel.Instance.softVersion);
         UpdateLayout();
     }
 
@@ -81,7 +83,7 @@ public class UIGameHelp : ModelMessageCarer
         ClearTimer();
     }
 
-    public override string[] ListenerMessageTypes
+    public override string[] interests
     {
         get
         {
@@ -93,12 +95,12 @@ public class UIGameHelp : ModelMessageCarer
         }
     }
 
-    public override void OnMessageHandler(string messageType)
+    public override void handleMessage(string messageType)
     {
         switch(messageType)
         {
             case MessageType.MESSAGE_TYPE_VERSION_CODE:
-                QRCode.GenerateQRCode(CommonModel.Instance().softVersion);
+                QRCode.Create(CommonModel.Instance.softVersion);
                 break;
             case MessageType.MESSAGE_TYPE_GAMEINFO:
                 // Nothing is done for game info here; key labels are refreshed only in OnEnable.
@@ -113,7 +115,7 @@ public class UIGameHelp : ModelMessageCarer
     {
         // The QR code is shown in both branches; only the key description depends on trial
         // activation.
-        if(CommonModel.Instance().activationType == Activation.ActivationType.ACT_TYPE_TRIAL)
+        if(CommonModel.Instance.activationType == Activation.ActivationType.ACT_TYPE_TRIAL)
         {
             goKeyDesc.SetActive(true);
             goQrcode.SetActive(true);
@@ -132,9 +134,9 @@ public class UIGameHelp : ModelMessageCarer
     /// </summary>
     void UpdateShutdown()
     {
-        if (CommonModel.Instance().isShutdown)
+        if (CommonModel.Instance.isShutdown)
         {
-            DateTime dtShutdown = CommonModel.Instance().shutdownTime;
+            DateTime dtShutdown = CommonModel.Instance.shutdownTime;
             DateTime now = DateTime.Now;
             if (now.Ticks >= dtShutdown.Ticks)
             {
@@ -172,7 +174,7 @@ public class UIGameHelp : ModelMessageCarer
         {
             // Ticks once per second with a practically endless duration; the id stays 0 until a
             // timer is added, which keeps this from adding twice.
-            csTimerID = TimerUtils.GetTimerUtils().AddTimer(float.MaxValue, null, CountdownDayUpdate, 1f, 1);
+            csTimerID = TimerUtils.getInstance().StartTimer(float.MaxValue, null, CountdownDayUpdate, 1f, 1);
         }
         // Draws the time at once instead of waiting one second for the first tick.
         CountdownDayUpdate(0);
@@ -184,7 +186,7 @@ public class UIGameHelp : ModelMessageCarer
     /// </summary>
     private void CountdownDayUpdate(float dt)
     {
-        int timeValue = CommonModel.Instance().remainTime;
+        int timeValue = CommonModel.Instance._saveRemainingTime;
         if (timeValue <= 0)
         {
             TextTime.text = StringUtils.GetZeroTimeDescription();
@@ -207,7 +209,7 @@ public class UIGameHelp : ModelMessageCarer
 
     private void RefreshShutdownTime()
     {
-        DateTime dtShutdown = CommonModel.Instance().shutdownTime;
+        DateTime dtShutdown = CommonModel.Instance.shutdownTime;
         DateTime now = DateTime.Now;
         if (now.Ticks < dtShutdown.Ticks)
         {
@@ -229,7 +231,7 @@ public class UIGameHelp : ModelMessageCarer
     {
         if(csTimerID > 0)
         {
-            TimerUtils.GetTimerUtils().RemoveTimer(csTimerID);
+            TimerUtils.getInstance().StopTimer(csTimerID);
             csTimerID = 0;
         }
     }

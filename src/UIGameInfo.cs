@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using common;
-using Model;
+using Model = lo;
+using lo;
+using MessageType = ModelMessageType;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -52,10 +54,10 @@ public class UIGameInfo : ModelMessageCarer
 
     void OnEnable()
     {
-        Model.GameSetting gs = CommonModel.Instance().gameSetting;
+        Model.GameSetting gs = CommonModel.Instance.gameSetting;
         // gs is used without a null check, so a game setting must exist before this screen is
         // enabled.
-        bool isCloudGame = CommonModel.Instance().IsCloudGame(gs.id);
+        bool isCloudGame = CommonModel.Instance.IsCloudGame(gs.id);
         // Cleared first so the previous game's icon and joystick image are not shown for this one.
         RawimgIcon.texture = null;
         RawimgJoytick.gameObject.SetActive(false);
@@ -79,7 +81,7 @@ public class UIGameInfo : ModelMessageCarer
     {
         // Without a cloud entry for this id, the provider and joystick image are left as they were
         // set above.
-        GameInfo gameInfo = CloudGameModel.Instance().localData.games.Find(_ => _.id == gs.id);
+        GameInfo gameInfo = CloudGameModel.GetInstance().gameData.games.Find(_ => _.id == gs.id);
         if (gameInfo == null)
         {
             return;
@@ -87,7 +89,7 @@ public class UIGameInfo : ModelMessageCarer
         // Cached joystick file on disk; when it exists the server is not asked again.
         string joystickIconUrl = Path.Combine(GameIconCache.GameJoystickCacheDir, String.Format(StringUtils.GetDownloadOldImageFileNameFormat(), gameInfo.id));
         string imgFilePath = Path.Combine(GameIconCache.GameJoystickCacheDir, String.Format(StringUtils.GetCloudGameIconNameFormat(), gameInfo.id));
-        RawimgIcon.texture = GameIconCache.GetTextureFromDic(gs.id, imgFilePath);
+        RawimgIcon.texture = GameIconCache.GetGameIconTex(gs.id, imgFilePath);
 
         int max = GoCloudGameSourceIcon.transform.childCount;
         bool isSourceChildActive = false;
@@ -117,7 +119,7 @@ public class UIGameInfo : ModelMessageCarer
         }
         if (File.Exists(joystickIconUrl))
         {
-            Texture2D joystickTexture = GameIconCache.GetTextureFromDic(gs.id, joystickIconUrl);
+            Texture2D joystickTexture = GameIconCache.GetGameIconTex(gs.id, joystickIconUrl);
             if (joystickTexture != null)
             {
                 RawimgJoytick.texture = joystickTexture;
@@ -222,14 +224,14 @@ public class UIGameInfo : ModelMessageCarer
     {
         if(csTimerID == 0)
         {
-            csTimerID = TimerUtils.GetTimerUtils().AddTimer(float.MaxValue, null, CountdownDayUpdate, 1f, 1);
+            csTimerID = TimerUtils.getInstance().StartTimer(float.MaxValue, null, CountdownDayUpdate, 1f, 1);
         }
         CountdownDayUpdate(0);
     }
 
     private void CountdownDayUpdate(float dt)
     {
-        int timeValue = CommonModel.Instance().remainTime;
+        int timeValue = CommonModel.Instance._saveRemainingTime;
         if (timeValue <= 0)
         {
             TextTime.text = StringUtils.GetZeroTimeDescription();
@@ -248,12 +250,12 @@ public class UIGameInfo : ModelMessageCarer
     {
         if(csTimerID > 0)
         {
-            TimerUtils.GetTimerUtils().RemoveTimer(csTimerID);
+            TimerUtils.getInstance().StopTimer(csTimerID);
             csTimerID = 0;
         }
     }
 
-    public override string[] ListenerMessageTypes
+    public override string[] interests
     {
         get
         {
@@ -264,7 +266,7 @@ public class UIGameInfo : ModelMessageCarer
         }
     }
 
-    public override void OnMessageHandler(string messageType)
+    public override void handleMessage(string messageType)
     {
         switch(messageType)
         {
@@ -279,13 +281,13 @@ public class UIGameInfo : ModelMessageCarer
 
     void DownloadLocalGameImage()
     {
-        Model.GameSetting gs = CommonModel.Instance().gameSetting;
+        Model.GameSetting gs = CommonModel.Instance.gameSetting;
         if(gs == null)
         {
             return;
         }
 
-        GameSaveName gameSaveName = GameModel.Instance().GetCacheGameSaveName(gs.id);
+        GameSaveName gameSaveName = GameModel.Instance.GetGameSaveInfo(gs.id);
         if(gameSaveName == null)
         {
             return;
@@ -295,11 +297,11 @@ public class UIGameInfo : ModelMessageCarer
         {
             return;
         }
-        HttpRequest.GetHttpRequest().DownloadCacheGameImage(gameSaveName);
+        HttpRequest.Instance.DownloadCacheGameImage(gameSaveName);
     }
 
     void DownloadLocalGamePic()
     {
-        RawimgVideo.texture = GameVideoPlayer.GetInstance().picTexture;
+        RawimgVideo.texture = GameVideoPlayer.Instance.Texture;
     }
 }

@@ -1,6 +1,6 @@
 using System.Collections;
 using common;
-using Model;
+using Model = lo;
 using UnityEngine;
 
 /// <summary>
@@ -34,7 +34,7 @@ public class UIGameLoading : MonoBase
 
     IEnumerator UpdateProgress()
     {
-        Model.GameSetting gs = CommonModel.Instance().gameSetting;
+        Model.GameSetting gs = CommonModel.Instance.gameSetting;
         int maxTime = gs.time;
         int lastSec = -1;
         while(true)
@@ -53,8 +53,8 @@ public class UIGameLoading : MonoBase
             tProgress.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, percent * tProgressWidth);
             if(passedTime >= maxTime)
             {
-                GameVideoPlayer.GetInstance().UnPauseVideo();
-                CommonModel.Instance().isEnter = false;
+                GameVideoPlayer.Instance.PlayVideo();
+                CommonModel.Instance.isEnter = false;
                 ScreenHelper.SetInputEnable(true);
                 // One more frame before hiding, after video and input are restored.
                 yield return 1;
@@ -71,10 +71,10 @@ public class UIGameLoading : MonoBase
         {
             // Keeps reporting the game id at the set interval until the object is disabled, which
             // stops its coroutines; 0 is sent when no game is set.
-            yield return new WaitForSeconds(CommonModel.Instance().playGameSendInterval);
-            Model.GameSetting gs = CommonModel.Instance().gameSetting;
+            yield return new WaitForSeconds(CommonModel.Instance.playGameSendInterval);
+            Model.GameSetting gs = CommonModel.Instance.gameSetting;
             int gameId = gs != null ? gs.id : 0;
-            HttpRequest.GetHttpRequest().SendPlayGameIdRequest(gameId);
+            HttpRequest.Instance.SendPlayGameIdRequest(gameId);
         }
     }
 }

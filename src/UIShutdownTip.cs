@@ -33,8 +33,8 @@ public class UIShutdownTip : MonoBase
         if (csTimerID == 0)
         {
             // Lasts 15 seconds with a tick every second; OnTipClose runs when it ends.
-            csTimerID = TimerUtils.GetTimerUtils()
-                .AddTimer(15, OnTipClose, CountdownDayUpdate, 1f, 1);
+            csTimerID = TimerUtils.getInstance()
+                .StartTimer(15, OnTipClose, CountdownDayUpdate, 1f, 1);
         }
         CountdownDayUpdate(0);
     }
@@ -44,7 +44,7 @@ public class UIShutdownTip : MonoBase
     }
     void RefreshShutdownTime()
     {
-        DateTime dtShutdown = CommonModel.Instance().shutdownTime;
+        DateTime dtShutdown = CommonModel.Instance.shutdownTime;
         DateTime now = DateTime.Now;
         if(now.Ticks < dtShutdown.Ticks)
         {
@@ -65,7 +65,7 @@ public class UIShutdownTip : MonoBase
     {
         if (csTimerID > 0)
         {
-            TimerUtils.GetTimerUtils().RemoveTimer(csTimerID);
+            TimerUtils.getInstance().StopTimer(csTimerID);
             csTimerID = 0;
         }
     }

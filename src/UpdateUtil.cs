@@ -348,6 +348,7 @@ public class UpdateUtil
                 if (downloadItem.isDone == true)
                 {
                     DownloadingQueue.RemoveAt(i);   // 下载完成，移除
+                    i--;
                     FinishedQueue.Add(downloadItem);// 加入完成队列
                 }
                 else if (downloadItem.isError == true)
@@ -394,7 +395,7 @@ public class UpdateUtil
         {
             downloadedBytes += item.downloadedBytes;
         }
-        float progress = downloadedBytes * 1f / totalSize;
+        float progress = totalSize > 0 ? downloadedBytes * 1f / totalSize : 1f;
         if (progress != totalprogress)
         {
             totalprogress = progress;
@@ -734,11 +735,16 @@ public class UpdateUtil
     private static void Helper_Exited(object sender, EventArgs e)
     {
         var process = sender as Process;
-        Log.Instance.LogGreen(NetInfo.HelperName + "启动失败 : ExitCode " + process?.ExitCode);
+        Log.Instance.LogGreen(NetInfo.HelperName + "退出 : ExitCode " + process?.ExitCode);
         if (process != null)
         {
             process.OutputDataReceived -= Helper_OutputDataReceived;
             process.Exited -= Helper_Exited;
+            if (process.ExitCode == 0)
+            {// 助手已替换完文件
+                unzipState = UnzipState.finish;
+                return;
+            }
         }
 
         unzipError = NetInfo.HelperName + "启动失败";

@@ -9,7 +9,7 @@ using UnityEngine;
 public class VoTransfer : IProtoTransfer
 {
     // 模块号
-    public object Transfer(int key, byte[] buff)
+    public object BytesToObject(int key, byte[] buff)
     {
         // Integer division, e.g. key 1103 gives module 11, 9001 gives 90.
         int module = key / 100;

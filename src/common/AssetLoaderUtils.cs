@@ -51,7 +51,7 @@ namespace common
         /// <returns></returns>
         public static AssetLoaderUtils get()
         {
-            return intance;
+            return intance ?? (intance = new AssetLoaderUtils());
         }
 
         #region 外部处理
@@ -577,6 +577,7 @@ namespace common
                     // count when one already exists.
                     loadedAssetData.errorTimes++;
                     listLoadedAssetData.Add(loadedAssetData);
+                    checkLoadedAssetToAddInPool(loadedAssetData);
                     break;
                 }
             }

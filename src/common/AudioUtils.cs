@@ -51,6 +51,17 @@ namespace common
 
         public bool useQiniuUrlToLoad { get; set; }
 
+        /// <summary>
+        /// 震动开关(存在PlayerRefUtils)
+        /// </summary>
+        public bool iky
+        {
+            get
+            {
+                return PlayerRefUtils.getVibratorIsOpen();
+            }
+        }
+
         public bool pauseBackground
         {
             get
@@ -245,11 +256,11 @@ namespace common
         {
             if (fadingCountDown > 0)
             {
-                TimerUtils.getInstance().cancelCountDown(fadingCountDown);
+                TimerUtils.getInstance().StopTimer(fadingCountDown);
             }
             // The fade-out timer is given fadeInTime (1s) as its length, but refreshFadeOut
             // usually ends it sooner by reaching volume 0.
-            fadingCountDown = TimerUtils.getInstance().countDown(fadeInTime, fadeOutCountDownOver, refreshFadeOut, Time.fixedDeltaTime);
+            fadingCountDown = TimerUtils.getInstance().StartTimer(fadeInTime, fadeOutCountDownOver, refreshFadeOut, Time.fixedDeltaTime);
         }
 
         /// <summary>
@@ -259,9 +270,9 @@ namespace common
         {
             if (fadingCountDown > 0)
             {
-                TimerUtils.getInstance().cancelCountDown(fadingCountDown);
+                TimerUtils.getInstance().StopTimer(fadingCountDown);
             }
-            fadingCountDown = TimerUtils.getInstance().countDown(fadeInTime, fadInCountDownOver, refreshFadIn, Time.fixedDeltaTime);
+            fadingCountDown = TimerUtils.getInstance().StartTimer(fadeInTime, fadInCountDownOver, refreshFadIn, Time.fixedDeltaTime);
         }
 
         void refreshFadIn(float leaveTime)
@@ -271,7 +282,7 @@ namespace common
             backgroundSource.volume = Mathf.Min(bgVolume, backgroundSource.volume + (bgVolume / (fadeInTime / Time.fixedDeltaTime)));
             if (backgroundSource.volume >= bgVolume)
             {
-                TimerUtils.getInstance().cancelCountDown(fadingCountDown);
+                TimerUtils.getInstance().StopTimer(fadingCountDown);
                 fadInCountDownOver();
             }
         }
@@ -291,7 +302,7 @@ namespace common
             backgroundSource.volume = Mathf.Max(0, backgroundSource.volume - (bgVolume / (fadeOutTime / Time.fixedDeltaTime)));
             if (backgroundSource.volume <= 0)
             {
-                TimerUtils.getInstance().cancelCountDown(fadingCountDown);
+                TimerUtils.getInstance().StopTimer(fadingCountDown);
                 fadeOutCountDownOver();
             }
         }
@@ -508,7 +519,7 @@ namespace common
         {
             if (conutdown == 0)
             {
-                conutdown = TimerUtils.getInstance().countDown(float.MaxValue, null, playerRefresh, Time.fixedDeltaTime);
+                conutdown = TimerUtils.getInstance().StartTimer(float.MaxValue, null, playerRefresh, Time.fixedDeltaTime);
             }
         }
         private void begin()
@@ -534,7 +545,7 @@ namespace common
         {
             if (conutdown > 0)
             {
-                TimerUtils.getInstance().cancelCountDown(conutdown);
+                TimerUtils.getInstance().StopTimer(conutdown);
                 conutdown = 0;
             }
         }

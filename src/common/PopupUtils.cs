@@ -14,7 +14,7 @@ namespace common
         /// </summary>
         public static PopupUtils etl()
         {
-            return instance;
+            return instance ?? (instance = new PopupUtils());
         }
 
         private PopupLoader FindLoader(string paths, string names)
@@ -122,8 +122,8 @@ namespace common
                     if(temp.popupPath == oldpaths && temp.gameObject == null)
                     {
                         loader = temp;
-                        // The scan resumes from the matched index. If go is null the entry keeps a
-                        // null gameObject and matches again, so the loop would not end.
+                        // The scan resumes from the matched index. If go is null the entry is
+                        // dropped below, as on a load error, so it cannot match again.
                         index = i;
                         break;
                     }
@@ -156,6 +156,10 @@ namespace common
                     var popupObject = GameObject.Instantiate(go as GameObject,Vector3.zero,Quaternion.identity);
                     loader.gameObject = popupObject;
                     LayerManager.GetInstance().MoveToLayer(popupObject.transform, loader.layerType);
+                }
+                else
+                {
+                    popupLoaders.Remove(loader);
                 }
             }
         }

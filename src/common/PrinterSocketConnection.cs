@@ -169,7 +169,7 @@ namespace common
 
         void SP_ReceiveHead(IAsyncResult result)
         {
-            int read = m_socket.EndReceive(result);
+            int read = EndReceive(result);
             // The count is updated before the zero check. A closed stream still ends reception,
             // with no notification.
             haveReadedBytes += read;
@@ -245,6 +245,21 @@ namespace common
                 {
                     Debug.LogError(e);
                 }
+            }
+        }
+
+        /// <summary>
+        /// A read that fails because the socket was closed or reset counts as a closed stream (0).
+        /// </summary>
+        int EndReceive(IAsyncResult result)
+        {
+            try
+            {
+                return m_socket.EndReceive(result);
+            }
+            catch (Exception)
+            {
+                return 0;
             }
         }
 
@@ -348,7 +363,7 @@ namespace common
             // Cancels a pending retry, so a manual close stops the reconnect cycle.
             if (reContCounter > 0)
             {
-                TimerUtils.GetInstance().CancelTimer(reContCounter);
+                TimerUtils.getInstance().StopTimer(reContCounter);
                 reContCounter = 0;
             }
             isConnecting = false;
@@ -456,7 +471,7 @@ namespace common
                 // Example: after 5 tries it waits 17 s, after 20 or more it waits 60 s.
                 if (reContCounter == 0)
                 {
-                    reContCounter = TimerUtils.GetInstance().NewTimer(Mathf.Min(reContTimes * 3 + 2f, 60f), PrinterCounterRetryConn, null, 1f, 1);
+                    reContCounter = TimerUtils.getInstance().StartTimer(Mathf.Min(reContTimes * 3 + 2f, 60f), PrinterCounterRetryConn, null, 1f, 1);
                 }
             }
         }

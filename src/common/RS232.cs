@@ -4,6 +4,7 @@ using UnityEngine;
 using System.Threading;
 using cnComm;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 
 namespace common {
 #region serial port connection
@@ -227,8 +228,8 @@ public class SerialConnectionCpp : ISerialConnection
     }
 
     /// <summary>
-    /// A timeout is only allowed before the first byte; once a header has started, both loops keep
-    /// reading until the packet is complete.
+    /// A frame must come without a pause: when the line goes quiet inside one, the part read so far
+    /// is dropped and read returns false, so the poll goes on to the other ports.
     /// </summary>
     public virtual bool read(out byte[] data)
     {
@@ -258,7 +259,7 @@ public class SerialConnectionCpp : ISerialConnection
                 if(mcPacketCounter == 0)
                 return false;
                  else
-                    continue;
+                    { mcPacketCounter = 0; return false; }
             }
             if (mcPacketCounter == 0)
             {
@@ -323,6 +324,10 @@ public class SerialConnectionCpp : ISerialConnection
             if (len != 0)
             {
                 mcPacketCounter += len;
+            }
+            else
+            {
+                break;
             }
 
         }
@@ -453,7 +458,7 @@ public class SerialConnectionDorviBex : SerialConnectionCpp
                 if (mcPacketCounter == 0)
                     return false;
                 else
-                    continue;
+                    { mcPacketCounter = 0; return false; }
             }
             if (mcPacketCounter != 0 || _pBuffer[0] == 0xa1 || _pBuffer[0] ==0xa2)
             {
@@ -567,7 +572,7 @@ public class SerialConnectionDorviBex : SerialConnectionCpp
                 if (mcPacketCounter == 0)
                     return false;
                 else
-                    continue;
+                    { mcPacketCounter = 0; return false; }
             }
             if (mcPacketCounter == 0)
             {
@@ -607,6 +612,10 @@ public class SerialConnectionDorviBex : SerialConnectionCpp
             if (len != 0)
             {
                 mcPacketCounter += len;
+            }
+            else
+            {
+                break;
             }
 
         }
@@ -788,7 +797,7 @@ public class SerialConnectionChargeSTC_ISP : SerialConnectionCpp
                 if (mcPacketCounter == 0)
                     return false;
                 else
-                    continue;
+                    { mcPacketCounter = 0; return false; }
             }
             if (mcPacketCounter == 0)
             {
@@ -825,6 +834,10 @@ public class SerialConnectionChargeSTC_ISP : SerialConnectionCpp
             if (len != 0)
             {
                 mcPacketCounter += len;
+            }
+            else
+            {
+                break;
             }
 
         }
@@ -987,7 +1000,7 @@ public class SerialPortUtils
 
     private static SerialPortUtils _instance = null;
 
-    private Queue<byte[]> _receiveBuffers = new Queue<byte[]>();
+    private ConcurrentQueue<byte[]> _receiveBuffers = new ConcurrentQueue<byte[]>();
     private Dictionary<string, ISerialConnection> _serialConnection = new Dictionary<string, ISerialConnection>();
     private string[] _isReadPortNames;
     private Thread _receiveThread;
@@ -1022,7 +1035,8 @@ public class SerialPortUtils
             {
                 connect = new SerialConnectionCpp(portName, baudRate, parity, dataBits, stopBits, packetSize);
             }
-            _serialConnection.Add(portName, connect);
+            // A new dictionary each time, so the poll thread's loop over the old one is not broken.
+            _serialConnection = new Dictionary<string, ISerialConnection>(_serialConnection) { { portName, connect } };
         }
         if (!connect.isConnected)
         {
@@ -1087,9 +1101,9 @@ public class SerialPortUtils
     public void update()
     {
 
-        while (_receiveBuffers.Count > 0)
+        byte[] data;
+        while (_receiveBuffers.TryDequeue(out data))
         {
-            byte[] data = _receiveBuffers.Dequeue();
 
             Notification noti = new Notification();
             noti.maction = Notification.SERIAL_PORT_RECEIVE_DATA;
@@ -1124,7 +1138,7 @@ public class SerialPortUtils
     public void shutdown()
     {
         stop();
-        _serialConnection.Clear();
+        _serialConnection = new Dictionary<string, ISerialConnection>();
     }
 
     public void stop()
@@ -1134,7 +1148,7 @@ public class SerialPortUtils
         {
             try
             {
-                _receiveThread.Abort();
+                _receiveThread.Join();
             }
             catch (Exception e)
             { }

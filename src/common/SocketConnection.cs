@@ -62,7 +62,7 @@ namespace common
             // Largest body that fits behind the 11-byte header. With the initial 2048-byte buffer
             // this is 2037.
             inBufferSizeLimit = buffer.Length - BUFFER_SIZE;
-            mMessageThread = new Queue();
+            mMessageThread = Queue.Synchronized(new Queue());
         }
 
 
@@ -125,15 +125,7 @@ namespace common
                 m_socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.NoDelay, true);
             }
 
-            if (mPeriodicsThread == null)
-            {
-                // Background thread so it never keeps the process alive. It runs update() once on
-                // start and then exits, since update has no loop.
-                mPeriodicsThread = new Thread(new ThreadStart(update));
-                mPeriodicsThread.IsBackground = true;
-                mPeriodicsThread.Start();
-            }
-            // Checked after the socket and thread are created, so a repeated call while connecting
+            // Checked after the socket is created, so a repeated call while connecting
             // only logs and leaves the pending attempt alone.
             if (isConnecting)
             {
@@ -198,8 +190,11 @@ namespace common
             try
             {
                 m_socket.EndConnect(socket);
+                // A new stream starts with a header, whatever an earlier one left half read.
+                headBodySize = 0;
+                mHaveReadedBytes = 0;
                 //receive bytes
-                m_socket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(ReceiveHead), null);
+                m_socket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(ReceiveHead), m_socket);
 
                 Debug.Log(CL.GetL(400000015), null);
                 if (onConnect != null)
@@ -222,12 +217,12 @@ namespace common
 
         void ReceiveHead(IAsyncResult result)
         {
-            int read = m_socket.EndReceive(result);
+            int read = EndReceive(result);
             mHaveReadedBytes += read;
-            // A zero-byte read means the peer closed the stream. No further receive is posted, so
-            // reception stops silently.
+            // A zero-byte read means the peer closed the stream: reported as a lost connection.
             if (read == 0)
             {
+                LostConnection(result);
                 return;
             }
             try
@@ -236,7 +231,7 @@ namespace common
                 {
                     // TCP may deliver the header in pieces. Keep reading into the remaining part
                     // until all 11 bytes are in.
-                    m_socket.BeginReceive(buffer, mHaveReadedBytes, (BUFFER_SIZE - mHaveReadedBytes), SocketFlags.None, new AsyncCallback(ReceiveHead), null);
+                    m_socket.BeginReceive(buffer, mHaveReadedBytes, (BUFFER_SIZE - mHaveReadedBytes), SocketFlags.None, new AsyncCallback(ReceiveHead), m_socket);
                     return;
                 }
 
@@ -248,7 +243,7 @@ namespace common
                 mMsgId = BitConverter.ToUInt16(buffer, 9);
 
                 //if no body BeatMessage
-                if (headBodySize == 0 || mErrorCode != 0)
+                if (headBodySize == 0)
                 {
                     OnReceivedBody();
                 }
@@ -274,7 +269,7 @@ namespace common
 
                     // The body lands right after the header at offset 11. ReceiveBody measures
                     // progress against 11 + headBodySize using the same counter.
-                    m_socket.BeginReceive(buffer, BUFFER_SIZE, headBodySize, SocketFlags.None, new AsyncCallback(ReceiveBody), null);
+                    m_socket.BeginReceive(buffer, BUFFER_SIZE, headBodySize, SocketFlags.None, new AsyncCallback(ReceiveBody), m_socket);
                 }
             }
             catch (Exception e)
@@ -296,9 +291,10 @@ namespace common
 
         void ReceiveBody(IAsyncResult result)
         {
-            int read = m_socket.EndReceive(result);
+            int read = EndReceive(result);
             if (read == 0)
             {
+                LostConnection(result);
                 return;
             }
             mHaveReadedBytes += read;
@@ -308,7 +304,7 @@ namespace common
                 // count itself and the remaining length is the total minus it.
                 if (mHaveReadedBytes < (BUFFER_SIZE + headBodySize))
                 {
-                    m_socket.BeginReceive(buffer, mHaveReadedBytes, (BUFFER_SIZE + headBodySize - mHaveReadedBytes), SocketFlags.None, new AsyncCallback(ReceiveBody), null);
+                    m_socket.BeginReceive(buffer, mHaveReadedBytes, (BUFFER_SIZE + headBodySize - mHaveReadedBytes), SocketFlags.None, new AsyncCallback(ReceiveBody), m_socket);
                 }
                 else
                 {
@@ -332,6 +328,40 @@ namespace common
             }
         }
 
+        /// <summary>
+        /// Ends a receive on the socket that began it (its state); a connection that was reset or
+        /// closed reads as 0 bytes.
+        /// </summary>
+        private int EndReceive(IAsyncResult result)
+        {
+            try
+            {
+                return ((Socket)result.AsyncState).EndReceive(result);
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// The connection is gone: the socket is dropped, so a later Connect makes a new one, and
+        /// update() reports it as a failed connection (clearing the loading indicator). A socket
+        /// that Close() already replaced is left alone.
+        /// </summary>
+        private void LostConnection(IAsyncResult result)
+        {
+            Socket socket = (Socket)result.AsyncState;
+            if (socket != m_socket)
+            {
+                return;
+            }
+            m_socket = null;
+            socket.Close();
+            Debug.Log(CL.GetL(400000016));
+            EnqueueMsg(NOTIFICATION_CONNECT, false);
+        }
+
         void OnReceivedBody()
         {
 
@@ -342,13 +372,14 @@ namespace common
                 //clear buffer
                 headBodySize = 0;
                 mHaveReadedBytes = 0;
-                m_socket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(ReceiveHead), null);
+                m_socket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(ReceiveHead), m_socket);
                 return;
             }
 
             byte[] data = null;
             object result = null;
-            if (headBodySize > 0)
+            // An error reply's body is read, to stay in step, but not decoded.
+            if (headBodySize > 0 && mErrorCode == 0)
             {
                 //dynamicly alloc receiving memory
                 data = new byte[headBodySize];
@@ -375,7 +406,7 @@ namespace common
             //clear buffer
             headBodySize = 0;
             mHaveReadedBytes = 0;
-            m_socket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(ReceiveHead), null);
+            m_socket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(ReceiveHead), m_socket);
         }
 
 
@@ -566,14 +597,11 @@ namespace common
                     {
                         SocketLoadingProxy.GetInstance().ReqOver(NOTIFICATION_CONNECT);
                     }
-                    // onConnect is called without a null check. Connect notes are only queued
-                    // while onConnect was set, but it could have been cleared since.
-                    onConnect((bool)note.mdata);
+                    if (onConnect != null) onConnect((bool)note.mdata);
                 }
                 else if (note.maction == NOTIFICATION_EXCEPTION)
                 {
-                    // Same for onException, which is called without a null check.
-                    onException((Exception)note.mdata);
+                    if (onException != null) onException((Exception)note.mdata);
                 }
                 else
                 {
@@ -611,8 +639,6 @@ namespace common
             msg.mclientId = clientId;
             msg.mdata = data;
 
-            // Queue is not synchronized, yet socket callbacks enqueue while update() dequeues on
-            // another thread.
             mMessageThread.Enqueue(msg);
         }
 

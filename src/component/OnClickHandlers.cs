@@ -7,15 +7,6 @@ namespace component
     public delegate void OnMenuSelected (int index,MenuOption option );
 }
 
-namespace ProtoBuf.Meta
-{
-    /// <summary>
-    /// Standard sender-plus-args event shape; the args type carries the details.
-    /// </summary>
-    public delegate void LockContentedEventHandler(object sender, LockContentedEventArgs args);
-    public delegate void TypeFormatEventHandler(object sender, TypeFormatEventArgs args);
-}
-
 /// <summary>
 /// Receives the load option of the panel being shown; IPanelEffectPlayer holds one of these as
 /// excutor.

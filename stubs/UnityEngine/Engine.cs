@@ -42,6 +42,7 @@ namespace UnityEngine
             QuitRequested = false;
             Input.Reset();
             Resources.Reset();
+            ScreenHelper.Reset();
             PlayerPrefs.Load();
         }
 

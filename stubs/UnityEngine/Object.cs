@@ -51,9 +51,11 @@ namespace UnityEngine
         public static Object Instantiate(Object original) { return Engine.Clone(original, null); }
 
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
-        public static T[] FindObjectsOfType<T>() where T : Object { return Engine.AllObjects().OfType<T>().ToArray(); }
-        public static Object FindObjectOfType(Type type) { return Engine.AllObjects().FirstOrDefault(type.IsInstanceOfType); }
-        public static Object[] FindObjectsOfType(Type type) { return Engine.AllObjects().Where(type.IsInstanceOfType).ToArray(); }
+        // As Unity's: objects on inactive GameObjects are not found.
+        static IEnumerable<Object> Active() { return Engine.AllObjects().Where(o => (o as GameObject ?? (o as Component)?.gameObject)?.activeInHierarchy ?? true); }
+        public static T[] FindObjectsOfType<T>() where T : Object { return Active().OfType<T>().ToArray(); }
+        public static Object FindObjectOfType(Type type) { return Active().FirstOrDefault(type.IsInstanceOfType); }
+        public static Object[] FindObjectsOfType(Type type) { return Active().Where(type.IsInstanceOfType).ToArray(); }
 
         internal virtual Object CloneShallow() { return (Object)MemberwiseClone(); }
     }

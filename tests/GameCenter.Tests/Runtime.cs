@@ -10,24 +10,41 @@ namespace GameCenter.Tests
     /// <summary>Starts the program as the host does, in a fresh runtime folder.</summary>
     static class Runtime
     {
-        public static string Start(string scene = Host.Scenes.Lobby)
+        public static string Start(string scene = Host.Scenes.Lobby, string folder = null)
         {
             ForgetSingletons();
-            var folder = Path.Combine(Path.GetTempPath(), "gamecenter-tests", Guid.NewGuid().ToString("N"));
+            folder = folder ?? Path.Combine(Path.GetTempPath(), "gamecenter-tests", Guid.NewGuid().ToString("N"));
             Host.Scenes.Start(folder, scene);
             return folder;
         }
 
         /// <summary>
-        /// A new process would start without the program's singletons: drop every static field
-        /// of a class that holds an instance of that class.
+        /// A new process would start with the program's singletons as their classes make them:
+        /// every static field of a class that holds an instance of that class is dropped, or made
+        /// anew where the class's static initializer makes it.
         /// </summary>
         static void ForgetSingletons()
         {
             foreach (var type in typeof(AppRoot).Assembly.GetTypes())
                 foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                     if (f.FieldType == type && !f.IsLiteral && !f.IsInitOnly && !type.IsValueType)
-                        f.SetValue(null, null);
+                        f.SetValue(null, MadeEagerly(type) ? Activator.CreateInstance(type, true) : null);
+            // The icon cache keeps its folder and textures in statics of other types.
+            typeof(GameIconCache).GetField("gameResPath", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)?.SetValue(null, null);
+            var icons = typeof(GameIconCache).GetField("gameIconCache", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            (icons?.GetValue(null) as System.Collections.IDictionary)?.Clear();
+        }
+
+        static bool MadeEagerly(Type type)
+        {
+            var il = type.TypeInitializer?.GetMethodBody()?.GetILAsByteArray();
+            for (int i = 0; il != null && i + 4 < il.Length; i++)
+            {
+                if (il[i] != 0x73) continue;
+                try { if (type.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1))?.DeclaringType == type) return true; }
+                catch (ArgumentException) { }
+            }
+            return false;
         }
     }
 }

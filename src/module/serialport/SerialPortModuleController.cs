@@ -30,6 +30,9 @@ namespace module.serialport
 
         private const string LauncherPath = "launcher.exe";
         private const string VersionPrefix = "V";
+        // The cabinet's texts (rental ids, notes, the default user) are GB2312, which .NET has only
+        // through the code-page provider.
+        private static readonly Encoding TextEncoding = GetTextEncoding();
 
         #region 按键串口协议
         private void Parse2Data(byte[] data)
@@ -307,6 +310,12 @@ namespace module.serialport
         private static bool HasBytes(byte[] msg, int count)
         {
             return msg != null && msg.Length >= count;
+        }
+
+        private static Encoding GetTextEncoding()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            return Encoding.GetEncoding("GB2312");
         }
 
         /// <summary>
@@ -665,7 +674,7 @@ namespace module.serialport
                     {
                         Log.Data("发送【请求续费金额】");
                         CommonModel.Instance.ConsumeSpanCache = 0;
-                        HttpRequest.Instance.BuyGameTime(secondsCache * 60);
+                        HttpRequest.Instance.BuyGameTime(secondsCache);
                     }
                     else
                     {
@@ -692,7 +701,7 @@ namespace module.serialport
                     {
                         // The text length is the smaller of the declared length minus the
                         // sub-command byte and the bytes before the checksum, and never negative.
-                        string str = Encoding.ASCII.GetString(newMsg, 3, Math.Max(0, Math.Min(length - 1, dataLength - 3)));
+                        string str = TextEncoding.GetString(newMsg, 3, Math.Max(0, Math.Min(length - 1, dataLength - 3)));
                         Log.Data(str);
                         if (str.StartsWith("游戏退出") || str.StartsWith("继续游戏"))
                         {
@@ -745,9 +754,8 @@ namespace module.serialport
                             // At most 30 ASCII bytes from offset 4; trailing zero padding is
                             // removed.
                             verDownload = Encoding.ASCII.GetString(newMsg, 4, Math.Max(0, Math.Min(30, dataLength - 4))).Trim('\0');
-                            // IndexOf > 0 keeps a version only when "V" appears after the first
-                            // character; a string starting with "V" is dropped.
-                            if (!string.IsNullOrEmpty(verDownload) && verDownload.IndexOf("V") > 0)
+                            // A version is kept only when it holds a "V", as in "V1.2.3".
+                            if (!string.IsNullOrEmpty(verDownload) && verDownload.IndexOf("V") >= 0)
                             {
                                 Log.Data($"服务下发需要更新的版本：{verDownload}");
                             }
@@ -1014,11 +1022,10 @@ namespace module.serialport
             byte[] buf2 = Encoding.ASCII.GetBytes(newVersion);
             byte[] buf3 = Encoding.ASCII.GetBytes(progress);
             byte[] needData = new byte[30];
-            // Three fixed 10-byte fields at offsets 0, 10 and 20; text longer than 10 bytes runs
-            // into the next field, and past offset 30 the copy throws.
-            Array.Copy(buf1, 0, needData, 0, buf1.Length);
-            Array.Copy(buf2, 0, needData, 10, buf2.Length);
-            Array.Copy(buf3, 0, needData, 20, buf3.Length);
+            // Three fixed 10-byte fields at offsets 0, 10 and 20; longer text is cut to its field.
+            Array.Copy(buf1, 0, needData, 0, Math.Min(buf1.Length, 10));
+            Array.Copy(buf2, 0, needData, 10, Math.Min(buf2.Length, 10));
+            Array.Copy(buf3, 0, needData, 20, Math.Min(buf3.Length, 10));
             SendSerialMsg(0x84, needData);
         }
 
@@ -1043,10 +1050,9 @@ namespace module.serialport
             }
             else if (isPopGame)
             {
-                // This non-ASCII text turns into '?' bytes under the ASCII encoding used below.
                 gameInfo = gameId.ToString() + "-游戏损坏待下载";
             }
-            byte[] buf = System.Text.Encoding.ASCII.GetBytes(gameInfo);
+            byte[] buf = TextEncoding.GetBytes(gameInfo);
             byte[] needData = new byte[20];
 
             // Throws if the text is over 20 bytes.
@@ -1133,15 +1139,15 @@ namespace module.serialport
         void SendGameMoney1S()
         {
             verifyTimerId = 0;
-            // Under ASCII the non-ASCII default text is sent as '?' bytes, cut to 10 bytes.
+            // The default text is cut to the 10-byte field.
             SendGameMoney("默认实名制用户");
         }
 
         void SendGameMoney(string url)
         {
-            byte[] buf = Encoding.ASCII.GetBytes(url);
+            byte[] buf = TextEncoding.GetBytes(url);
             byte[] needData = new byte[10];
-            Array.Copy(buf, 0, needData, 0, buf.Length);
+            Array.Copy(buf, 0, needData, 0, Math.Min(buf.Length, needData.Length));
             SendSerialMsg(0x84, needData);
         }
 
@@ -1463,6 +1469,60 @@ namespace module.serialport
             {
                 SendSerialMsg(0x89, new byte[] { 0x0A, 0x01, 0x00, 0x00 });
             }
+        }
+        #endregion
+
+        #region 串口连接
+        // The settings name no rate for the cabinet's line; 9600 8N1 is the one line the program
+        // names (the top-up relay's).
+        private const int BaudRate = 9600;
+        private const float RetryInterval = 5f;
+        // Relay 3 of the board is the machine's power: the server's restart push closes it too.
+        private const int PowerRelay = 3;
+        private int retryTimerId;
+
+        /// <summary>
+        /// Opens the cabinet board's port (PortConfig.Port) and, when set, the key board's
+        /// (PortConfig.KeyPort); SerialPortUtils polls both on its thread and update() hands their
+        /// frames to OnHandleSerialPortData. A port that can't be opened is tried again every
+        /// RetryInterval seconds. With neither protocol set there is no board to speak to.
+        /// </summary>
+        public void Connect()
+        {
+            if (!CommonModel.Instance.IsSerialUseOldProtocol && !CommonModel.Instance.IsSerialUseVALLALIN)
+            {
+                return;
+            }
+            TryRestartSerialPort();
+            if (retryTimerId == 0)
+            {
+                retryTimerId = TimerUtils.getInstance().StartTimer(float.MaxValue, null, delay => TryRestartSerialPort(), RetryInterval, 1);
+            }
+        }
+
+        /// <summary>
+        /// Opens again each configured port that is not open (a board switched off, unplugged or
+        /// not there yet); open ports are left as they are.
+        /// </summary>
+        public void TryRestartSerialPort()
+        {
+            PortConfig config = CommonModel.Instance.ReadPortConfig();
+            foreach (int port in new int[] { config.Port, config.KeyPort })
+            {
+                if (port > 0)
+                {
+                    SerialPortUtils.Instance.connect(BaudRate, cnComm.Parity.None, 8, cnComm.StopBits.One, 5, port);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The shutdown time has come: the board switches the machine's power off.
+        /// </summary>
+        public void DoClosePower()
+        {
+            Log.Data("【关闭电源】");
+            CloseCoinOrBillDevice(PowerRelay);
         }
         #endregion
 

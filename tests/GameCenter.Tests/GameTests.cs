@@ -1,0 +1,395 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using common;
+using component;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace GameCenter.Tests
+{
+    public class GameTests
+    {
+        const string Menu = "GameMenu/Canvas/MainMenu/";
+
+        static void StartMenuScene()
+        {
+            Runtime.Start(Scenes.Menu);
+            if (GameObject.Find("GameMenu") == null) MenuScene.Build(); // TEMP until Scenes.cs builds the menu
+        }
+
+        static MainMenu StartMenu()
+        {
+            StartMenuScene();
+            Engine.Run(2f);
+            return Object.FindObjectOfType<MainMenu>();
+        }
+
+        static string[] LogSince(int mark)
+        {
+            return Debug.Snapshot().Skip(mark).ToArray();
+        }
+
+        static Sprite Blank(int width, int height)
+        {
+            return Sprite.Create(new Texture2D(width, height), new Rect(0, 0, width, height), new Vector2(0.5f, 0.5f));
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        [Fact]
+        public void GameButtonPlaysItsEffectAndSoundThenLoadsItsScene()
+        {
+            var menu = StartMenu();
+            var mark = Debug.Snapshot().Length;
+            Assert.True(Scenes.Click(Menu + "GameBtn2"));
+            Assert.True(menu.GameBtn2.GetComponentInChildren<ParticleSystem>().isPlaying);
+            Assert.True(AudioPlayer.instance.GetComponent<AudioSource>().isPlaying);
+            Engine.Run(1.4f);
+            Assert.DoesNotContain("[scene] load 2", LogSince(mark));
+            Engine.Run(0.2f);
+            Assert.Contains("[scene] load 2", LogSince(mark));
+        }
+
+        [Fact]
+        public void RefusedPressLeavesTheButtonsUsable()
+        {
+            var menu = StartMenu();
+            CommonModel.Instance.StartExitGame();
+            var mark = Debug.Snapshot().Length;
+            Scenes.Click(Menu + "GameBtn1");
+            Scenes.Click(Menu + "GameBtn3");
+            Assert.True(menu.GameBtn3.GetComponentInChildren<ParticleSystem>().isPlaying);
+            Engine.Run(2f);
+            Assert.DoesNotContain(LogSince(mark), l => l.StartsWith("[scene] load"));
+        }
+
+        [Fact]
+        public void F1TogglesTheSettingsPanelOnFramesWithoutAFixedStep()
+        {
+            var menu = StartMenu();
+            Input.QueueKey(KeyCode.F1);
+            Engine.Step(0.01f);
+            Assert.True(menu.GameSettingAdjustor.activeSelf);
+            Input.QueueKey(KeyCode.F1);
+            Engine.Step(0.01f);
+            Assert.False(menu.GameSettingAdjustor.activeSelf);
+        }
+
+        [Fact]
+        public void BackClosesTheSettingsPanelThenQuits()
+        {
+            var menu = StartMenu();
+            Input.QueueKey(KeyCode.F1);
+            Engine.Step(0.02f);
+            CommonModel.Instance.Event(aa.a.bd());
+            Assert.False(menu.GameSettingAdjustor.activeSelf);
+            Assert.False(Engine.QuitRequested);
+            CommonModel.Instance.Event(aa.a.bd());
+            Assert.True(Engine.QuitRequested);
+        }
+
+        [Fact]
+        public void MenuBackgroundEffectsRun()
+        {
+            StartMenuScene();
+            var cloud = GameObject.Find("GameMenu/Canvas/Cloud/Cloud1").transform.localPosition;
+            var character = GameObject.Find("GameMenu/Canvas/Character").transform;
+            var start = character.localPosition;
+            Engine.Run(7f);
+            Assert.Equal(new Vector2(1920, 1080), ((RectTransform)GameObject.Find("GameMenu/Canvas/Background").transform).sizeDelta);
+            Assert.NotEqual(cloud, GameObject.Find("GameMenu/Canvas/Cloud/Cloud1").transform.localPosition);
+            Assert.NotEqual(start, character.localPosition);
+            Assert.True(Object.FindObjectOfType<SceneLoading>().complete);
+            Assert.NotEmpty(GameObject.Find(Menu + "Stars").GetComponentsInChildren<ShiningStar>());
+            Assert.NotEmpty(GameObject.Find("GameMenu/Canvas/StarGroup").GetComponentsInChildren<ShiningStar>());
+            Assert.NotEmpty(GameObject.Find("GameMenu/Canvas/SnowFall").GetComponentsInChildren<SnowItem>());
+            Assert.NotEmpty(GameObject.Find("GameMenu/Canvas/Fireworks").GetComponentsInChildren<Fireworks>());
+        }
+
+        [Fact]
+        public void FarSnowFlakesStaySmallerThanNearOnes()
+        {
+            Runtime.Start("1");
+            var go = new GameObject("flake", typeof(RectTransform));
+            go.AddComponent<Image>();
+            var flake = go.AddComponent<SnowItem>();
+            for (int i = 0; i < 20; i++)
+            {
+                flake.Init(Blank(20, 20), Vector3.zero, 0.75f);
+                Assert.InRange(go.transform.localScale.x, 0.375f, 0.75f);
+            }
+        }
+
+        /// <summary>
+        /// The animation end event is named by a hidden string, which answers its own name here
+        /// (README); this receiver passes that event on to the effect's AnimationEnd.
+        /// </summary>
+        class EndEventReceiver : MonoBehaviour
+        {
+            void EndEventName()
+            {
+                SendMessage("AnimationEnd");
+            }
+        }
+
+        [Fact]
+        public void SpriteEffectsSharingAClipEachEndOnce()
+        {
+            Runtime.Start("1");
+            var controller = new RuntimeAnimatorController("burst", new AnimationClip("burst", 1f, true));
+            var ends = new int[2];
+            for (int i = 0; i < 2; i++)
+            {
+                int k = i;
+                var go = new GameObject("burst" + i);
+                go.AddComponent<Animator>().runtimeAnimatorController = controller;
+                go.AddComponent<EndEventReceiver>();
+                go.AddComponent<SpriteEffect>().CompleteCallback = sender => ends[k]++;
+            }
+            Engine.Run(1.5f);
+            Assert.Equal(new[] { 1, 1 }, ends);
+        }
+
+        [Fact]
+        public void SpriteKeyframeFiresAtItsShareOfTheState()
+        {
+            Runtime.Start("1");
+            var go = new GameObject("walker");
+            go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController("walk", new AnimationClip("walk", 10f, true));
+            var effect = go.AddComponent<SpriteEffectWithCallback>();
+            float firedAt = -1;
+            effect.addKeyframe(0.5f, (self, arg) => firedAt = Time.time);
+            Engine.Run(6f, 0.1f);
+            Assert.InRange(firedAt, 4.8f, 5.1f);
+        }
+
+        [Fact]
+        public void ParticleEffectFiresItsKeyframeThenCompletesOnce()
+        {
+            Runtime.Start("1");
+            var go = new GameObject("sparks");
+            go.SetActive(false);
+            var main = go.AddComponent<ParticleSystem>().main;
+            main.duration = 1f;
+            var effect = go.AddComponent<ParticleEffect>();
+            effect.AutoDisable = true;
+            var got = new List<string>();
+            effect.addKeyframe(0.5f, (self, arg) => got.Add("half at " + Mathf.Round(Time.time * 10) / 10));
+            effect.completeHandler = self => got.Add("done");
+            go.SetActive(true);
+            Engine.Run(3f);
+            Assert.Equal(new[] { "half at 0.5", "done" }, got);
+            Assert.False(go.activeSelf);
+        }
+
+        [Fact]
+        public void RoundIntroShowsTheRoundThenLeavesAsDoesGameOver()
+        {
+            Runtime.Start("2");
+            // The model's scene rotation has reached its second round.
+            var scene = CommonModel.Instance.MachGameSceneId;
+            scene = CommonModel.Instance.MachGameSceneId;
+
+            var intro = new GameObject("CommonGameStart", typeof(RectTransform));
+            intro.SetActive(false);
+            ((RectTransform)intro.transform).sizeDelta = new Vector2(1920, 1080);
+            intro.AddComponent<Image>();
+            var start = intro.AddComponent<CommonGameStart>();
+            start.TopLight = (RectTransform)Child(intro, "TopLight").transform;
+            start.BottomLight = (RectTransform)Child(intro, "BottomLight").transform;
+            var rounds = Child(intro, "Rounds");
+            start.Rounds = new[] { "Round", "Index" }.Select(n => (RectTransform)Child(rounds, n).transform).ToArray();
+            start.Rounds[1].gameObject.AddComponent<Image>();
+            start.RoundIndexSprites = new[] { Blank(60, 80), Blank(70, 80), Blank(80, 80) };
+            intro.SetActive(true);
+
+            var over = new GameObject("CommonGameOver", typeof(RectTransform));
+            over.AddComponent<Image>();
+            Child(over, "Title").AddComponent<Image>();
+            over.AddComponent<CommonGameOver>();
+
+            Engine.Step(0.02f);
+            Assert.Same(start.RoundIndexSprites[1], start.Rounds[1].GetComponent<Image>().sprite);
+            Engine.Run(3f);
+            Assert.True(intro != null && over != null);
+            Engine.Run(1.5f);
+            Assert.True(intro == null && over == null);
+        }
+
+        [Fact]
+        public void ScoreShowsSignedDigitsThenShrinksAway()
+        {
+            Runtime.Start("1");
+            var go = new GameObject("Score");
+            go.SetActive(false);
+            var sheet = go.AddComponent<SpriteSheet>();
+            sheet.sprites = Enumerable.Range(0, 12).Select(i => Blank(20, 30)).ToArray();
+            Child(go, "digit").AddComponent<SpriteRenderer>().sprite = sheet.sprites[0];
+            var score = go.AddComponent<ScoreSheet>();
+            go.SetActive(true);
+
+            score.UpdateScoreView(42);
+            var shown = go.GetComponentsInChildren<SpriteRenderer>().Select(r => r.sprite);
+            Assert.Equal(new[] { sheet.sprites[10], sheet.sprites[4], sheet.sprites[2] }, shown);
+            Engine.Run(0.7f);
+            Assert.True(go != null);
+            Engine.Run(0.2f);
+            Assert.True(go == null);
+        }
+
+        [Fact]
+        public void FishGiftShowsTheFishNameCutToEightCharacters()
+        {
+            var gift = new FishGiftData(new proto.p_fish_info { id = 7, name = "0123456789" });
+            Assert.Equal(7u, gift.fischID);
+            Assert.Equal("01234567...", gift.fishName);
+            Assert.Equal("01234567", new FishGiftData(new proto.p_fish_info { name = "01234567" }).fishName);
+        }
+
+        [Fact]
+        public void AudioPlayerTakesItsVolumesFromPreferences()
+        {
+            StartMenuScene();
+            PlayerRefUtils.backgroundMusicVolumn = 0.4f;
+            PlayerRefUtils.effectSoundVolumn = 0.6f;
+            var ambience = new GameObject("Ambience").AddComponent<AudioSource>();
+            Engine.Step(0.02f);
+            var player = AudioPlayer.instance;
+            player.PlayMusic(aa.a.l());
+            var music = player.GetComponent<AudioSource>();
+            Assert.True(music.isPlaying);
+            Assert.Equal(0.4f, music.volume);
+            Assert.Equal(0.6f, player.PlayerActionValue);
+            Assert.Equal(0.6f, ambience.volume);
+        }
+
+        [Fact]
+        public void EffectsSwitchSilencesTheEffectsAndLeavesTheMusic()
+        {
+            StartMenuScene();
+            Engine.Step(0.02f);
+            var player = AudioPlayer.instance;
+            player.PlayMusic(aa.a.l());
+            player.PlayActionOneShort(aa.a.bc());
+            var sources = player.GetComponents<AudioSource>();
+            player.IsActionUnable = true;
+            player.PlayActionOneShort(aa.a.bc());
+            Assert.True(sources[0].isPlaying);
+            Assert.False(sources[1].isPlaying);
+            player.IsActionUnable = false;
+            player.PlayActionOneShort(aa.a.bc());
+            Assert.True(sources[0].isPlaying);
+            Assert.True(sources[1].isPlaying);
+        }
+
+        /// <summary>
+        /// The menu scene with the sound bundle beside its data folder, holding a clip of that
+        /// length under each name asked; answers what to put back when done.
+        /// </summary>
+        static System.Func<string, string, System.Type, Object> StartWithSoundBundle(float clipSeconds)
+        {
+            StartMenuScene();
+            Engine.Step(0.02f);
+            // A new process would hold a fresh sound manager (its singleton is made eagerly).
+            typeof(AudioUtils).GetField("intance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .SetValue(null, System.Activator.CreateInstance(typeof(AudioUtils), true));
+            Directory.CreateDirectory(Path.GetDirectoryName(ResourceUtils.getFreePath));
+            File.WriteAllBytes(ResourceUtils.getFreePath, new byte[1]);
+            var contents = AssetBundle.Contents;
+            AssetBundle.Contents = (path, name, type) => type == typeof(AudioClip) ? new AudioClip(name, clipSeconds) : null;
+            return contents;
+        }
+
+        [Fact]
+        public void BackgroundMusicFadesInAndChangesTrackThroughAFade()
+        {
+            var contents = StartWithSoundBundle(30f);
+            try
+            {
+                var audio = AudioUtils.getIntance();
+                audio.playBackgroundMusic(ResourceUtils.HALL);
+                var source = GameObject.Find("backgroundGameObject").GetComponent<AudioSource>();
+                Engine.Run(0.5f);
+                Assert.InRange(source.volume, 0.4f, 0.6f);
+                Engine.Run(0.6f);
+                Assert.Equal(1f, source.volume);
+
+                audio.playBackgroundMusic(ResourceUtils.SCENE);
+                Engine.Run(0.3f);
+                Assert.Equal(ResourceUtils.HALL, source.clip.name);
+                Engine.Run(1.5f);
+                Assert.Equal(ResourceUtils.SCENE, source.clip.name);
+                Assert.Equal(1f, source.volume);
+            }
+            finally
+            {
+                AssetBundle.Contents = contents;
+            }
+        }
+
+        [Fact]
+        public void MultiSoundPlaysItsClipsInTurnThenCallsBack()
+        {
+            var contents = StartWithSoundBundle(1f);
+            try
+            {
+                bool done = false;
+                AudioUtils.getIntance().playMultiSoundEffects(new[] { ResourceUtils.LOGIN, ResourceUtils.HALL }, () => done = true);
+                Engine.Run(1.5f);
+                Assert.False(done);
+                Assert.True(Engine.RunUntil(() => done, 1f));
+            }
+            finally
+            {
+                AssetBundle.Contents = contents;
+            }
+        }
+
+        [Fact]
+        public void LicenceChecksRefuseAndThePanelPassesOnAsItStarts()
+        {
+            Runtime.Start("1");
+            // A fresh process has no click block left by an earlier press.
+            RayHitTest.SetOvertime(0f);
+            var go = new GameObject("ActiveLicensePanel", typeof(RectTransform));
+            go.SetActive(false);
+            var panel = go.AddComponent<ActiveLicensePanel>();
+            panel.loginBtn = Child(go, "loginBtn").AddComponent<Button>();
+            panel.textInput = Child(go, "textInput").AddComponent<InputField>();
+            panel.textMsg = Child(go, "textMsg").AddComponent<Text>();
+            go.SetActive(true);
+
+            // The debug phone makes no trial timer off debug mode; the network check refuses it.
+            panel.textInput.text = Language.onlyretry();
+            Scenes.Click("ActiveLicensePanel/loginBtn");
+            Assert.Equal(Language.check_messange2(), panel.textMsg.text);
+            Assert.Null(Object.FindObjectOfType<TestRuntime>());
+            Assert.Equal(Language.onlyretry(), model.login.LoginModel.instance().phoneNumber);
+
+            var mark = Debug.Snapshot().Length;
+            Engine.Step(0.02f);
+            Assert.Contains("[scene] load " + Scenes.Menu, LogSince(mark));
+        }
+
+        [Fact]
+        public void TrialTimerEndsTheProgramAfterItsTime()
+        {
+            StartMenuScene();
+            // As the licence panel's debug branch makes it, then passes on to the next scene.
+            new GameObject(Language.Debug()).AddComponent<TestRuntime>();
+            CommonModel.Instance.LoginToLoadingScene();
+            Engine.Run(1799f, 1f);
+            Assert.False(Engine.QuitRequested);
+            Assert.True(Engine.RunUntil(() => Engine.QuitRequested, 1805f, 1f));
+            Assert.InRange(Time.time, 1803f, 3604f);
+        }
+    }
+}

@@ -1,0 +1,193 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using common;
+using module.serialport;
+using StubServer;
+using UnityEngine;
+using Xunit;
+
+namespace GameCenter.Tests
+{
+    /// <summary>
+    /// The top-up relay (protocol A) and the cabinet board (protocol B) on socat pty pairs, driven
+    /// from the lobby's own start. The ports are polled by threads in real time, so the player
+    /// loop is stepped at about four times real speed.
+    /// </summary>
+    public class SerialTests : IDisposable
+    {
+        static readonly byte[] On = SerialRelay.Command(true);
+        static readonly byte[] Off = SerialRelay.Command(false);
+
+        string folder;
+
+        /// <summary>The lobby with these port settings, before its first frame.</summary>
+        string StartLobby(Action<PortConfig> settings)
+        {
+            folder = Runtime.Start();
+            var config = CommonModel.Instance.ReadPortConfig();
+            settings(config);
+            CommonModel.Instance.WritePortConfig(config);
+            SerialLauncher.Install(folder);
+            // Until the lobby scene holds the server link, which the start and continue calls use.
+            if (HttpRequest.Instance == null) new GameObject("HttpRequest").AddComponent<HttpRequest>();
+            return folder;
+        }
+
+        static void OldProtocol(PortConfig c)
+        {
+            c.SerialUseOldProtocol = true;
+            c.ConnectLYY1 = true;
+        }
+
+        static bool Run(Func<bool> until, float seconds)
+        {
+            return Engine.RunUntil(() => { Thread.Sleep(5); return until(); }, seconds);
+        }
+
+        static void Run(float seconds)
+        {
+            Run(() => false, seconds);
+        }
+
+        string RelayPort { get { return Path.Combine(folder, aa.a.gl() + "1"); } }
+        string BoardPort { get { return Path.Combine(folder, "COM1"); } }
+
+        static BoardFrame Reply(SerialBoard board, byte code, float seconds = 5)
+        {
+            BoardFrame frame = null;
+            Run(() => (frame = board.Replies.LastOrDefault(r => r.Code == code)) != null, seconds);
+            return frame;
+        }
+
+        bool Launched(string args)
+        {
+            return Run(() => SerialLauncher.Calls(folder).Contains(args), 20);
+        }
+
+        public void Dispose()
+        {
+            Application.Quit();
+            SerialPortUtils.Instance.shutdown();
+        }
+
+        [Fact]
+        public void RelayIsSwitchedOffThenOnConfirmedByItsEchoesAndOffAtQuit()
+        {
+            StartLobby(c => c.ChargePort = 1);
+            using var relay = new SerialRelay(RelayPort);
+            Assert.True(Run(() => relay.IsOn() == true, 15));
+            // Confirmed commands are not sent again.
+            Run(3);
+            Assert.Equal(new[] { Off, On }, relay.Frames);
+            Application.Quit();
+            Assert.True(SpinWait.SpinUntil(() => relay.IsOn() == false, 2000));
+        }
+
+        [Fact]
+        public void UnansweredRelayCommandIsResentAndTheLineReopened()
+        {
+            StartLobby(c => c.ChargePort = 1);
+            using var relay = new SerialRelay(RelayPort) { Answering = false };
+            // Five tries a second apart, then the port is reopened and the tries go on.
+            Assert.True(Run(() => relay.Frames.Length >= 7, 15));
+            Assert.All(relay.Frames, f => Assert.Equal(Off, f));
+            relay.Answering = true;
+            Assert.True(Run(() => relay.IsOn() == true, 15));
+        }
+
+        [Fact]
+        public void MissingPortsAreTriedAgainUntilTheDevicesAppear()
+        {
+            StartLobby(c => { OldProtocol(c); c.ChargePort = 1; });
+            Run(3);
+            using var relay = new SerialRelay(RelayPort);
+            using var board = new SerialBoard(BoardPort);
+            Run(6);
+            board.Send(0x01, Encoding.ASCII.GetBytes("V2.1"));
+            Assert.NotNull(Reply(board, 0x01));
+            Assert.True(Run(() => relay.IsOn() == true, 20));
+        }
+
+        [Fact]
+        public void BoardVersionShutdownTimeAndStartKeyReachTheProgram()
+        {
+            StartLobby(c => { OldProtocol(c); c.ConnectCJ = true; c.DeviceStyleS = true; });
+            using var board = new SerialBoard(BoardPort, BoardProtocol.OldCJ);
+            Run(0.5f);
+
+            board.Send(0x01, Encoding.ASCII.GetBytes("V2.1"));
+            Assert.Equal(new byte[] { 0x43, 0x15 }, Reply(board, 0x01).Data);
+
+            board.Send(0x34, 22, 30, 1);
+            Assert.Equal(new byte[] { 22, 30, 1 }, Reply(board, 0x34).Data);
+            Assert.Equal(new DateTime(1, 1, 1, 22, 30, 0).TimeOfDay, CommonModel.Instance.shutdownTime.TimeOfDay);
+            board.Send(0x33);
+            Assert.Equal(new byte[] { 22, 30, 1 }, Reply(board, 0x33).Data);
+
+            board.Send(0x30);
+            Assert.Empty(Reply(board, 0x30).Data);
+            Assert.True(Launched("start 3"));
+
+            // The start key held for 8 s starts game 1.
+            board.SendKey(0x04, 0x01);
+            Run(5);
+            Assert.DoesNotContain("start 1", SerialLauncher.Calls(folder));
+            Assert.True(Launched("start 1"));
+            board.SendKey(0x04, 0x00);
+        }
+
+        [Fact]
+        public void FramesFailingTheirChecksAreDroppedAndTheLineResyncs()
+        {
+            StartLobby(OldProtocol);
+            using var board = new SerialBoard(BoardPort);
+            Run(0.5f);
+            // 34 [22 30 01] with a wrong XOR byte.
+            board.Write(0xAA, 0x06, 0x02, 0x34, 22, 30, 1, 0x00, 0xDD);
+            Run(2);
+            Assert.Empty(board.Replies);
+            Assert.False(CommonModel.Instance.isShutdown);
+            // A frame cut short, then a quiet line: the next whole frame still gets through.
+            board.Write(0xAA, 0x06, 0x02, 0x34);
+            Run(2);
+            board.Send(0x34, 21, 15, 1);
+            Assert.Equal(new byte[] { 21, 15, 1 }, Reply(board, 0x34).Data);
+        }
+
+        [Fact]
+        public void PowerOffGoesToTheBoardsPowerRelay()
+        {
+            StartLobby(OldProtocol);
+            using var board = new SerialBoard(BoardPort);
+            Run(0.5f);
+            SerialPortModuleController.DEKA_Controller.DoClosePower();
+            Assert.True(SpinWait.SpinUntil(() => board.Relays.Length > 0, 2000));
+            Assert.Equal(SerialRelay.Command(false, 3), board.Relays[0]);
+        }
+
+        [Fact]
+        public void VallalinHeartbeatVersionAndDefaultUserTextAreAnsweredEncrypted()
+        {
+            StartLobby(c => c.SerialUseVALLALIN = true);
+            using var board = new SerialBoard(BoardPort, BoardProtocol.Vallalin);
+            Run(0.5f);
+
+            board.Send(0x04, 0x01);
+            Assert.Equal(new byte[] { 0x01, 0xEB, 0x27, 0x00, 0x00 }, Reply(board, 0x84).Data);
+
+            // An update order whose version starts with the V.
+            board.Send(0x04, 0x07, 0x01, (byte)'V', (byte)'3', (byte)'.', (byte)'0');
+            Assert.True(Run(() => Debug.Snapshot().Any(l => l.EndsWith("：V3.0")), 2));
+
+            // No real-name answer within 5 s: the default user text, GB2312 cut to its 10 bytes.
+            int before = board.Replies.Length;
+            board.Send(0x04, 0x0D, 0x01);
+            BoardFrame text = null;
+            Assert.True(Run(() => (text = board.Replies.Skip(before).FirstOrDefault(r => r.Data.Length == 10)) != null, 8));
+            Assert.Equal(Encoding.GetEncoding("GB2312").GetBytes("默认实名制"), text.Data);
+        }
+    }
+}

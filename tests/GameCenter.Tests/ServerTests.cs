@@ -1,0 +1,208 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using StubServer;
+using UnityEngine;
+using Xunit;
+
+namespace GameCenter.Tests
+{
+    public class ServerTests
+    {
+        const string Player = "oPlayer1";
+
+        static string Machine { get { return CommonModel.Instance.MachineID; } }
+
+        /// <summary>The lobby as the host starts it, with the stand-in server; faults are set before the first frame.</summary>
+        static GameServer Start(Action<GameServer> before = null)
+        {
+            // The previous run ends as a process would: its push channel closes.
+            Application.Quit();
+            logStart = Debug.Snapshot().Length;
+            Runtime.Start();
+            var root = GameObject.Find("GameCenter");
+            // Until the scene builder and AppRoot hold them (needs/server.txt), the same lines here.
+            if (HttpRequest.Instance == null) Host.ServerScene.Build(root);
+            if (CheckUpdate.Instance == null) root.AddComponent<CheckUpdate>();
+            if (SSERequest.Instance == null) new GameObject("SSE").AddComponent<SSERequest>();
+            before?.Invoke(Host.ServerScene.Server);
+            if (string.IsNullOrEmpty(CommonModel.Instance.MachineID))
+            {
+                CommonModel.Instance.MachineID = SystemInfo.deviceUniqueIdentifier;
+                CommonModel.Instance.OrderURL = CommonModel.Instance.MachineID;
+                HttpRequest.Instance.GetQRCodeFromPinter();
+            }
+            return Host.ServerScene.Server;
+        }
+
+        /// <summary>Game time at about ten times real time, so that the loopback replies arrive in it.</summary>
+        static void Until(Func<bool> condition, float seconds = 60)
+        {
+            Assert.True(Engine.RunUntil(() => { Thread.Sleep(2); return condition(); }, seconds),
+                "timed out:\n" + string.Join("\n", Debug.Snapshot().Reverse().Take(30).Reverse()));
+        }
+
+        static int logStart;
+
+        static int UserReplies()
+        {
+            return Debug.Snapshot().Skip(logStart).Count(l => l.Contains("收到获取用户信息返回"));
+        }
+
+        /// <summary>Shown QR code and open push channel, then a scan that pays.</summary>
+        static GameServer LoggedIn(int seconds)
+        {
+            var server = Start();
+            // The user asked for after the QR code and when the push channel opened is answered (none) before the scan.
+            Until(() => CommonModel.Instance.serviceConnectedState && UserReplies() >= 2 && UserReplies() == server.Calls("weixin/getCacheUser.action"));
+            server.ScanAndPay(Player, seconds, "Alice");
+            Until(() => CommonModel.Instance.NewUserInfo != null);
+            return server;
+        }
+
+        [Fact]
+        public void StartFetchesTheQrCodeAndOpensThePushChannel()
+        {
+            var server = Start();
+            Until(() => !string.IsNullOrEmpty(CommonModel.Instance.ScanQRcodeUrl) && CommonModel.Instance.serviceConnectedState);
+            Assert.StartsWith(server.BaseUrl, CommonModel.Instance.ScanQRcodeUrl);
+            Assert.Equal(server.Phone, CommonModel.Instance.Phone);
+            Assert.Equal(1, server.PushCount(Machine));
+            // No scan, no user and no time.
+            Assert.Null(CommonModel.Instance.NewUserInfo);
+            Assert.Equal(0, CommonModel.Instance._saveRemainingTime);
+        }
+
+        [Fact]
+        public void ScanAndPayLogsThePlayerInWithTimeAndAvatar()
+        {
+            LoggedIn(600);
+            var user = CommonModel.Instance.NewUserInfo;
+            Assert.Equal("Alice", user.nickname);
+            Assert.Equal(600, CommonModel.Instance._saveRemainingTime);
+            Assert.True(HttpRequest.Instance.LoadPlayerAvatar(user.headimgurl));
+            Until(() => CommonModel.Instance.avatarTexture != null);
+            Assert.False(HttpRequest.Instance.LoadPlayerAvatar(user.headimgurl));
+            // The player's saves are asked for; a player without saves gets no list and none is kept.
+            Until(() => GameModel.Instance.roomCode == Player);
+            Assert.Empty(GameModel.Instance._gameSaveNames);
+        }
+
+        [Fact]
+        public void SpentBoughtAndSavedTimeAgreesWithTheServersBooks()
+        {
+            var server = LoggedIn(600);
+            HttpRequest.Instance.CostTime(1001, 60);
+            Until(() => server.Balance(Player) == 540 && CommonModel.Instance.NewUserInfo.saveTime == 540);
+            Assert.Equal(1001, server.GameOn(Machine));
+            HttpRequest.Instance.BuyGameTime(120);
+            Until(() => CommonModel.Instance.NewUserInfo.saveTime == 660);
+            Assert.Equal(660, server.Balance(Player));
+            HttpRequest.Instance.OrderCanceled();
+            Until(() => CommonModel.Instance.NewUserInfo == null);
+            Assert.Null(server.UserOn(Machine));
+            Assert.Equal(660, server.Balance(Player));
+        }
+
+        [Fact]
+        public void ServerErrorOnACostReportKeepsTheTime()
+        {
+            var server = LoggedIn(600);
+            server.Fail("weixin/costTime.action");
+            HttpRequest.Instance.CostTime(1001, 60);
+            Until(() => server.Calls("weixin/costTime.action") == 2 && CommonModel.Instance.NewUserInfo.saveTime == 540);
+            Assert.Equal(540, server.Balance(Player));
+        }
+
+        [Fact]
+        public void LoadingReportsThePlayedGame()
+        {
+            var server = LoggedIn(600);
+            HttpRequest.Instance.SendPlayGameIdRequest(1002);
+            Until(() => server.GameOn(Machine) == 1002);
+            Assert.Equal(600, server.Balance(Player));
+            Assert.Equal(600, CommonModel.Instance._saveRemainingTime);
+        }
+
+        [Fact]
+        public void NoUserNoTime()
+        {
+            var server = Start();
+            Until(() => CommonModel.Instance.serviceConnectedState);
+            HttpRequest.Instance.BuyGameTime(120);
+            HttpRequest.Instance.GetUserInfo();
+            Until(() => server.Calls("weixin/buyGame.action") == 1 && server.Calls("weixin/getCacheUser.action") >= 2);
+            Engine.Run(1);
+            Assert.Null(CommonModel.Instance.NewUserInfo);
+            Assert.Equal(0, server.Balance(Player));
+        }
+
+        [Fact]
+        public void UnparseableQrReplyIsRetried()
+        {
+            var server = Start(s => s.Fail("weixin/getQRcode.action", 200, "<html>busy</html>"));
+            Until(() => !string.IsNullOrEmpty(CommonModel.Instance.ScanQRcodeUrl));
+            Assert.Equal(2, server.Calls("weixin/getQRcode.action"));
+        }
+
+        [Fact]
+        public void DroppedPushChannelReconnectsAndCarriesPushes()
+        {
+            var server = LoggedIn(600);
+            server.DropPush();
+            Until(() => !CommonModel.Instance.serviceConnectedState);
+            Until(() => CommonModel.Instance.serviceConnectedState && server.PushCount(Machine) == 1);
+            server.Push(Machine, CommonModel.PushCancelOrder);
+            Until(() => CommonModel.Instance.NewUserInfo == null);
+            Assert.Null(server.UserOn(Machine));
+        }
+
+        [Fact]
+        public void IdleCancelOrderPushReachesTheServer()
+        {
+            var server = Start();
+            Until(() => CommonModel.Instance.serviceConnectedState);
+            server.Push(Machine, CommonModel.PushCancelOrderIfIdle);
+            Until(() => server.Calls("weixin/saveTime.action") == 1);
+        }
+
+        [Fact]
+        public void RealNameSwitchFollowsTheServer()
+        {
+            var server = Start();
+            Until(() => CommonModel.Instance.serviceConnectedState);
+            HttpRequest.Instance.UseridVerify(AdultVerifyType.Y);
+            Until(() => CommonModel.Instance.customAdultVerify == AdultVerifyType.Y);
+            Assert.Equal("1", server.RealNameOf(Machine));
+            HttpRequest.Instance.UseridVerify(AdultVerifyType.N);
+            Until(() => CommonModel.Instance.customAdultVerify == AdultVerifyType.N);
+        }
+
+        [Fact]
+        public void GameIdListIsSentOnce()
+        {
+            var server = Start();
+            new GameObject("data").AddComponent<LocalDataTest>();
+            Until(() => CommonModel.Instance.serviceConnectedState);
+            HttpRequest.Instance.SendGameIdList();
+            Until(() => server.GameIdsOf(Machine) != null);
+            Assert.Equal(string.Join(",", LocalDataUtil.GetGameSettings().Select(g => g.id)), server.GameIdsOf(Machine));
+            Until(() => !PlayerRefUtils.NeedSendGameIdList);
+        }
+
+        [Fact]
+        public void SignatureIsTheSortedValuesAndKeyInMd5()
+        {
+            Start();
+            HttpRequest.Instance.GetSignatureParams(out var machineId, out var timestamp, out var nonce, out var signature);
+            Assert.Equal(Machine, machineId);
+            Assert.Matches("^[0-9a-z]{8,10}$", nonce);
+            var items = new[] { machineId, timestamp, nonce, Encoding.UTF8.GetString(StringUtils.DecodeBytes("<ENCODED_SIGN_KEY>")).Substring(0, 11) };
+            Array.Sort(items);
+            using (var md5 = MD5.Create())
+                Assert.Equal(string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(string.Concat(items))).Select(b => b.ToString("x2"))), signature);
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace GameCenter.Tests
+{
+    public class SettingsTests
+    {
+        static void LoadTable()
+        {
+            new GameObject("data").AddComponent<LocalDataTest>();
+            Engine.Step(0.02f);
+        }
+
+        [Fact]
+        public void ShippedTableLoadsAndAnswersByIdAndType()
+        {
+            Runtime.Start();
+            LoadTable();
+            Assert.Equal(4, LocalDataUtil.GetGameSettings().Count);
+            Assert.Equal("Boxing", LocalDataUtil.GetGameSetting(lo.GameSettingField.id, 1002).name);
+            var fighting = LocalDataUtil.GetMultiGameSettings(lo.GameSettingField.type, GameType.GeDouYouXi);
+            Assert.Equal(new[] { 1002 }, fighting.Select(g => g.id));
+            Assert.Null(LocalDataUtil.GetGameSetting(lo.GameSettingField.id, 9999));
+            // A second read finds the decoded table again.
+            Assert.Equal(4, LocalDataUtil.GetGameSettings().Count);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void MissingOrCorruptPackGivesAnEmptyTableAndALogLine(bool corrupt)
+        {
+            Runtime.Start();
+            if (corrupt) File.WriteAllBytes(Host.TablePack.PackPath, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 });
+            else File.Delete(Host.TablePack.PackPath);
+            var logged = Debug.Snapshot().Length;
+            LoadTable();
+            Assert.Empty(LocalDataUtil.GetGameSettings());
+            Assert.True(Debug.Snapshot().Length > logged);
+        }
+
+        [Fact]
+        public void PortConfigWrittenIsReadBack()
+        {
+            Runtime.Start();
+            var config = CommonModel.Instance.ReadPortConfig();
+            config.ServerUrl = "http://127.0.0.1:9/";
+            config.Log = 2;
+            CommonModel.Instance.WritePortConfig(config);
+            Runtime.Start(folder: Directory.GetCurrentDirectory());
+            var read = CommonModel.Instance.ReadPortConfig();
+            Assert.Equal("http://127.0.0.1:9/", read.ServerUrl);
+            Assert.True(CommonModel.Instance.SerialDataLog);
+        }
+
+        [Fact]
+        public void PreferencesSurviveARestartAndSwitchesKeepTheirVolumes()
+        {
+            var folder = Runtime.Start();
+            PlayerRefUtils.setBackgroundMusicIsOpen(true);
+            PlayerRefUtils.backgroundMusicVolumn = 0.4f;
+            PlayerRefUtils.effectSoundIsOpen = false;
+            PlayerRefUtils.effectSoundVolumn = 0.3f;
+            Runtime.Start(folder: folder);
+            Assert.True(PlayerRefUtils.getBackgroundMusicIsOpen());
+            Assert.Equal(0.4f, PlayerRefUtils.backgroundMusicVolumn, 3);
+            Assert.False(PlayerRefUtils.effectSoundIsOpen);
+            Assert.Equal(0.3f, PlayerRefUtils.effectSoundVolumn, 3);
+        }
+    }
+}
