@@ -17,6 +17,7 @@ namespace Host
         {
             var scene = args.Length > 0 ? args[0] : Scenes.Lobby;
             Scenes.Start(Path.Combine(AppContext.BaseDirectory, "runtime"), scene);
+            UpdateScene.Serve(Path.Combine(AppContext.BaseDirectory, "runtime", "update-site"));
             var lines = new Queue<string>();
             bool ended = false;
             var reader = new Thread(() =>

@@ -36,6 +36,9 @@ namespace Host
                 case Lobby:
                     BuildLobby();
                     break;
+                case Menu:
+                    MenuScene.Build();
+                    break;
                 default:
                     Debug.Log("[host] no scene is built for " + scene);
                     break;
@@ -47,8 +50,14 @@ namespace Host
             var root = new GameObject("GameCenter");
             root.AddComponent<Log>();
             root.AddComponent<AppRoot>();
+            ServerScene.Build(root);
+            CloudScene.Build(root);
+            UpdateScene.Build(root);
+            SerialScene.Build();
+            PeripheralsScene.Build();
             SocketScene.Register();
             PanelScene.Build();
+            LobbyScene.Build();
         }
 
         /// <summary>Finds an active object by its path from the root ("Canvas/Panel/Button").</summary>
@@ -67,6 +76,7 @@ namespace Host
                 return false;
             }
             var data = new PointerEventData(EventSystem.current) { pointerPress = go, position = go.transform.position };
+            data.pointerCurrentRaycast = new RaycastResult { gameObject = go };
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);

@@ -75,18 +75,10 @@ namespace Host
             File.SetUnixFileMode(target, File.GetUnixFileMode(target) | UnixFileMode.UserExecute | UnixFileMode.GroupExecute | UnixFileMode.OtherExecute);
         }
 
-        /// <summary>stubs/UpdateTools of the checkout the host runs from.</summary>
+        /// <summary>stubs/UpdateTools, copied beside the host.</summary>
         static string ToolsFolder
         {
-            get
-            {
-                for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                {
-                    var tools = Path.Combine(dir.FullName, "stubs", "UpdateTools");
-                    if (Directory.Exists(tools)) return tools;
-                }
-                throw new DirectoryNotFoundException("stubs/UpdateTools");
-            }
+            get { return Path.Combine(AppContext.BaseDirectory, "UpdateTools"); }
         }
     }
 }

@@ -535,7 +535,7 @@ public class CheckUpdate : MonoBehaviour
         var ids = new List<GameSetting>();
         foreach (var v in olds)
         {
-            var g = LocalDataUtil.GetGameSettingPrimary(v);
+            var g = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, v);
             if (g == null)
                 continue;
             ids.Add(g);
@@ -686,7 +686,7 @@ public class CheckUpdate : MonoBehaviour
         Regex regex = new Regex(AppLanguageDefine.g_exe_path_pattern, RegexOptions.Multiline);
         if (exe == null)
         {
-            GameSetting g = LocalDataUtil.GetGameSettingPrimary(gameId);
+            GameSetting g = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId);
             exe = regex.Replace(g.exe.Trim(), AppLanguageDefine.g_).Replace(AppLanguageDefine.g_alt_dir_separator, AppLanguageDefine.g_dir_separator);
         }
         int index = exe.IndexOf(AppLanguageDefine.g_dir_separator);
@@ -720,7 +720,7 @@ public class CheckUpdate : MonoBehaviour
     /// </summary>
     public void StartCurrentGame()
     {
-        GameSetting g = LocalDataUtil.GetGameSettingPrimary(CommonModel.CurrentGameId);
+        GameSetting g = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, CommonModel.CurrentGameId);
         if (g == null)
             return;
         Log.Data(AppLanguageDefine.g_check_current_game);

@@ -229,7 +229,7 @@ public class CheckUpdateNewGame : MonoBehaviour
     public bool ConsContainGame(int id)
     {
         if (!PlayerRefUtils.downloadedGameIds().Contains(id)) return false;
-        if (!System.IO.File.Exists(LocalDataUtil.GetGameSettingPrimary(id).exe)) return false;
+        if (!System.IO.File.Exists(LocalDataUtil.GetGameSetting(lo.GameSettingField.id, id).exe)) return false;
         return true;
     }
 

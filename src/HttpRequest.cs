@@ -1117,7 +1117,7 @@ public class HttpRequest : MonoBehaviour
         {
             return;
         }
-        lo.GameSetting gameSetting = LocalDataUtil.GetGameSettingPrimary(gameId);
+        lo.GameSetting gameSetting = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId);
         if (gameSetting == null)
         {
             return;
@@ -1131,7 +1131,7 @@ public class HttpRequest : MonoBehaviour
 
     private IEnumerator ReqUploadGameSave(string openId, int gameId)
     {
-        lo.GameSetting gameSetting = LocalDataUtil.GetGameSettingPrimary(gameId);
+        lo.GameSetting gameSetting = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId);
         bool checkDirectoryFirst = GameModel.Instance.CheckSaveDirectoryFirst;
         GameSaveName lastSave = GameModel.Instance.GetGameSaveInfo(gameId);
         string gameData = gameSetting.gameData;

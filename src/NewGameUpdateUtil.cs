@@ -312,7 +312,7 @@ public class NewGameUpdateUtil
 	{
 		PlayerRefUtils.AddDownloadedGameId(gameId);
 		PlayerRefUtils.isDataUpdated = true;
-		gameInfos.Add(LocalDataUtil.GetGameSettingPrimary(gameId));
+		gameInfos.Add(LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId));
 		Log.fuy.bbs(string.Format(aa.a.bgr(), gameId));
 		string text = NewGameUpdateUtil.cgw(0);
 		try
@@ -359,7 +359,7 @@ public class NewGameUpdateUtil
 		string text = NewGameUpdateUtil.FindAppDataArchive();
 		if (!string.IsNullOrEmpty(text))
 		{
-			GameSetting v = LocalDataUtil.GetGameSettingPrimary(gameId);
+			GameSetting v = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId);
 			if (!System.IO.Directory.Exists(v.appData))
 			{
 				System.IO.DirectoryInfo directoryInfo = new System.IO.DirectoryInfo(v.appData);
@@ -376,7 +376,7 @@ public class NewGameUpdateUtil
 		System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(aa.a.iq(), System.Text.RegularExpressions.RegexOptions.Multiline);
 		if (!string.IsNullOrEmpty(text))
 		{
-			GameSetting v = LocalDataUtil.GetGameSettingPrimary(gameId);
+			GameSetting v = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId);
 			string text2 = regex.Replace(v.exe.Trim(), aa.a.m()).Replace(aa.a.es(), aa.a.cu());
 			System.IO.DirectoryInfo directoryInfo = new System.IO.DirectoryInfo(CheckUpdate.Instance.GetGameDirectory(v.id, text2));
 			NewGameUpdateUtil.RunUnzip(text, directoryInfo.Parent.FullName, new EventHandler(NewGameUpdateUtil.OnGameUnzipped));
@@ -388,7 +388,7 @@ public class NewGameUpdateUtil
 
 	private static void CopyGameMedia()
 	{
-		GameSetting v = LocalDataUtil.GetGameSettingPrimary(gameId);
+		GameSetting v = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId);
 		string text = NewGameUpdateUtil.cgw(0);
 		string text2 = System.IO.Path.Combine(text, aa.a.tj(), v.id.ToString() + aa.a.tk());
 		string text3 = System.IO.Path.Combine(text, aa.a.tj(), v.id.ToString() + aa.a.tl());

@@ -178,7 +178,7 @@ public class UsbUpdateGame : MonoBehaviour
 
     async Task UpdateGameRes()
     {
-        var gameSetting = LocalDataUtil.GetGameSettingPrimary(currentInstallIndex);
+        var gameSetting = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, currentInstallIndex);
         string gameDir = GetGamesBaseDir(currentInstallIndex);
         string srcFile1 = Path.Combine(gameDir, global::aa.a.tj(), string.Concat(gameSetting.id.ToString(), global::aa.a.tk()));
         string srcFile2 = Path.Combine(gameDir, global::aa.a.tj(), string.Concat(gameSetting.id.ToString(), global::aa.a.tl()));
@@ -253,7 +253,7 @@ public class UsbUpdateGame : MonoBehaviour
             return false;
         }
 
-        var gameSetting = LocalDataUtil.GetGameSettingPrimary(currentInstallIndex);
+        var gameSetting = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, currentInstallIndex);
         if (string.IsNullOrEmpty(gameSetting.appData))
         {
             AddInstallerLog(global::aa.a.ub() + currentInstallIndex);
@@ -280,7 +280,7 @@ public class UsbUpdateGame : MonoBehaviour
 
     private string GetInstalledAppIdFile()
     {
-        var gameSetting = LocalDataUtil.GetGameSettingPrimary(currentInstallIndex);
+        var gameSetting = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, currentInstallIndex);
         return Path.Combine(Path.GetDirectoryName(gameSetting.exe), global::aa.a.ud());
     }
 
@@ -373,7 +373,7 @@ public class UsbUpdateGame : MonoBehaviour
         }
 
         process = null;
-        var gameSetting = LocalDataUtil.GetGameSettingPrimary(currentInstallIndex);
+        var gameSetting = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, currentInstallIndex);
         if (File.Exists(gameSetting.exe))
         {
             File.WriteAllText(GetInstalledAppIdFile(), gameSetting.id.ToString());

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Threading.Tasks;
 
 namespace cnComm
 {
@@ -10,7 +12,16 @@ namespace cnComm
     public class SerialPortCppWraper
     {
         private const int ReadWait = 20;
-        private readonly System.IO.Ports.SerialPort _port;
+        private const int WriteWait = 500;
+        private const int CloseWait = 500;
+        private readonly string _portName;
+        private readonly int _baudRate;
+        private readonly Parity _parity;
+        private readonly StopBits _stopBits;
+        private System.IO.Ports.SerialPort _port;
+        // Set when the line is gone under an open port (an unplugged adapter, a pty whose far end
+        // ended): isOpen turns false, so the callers' retries open it again.
+        private bool _lost;
 
         /// <summary>
         /// The callers pass no data bits; every link runs 8 data bits. The cnComm enums have the
@@ -18,13 +29,24 @@ namespace cnComm
         /// </summary>
         public SerialPortCppWraper(string portName, int baudRate, Parity parity, StopBits stopBits)
         {
-            _port = new System.IO.Ports.SerialPort(portName, baudRate, (System.IO.Ports.Parity)parity, 8, (System.IO.Ports.StopBits)stopBits);
-            _port.ReadTimeout = ReadWait;
+            _portName = portName;
+            _baudRate = baudRate;
+            _parity = parity;
+            _stopBits = stopBits;
+            _port = NewPort();
+        }
+
+        private System.IO.Ports.SerialPort NewPort()
+        {
+            var port = new System.IO.Ports.SerialPort(_portName, _baudRate, (System.IO.Ports.Parity)_parity, 8, (System.IO.Ports.StopBits)_stopBits);
+            port.ReadTimeout = ReadWait;
+            port.WriteTimeout = WriteWait;
+            return port;
         }
 
         public bool isOpen
         {
-            get { return _port.IsOpen; }
+            get { return _port.IsOpen && !_lost; }
         }
 
         /// <summary>
@@ -32,40 +54,60 @@ namespace cnComm
         /// </summary>
         public void SerialOpen()
         {
+            if (_lost)
+            {
+                SerialClose();
+            }
             if (!_port.IsOpen)
             {
                 _port.Open();
             }
         }
 
+        /// <summary>
+        /// On a line whose far end has gone, SerialPort.Close can block for good: the caller waits
+        /// at most CloseWait ms, and the next open uses a fresh port.
+        /// </summary>
         public void SerialClose()
         {
-            if (_port.IsOpen)
+            System.IO.Ports.SerialPort port = _port;
+            _port = NewPort();
+            _lost = false;
+            if (port.IsOpen)
             {
-                _port.Close();
+                Task.Run(() => port.Close()).Wait(CloseWait);
             }
         }
 
         /// <summary>
         /// Reads at most count bytes into the start of buffer and returns how many came: 0 when
-        /// the port is closed or nothing arrived within ReadWait ms.
+        /// the port is closed or lost or nothing arrived within ReadWait ms.
         /// </summary>
         public int Read(byte[] buffer, int count)
         {
-            if (!_port.IsOpen)
+            System.IO.Ports.SerialPort port = _port;
+            if (!port.IsOpen || _lost)
             {
                 return 0;
             }
             try
             {
-                return _port.Read(buffer, 0, Math.Min(count, buffer.Length));
+                return port.Read(buffer, 0, Math.Min(count, buffer.Length));
             }
             catch (TimeoutException)
             {
                 return 0;
             }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+            {
+                _lost = port == _port;
+                return 0;
+            }
         }
 
+        /// <summary>
+        /// Throws when the port is closed or the bytes can't go out within WriteWait ms.
+        /// </summary>
         public void Write(byte[] data)
         {
             _port.Write(data, 0, data.Length);

@@ -34,6 +34,8 @@ namespace UnityEngine
         {
             if (runtimeFolder != null) RuntimeFolder = runtimeFolder;
             Directory.CreateDirectory(RuntimeFolder);
+            // As Unity's: async continuations come back on the player loop's thread.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new LoopContext());
             foreach (var go in objects.ToArray()) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); pendingDestroy.Clear(); routines.Clear(); scheduled.Clear();
             lock (MainThread) MainThread.Clear();
@@ -387,7 +389,7 @@ namespace UnityEngine
                 Action a = null;
                 lock (MainThread) if (MainThread.Count > 0) a = MainThread.Dequeue();
                 if (a == null) break;
-                a();
+                try { a(); } catch (Exception ex) { Debug.LogException(ex); }
             }
             Input.BeginFrame();
             Starts();
@@ -451,6 +453,16 @@ namespace UnityEngine
         }
 
         internal static object Gate { get { return gate; } }
+    }
+
+    /// <summary>Posts work to the next frame, as Unity's synchronization context does.</summary>
+    sealed class LoopContext : System.Threading.SynchronizationContext
+    {
+        public override void Post(System.Threading.SendOrPostCallback d, object state)
+        {
+            lock (Engine.MainThread) Engine.MainThread.Enqueue(() => d(state));
+        }
+        public override System.Threading.SynchronizationContext CreateCopy() { return this; }
     }
 
     public sealed class Coroutine : YieldInstruction

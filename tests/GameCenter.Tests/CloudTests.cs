@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using StubServer;
 using UnityEngine;
@@ -19,10 +18,6 @@ namespace GameCenter.Tests
         public CloudTests()
         {
             folder = Runtime.Start();
-            // GameIconCache keeps GameRes in statics that a new process would not have (needs/cloud.txt).
-            typeof(GameIconCache).GetField("gameResPath", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-            // Until the scene builder holds them (needs/cloud.txt), the same line here.
-            if (CloudGameApi.I == null) Host.CloudScene.Build(GameObject.Find("GameCenter"));
             api = Host.CloudScene.Server;
         }
 
@@ -58,20 +53,45 @@ namespace GameCenter.Tests
             return texture;
         }
 
-        [Fact]
-        public void ServersCloudFlagListsTheKeptGamesAndOffClearsThem()
+        /// <summary>The server's cloud flag on (E1 at the program's start) and a player who scanned and paid.</summary>
+        static UIGameCenter CloudLobby()
         {
-            // The program's start asks for the QR code (E1); until the scene holds them, the same lines here.
-            if (HttpRequest.Instance == null) Host.ServerScene.Build(GameObject.Find("GameCenter"));
-            if (SSERequest.Instance == null) new GameObject("SSE").AddComponent<SSERequest>();
             Host.ServerScene.Server.Cloud = CommonModel.NormalState;
-            Assert.True(Until(() => CloudIds().Length > 0));
-            // 2004 (another provider), 2005 (disabled) and 2006 (no paas data) are left out.
-            Assert.Equal(new[] { 2001, 2002, 2003 }, CloudIds());
-            Assert.True(CommonModel.Instance.IsCloudGame(2002));
-            Assert.False(CommonModel.Instance.IsCloudGame(2004));
-            CloudGameModel.GetInstance().SetCloudGameEnabled(false);
-            Assert.Empty(CloudIds());
+            var ui = UnityEngine.Object.FindObjectOfType<UIGameCenter>();
+            Assert.True(Until(() => Names(ui).Contains("Web Golf") && CommonModel.Instance.serviceConnectedState));
+            Host.ServerScene.Server.ScanAndPay("oCloudPlayer", 600, "Bo");
+            Assert.True(Until(() => !string.IsNullOrEmpty(Data.cloudidentitytoken) && !string.IsNullOrEmpty(Data.cloudappinstancecode)));
+            return ui;
+        }
+
+        static string[] Names(UIGameCenter ui)
+        {
+            return ui.GetComponentsInChildren<GameItem>(false).Select(i => i.TextName.text).ToArray();
+        }
+
+        /// <summary>Clicks the first cloud game's item twice: selects it, then opens its info panel.</summary>
+        static void OpenFirstCloudGame(UIGameCenter ui)
+        {
+            var item = ui.GetComponentsInChildren<GameItem>(false).First(i => CommonModel.Instance.IsCloudGame(i.GameSetting.id));
+            Host.Scenes.Click(Host.Scenes.PathOf(item.transform));
+            Host.Scenes.Click(Host.Scenes.PathOf(item.transform));
+            Engine.Run(0.1f);
+        }
+
+        [Fact]
+        public void LobbyListsTheCloudGamesAndTheInfoPanelShowsProviderIconAndJoystick()
+        {
+            var ui = CloudLobby();
+            Assert.Equal(new[] { "Racing", "Boxing", "Football", "Puzzle Tomb", "Sky Racer", "Block Quest", "Web Golf" }, Names(ui));
+            OpenFirstCloudGame(ui);
+            var info = ui.GameInfo.GetComponent<UIGameInfo>();
+            Assert.True(ui.GameInfo.activeSelf);
+            Assert.Equal(StringUtils.GetGameMovieName(), info.TextCloudGameSource.text);
+            Assert.Equal(885, info.RawimgIcon.texture.width);
+            // The joystick image is downloaded, shown and saved; the next opening reads the file.
+            string joystick = Path.Combine(GameIconCache.GameJoystickCacheDir, string.Format(StringUtils.GetDownloadOldImageFileNameFormat(), 2001));
+            Assert.True(Until(() => File.Exists(joystick) && info.RawimgJoytick.gameObject.activeSelf));
+            Assert.Equal(256, info.RawimgJoytick.texture.width);
         }
 
         [Fact]
@@ -101,6 +121,42 @@ namespace GameCenter.Tests
             CloudGameApi.I.SetFavGame(2003);
             Assert.True(Until(() => api.Favourites.Contains(2003)));
             Assert.DoesNotContain("POST /api/device/unbind", api.Requests);
+        }
+
+        [Fact]
+        public void LaunchWithoutATokenRefreshesThenStartsTheClientWithTheArguments()
+        {
+            var ui = CloudLobby();
+            OpenFirstCloudGame(ui);
+            string args = Path.GetFullPath(CloudGameModel.GetInstance().VirtualDrvFile) + ".args";
+            // Past the token request's one-second throttle, the player's token is gone.
+            Engine.Run(1f);
+            Data.cloudidentitytoken = null;
+            int tokens = api.Requests.Count(r => r == "POST /api/user/getUserToken");
+            Input.QueueKey(KeyCode.Return);
+            Assert.True(Until(() => !string.IsNullOrEmpty(Data.cloudidentitytoken)));
+            Assert.Equal(tokens + 1, api.Requests.Count(r => r == "POST /api/user/getUserToken"));
+            Assert.False(ui.GameLoading.activeSelf);
+            Assert.False(File.Exists(args));
+
+            Input.QueueKey(KeyCode.Return);
+            Assert.True(Until(() => File.Exists(args) && File.ReadAllText(args).Length > 0));
+            Assert.Equal("--app-hwc_url=" + CloudGameModel.GetInstance().GetCloudGameUrl(2001) + " --app-hwc_token=" + Data.cloudidentitytoken
+                + " --app-hwc_id=" + Data.cloudappinstancecode + " --app-hwc_time=180 --app-hwc_action=set\n", File.ReadAllText(args));
+        }
+
+        [Fact]
+        public void CatalogueKeepsEnabledGamesOfTheKeptProvidersAndOffTakesThemOut()
+        {
+            CloudGameModel.GetInstance().SetCloudGameEnabled(true);
+            Assert.True(Until(() => CloudIds().Length > 0));
+            // 2004 (another provider), 2005 (disabled) and 2006 (no paas data) are left out.
+            Assert.Equal(new[] { 2001, 2002, 2003 }, CloudIds());
+            Assert.True(CommonModel.Instance.IsCloudGame(2002));
+            Assert.False(CommonModel.Instance.IsCloudGame(2004));
+            CloudGameModel.GetInstance().SetCloudGameEnabled(false);
+            Assert.Empty(CloudIds());
+            Assert.Equal(4, Names(UnityEngine.Object.FindObjectOfType<UIGameCenter>()).Length);
         }
 
         [Fact]

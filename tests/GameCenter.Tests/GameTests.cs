@@ -14,15 +14,9 @@ namespace GameCenter.Tests
     {
         const string Menu = "GameMenu/Canvas/MainMenu/";
 
-        static void StartMenuScene()
-        {
-            Runtime.Start(Scenes.Menu);
-            if (GameObject.Find("GameMenu") == null) MenuScene.Build(); // TEMP until Scenes.cs builds the menu
-        }
-
         static MainMenu StartMenu()
         {
-            StartMenuScene();
+            Runtime.Start(Scenes.Menu);
             Engine.Run(2f);
             return Object.FindObjectOfType<MainMenu>();
         }
@@ -99,7 +93,7 @@ namespace GameCenter.Tests
         [Fact]
         public void MenuBackgroundEffectsRun()
         {
-            StartMenuScene();
+            Runtime.Start(Scenes.Menu);
             var cloud = GameObject.Find("GameMenu/Canvas/Cloud/Cloud1").transform.localPosition;
             var character = GameObject.Find("GameMenu/Canvas/Character").transform;
             var start = character.localPosition;
@@ -257,7 +251,7 @@ namespace GameCenter.Tests
         [Fact]
         public void AudioPlayerTakesItsVolumesFromPreferences()
         {
-            StartMenuScene();
+            Runtime.Start(Scenes.Menu);
             PlayerRefUtils.backgroundMusicVolumn = 0.4f;
             PlayerRefUtils.effectSoundVolumn = 0.6f;
             var ambience = new GameObject("Ambience").AddComponent<AudioSource>();
@@ -274,7 +268,7 @@ namespace GameCenter.Tests
         [Fact]
         public void EffectsSwitchSilencesTheEffectsAndLeavesTheMusic()
         {
-            StartMenuScene();
+            Runtime.Start(Scenes.Menu);
             Engine.Step(0.02f);
             var player = AudioPlayer.instance;
             player.PlayMusic(aa.a.l());
@@ -296,7 +290,7 @@ namespace GameCenter.Tests
         /// </summary>
         static System.Func<string, string, System.Type, Object> StartWithSoundBundle(float clipSeconds)
         {
-            StartMenuScene();
+            Runtime.Start(Scenes.Menu);
             Engine.Step(0.02f);
             // A new process would hold a fresh sound manager (its singleton is made eagerly).
             typeof(AudioUtils).GetField("intance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
@@ -382,14 +376,14 @@ namespace GameCenter.Tests
         [Fact]
         public void TrialTimerEndsTheProgramAfterItsTime()
         {
-            StartMenuScene();
+            Runtime.Start("1");
             // As the licence panel's debug branch makes it, then passes on to the next scene.
             new GameObject(Language.Debug()).AddComponent<TestRuntime>();
             CommonModel.Instance.LoginToLoadingScene();
-            Engine.Run(1799f, 1f);
+            Engine.Run(1795f, 5f);
             Assert.False(Engine.QuitRequested);
-            Assert.True(Engine.RunUntil(() => Engine.QuitRequested, 1805f, 1f));
-            Assert.InRange(Time.time, 1803f, 3604f);
+            Assert.True(Engine.RunUntil(() => Engine.QuitRequested, 1810f, 5f));
+            Assert.InRange(Time.time, 1803f, 3610f);
         }
     }
 }

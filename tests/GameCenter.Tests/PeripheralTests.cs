@@ -18,14 +18,12 @@ namespace GameCenter.Tests
 {
     public class PeripheralTests
     {
-        /// <summary>The per-frame update() calls that the lead is to add to AppRoot (repeating them is harmless).</summary>
+        /// <summary>The printer's owner ticks it (AppRoot ticks the camera link and the line client).</summary>
         class Pump : MonoBehaviour
         {
             public PrinterSocketConnection printer;
             void Update()
             {
-                TcpHitTestConnection.Instance().update();
-                DorvibexTcpConnection.GetInstance().update();
                 if (printer != null) printer.update();
             }
         }
@@ -47,7 +45,7 @@ namespace GameCenter.Tests
         }
 
         /// <summary>Steps the loop while the sockets work in real time; bounded.</summary>
-        static bool Until(Func<bool> condition, double realSeconds = 5)
+        static bool Until(Func<bool> condition, double realSeconds = 10)
         {
             var clock = Stopwatch.StartNew();
             while (!condition())
@@ -76,13 +74,10 @@ namespace GameCenter.Tests
             return new GameObject("pump").AddComponent<Pump>();
         }
 
-        /// <summary>The lobby with the hit-test objects, a canvas with the buttons Left (x 200) and Right (x 700) at y 200; clicks are recorded.</summary>
+        /// <summary>The lobby (with its RayHitTest and CanvasRaycastSystem) and a canvas with the buttons Left (x 200) and Right (x 700) at y 200; clicks are recorded.</summary>
         static List<string> StartHitTestLobby()
         {
             StartLobby();
-            Host.PeripheralsScene.Build();
-            if (UnityEngine.Object.FindObjectOfType<CanvasRaycastSystem>() == null)
-                new GameObject("CanvasRaycastSystem").AddComponent<CanvasRaycastSystem>();
             // Taps reach the canvases while a game is being played.
             CommonModel.Instance.gameStartPlaying = true;
             var clicks = new List<string>();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -22,6 +23,7 @@ namespace GameCenter.Tests
         static readonly byte[] Off = SerialRelay.Command(false);
 
         string folder;
+        readonly List<IDisposable> devices = new List<IDisposable>();
 
         /// <summary>The lobby with these port settings, before its first frame.</summary>
         string StartLobby(Action<PortConfig> settings)
@@ -67,17 +69,25 @@ namespace GameCenter.Tests
             return Run(() => SerialLauncher.Calls(folder).Contains(args), 20);
         }
 
+        /// <summary>A stand-in device, ended after the program has closed its ports.</summary>
+        T Device<T>(T device) where T : IDisposable
+        {
+            devices.Add(device);
+            return device;
+        }
+
         public void Dispose()
         {
             Application.Quit();
             SerialPortUtils.Instance.shutdown();
+            foreach (var device in devices) device.Dispose();
         }
 
         [Fact]
         public void RelayIsSwitchedOffThenOnConfirmedByItsEchoesAndOffAtQuit()
         {
             StartLobby(c => c.ChargePort = 1);
-            using var relay = new SerialRelay(RelayPort);
+            var relay = Device(new SerialRelay(RelayPort));
             Assert.True(Run(() => relay.IsOn() == true, 15));
             // Confirmed commands are not sent again.
             Run(3);
@@ -90,7 +100,7 @@ namespace GameCenter.Tests
         public void UnansweredRelayCommandIsResentAndTheLineReopened()
         {
             StartLobby(c => c.ChargePort = 1);
-            using var relay = new SerialRelay(RelayPort) { Answering = false };
+            var relay = Device(new SerialRelay(RelayPort) { Answering = false });
             // Five tries a second apart, then the port is reopened and the tries go on.
             Assert.True(Run(() => relay.Frames.Length >= 7, 15));
             Assert.All(relay.Frames, f => Assert.Equal(Off, f));
@@ -103,8 +113,8 @@ namespace GameCenter.Tests
         {
             StartLobby(c => { OldProtocol(c); c.ChargePort = 1; });
             Run(3);
-            using var relay = new SerialRelay(RelayPort);
-            using var board = new SerialBoard(BoardPort);
+            var relay = Device(new SerialRelay(RelayPort));
+            var board = Device(new SerialBoard(BoardPort));
             Run(6);
             board.Send(0x01, Encoding.ASCII.GetBytes("V2.1"));
             Assert.NotNull(Reply(board, 0x01));
@@ -115,7 +125,7 @@ namespace GameCenter.Tests
         public void BoardVersionShutdownTimeAndStartKeyReachTheProgram()
         {
             StartLobby(c => { OldProtocol(c); c.ConnectCJ = true; c.DeviceStyleS = true; });
-            using var board = new SerialBoard(BoardPort, BoardProtocol.OldCJ);
+            var board = Device(new SerialBoard(BoardPort, BoardProtocol.OldCJ));
             Run(0.5f);
 
             board.Send(0x01, Encoding.ASCII.GetBytes("V2.1"));
@@ -143,7 +153,7 @@ namespace GameCenter.Tests
         public void FramesFailingTheirChecksAreDroppedAndTheLineResyncs()
         {
             StartLobby(OldProtocol);
-            using var board = new SerialBoard(BoardPort);
+            var board = Device(new SerialBoard(BoardPort));
             Run(0.5f);
             // 34 [22 30 01] with a wrong XOR byte.
             board.Write(0xAA, 0x06, 0x02, 0x34, 22, 30, 1, 0x00, 0xDD);
@@ -161,7 +171,7 @@ namespace GameCenter.Tests
         public void PowerOffGoesToTheBoardsPowerRelay()
         {
             StartLobby(OldProtocol);
-            using var board = new SerialBoard(BoardPort);
+            var board = Device(new SerialBoard(BoardPort));
             Run(0.5f);
             SerialPortModuleController.DEKA_Controller.DoClosePower();
             Assert.True(SpinWait.SpinUntil(() => board.Relays.Length > 0, 2000));
@@ -172,7 +182,7 @@ namespace GameCenter.Tests
         public void VallalinHeartbeatVersionAndDefaultUserTextAreAnsweredEncrypted()
         {
             StartLobby(c => c.SerialUseVALLALIN = true);
-            using var board = new SerialBoard(BoardPort, BoardProtocol.Vallalin);
+            var board = Device(new SerialBoard(BoardPort, BoardProtocol.Vallalin));
             Run(0.5f);
 
             board.Send(0x04, 0x01);

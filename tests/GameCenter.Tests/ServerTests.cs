@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -15,25 +16,14 @@ namespace GameCenter.Tests
 
         static string Machine { get { return CommonModel.Instance.MachineID; } }
 
-        /// <summary>The lobby as the host starts it, with the stand-in server; faults are set before the first frame.</summary>
+        /// <summary>The lobby as the host builds it, with its stand-in server; before runs ahead of the first frame.</summary>
         static GameServer Start(Action<GameServer> before = null)
         {
             // The previous run ends as a process would: its push channel closes.
             Application.Quit();
             logStart = Debug.Snapshot().Length;
             Runtime.Start();
-            var root = GameObject.Find("GameCenter");
-            // Until the scene builder and AppRoot hold them (needs/server.txt), the same lines here.
-            if (HttpRequest.Instance == null) Host.ServerScene.Build(root);
-            if (CheckUpdate.Instance == null) root.AddComponent<CheckUpdate>();
-            if (SSERequest.Instance == null) new GameObject("SSE").AddComponent<SSERequest>();
             before?.Invoke(Host.ServerScene.Server);
-            if (string.IsNullOrEmpty(CommonModel.Instance.MachineID))
-            {
-                CommonModel.Instance.MachineID = SystemInfo.deviceUniqueIdentifier;
-                CommonModel.Instance.OrderURL = CommonModel.Instance.MachineID;
-                HttpRequest.Instance.GetQRCodeFromPinter();
-            }
             return Host.ServerScene.Server;
         }
 
@@ -73,6 +63,37 @@ namespace GameCenter.Tests
             // No scan, no user and no time.
             Assert.Null(CommonModel.Instance.NewUserInfo);
             Assert.Equal(0, CommonModel.Instance._saveRemainingTime);
+        }
+
+        static string Shown(string path)
+        {
+            return Host.Scenes.Show().FirstOrDefault(l => l.StartsWith("Canvas/GameCenter/" + path + ": "));
+        }
+
+        [Fact]
+        public void LobbyShowsTheCodeThenThePaidPlayerWhoseTimeRunsDownWithTheServerUntilLogout()
+        {
+            var server = LoggedIn(60);
+            // Until the connected state redraws the code itself (needs/server.txt).
+            CommonModel.Instance.UpdateServerPayTypeNotify();
+            Assert.Contains(Host.ServerScene.QrCodes(), l => l.EndsWith("[QR] " + CommonModel.Instance.ScanQRcodeUrl));
+            var ui = UnityEngine.Object.FindObjectOfType<UIGameCenter>();
+            Until(() => ui.GoPlayerInfo.activeSelf);
+            Assert.EndsWith("Alice", Shown("TextPlayerName"));
+            Assert.Matches("时长 0:0(1:00|0:5[0-9])$", Shown("TextRemainsTime"));
+            // A game runs; at diffSaveInSeconds the used time goes to the server, whose remaining time the lobby keeps.
+            Input.QueueKey(KeyCode.Return);
+            Engine.Run(0.1f);
+            Input.QueueKey(KeyCode.Return);
+            Engine.Run(30, 0.25f);
+            Assert.Matches("时长 0:00:[23][0-9]$", Shown("TextRemainsTime"));
+            Until(() => server.Balance(Player) == 0 && CommonModel.Instance.NewUserInfo.saveTime == 0);
+            // Time used up: the game closes and the logout countdown runs out.
+            Until(() => Shown("TextLogoutCountdown") != null);
+            Engine.Run(170, 0.5f);
+            Until(() => CommonModel.Instance.NewUserInfo == null);
+            Assert.Null(server.UserOn(Machine));
+            Until(() => !ui.GoPlayerInfo.activeSelf && ui.GoLoginTip.activeSelf);
         }
 
         [Fact]
@@ -181,15 +202,65 @@ namespace GameCenter.Tests
         }
 
         [Fact]
-        public void GameIdListIsSentOnce()
+        public void StartSendsTheGameIdListOnce()
+        {
+            // The lobby reads the table in its Awake, before the start sends the list.
+            var server = Start(s => LocalDataUtil.Awake());
+            Until(() => server.GameIdsOf(Machine) != null && !PlayerRefUtils.NeedSendGameIdList);
+            Assert.Equal(string.Join(",", LocalDataUtil.GetGameSettings().Select(g => g.id)), server.GameIdsOf(Machine));
+            HttpRequest.Instance.SendGameIdList();
+            Engine.Run(1);
+            Assert.Equal(1, server.Calls("gameidlist/add.action"));
+        }
+
+        [Fact]
+        public void RegisteredSaveIsListedAndDownloaded()
+        {
+            var server = LoggedIn(600);
+            Until(() => GameModel.Instance.roomCode == Player);
+            // The save as an earlier upload left it on the file host, which serves the HTTP side too.
+            var config = CommonModel.Instance.ReadPortConfig();
+            config.UpdateUrl = server.BaseUrl;
+            CommonModel.Instance.WritePortConfig(config);
+            string folder = Directory.CreateDirectory(Path.Combine(server.Files, "游戏存档", GameModel.Instance.matchcode(Player), Player)).FullName;
+            File.WriteAllBytes(Path.Combine(folder, "1001_0a0b0c0d"), new byte[] { 1, 2, 3 });
+            HttpRequest.Instance.SendGameSaveName(Player, 1001, "1001_0a0b0c0d");
+            Until(() => server.SaveOf(Player, 1001) == "1001_0a0b0c0d");
+            HttpRequest.Instance.GetUserSaveGames(Player);
+            string local = Path.Combine(Application.persistentDataPath, "游戏存档", "1001_0a0b0c0d");
+            Until(() => File.Exists(local) && GameModel.Instance.GetGameSaveInfo(1001) != null);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(local));
+        }
+
+        [Fact]
+        public void GameSaveIsUploadedOverFtpThenRegistered()
+        {
+            var server = LoggedIn(600);
+            Until(() => GameModel.Instance.roomCode == Player);
+            // The table names no save file for its games: game 1001 gets one here.
+            string save = Path.Combine(Directory.GetCurrentDirectory(), "Boxing.sav");
+            File.WriteAllBytes(save, new byte[] { 7, 7, 7 });
+            LocalDataUtil.GetGameSetting(lo.GameSettingField.id, 1001).gameData = save;
+            HttpRequest.Instance.UploadGameSave(Player, 1001);
+            Until(() => server.SaveOf(Player, 1001) != null);
+            string name = server.SaveOf(Player, 1001);
+            Assert.Matches("^1001_[0-9a-f]{8}$", name);
+            Assert.Equal(new byte[] { 7, 7, 7 }, File.ReadAllBytes(Path.Combine(server.Files, "游戏存档", GameModel.Instance.matchcode(Player), Player, name)));
+        }
+
+        [Fact]
+        public void LogAndVersionAreUploadedOverFtp()
         {
             var server = Start();
-            new GameObject("data").AddComponent<LocalDataTest>();
-            Until(() => CommonModel.Instance.serviceConnectedState);
-            HttpRequest.Instance.SendGameIdList();
-            Until(() => server.GameIdsOf(Machine) != null);
-            Assert.Equal(string.Join(",", LocalDataUtil.GetGameSettings().Select(g => g.id)), server.GameIdsOf(Machine));
-            Until(() => !PlayerRefUtils.NeedSendGameIdList);
+            Directory.CreateDirectory(Path.GetDirectoryName(Application.consoleLogPath));
+            File.WriteAllText(Application.consoleLogPath, "player log\n");
+            HttpRequest.Instance.UploadLog(LogUploadMode.current);
+            HttpRequest.Instance.UploadGuiVersion();
+            string record = Path.Combine(server.Files, "record");
+            string version = Path.Combine(server.Files, "version", UpdateUtil.Version, Machine);
+            Until(() => PlayerRefUtils.UploadedVersion == UpdateUtil.Version && Directory.Exists(record)
+                && Directory.GetFiles(record).Length == 1 && File.ReadAllText(Directory.GetFiles(record)[0]) == "player log\n");
+            Assert.Equal(UpdateUtil.Version, File.ReadAllText(version));
         }
 
         [Fact]

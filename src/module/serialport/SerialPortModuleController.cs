@@ -331,7 +331,7 @@ namespace module.serialport
                 // the next item is not skipped.
                 for (int i = 0; i < list.Count; i++)
                 {
-                    GameSetting game = LocalDataUtil.GetGameSettingPrimary(list[i]);
+                    GameSetting game = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, list[i]);
                     if (game == null)
                     {
                         list.RemoveAt(i);
@@ -838,7 +838,7 @@ namespace module.serialport
                         GameSetting game = null;
                         if (popGameId > 0)
                         {
-                            game = LocalDataUtil.GetGameSettingPrimary(popGameId);
+                            game = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, popGameId);
                         }
                         else
                         {
@@ -1035,7 +1035,7 @@ namespace module.serialport
         /// <param name="gameId"></param>
         void UploadPcPopState(int gameId)
         {
-            GameSetting game = LocalDataUtil.GetGameSettingPrimary(gameId);
+            GameSetting game = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId);
             bool isPopGame = CheckUpdateNewGame.Instance.ManualAudit_PC_POP(gameId);
 
             string gameInfo = gameId.ToString() + "-" + (game != null ? AdultVerifyType.Y.GetDescription() : AdultVerifyType.N.GetDescription());
@@ -1066,7 +1066,7 @@ namespace module.serialport
         /// <param name="gameId"></param>
         void UploadGamePopInfo(int gameId)
         {
-            GameSetting game = LocalDataUtil.GetGameSettingPrimary(gameId);
+            GameSetting game = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId);
             bool isPopGame = false;
             if (game != null && File.Exists(game.exe))
             {
@@ -1208,7 +1208,7 @@ namespace module.serialport
             {
                 for (int i = 0; i < gameIds.Count; i++)
                 {
-                    if (LocalDataUtil.GetGameSettingPrimary(gameIds[i]) == null)
+                    if (LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameIds[i]) == null)
                     {
                         gameIds.RemoveAt(i);
                         i--;
