@@ -26,11 +26,11 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
         myColor = img.color;
         ShowUI();
 
-        // Setting labelVal before Awake skips the text update because txt is still null; it is
+        // Setting day before Awake skips the text update because txt is still null; it is
         // applied here.
-        if (labelVal > 0)
+        if (day > 0)
         {
-            txt.text = labelVal.ToString();
+            txt.text = day.ToString();
         }
     }
 
@@ -58,7 +58,7 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
     /// <summary>
     /// 当前选中
     /// </summary>
-    public bool focused
+    public bool today
     {
         get
         {
@@ -78,7 +78,7 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
     /// <summary>
     /// 是否可交互
     /// </summary>
-    public bool interactive
+    public bool active
     {
         get
         {
@@ -102,7 +102,7 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
     /// <summary>
     /// 标签文字
     /// </summary>
-    public int labelVal
+    public int day
     {
         get
         {
@@ -128,7 +128,7 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
         if (img != null)
         {
             // A data cell only greys its text; its background follows the rules below.
-            if (data)
+            if (gray)
             {
                 txt.color = Color.gray;
             }
@@ -136,7 +136,7 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
             {
                 txt.color = Color.black;
             }
-            if (focused)
+            if (today)
             {
                 img.color = Color.yellow;
             }
@@ -144,7 +144,7 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
             {
                 img.color = Color.green;
             }
-            else if (!interactive)
+            else if (!active)
             {
                 img.color = Color.gray;
             }
@@ -158,7 +158,7 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
     /// <summary>
     /// 是否无效
     /// </summary>
-    public bool data
+    public bool gray
     {
         get
         {

@@ -52,7 +52,7 @@ namespace component
 
 		/// <summary>
 		/// Clones the single weekday label up to 7 and the single day renderer into a 6x7 grid. The
-		/// template renderer is not in the list, so it stays in place as an extra object.
+		/// template renderer is not in the list and is hidden once cloned.
 		/// </summary>
 		private void Awake()
 		{
@@ -111,6 +111,7 @@ namespace component
 				daysRenderers.Add(newRenderer);
 				InitRenderTriggers(newRendererT);
 			}
+			renderObj.gameObject.SetActive(false);
 
 			mInit = true;
 			// Shows the current month only when no year or month was set before Awake.
@@ -134,12 +135,12 @@ namespace component
 		/// Leading and trailing gray cells ignore clicks. Cells turned inactive by holidays or
 		/// ranges are ignored too.
 		/// </summary>
-		private void Day_OnPointerDown(BaseEventData evt)
+		private void Day_OnPointerDown(PointerEventData evt)
 		{
-			if(evt.selectedObject == null) {
+			if(evt.pointerPress == null) {
 				return;
 			}
-			IDateItemRenderer renderer = evt.selectedObject.GetComponent<IDateItemRenderer>();
+			IDateItemRenderer renderer = evt.pointerPress.GetComponent<IDateItemRenderer>();
 			if(renderer == null || !renderer.active) {
 				return;
 			}
@@ -186,10 +187,9 @@ namespace component
 		}
 
 		/// <summary>
-		/// Named Dec but adds a year, and the Inc handler subtracts one. Both are bounded by
-		/// maxYear and minYear.
+		/// Inc adds a year and Dec subtracts one, bounded by maxYear and minYear.
 		/// </summary>
-		private void OnDecYearClick()
+		private void OnIncYearClick()
 		{
 			if(mYear < mMaxYear) {
 				displayYear++;
@@ -197,7 +197,7 @@ namespace component
 			}
 		}
 
-		private void OnIncYearClick()
+		private void OnDecYearClick()
 		{
 			if(mYear > mMinYear) {
 				displayYear--;
@@ -694,7 +694,7 @@ namespace component
 		/// </summary>
 		private void RenderIgnoreMergeCalls()
 		{
-			TimerUtils.instance().timerOnce(RenderNow);
+			TimerUtils.getInstance().delayCall(RenderNow);
 		}
 
 		private void RenderNow()

@@ -7,14 +7,14 @@ namespace component
     /// </summary>
     public interface IDateItemRenderer
     {
-        bool isSelected { get; set; }
-        bool isToday { get; set; }
-        bool isCurrentMonth { get; set; }
+        bool selected { get; set; }
+        bool today { get; set; }
+        bool gray { get; set; }
         /// <summary>
         /// Only the day number is held; month and year are not part of this interface.
         /// </summary>
         int day { get; set; }
-        bool isEnabled { get; set; }
+        bool active { get; set; }
     }
 
     /// <summary>

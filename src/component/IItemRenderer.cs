@@ -11,7 +11,7 @@ namespace component
         /// Generic per call, so one renderer can be handed any data type; implementers must check
         /// the type themselves.
         /// </summary>
-        void Assign<TItemData>(TItemData p0);
+        void setData<T>(T d);
     }
 
     /// <summary>

@@ -241,12 +241,12 @@ public class MenuListView : MonoBehaviour {
     /// _options, and the index passed on is that option's position in _options, which has no auto
     /// separators.
     /// </summary>
-    void trriggerClickHandler(BaseEventData aEventData) {
-        // Clicks with no selected object or no IItemRenderer on it are ignored.
-        if (aEventData.selectedObject == null) {
+    void trriggerClickHandler(PointerEventData aEventData) {
+        // Clicks with no pressed object or no IItemRenderer on it are ignored.
+        if (aEventData.pointerPress == null) {
             return;
         }
-        IItemRenderer item = aEventData.selectedObject.GetComponent<IItemRenderer> ();
+        IItemRenderer item = aEventData.pointerPress.GetComponent<IItemRenderer> ();
         if (item == null) {
             return;
         }
@@ -279,7 +279,7 @@ public class MenuListView : MonoBehaviour {
 /// One menu entry: content with data, a separator, or a spacer of a given height.
 /// </summary>
 public class MenuListOption {
-    public object data;
+    public object optionData;
     public MenuListOptionType type;
     // 分割符的高度
     public float seperatorHeight;
@@ -290,7 +290,7 @@ public class MenuListOption {
     }
 
     public MenuListOption(object data) {
-        this.data = data;
+        this.optionData = data;
         this.type = MenuListOptionType.content;
     }
 

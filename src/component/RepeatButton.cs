@@ -102,13 +102,13 @@ namespace component {
             if (mouseDownTimerID == 0) {
                 // Ticks every fixed delta with no real end; it stops only on release, exit,
                 // disable, revoke or evaluable being set false.
-                mouseDownTimerID = TimerUtils.getInstance ().repeatCountdown (float.MaxValue, null, mousingCountUpdateHandler, Time.fixedDeltaTime);
+                mouseDownTimerID = TimerUtils.getInstance ().StartTimer (float.MaxValue, null, mousingCountUpdateHandler, Time.fixedDeltaTime);
             }
         }
 
         private void cancelMouseDownRepeat() {
             if (mouseDownTimerID > 0) {
-                TimerUtils.getInstance ().cancel (mouseDownTimerID);
+                TimerUtils.getInstance ().StopTimer (mouseDownTimerID);
                 mouseDownTimerID = 0;
             }
         }

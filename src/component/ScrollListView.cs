@@ -74,7 +74,7 @@ namespace component {
                 step = Mathf.Abs (itemPositionOffset.y);
                 validMarginSize = renderItem1.rect.height - step;
                 // Space above the first row: its top edge's distance below the container's top.
-                contentSize = -renderItem1.pivot.y * renderItem1.rect.height - renderItem1.localPosition.y;
+                contentSize = -(1 - renderItem1.pivot.y) * renderItem1.rect.height - renderItem1.localPosition.y;
                 itemPositionOffset.x = 0;
             } else {
                 containerSize = (transform as RectTransform).rect.width;
@@ -116,7 +116,7 @@ namespace component {
                 // next layout.
                 this._data = d as List<object>;
             } else {
-                _data = ObjectUtils.ObjectListAs<T> (d);
+                _data = ObjectUtils.subList<T> (d);
             }
 
             // Resetting lastOptionIndex forces the next layout to refill every row.
@@ -262,7 +262,7 @@ namespace component {
                 untowardScroll = 1f - (index * step + contentSize) / (height - containerSize);
                 container.localPosition = new Vector3(container.localPosition.x, scroll, 0);
             } else {
-                untowardScroll = (index * step - contentSize) / (height - containerSize);
+                untowardScroll = (index * step + contentSize) / (height - containerSize);
                 container.localPosition = new Vector3(-scroll, container.localPosition.y, 0);
             }
             scrollBar.value = untowardScroll;

@@ -34,20 +34,23 @@ namespace DG.Tweening
             return target is UnityEngine.Object o && o == null;
         }
 
-        /// <summary>A top-level tween's frame: waits out its delay, then plays; true once finished.</summary>
-        internal bool Update(float dt)
+        /// <summary>A top-level tween's frame: waits out its delay, then plays.</summary>
+        internal void Update(float dt)
         {
             waited += dt;
-            if (waited >= delay) return Goto(waited - delay);
-            if (TargetGone()) killed = true;
-            return killed;
+            if (waited >= delay) Goto(waited - delay);
+            else if (TargetGone()) killed = true;
         }
 
-        /// <summary>Moves to position p (seconds after the delay); true once finished.</summary>
-        internal bool Goto(float p)
+        /// <summary>Moves to position p (seconds after the delay), completing at the end.</summary>
+        internal void Goto(float p)
         {
-            if (completed || killed) return true;
-            if (TargetGone()) return killed = true;
+            if (completed || killed) return;
+            if (TargetGone())
+            {
+                killed = true;
+                return;
+            }
             if (!started)
             {
                 started = true;
@@ -55,10 +58,9 @@ namespace DG.Tweening
                 onStart?.Invoke();
             }
             Render(Mathf.Min(p, duration));
-            if (p < duration) return false;
+            if (p < duration) return;
             completed = true;
             onComplete?.Invoke();
-            return true;
         }
 
         internal virtual void Startup() { }

@@ -377,13 +377,13 @@ namespace GameCenter.Tests
         public void TrialTimerEndsTheProgramAfterItsTime()
         {
             Runtime.Start("1");
-            // As the licence panel's debug branch makes it, then passes on to the next scene.
+            // As the licence panel's debug branch makes it; a scene load follows before its Start.
             new GameObject(Language.Debug()).AddComponent<TestRuntime>();
-            CommonModel.Instance.LoginToLoadingScene();
-            Engine.Run(1795f, 5f);
+            UnityEngine.SceneManagement.SceneManager.LoadScene(2);
+            Engine.Run(1799f, 1f);
             Assert.False(Engine.QuitRequested);
-            Assert.True(Engine.RunUntil(() => Engine.QuitRequested, 1810f, 5f));
-            Assert.InRange(Time.time, 1803f, 3610f);
+            Assert.True(Engine.RunUntil(() => Engine.QuitRequested, 1805f, 1f));
+            Assert.InRange(Time.time, 1803f, 3604f);
         }
     }
 }

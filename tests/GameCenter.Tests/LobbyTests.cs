@@ -1,6 +1,10 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
+using Object = UnityEngine.Object;
 using Xunit;
 
 namespace GameCenter.Tests
@@ -33,6 +37,13 @@ namespace GameCenter.Tests
 
         static void LogIn(int seconds)
         {
+            // The QR code is fetched over real HTTP: wait for it in real time.
+            var until = DateTime.Now.AddSeconds(10);
+            while (string.IsNullOrEmpty(CommonModel.Instance.ScanQRcodeUrl) && DateTime.Now < until)
+            {
+                Engine.Step(0.02f);
+                System.Threading.Thread.Sleep(5);
+            }
             Host.ServerScene.Server.ScanAndPay("player-1", seconds, "Ann");
             Assert.True(Engine.RunUntil(() => CommonModel.Instance.userInfo != null && CommonModel.Instance.serviceConnectedState, 10f));
         }
@@ -123,6 +134,72 @@ namespace GameCenter.Tests
             Assert.False(Engine.QuitRequested);
             Key(KeyCode.Escape);
             Assert.True(Engine.QuitRequested);
+        }
+    
+        // ---- while playing and idle (#7) ----
+
+        [Fact]
+        public void RemainingTimeCountsDownOnScreen()
+        {
+            var ui = Lobby();
+            LogIn(600);
+            Engine.Run(1.5f);
+            var before = ui.TextRemainsTime.text;
+            Engine.Run(3f);
+            Assert.StartsWith("时长 0:09:", ui.TextRemainsTime.text);
+            Assert.NotEqual(before, ui.TextRemainsTime.text);
+        }
+
+        [Fact]
+        public void InGameOverlayOpensAtTheReminder()
+        {
+            var ui = Lobby();
+            LogIn(70);
+            Key(KeyCode.Return);
+            Key(KeyCode.Return);
+            Assert.True(Engine.RunUntil(() => ui.GameHelp.activeSelf, 30f));
+            File.WriteAllText(Path.Combine(GameFolder(ui), "exit"), "");
+        }
+
+        [Fact]
+        public void IdleVideoOpensAfterThreeMinutesWithoutAPlayerAndAKeyClosesIt()
+        {
+            Lobby();
+            Assert.True(Engine.RunUntil(() => GameIdleVideoPlayer.Instance.gameObject.activeSelf, 185f, 0.1f));
+            Key(KeyCode.Space);
+            Assert.False(GameIdleVideoPlayer.Instance.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ShutdownFiveMinutesAheadShowsTheCountdown()
+        {
+            var ui = Lobby();
+            LogIn(600);
+            var at = DateTime.Now.AddMinutes(4);
+            CommonModel.Instance.SaveGuiOffTime(at.Hour, at.Minute);
+            Assert.True(Engine.RunUntil(() => ui.GameShutdown.activeSelf, 70f, 0.1f));
+            Engine.Run(1f);
+            Assert.Matches(@"^\d+:\d\d$", ui.GameShutdown.GetComponent<UIShutdownTip>().TextShutdown.text);
+        }
+
+        [Fact]
+        public void HostRunsTheLobbyAndTheGuardStandInReceivesHeartbeats()
+        {
+            var bin = AppContext.BaseDirectory;
+            var log = Path.Combine(bin, "guard.log");
+            File.Delete(log);
+            var host = Process.Start(new ProcessStartInfo(Path.Combine(bin, "Host"))
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
+            });
+            var shown = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            host.OutputDataReceived += (s, e) => { if (e.Data != null) shown.Enqueue(e.Data); };
+            host.BeginOutputReadLine();
+            host.StandardInput.Write("wait 6\nshow\nquit\n");
+            host.StandardInput.Close();
+            Assert.True(host.WaitForExit(60000));
+            Assert.Contains(shown, l => l.StartsWith("[show] Canvas/GameCenter/ScrollViewList") && l.EndsWith("Racing"));
+            Assert.True(File.Exists(log) && File.ReadAllText(log).Length > 0);
         }
     }
 }

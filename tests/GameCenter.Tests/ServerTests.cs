@@ -87,6 +87,7 @@ namespace GameCenter.Tests
             Input.QueueKey(KeyCode.Return);
             Engine.Run(30, 0.25f);
             Assert.Matches("时长 0:00:[23][0-9]$", Shown("TextRemainsTime"));
+            Engine.Run(20, 0.25f);
             Until(() => server.Balance(Player) == 0 && CommonModel.Instance.NewUserInfo.saveTime == 0);
             // Time used up: the game closes and the logout countdown runs out.
             Until(() => Shown("TextLogoutCountdown") != null);
