@@ -18,6 +18,8 @@ namespace Host
             var scene = args.Length > 0 ? args[0] : Scenes.Lobby;
             Scenes.Start(Path.Combine(AppContext.BaseDirectory, "runtime"), scene);
             UpdateScene.Serve(Path.Combine(AppContext.BaseDirectory, "runtime", "update-site"));
+            // A run shows the cloud games too: the stand-in server's cloud switch is on.
+            if (ServerScene.Server != null) ServerScene.Server.Cloud = CommonModel.NormalState;
             var lines = new Queue<string>();
             bool ended = false;
             var reader = new Thread(() =>

@@ -119,37 +119,37 @@ public class AndroidUtil : IPlatformUtil
         }
     }
 
-    public bool jhr
+    public bool isWin32
     {
         get { return true; }
     }
 
-    public bool jhs
+    public bool isMac
     {
         get { return true; }
     }
 
-    public bool jht
+    public bool isIOS
     {
         get { return true; }
     }
 
-    public bool jhu
+    public bool isAndroid
     {
         get { return true; }
     }
 
-    public bool jhv
+    public bool isWebPlayer
     {
         get { return true; }
     }
 
-    public bool jhw
+    public bool isWebPlugin
     {
         get { return true; }
     }
 
-    public void cfr(bool keepAwake)
+    public void SetScreenAlwaysOn(bool keepAwake)
     {
         using (AndroidJavaClass jc = new AndroidJavaClass(aa.a.bfm()))
         {
@@ -164,7 +164,7 @@ public class AndroidUtil : IPlatformUtil
         }
     }
 
-    public void cfs()
+    public void IsOrientationLandscape()
     {
         bool isCall = false;
         using (AndroidJavaClass jc = new AndroidJavaClass(aa.a.bfm()))

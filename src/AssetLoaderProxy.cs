@@ -5,27 +5,33 @@ using common;
 /// </summary>
 public class AssetLoaderProxy : IAssetLoaderProxy
 {
-    public float progress
+    public float unpackProgress
     {
-        get { return LoaderProxyView.Instance().progress; }
+        get { return View.unpackProgress; }
     }
 
-    public float progressByStep
+    public float downloadProgress
     {
-        get { return LoaderProxyView.Instance().progressByStep; }
+        get { return View.downloadProgress; }
     }
 
-    public void ChangeLoader(AssetLoaderOption opt, float rate)
+    public void AssetLoadProgress(AssetLoaderOption opt, float rate)
     {
-        LoaderProxyView.Instance().ChangeLoader(opt, rate);
+        View.AssetLoadProgress(opt, rate);
     }
-    public void AddLoader(AssetLoaderOption opt)
+    public void AssetLoadStart(AssetLoaderOption opt)
     {
-        LoaderProxyView.Instance().AddLoader(opt);
+        View.AssetLoadStart(opt);
     }
-    public void RemoveLoader(AssetLoaderOption opt)
+    public void AssetLoadComplete(AssetLoaderOption opt)
     {
-        LoaderProxyView.Instance().RemoveLoader(opt);
+        View.AssetLoadComplete(opt);
+    }
+
+    // The loader view, through the loader interface it implements.
+    static IAssetLoaderProxy View
+    {
+        get { return LoaderProxyView.createLoaderProxyView(); }
     }
 
     static AssetLoaderProxy _instance;
@@ -39,7 +45,7 @@ public class AssetLoaderProxy : IAssetLoaderProxy
         return _instance;
     }
 
-    public void InitLoader(AssetLoaderOption opt)
+    public void AssetLoadError(AssetLoaderOption opt)
     {
 
     }

@@ -41,37 +41,37 @@ public class IOSUtil : IPlatformUtil
 		_setVibrator();
 	}
 
-	public bool jhr
+	public bool isWin32
 	{
 		get { return true; }
 	}
 
-	public bool jhs
+	public bool isMac
 	{
 		get { return true; }
 	}
 
-	public bool jht
+	public bool isIOS
 	{
 		get { return true; }
 	}
 
-	public bool jhu
+	public bool isAndroid
 	{
 		get { return true; }
 	}
 	
-	public bool jhv
+	public bool isWebPlayer
 	{
 		get { return true; }
 	}
 	
-	public bool jhw
+	public bool isWebPlugin
 	{
 		get { return true; }
 	}
 
-	public void cfr(bool keepAwake)
+	public void SetScreenAlwaysOn(bool keepAwake)
 	{
 		if (keepAwake)
 		{
@@ -83,7 +83,7 @@ public class IOSUtil : IPlatformUtil
 		}
 	}
 
-	public void cfs()
+	public void IsOrientationLandscape()
 	{
 	}
 

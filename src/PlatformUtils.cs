@@ -71,55 +71,55 @@ public class PlatformUtils : IPlatformUtil
 
     public void setVibrator()
     {
-        if (platformUtil != null && AudioUtils.erb().iky)
+        if (platformUtil != null && AudioUtils.getIntance().iky)
         {
             platformUtil.setVibrator();
         }
     }
 
-    public bool jhr
+    public bool isWin32
     {
-        get{ return platformUtil != null && platformUtil.jhr; }
+        get{ return platformUtil != null && platformUtil.isWin32; }
     }
 
-    public bool jhs
+    public bool isMac
     {
-        get { return platformUtil != null && platformUtil.jhs; }
+        get { return platformUtil != null && platformUtil.isMac; }
     }
 
-    public bool jht
+    public bool isIOS
     {
-        get{ return platformUtil != null && platformUtil.jht;}
+        get{ return platformUtil != null && platformUtil.isIOS;}
     }
 
-    public bool jhu
+    public bool isAndroid
     {
-        get { return platformUtil != null && platformUtil.jhu; }
+        get { return platformUtil != null && platformUtil.isAndroid; }
     }
 
-    public bool jhv
+    public bool isWebPlayer
     {
-        get { return platformUtil != null && platformUtil.jhv; }
+        get { return platformUtil != null && platformUtil.isWebPlayer; }
     }
 
-    public bool jhw
+    public bool isWebPlugin
     {
-        get { return platformUtil != null && platformUtil.jhw; }
+        get { return platformUtil != null && platformUtil.isWebPlugin; }
     }
 
-    public void cfr(bool keepAwake)
+    public void SetScreenAlwaysOn(bool keepAwake)
     {
-        if (platformUtil != null && platformUtil.jhw)
+        if (platformUtil != null && platformUtil.isWebPlugin)
         {
-            platformUtil.cfr(keepAwake);
+            platformUtil.SetScreenAlwaysOn(keepAwake);
         }
     }
 
-    public void cfs()
+    public void IsOrientationLandscape()
     {
         if (platformUtil != null)
         {
-            platformUtil.cfs();
+            platformUtil.IsOrientationLandscape();
         }
     }
 

@@ -5,37 +5,37 @@ using UnityEngine;
 /// </summary>
 public class WindowsUtil : IPlatformUtil
 {
-	public bool jhr
+	public bool isWin32
 	{
 		get { return false; }
 	}
 
-	public bool jhs
+	public bool isMac
 	{
 		get { return false; }
 	}
 
-	public bool jht
+	public bool isIOS
 	{
 		get { return false; }
 	}
 
-	public bool jhu
+	public bool isAndroid
 	{
 		get { return false; }
 	}
 
-	public bool jhv
+	public bool isWebPlayer
 	{
 		get { return false; }
 	}
 	
-	public bool jhw
+	public bool isWebPlugin
 	{
 		get { return false; }
 	}
 
-	public void cfs()
+	public void IsOrientationLandscape()
 	{
 		TipView.cnx(aa.a.bgd(), 2f);
 	}
@@ -64,7 +64,7 @@ public class WindowsUtil : IPlatformUtil
 	{
 	}
 
-	public void cfr(bool keepAwake)
+	public void SetScreenAlwaysOn(bool keepAwake)
 	{
 	}
 

@@ -220,7 +220,7 @@ public class RSAUtils
         _decoderThreadHandler = null;
         if (onRSADecode != null && _currentDecoder!=null)
         {
-            onRSADecode(_currentDecoder.data, _currentDecoder.token);
+            onRSADecode(_currentDecoder.data, _currentDecoder.param);
         }
 
         if (_decoderQueue.Count > 0)

@@ -2,7 +2,7 @@
 // Best.HTTP.HTTPRequest it sends): not the real BestHTTP. A small text/event-stream client over
 // HttpClient with only the members the program calls. Differences from the real one: it never
 // retries by itself (a dropped or refused stream ends in Closed, and the caller reconnects), and a
-// disposed source raises no more events.
+// disposed source, or one whose listening behaviours are destroyed, raises no more events.
 // The stream is read on a worker task; state changes and messages are raised on the main thread
 // (the engine stand-in's queue, run at the start of each frame), in the order they arrived.
 using System;
@@ -152,9 +152,27 @@ namespace Best.ServerSentEvents
                 Engine.MainThread.Enqueue(() =>
                 {
                     if (disposed || gen != generation) return;
+                    if (ListenersGone())
+                    {
+                        Dispose();
+                        return;
+                    }
                     action();
                 });
             }
+        }
+
+        /// <summary>
+        /// The behaviours listening are destroyed (their run ended): the stream stops, as the real
+        /// one does when the application quits.
+        /// </summary>
+        bool ListenersGone()
+        {
+            foreach (Delegate d in new Delegate[] { OnOpen, OnMessage, OnError, OnClosed, OnStateChanged })
+                if (d != null)
+                    foreach (Delegate one in d.GetInvocationList())
+                        if (one.Target is UnityEngine.Object o && o == null) return true;
+            return false;
         }
 
         async Task Run(int gen, Dictionary<string, string> headers, CancellationToken token)

@@ -33,8 +33,6 @@ namespace GameCenter.Tests
             settings(config);
             CommonModel.Instance.WritePortConfig(config);
             SerialLauncher.Install(folder);
-            // Until the lobby scene holds the server link, which the start and continue calls use.
-            if (HttpRequest.Instance == null) new GameObject("HttpRequest").AddComponent<HttpRequest>();
             return folder;
         }
 
@@ -119,6 +117,14 @@ namespace GameCenter.Tests
             board.Send(0x01, Encoding.ASCII.GetBytes("V2.1"));
             Assert.NotNull(Reply(board, 0x01));
             Assert.True(Run(() => relay.IsOn() == true, 20));
+
+            // The board goes away and comes back: its port is opened again.
+            board.Dispose();
+            Run(1);
+            board = Device(new SerialBoard(BoardPort));
+            Run(6);
+            board.Send(0x01, Encoding.ASCII.GetBytes("V2.1"));
+            Assert.NotNull(Reply(board, 0x01));
         }
 
         [Fact]
@@ -179,25 +185,49 @@ namespace GameCenter.Tests
         }
 
         [Fact]
-        public void VallalinHeartbeatVersionAndDefaultUserTextAreAnsweredEncrypted()
+        public void VallalinFramesAreAnsweredEncryptedAndTheirTextsAreGB2312()
         {
-            StartLobby(c => c.SerialUseVALLALIN = true);
+            // No server answers the real-name request.
+            StartLobby(c => { c.SerialUseVALLALIN = true; c.ServerUrl = "http://127.0.0.1:9/"; });
             var board = Device(new SerialBoard(BoardPort, BoardProtocol.Vallalin));
             Run(0.5f);
+            Encoding gb2312 = Encoding.GetEncoding("GB2312");
 
             board.Send(0x04, 0x01);
             Assert.Equal(new byte[] { 0x01, 0xEB, 0x27, 0x00, 0x00 }, Reply(board, 0x84).Data);
 
-            // An update order whose version starts with the V.
+            board.Send(0x04, new byte[] { 0xFF }.Concat(gb2312.GetBytes("游戏退出 V1.2")).ToArray());
+            Assert.True(Run(() => CommonModel.Instance.GameVerShowStr == "游戏退出 V1.2", 2));
+
+            // An update order whose version starts with its V.
             board.Send(0x04, 0x07, 0x01, (byte)'V', (byte)'3', (byte)'.', (byte)'0');
             Assert.True(Run(() => Debug.Snapshot().Any(l => l.EndsWith("：V3.0")), 2));
 
-            // No real-name answer within 5 s: the default user text, GB2312 cut to its 10 bytes.
+            // No real-name answer within 5 s: the default user text, cut to its 10-byte field.
             int before = board.Replies.Length;
             board.Send(0x04, 0x0D, 0x01);
             BoardFrame text = null;
             Assert.True(Run(() => (text = board.Replies.Skip(before).FirstOrDefault(r => r.Data.Length == 10)) != null, 8));
-            Assert.Equal(Encoding.GetEncoding("GB2312").GetBytes("默认实名制"), text.Data);
+            Assert.Equal(gb2312.GetBytes("默认实名制"), text.Data);
+        }
+
+        [Fact]
+        public void ConsumedSecondsReportedByTheBoardAreAskedOfTheServerAsSeconds()
+        {
+            StartLobby(c => c.SerialUseVALLALIN = true);
+            var board = Device(new SerialBoard(BoardPort, BoardProtocol.Vallalin));
+            var server = Host.ServerScene.Server;
+            Assert.True(Run(() => server.Calls("weixin/getQRcode.action") > 0, 5));
+            server.ScanAndPay("player", 600);
+            Assert.True(Run(() => CommonModel.Instance.userInfo != null, 10));
+
+            board.Send(0x05, 120, 0);
+            Assert.Equal(new byte[] { 120, 0 }, Reply(board, 0x85).Data);
+            int balance = server.Balance("player");
+            board.Send(0x85);
+            Assert.True(Run(() => server.Calls("weixin/buyGame.action") > 0, 5));
+            Assert.True(Run(() => server.Balance("player") != balance, 5));
+            Assert.Equal(balance + 120, server.Balance("player"));
         }
     }
 }

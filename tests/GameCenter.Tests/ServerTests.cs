@@ -15,12 +15,11 @@ namespace GameCenter.Tests
         const string Player = "oPlayer1";
 
         static string Machine { get { return CommonModel.Instance.MachineID; } }
+        static int logStart;
 
         /// <summary>The lobby as the host builds it, with its stand-in server; before runs ahead of the first frame.</summary>
         static GameServer Start(Action<GameServer> before = null)
         {
-            // The previous run ends as a process would: its push channel closes.
-            Application.Quit();
             logStart = Debug.Snapshot().Length;
             Runtime.Start();
             before?.Invoke(Host.ServerScene.Server);
@@ -34,11 +33,14 @@ namespace GameCenter.Tests
                 "timed out:\n" + string.Join("\n", Debug.Snapshot().Reverse().Take(30).Reverse()));
         }
 
-        static int logStart;
-
         static int UserReplies()
         {
             return Debug.Snapshot().Skip(logStart).Count(l => l.Contains("收到获取用户信息返回"));
+        }
+
+        static string Shown(string path)
+        {
+            return Host.Scenes.Show().FirstOrDefault(l => l.StartsWith("Canvas/GameCenter/" + path + ": "));
         }
 
         /// <summary>Shown QR code and open push channel, then a scan that pays.</summary>
@@ -63,11 +65,6 @@ namespace GameCenter.Tests
             // No scan, no user and no time.
             Assert.Null(CommonModel.Instance.NewUserInfo);
             Assert.Equal(0, CommonModel.Instance._saveRemainingTime);
-        }
-
-        static string Shown(string path)
-        {
-            return Host.Scenes.Show().FirstOrDefault(l => l.StartsWith("Canvas/GameCenter/" + path + ": "));
         }
 
         [Fact]
@@ -98,12 +95,10 @@ namespace GameCenter.Tests
         }
 
         [Fact]
-        public void ScanAndPayLogsThePlayerInWithTimeAndAvatar()
+        public void AvatarIsFetchedOnceAndAPlayerWithoutSavesGetsAnEmptyList()
         {
             LoggedIn(600);
             var user = CommonModel.Instance.NewUserInfo;
-            Assert.Equal("Alice", user.nickname);
-            Assert.Equal(600, CommonModel.Instance._saveRemainingTime);
             Assert.True(HttpRequest.Instance.LoadPlayerAvatar(user.headimgurl));
             Until(() => CommonModel.Instance.avatarTexture != null);
             Assert.False(HttpRequest.Instance.LoadPlayerAvatar(user.headimgurl));
@@ -191,6 +186,19 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void UpdatePushChecksForAnUpdate()
+        {
+            var server = Start();
+            Func<int> checks = () => Debug.Snapshot().Skip(logStart).Count(l => l.Contains(AppLanguageDefine.g_call_version_config_json__));
+            // After the start's own check the next comes in 10 minutes or more.
+            Until(() => CommonModel.Instance.serviceConnectedState && checks() == 1);
+            Engine.Run(1);
+            int before = checks();
+            server.Push(Machine, CommonModel.OrderPushForceCheckUpdate);
+            Until(() => checks() > before);
+        }
+
+        [Fact]
         public void RealNameSwitchFollowsTheServer()
         {
             var server = Start();
@@ -250,12 +258,13 @@ namespace GameCenter.Tests
         }
 
         [Fact]
-        public void LogAndVersionAreUploadedOverFtp()
+        public void PushedLogUploadAndVersionGoOverFtp()
         {
             var server = Start();
             Directory.CreateDirectory(Path.GetDirectoryName(Application.consoleLogPath));
             File.WriteAllText(Application.consoleLogPath, "player log\n");
-            HttpRequest.Instance.UploadLog(LogUploadMode.current);
+            Until(() => CommonModel.Instance.serviceConnectedState);
+            server.Push(Machine, CommonModel.PushUploadCurrentLog);
             HttpRequest.Instance.UploadGuiVersion();
             string record = Path.Combine(server.Files, "record");
             string version = Path.Combine(server.Files, "version", UpdateUtil.Version, Machine);

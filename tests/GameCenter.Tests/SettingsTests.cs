@@ -36,7 +36,7 @@ namespace GameCenter.Tests
             if (corrupt) File.WriteAllBytes(Host.TablePack.PackPath, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 });
             else File.Delete(Host.TablePack.PackPath);
             var logged = Debug.Snapshot().Length;
-            LoadTable();
+            LocalDataUtil.InitResourcesVersion();
             Assert.Empty(LocalDataUtil.GetGameSettings());
             Assert.True(Debug.Snapshot().Length > logged);
         }
@@ -46,12 +46,11 @@ namespace GameCenter.Tests
         {
             Runtime.Start();
             var config = CommonModel.Instance.ReadPortConfig();
-            config.ServerUrl = "http://127.0.0.1:9/";
+            config.SocketPort = 4321;
             config.Log = 2;
             CommonModel.Instance.WritePortConfig(config);
             Runtime.Start(folder: Directory.GetCurrentDirectory());
-            var read = CommonModel.Instance.ReadPortConfig();
-            Assert.Equal("http://127.0.0.1:9/", read.ServerUrl);
+            Assert.Equal(4321, CommonModel.Instance.ReadPortConfig().SocketPort);
             Assert.True(CommonModel.Instance.SerialDataLog);
         }
 
