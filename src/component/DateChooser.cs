@@ -137,10 +137,10 @@ namespace component
 		/// </summary>
 		private void Day_OnPointerDown(PointerEventData evt)
 		{
-			if(evt.pointerPress == null) {
+			if(evt.selectedObject == null) {
 				return;
 			}
-			IDateItemRenderer renderer = evt.pointerPress.GetComponent<IDateItemRenderer>();
+			IDateItemRenderer renderer = evt.selectedObject.GetComponent<IDateItemRenderer>();
 			if(renderer == null || !renderer.active) {
 				return;
 			}
