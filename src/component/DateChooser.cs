@@ -137,10 +137,10 @@ namespace component
 		/// </summary>
 		private void Day_OnPointerDown(PointerEventData evt)
 		{
-			if(evt.selectedObject == null) {
+			if(evt.pointerPress == null) {
 				return;
 			}
-			IDateItemRenderer renderer = evt.selectedObject.GetComponent<IDateItemRenderer>();
+			IDateItemRenderer renderer = evt.pointerPress.GetComponent<IDateItemRenderer>();
 			if(renderer == null || !renderer.active) {
 				return;
 			}

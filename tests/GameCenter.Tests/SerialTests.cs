@@ -107,7 +107,7 @@ namespace GameCenter.Tests
         }
 
         [Fact]
-        public void MissingPortsAreTriedAgainUntilTheDevicesAppear()
+        public void MissingOrLostPortsAreOpenedAgainWhenTheDevicesAppear()
         {
             StartLobby(c => { OldProtocol(c); c.ChargePort = 1; });
             Run(3);
@@ -125,6 +125,10 @@ namespace GameCenter.Tests
             Run(6);
             board.Send(0x01, Encoding.ASCII.GetBytes("V2.1"));
             Assert.NotNull(Reply(board, 0x01));
+
+            // The relay goes away: the off at quit can't go out, and quitting is not held up.
+            relay.Dispose();
+            Assert.True(System.Threading.Tasks.Task.Run(() => Application.Quit()).Wait(5000));
         }
 
         [Fact]

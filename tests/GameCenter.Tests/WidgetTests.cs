@@ -139,7 +139,7 @@ namespace GameCenter.Tests
             // Saturday 3, Sunday 4, 21 in the range, and 1 March at the grid's end: the disabled
             // cells' buttons don't take the selection, so it still holds the 19th's cell.
             foreach (var day in new[] { Day(chooser, 3), Day(chooser, 4), Day(chooser, 21), Day(chooser, 1, true) })
-                { Tap(day); Console.WriteLine("DBG " + day.day + " btn=" + day.GetComponent<Button>().enabled + " sel=" + EventSystem.current.currentSelectedGameObject + " cur=" + chooser.currentSelect); }
+                Tap(day);
             Assert.Equal(Color.gray, Day(chooser, 21).GetComponent<Image>().color);
             Assert.True(Day(chooser, 19).selected);
             Assert.Equal(new DateTime(2024, 2, 19), chooser.currentSelect);
