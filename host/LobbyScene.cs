@@ -28,7 +28,9 @@ namespace Host
             canvas.AddComponent<CanvasScaler>();
             canvas.AddComponent<GraphicRaycaster>();
             new GameObject("EventSystem").AddComponent<EventSystem>();
-            new GameObject("Main Camera").AddComponent<Camera>().gameObject.AddComponent<TransparencyCamera>();
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+            camera.AddComponent<Camera>();
+            camera.AddComponent<TransparencyCamera>();
 
             var preview = Node("GameVideoPlayer", canvas.transform);
             preview.AddComponent<VideoPlayer>();
@@ -136,9 +138,12 @@ namespace Host
                 else if (type == typeof(Transform) || type == typeof(RectTransform)) f.SetValue(owner, Node(f.Name, parent).transform);
                 else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
                 {
-                    var child = Node(f.Name, parent);
-                    if (type == typeof(QRCodeGenerator)) child.AddComponent<RawImage>();
+                    // A QR code view is awake before the panel that fills it shows (made at the root).
+                    var qr = type == typeof(QRCodeGenerator);
+                    var child = Node(f.Name, qr ? null : parent);
+                    if (qr) child.AddComponent<RawImage>();
                     f.SetValue(owner, child.GetComponent(type) ?? child.AddComponent(type));
+                    if (qr) child.transform.SetParent(parent, false);
                 }
             }
         }

@@ -71,6 +71,7 @@ public class HttpRequest : MonoBehaviour
     private bool _isRetry = false;
     private int _pushUnmatchedCount = 0;
     private int _requestUpdateTimeFailCount = 0;
+    private bool _orderCanceling = false; // 取消订单请求进行中(失败重发)，不再另发
     public float lastRequestTime { get; private set; } // 加这个为了方便手动查询上一次请求的时间
 
     public bool UseSSE
@@ -687,12 +688,17 @@ public class HttpRequest : MonoBehaviour
         {
             return;
         }
+        if (_orderCanceling)
+        {
+            return;
+        }
         StartCoroutine(ReqOrderCanceled());
     }
 
     // 订单取消
     private IEnumerator ReqOrderCanceled()
     {
+        _orderCanceling = true;
         string machineId = CommonModel.Instance.MachineID;
         string timestamp = DateUtil.ConvertDateTimeToInt(System.DateTime.Now).ToString();
         string nonce = GetRandom(UnityEngine.Random.Range(8, 11));
@@ -705,12 +711,14 @@ public class HttpRequest : MonoBehaviour
             string res = request.downloadHandler.text;
             Log.LogUtilityAF.LogInfo(res);
             Log.LogUtilityAF.LogInfo("OrderCanceled ClearBuyOrderInfo");
+            _orderCanceling = false;
             CommonModel.Instance.LogOut();
         }
         else
         {
             Log.LogUtilityAF.LogInfo("上传消耗游戏时间失败，等待后重试" + request.error);
             yield return new WaitForSeconds(2);
+            _orderCanceling = false;
             OrderCanceled();
         }
     }

@@ -95,7 +95,9 @@ namespace StubServer
 
         /// <summary>
         /// A player scans the QR code last shown and pays: the seconds go onto the player's account,
-        /// the player signs in on that machine and the machine is told over the push channel.
+        /// the player signs in on that machine and the machine is told over the push channel, at
+        /// the scan and again when the payment is confirmed (half a second later), so that a reply
+        /// to a user query the machine sent before the scan can't leave it without the player.
         /// </summary>
         public void ScanAndPay(string openId, int seconds, string nickname = null)
         {
@@ -109,7 +111,14 @@ namespace StubServer
                 m.User = a;
             }
             WriteAvatar(openId);
-            PushJson(m.Id, UserState(m));
+            Action tell = () =>
+            {
+                string state;
+                lock (gate) state = m.User != null && m.User.OpenId == openId ? UserState(m) : null;
+                if (state != null) PushJson(m.Id, state);
+            };
+            tell();
+            System.Threading.Tasks.Task.Delay(500).ContinueWith(_ => tell());
         }
 
         /// <summary>Sends a push state (CommonModel's push constants) to the machine.</summary>

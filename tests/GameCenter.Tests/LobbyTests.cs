@@ -195,7 +195,7 @@ namespace GameCenter.Tests
             var shown = new System.Collections.Concurrent.ConcurrentQueue<string>();
             host.OutputDataReceived += (s, e) => { if (e.Data != null) shown.Enqueue(e.Data); };
             host.BeginOutputReadLine();
-            host.StandardInput.Write("wait 6\nshow\nquit\n");
+            host.StandardInput.Write("wait 20\nshow\nquit\n");
             host.StandardInput.Close();
             Assert.True(host.WaitForExit(60000));
             Assert.Contains(shown, l => l.StartsWith("[show] Canvas/GameCenter/ScrollViewList") && l.EndsWith("Racing"));

@@ -117,8 +117,12 @@ namespace GameCenter.Tests
             HttpRequest.Instance.BuyGameTime(120);
             Until(() => CommonModel.Instance.NewUserInfo.saveTime == 660);
             Assert.Equal(660, server.Balance(Player));
+            // A failed save of the order is sent again, once at a time, until the server has it.
+            server.Fail("weixin/saveTime.action");
+            HttpRequest.Instance.OrderCanceled();
             HttpRequest.Instance.OrderCanceled();
             Until(() => CommonModel.Instance.NewUserInfo == null);
+            Assert.Equal(2, server.Calls("weixin/saveTime.action"));
             Assert.Null(server.UserOn(Machine));
             Assert.Equal(660, server.Balance(Player));
         }
