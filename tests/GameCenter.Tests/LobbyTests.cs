@@ -136,6 +136,16 @@ namespace GameCenter.Tests
             Assert.True(Engine.QuitRequested);
         }
     
+        [Fact]
+        public void ToastShowsItsTextOnTheTipLayerThenFades()
+        {
+            Lobby();
+            TipView.ShowTextTip("toast text", 1f);
+            Engine.Run(0.2f);
+            Assert.Contains(Host.Scenes.Show(), l => l.EndsWith(": toast text"));
+            Assert.True(Engine.RunUntil(() => !Host.Scenes.Show().Any(l => l.EndsWith(": toast text")), 5f));
+        }
+
         // ---- while playing and idle (#7) ----
 
         [Fact]
