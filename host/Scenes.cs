@@ -83,12 +83,13 @@ namespace Host
             return true;
         }
 
-        /// <summary>The active texts on screen, each with its object's path.</summary>
+        /// <summary>The active texts on screen, each with its object's path, then the QR codes drawn.</summary>
         public static IEnumerable<string> Show()
         {
             foreach (var root in Engine.RootObjects())
                 foreach (var text in root.GetComponentsInChildren<UnityEngine.UI.Text>(false))
                     if (text.enabled && !string.IsNullOrEmpty(text.text)) yield return PathOf(text.transform) + ": " + text.text;
+            foreach (var qr in ServerScene.QrCodes()) yield return qr;
         }
 
         public static string PathOf(Transform t)

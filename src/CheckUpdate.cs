@@ -52,7 +52,15 @@ public class CheckUpdate : MonoBehaviour
             return string.IsNullOrEmpty(url) ? AppLanguageDefine.g_http_192_168_3_101_86866_ + AppLanguageDefine.g_talrilio__640whitegameoftoday_upd_ : url;
         }
     }
-    public static readonly string FTP_BASE_URL = AppLanguageDefine.g_ftp_updater_host + AppLanguageDefine.g_game_updater_;
+    // 存档、日志的FTP地址：设置PortConfig.FtpUrl，空时用自带的地址
+    public static string FTP_BASE_URL
+    {
+        get
+        {
+            string url = CommonModel.Instance.ReadPortConfig().FtpUrl;
+            return string.IsNullOrEmpty(url) ? AppLanguageDefine.g_ftp_updater_host + AppLanguageDefine.g_game_updater_ : url;
+        }
+    }
     public static readonly string HTTP_ROOT_URL = AppLanguageDefine.g_http_192_168_3_101_86866;
 
     protected void Awake()

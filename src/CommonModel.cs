@@ -1485,6 +1485,8 @@ public class CommonModel : common.ModelBase
         {
             _serviceConnectedState = value;
             Event(MsgNames.UpdateOfflineState);
+            // The QR code is drawn only while connected.
+            Event(MsgNames.UpdateQrCode);
         }
     }
 
