@@ -19,6 +19,7 @@ public class AppRoot : MonoBehaviour
 
     void Start()
     {
+        module.serialport.SerialPortModuleController.DEKA_Controller.Connect();
         var portConfig = CommonModel.Instance.ReadPortConfig();
         if (!string.IsNullOrEmpty(portConfig.SocketHost))
         {
@@ -34,6 +35,7 @@ public class AppRoot : MonoBehaviour
     void Update()
     {
         SocketConnection.GetInstance().update();
+        SerialPortUtils.Instance.update();
         TcpHitTestConnection.Instance().update();
         DorvibexTcpConnection.GetInstance().update();
     }

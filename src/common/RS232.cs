@@ -1095,8 +1095,8 @@ public class SerialPortUtils
     
 
     /// <summary>
-    /// Call this from the main thread: every queued packet is sent out as a notiDataReceive
-    /// notification, in the order it arrived.
+    /// Call this from the main thread: every queued packet is sent out, in the order it arrived,
+    /// as a SERIAL_PORT_RECEIVE_DATA notification.
     /// </summary>
     public void update()
     {

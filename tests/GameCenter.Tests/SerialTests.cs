@@ -15,7 +15,7 @@ namespace GameCenter.Tests
     /// <summary>
     /// The top-up relay (protocol A) and the cabinet board (protocol B) on socat pty pairs, driven
     /// from the lobby's own start. The ports are polled by threads in real time, so the player
-    /// loop is stepped at about four times real speed.
+    /// loop is stepped at about twice real speed.
     /// </summary>
     public class SerialTests : IDisposable
     {
@@ -26,14 +26,13 @@ namespace GameCenter.Tests
         readonly List<IDisposable> devices = new List<IDisposable>();
 
         /// <summary>The lobby with these port settings, before its first frame.</summary>
-        string StartLobby(Action<PortConfig> settings)
+        void StartLobby(Action<PortConfig> settings)
         {
             folder = Runtime.Start();
             var config = CommonModel.Instance.ReadPortConfig();
             settings(config);
             CommonModel.Instance.WritePortConfig(config);
             SerialLauncher.Install(folder);
-            return folder;
         }
 
         static void OldProtocol(PortConfig c)
@@ -44,7 +43,7 @@ namespace GameCenter.Tests
 
         static bool Run(Func<bool> until, float seconds)
         {
-            return Engine.RunUntil(() => { Thread.Sleep(5); return until(); }, seconds);
+            return Engine.RunUntil(() => { Thread.Sleep(10); return until(); }, seconds);
         }
 
         static void Run(float seconds)
@@ -203,9 +202,13 @@ namespace GameCenter.Tests
             board.Send(0x04, new byte[] { 0xFF }.Concat(gb2312.GetBytes("游戏退出 V1.2")).ToArray());
             Assert.True(Run(() => CommonModel.Instance.GameVerShowStr == "游戏退出 V1.2", 2));
 
-            // An update order whose version starts with its V.
-            board.Send(0x04, 0x07, 0x01, (byte)'V', (byte)'3', (byte)'.', (byte)'0');
+            // A check order whose version starts with its V; the update's status follows in three
+            // 10-byte fields.
+            board.Send(0x04, 0x07, 0x00, (byte)'V', (byte)'3', (byte)'.', (byte)'0');
             Assert.True(Run(() => Debug.Snapshot().Any(l => l.EndsWith("：V3.0")), 2));
+            BoardFrame status = null;
+            Assert.True(Run(() => (status = board.Replies.FirstOrDefault(r => r.Data.Length == 30)) != null, 8));
+            Assert.Equal("V" + UpdateUtil.Version, Encoding.ASCII.GetString(status.Data, 0, 10).TrimEnd('\0'));
 
             // No real-name answer within 5 s: the default user text, cut to its 10-byte field.
             int before = board.Replies.Length;

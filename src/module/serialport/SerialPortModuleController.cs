@@ -1481,21 +1481,23 @@ namespace module.serialport
         private const int PowerRelay = 3;
         private int retryTimerId;
 
+        // With neither protocol set there is no board to speak to.
+        private bool HasBoard
+        {
+            get { return CommonModel.Instance.IsSerialUseOldProtocol || CommonModel.Instance.IsSerialUseVALLALIN; }
+        }
+
         /// <summary>
         /// Opens the cabinet board's port (PortConfig.Port) and, when set, the key board's
         /// (PortConfig.KeyPort); SerialPortUtils polls both on its thread and update() hands their
         /// frames to OnHandleSerialPortData. A port that can't be opened is tried again every
-        /// RetryInterval seconds. With neither protocol set there is no board to speak to.
+        /// RetryInterval seconds.
         /// </summary>
         public void Connect()
         {
-            if (!CommonModel.Instance.IsSerialUseOldProtocol && !CommonModel.Instance.IsSerialUseVALLALIN)
+            if (HasBoard && retryTimerId == 0)
             {
-                return;
-            }
-            TryRestartSerialPort();
-            if (retryTimerId == 0)
-            {
+                TryRestartSerialPort();
                 retryTimerId = TimerUtils.getInstance().StartTimer(float.MaxValue, null, delay => TryRestartSerialPort(), RetryInterval, 1);
             }
         }
@@ -1506,6 +1508,10 @@ namespace module.serialport
         /// </summary>
         public void TryRestartSerialPort()
         {
+            if (!HasBoard)
+            {
+                return;
+            }
             PortConfig config = CommonModel.Instance.ReadPortConfig();
             foreach (int port in new int[] { config.Port, config.KeyPort })
             {
