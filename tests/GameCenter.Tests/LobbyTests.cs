@@ -37,15 +37,9 @@ namespace GameCenter.Tests
 
         static void LogIn(int seconds)
         {
-            // The QR code is fetched over real HTTP: wait for it in real time.
-            var until = DateTime.Now.AddSeconds(10);
-            while (string.IsNullOrEmpty(CommonModel.Instance.ScanQRcodeUrl) && DateTime.Now < until)
-            {
-                Engine.Step(0.02f);
-                System.Threading.Thread.Sleep(5);
-            }
+            Assert.True(Runtime.Await(() => !string.IsNullOrEmpty(CommonModel.Instance.ScanQRcodeUrl), 10f));
             Host.ServerScene.Server.ScanAndPay("player-1", seconds, "Ann");
-            Assert.True(Engine.RunUntil(() => CommonModel.Instance.userInfo != null && CommonModel.Instance.serviceConnectedState, 10f));
+            Assert.True(Runtime.Await(() => CommonModel.Instance.userInfo != null && CommonModel.Instance.serviceConnectedState, 10f));
         }
 
         [Fact]

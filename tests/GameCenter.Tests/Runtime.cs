@@ -19,6 +19,24 @@ namespace GameCenter.Tests
         }
 
         /// <summary>
+        /// Steps the loop until the condition holds; for waits on real peers the bound is both the
+        /// loop's seconds and as many real ones.
+        /// </summary>
+        public static bool Await(Func<bool> condition, float seconds)
+        {
+            var real = System.Diagnostics.Stopwatch.StartNew();
+            var end = UnityEngine.Time.unscaledTime + seconds;
+            while (!condition())
+            {
+                if (UnityEngine.Engine.QuitRequested) return false;
+                if (UnityEngine.Time.unscaledTime >= end && real.Elapsed.TotalSeconds >= seconds) return false;
+                UnityEngine.Engine.Step(0.02f);
+                System.Threading.Thread.Sleep(1);
+            }
+            return true;
+        }
+
+        /// <summary>
         /// A new process would start with the program's singletons as their classes make them:
         /// every static field of a class that holds an instance of that class is dropped, or made
         /// anew where the class's static initializer makes it.

@@ -26,10 +26,10 @@ namespace GameCenter.Tests
             return Host.ServerScene.Server;
         }
 
-        /// <summary>Game time at about ten times real time, so that the loopback replies arrive in it.</summary>
+        /// <summary>Game time runs ahead of real time; the wait allows as many real seconds for the loopback replies.</summary>
         static void Until(Func<bool> condition, float seconds = 60)
         {
-            Assert.True(Engine.RunUntil(() => { Thread.Sleep(2); return condition(); }, seconds),
+            Assert.True(Runtime.Await(condition, seconds),
                 "timed out:\n" + string.Join("\n", Debug.Snapshot().Reverse().Take(30).Reverse()));
         }
 

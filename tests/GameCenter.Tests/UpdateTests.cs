@@ -66,7 +66,7 @@ namespace GameCenter.Tests
         /// <summary>Game time runs while the downloads and helper processes take real time.</summary>
         static bool RunUntil(Func<bool> condition, float seconds)
         {
-            return Engine.RunUntil(() => { Thread.Sleep(1); return condition(); }, seconds);
+            return Runtime.Await(condition, seconds);
         }
 
         bool Requested(string part)
