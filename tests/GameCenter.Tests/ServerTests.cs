@@ -99,7 +99,7 @@ namespace GameCenter.Tests
         {
             LoggedIn(600);
             var user = CommonModel.Instance.NewUserInfo;
-            Assert.True(HttpRequest.Instance.LoadPlayerAvatar(user.headimgurl));
+            // The lobby fetches the avatar on login; the same url is not fetched again.
             Until(() => CommonModel.Instance.avatarTexture != null);
             Assert.False(HttpRequest.Instance.LoadPlayerAvatar(user.headimgurl));
             // The player's saves are asked for; a player without saves gets no list and none is kept.
