@@ -202,7 +202,8 @@ namespace GameCenter.Tests
             host.StandardInput.Write("wait 20\nshow\nquit\n");
             host.StandardInput.Close();
             Assert.True(host.WaitForExit(60000));
-            Assert.Contains(shown, l => l.StartsWith("[show] Canvas/GameCenter/ScrollViewList") && l.EndsWith("Racing"));
+            Assert.True(shown.Any(l => l.StartsWith("[show] Canvas/GameCenter/ScrollViewList") && l.EndsWith("Racing")),
+                string.Join("\n", shown.Reverse().Take(40).Reverse()));
             Assert.True(File.Exists(log) && File.ReadAllText(log).Length > 0);
         }
     }
