@@ -202,7 +202,10 @@ namespace GameCenter.Tests
             host.StandardInput.Write("wait 20\nshow\nquit\n");
             host.StandardInput.Close();
             Assert.True(host.WaitForExit(60000));
-            Assert.True(shown.Any(l => l.StartsWith("[show] Canvas/GameCenter/ScrollViewList") && l.EndsWith("Racing")),
+            // The last lines may still be on their way from the pipe.
+            Func<bool> listed = () => shown.Any(l => l.StartsWith("[show] Canvas/GameCenter/ScrollViewList") && l.EndsWith("Racing"));
+            for (int i = 0; i < 50 && !listed(); i++) System.Threading.Thread.Sleep(100);
+            Assert.True(listed(),
                 string.Join("\n", shown.Reverse().Take(40).Reverse()));
             Assert.True(File.Exists(log) && File.ReadAllText(log).Length > 0);
         }
