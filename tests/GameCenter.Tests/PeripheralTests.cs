@@ -47,14 +47,7 @@ namespace GameCenter.Tests
         /// <summary>Steps the loop while the sockets work in real time; bounded.</summary>
         static bool Until(Func<bool> condition, double realSeconds = 10)
         {
-            var clock = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (clock.Elapsed.TotalSeconds > realSeconds) return false;
-                Engine.Step(0.02f);
-                Thread.Sleep(5);
-            }
-            return true;
+            return Runtime.UntilReal(condition, realSeconds);
         }
 
         /// <summary>Game seconds stepped at a quarter of real speed, so socket work keeps up.</summary>

@@ -36,6 +36,19 @@ namespace GameCenter.Tests
             return true;
         }
 
+        /// <summary>Steps the loop while sockets work in real time, for at most realSeconds.</summary>
+        public static bool UntilReal(Func<bool> condition, double realSeconds)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > realSeconds) return false;
+                UnityEngine.Engine.Step(0.02f);
+                System.Threading.Thread.Sleep(5);
+            }
+            return true;
+        }
+
         /// <summary>
         /// A new process would start with the program's singletons as their classes make them:
         /// every static field of a class that holds an instance of that class is dropped, or made

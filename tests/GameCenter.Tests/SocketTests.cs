@@ -49,14 +49,7 @@ namespace GameCenter.Tests
         /// <summary>Steps the loop while the socket works in real time; bounded.</summary>
         static bool Until(Func<bool> condition, double realSeconds = 5)
         {
-            var clock = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (clock.Elapsed.TotalSeconds > realSeconds) return false;
-                Engine.Step(0.02f);
-                Thread.Sleep(5);
-            }
-            return true;
+            return Runtime.UntilReal(condition, realSeconds);
         }
 
         static bool SpinnerShown()
