@@ -123,6 +123,15 @@ namespace Host
             var panel = go.AddComponent<T>();
             if (panel is UIGameLoading loading)
                 loading.tProgress = Node("Progress", go.transform).GetComponent<RectTransform>();
+            if (panel is UIGameHelp help)
+            {
+                // The shutdown countdown is hidden until the shutdown nears, its text inside it.
+                help.goShutdown = Node("goShutdown", go.transform);
+                help.TextShutdown = Node("TextShutdown", help.goShutdown.transform).AddComponent<Text>();
+                help.goShutdown.SetActive(false);
+                // What shows only while a cloud game runs (blank).
+                go.AddComponent<CloudGameOnly>().gameObjects = new[] { Node("CloudOnly", go.transform) };
+            }
             Fill(panel, go.transform);
             return go;
         }

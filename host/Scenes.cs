@@ -50,7 +50,12 @@ namespace Host
             var root = new GameObject("GameCenter");
             root.AddComponent<Log>();
             root.AddComponent<AppRoot>();
-            ServerScene.Build(root);
+            // The lobby's voice lines are clips named by their texts: blank here, set before Awake.
+            var audio = new GameObject("AudioPlayer");
+            audio.SetActive(false);
+            audio.AddComponent<AudioPlayer>().Audios = new[] { new AudioClip("对不起，正在为玩家提供服务！", 1f) };
+            audio.SetActive(true);
+            ServerScene.Build(root, System.IO.Path.Combine(Engine.RuntimeFolder, "update-site"));
             CloudScene.Build(root);
             UpdateScene.Build(root);
             SerialScene.Build();

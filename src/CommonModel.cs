@@ -1419,9 +1419,14 @@ public class CommonModel : common.ModelBase
         Event(pageName);
     }
 
+    /// <summary>
+    /// The game launched and not yet closed, kept in preferences, so that a lobby restarted while
+    /// it ran starts it again (CheckUpdate.StartCurrentGame).
+    /// </summary>
     public static int CurrentGameId
     {
-        get { return Instance.gameSetting != null ? Instance.gameSetting.id : 0; }
+        get { return PlayerPrefs.GetInt(PlayerRefType.CURRENT_GAME_ID, 0); }
+        set { PlayerPrefs.SetInt(PlayerRefType.CURRENT_GAME_ID, value); PlayerPrefs.Save(); }
     }
 
     //服务器推送状态

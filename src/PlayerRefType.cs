@@ -148,4 +148,9 @@ public class PlayerRefType
     /// 已上报的版本
     /// </summary>
     public const string UPLOADED_VERSION = "UPLOADED_VERSION";
+
+    /// <summary>
+    /// 已启动未关闭的游戏
+    /// </summary>
+    public const string CURRENT_GAME_ID = "CURRENT_GAME_ID";
 }

@@ -233,7 +233,6 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         _itemList = new List<GameItem>(GameItems);
 
         _grildLayout = ScrollViewList.content.GetComponent<GridLayoutGroup>();
-        LocalDataUtil.Awake();
         LocalDataUtil.InitResourcesVersion();
         UpdateGoLoginState();
         if (Array.IndexOf(Environment.GetCommandLineArgs(), "test") > -1)
@@ -367,8 +366,8 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         }
 
         // The in-game time reminder is shown only after the game has been running for its
-        // configured time plus 10 s. The gseconutdown flag is cleared in ShowHelpInGame, so it
-        // shows once until that flag is set again.
+        // configured time plus 10 s. The gseconutdown flag is cleared in ShowHelpInGame and set
+        // again in ShowGameInfo, so it shows once a game.
         if (!GameLoading.activeSelf && _isInGame && CommonModel.Ins.gseconutdown)
         {
             var s = CommonModel.Ins.helpReminderSeconds;
@@ -913,9 +912,12 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             gameList = LocalDataUtil.GetMultiGameSettings(GameSettingField.type, type);
         }
 
-        // Cloud games are listed beside the local ones (their rows have no category: "all" only).
+        // Cloud games are listed beside the local ones (their rows have no category: "all" only);
+        // the version config's hidden games are left out.
         gameList = new List<GameSetting>(gameList);
         gameList.AddRange(CloudGameModel.GetInstance().cloudGameSettings.FindAll(g => _gameType == 0 || (int)g.type == _gameType));
+        List<int> hidden = PlayerRefUtils.hideGamelds();
+        gameList.RemoveAll(g => hidden.Contains(g.id));
 
         _gameList = gameList;
         var count = gameList.Count;
@@ -1480,6 +1482,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     private void ShowGameInfo()
     {
         var setting = CommonModel.Ins.gameSetting;
+        CommonModel.Ins.gseconutdown = true;
         // Games that have a cloud package go through the virtual drive manager, and all others
         // start from a local exe.
         if (CommonModel.Ins.IsCloudGame(setting.id))
@@ -1572,6 +1575,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         // the help overlay see _isInGame while the loading panel is still shown.
         _enterGametime = Time.time;
         _isInGame = true;
+        CommonModel.CurrentGameId = CommonModel.Ins.gameSetting.id;
         GameLoading.SetActive(true);
         //隐藏已选择游戏信息
         if (GameInfo.activeSelf)
@@ -1598,7 +1602,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         Regex reg2 = new Regex(@"^[a-zA-Z]:");
         Match m = reg2.Match(setting.exe);
         //单机游戏盘符不拼接~~~
-        if (!m.Success)
+        if (!m.Success && !Path.IsPathRooted(setting.exe))
         {
             // Paths without a drive letter such as "C:" are treated as relative to the local
             // resource folder. The result is written back into the shared setting, so the next
@@ -1703,6 +1707,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
         _enterGametime = Time.time;
         _isInGame = true;
+        CommonModel.CurrentGameId = CommonModel.Ins.gameSetting.id;
         GameLoading.SetActive(true);
         //隐藏已选择游戏信息
         if (GameInfo.activeSelf)
@@ -1911,6 +1916,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         }
 
         _isInGame = false;
+        CommonModel.CurrentGameId = 0;
         GameVideoPlayer.Instance.PlayVideo();
         CommonModel.Ins.enableServiceVideo = true;
         if (_gameProcess != null && !_gameProcess.HasExited)

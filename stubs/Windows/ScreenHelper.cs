@@ -1,7 +1,7 @@
 // Stand-in for the program's window helper over Windows itself (user32: window find, focus,
 // top-most, mouse wheel, explorer, input lock): not Windows. Windows is a host here: this keeps a
-// list of named windows and the active one, and records every call so runs and tests can see what
-// was asked.
+// list of named windows and the active one (from the start, the program's own window, titled
+// Application.productName), and records every call so runs and tests can see what was asked.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -52,5 +52,5 @@ public static class ScreenHelper
     public static void SetResolution(int width, int height) { Screen.SetResolution(width, height, Screen.fullScreen); Record("SetResolution(" + width + "," + height + ")"); }
     public static void SetScreen(int width, int height) { Screen.SetResolution(width, height, Screen.fullScreen); Record("SetScreen(" + width + "," + height + ")"); }
 
-    internal static void Reset() { lock (Calls) { windows.Clear(); Calls.Clear(); } active = IntPtr.Zero; }
+    internal static void Reset() { lock (Calls) { windows.Clear(); Calls.Clear(); } active = OpenWindow(Application.productName); }
 }

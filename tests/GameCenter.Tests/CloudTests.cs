@@ -182,11 +182,9 @@ namespace GameCenter.Tests
         {
             CloudGameModel.GetInstance().SetCloudGameEnabled(true);
             Assert.True(Until(() => CloudIds().Length > 0));
-            var holder = new GameObject("overlay");
-            holder.SetActive(false);
-            var only = holder.AddComponent<CloudGameOnly>();
-            var part = new GameObject("cloud part");
-            only.gameObjects = new[] { part };
+            // The in-game overlay holds the cloud-only part.
+            var holder = UnityEngine.Object.FindObjectOfType<UIGameCenter>().GameHelp;
+            var part = holder.GetComponent<CloudGameOnly>().gameObjects[0];
 
             CommonModel.Instance.SetGameSetting(CloudGameModel.GetInstance().cloudGameSettings[0]);
             holder.SetActive(true);

@@ -82,9 +82,13 @@ namespace GameCenter.Tests
         public void WithoutAPlayerReturnPlaysTheBusyLineAndOpensNothing()
         {
             var ui = Lobby();
+            Engine.Run(1f);
+            var before = Debug.Snapshot().Length;
             Key(KeyCode.Return);
             Assert.False(ui.GameInfo.activeSelf);
             Assert.Null(CommonModel.Instance.gameSetting);
+            Assert.True(AudioPlayer.instance.GetComponent<AudioSource>().isPlaying);
+            Assert.DoesNotContain(Debug.Snapshot().Skip(before), l => l.StartsWith("[exception]") || l.StartsWith("[error]"));
         }
 
         static string GameFolder(UIGameCenter ui)
@@ -104,6 +108,18 @@ namespace GameCenter.Tests
             File.WriteAllText(Path.Combine(GameFolder(ui), "exit"), "");
             Assert.True(Engine.RunUntil(() => ScreenHelper.Calls.Contains("RestoreMainWindow()"), 10f));
             Assert.Null(CommonModel.Instance.gameSetting);
+            Assert.Equal(0, CommonModel.CurrentGameId);
+            // The same game a second time in the run, once the keys are taken again.
+            Engine.Run(1f);
+            ScreenHelper.Calls.Clear();
+            var before = Debug.Snapshot().Length;
+            Key(KeyCode.Return);
+            Key(KeyCode.Return);
+            Assert.True(ui.GameLoading.activeSelf);
+            Assert.Contains(Debug.Snapshot().Skip(before), l => l.EndsWith(Path.Combine(ScreenSizeInit.LocalResDataPath, "Games/racing/racing.exe")));
+            Assert.DoesNotContain(Debug.Snapshot().Skip(before), l => l.Contains("没有找到程序文件"));
+            File.WriteAllText(Path.Combine(GameFolder(ui), "exit"), "");
+            Assert.True(Engine.RunUntil(() => ScreenHelper.Calls.Contains("RestoreMainWindow()"), 10f));
         }
 
         [Fact]
@@ -159,10 +175,50 @@ namespace GameCenter.Tests
         {
             var ui = Lobby();
             LogIn(70);
+            var before = Debug.Snapshot().Length;
+            Key(KeyCode.Return);
+            Key(KeyCode.Return);
+            Assert.True(Engine.RunUntil(() => ui.GameHelp.activeSelf, 30f));
+            // No shutdown set: no countdown and nothing sent to the board.
+            Engine.Run(1.5f);
+            Assert.False(ui.GameHelp.GetComponent<UIGameHelp>().goShutdown.activeSelf);
+            Assert.DoesNotContain(Debug.Snapshot().Skip(before), l => l.Contains("【关闭电源】"));
+            File.WriteAllText(Path.Combine(GameFolder(ui), "exit"), "");
+            Assert.True(Engine.RunUntil(() => !ui.GameHelp.activeSelf && !ui.GameLoading.activeSelf, 10f));
+            Engine.Run(1f);
+            // A second game with little time left gets the reminder again.
             Key(KeyCode.Return);
             Key(KeyCode.Return);
             Assert.True(Engine.RunUntil(() => ui.GameHelp.activeSelf, 30f));
             File.WriteAllText(Path.Combine(GameFolder(ui), "exit"), "");
+        }
+
+        [Fact]
+        public void AGameRunningWhenTheLobbyQuitsIsStartedAgainAtItsNextStart()
+        {
+            var ui = Lobby();
+            LogIn(600);
+            Key(KeyCode.Return);
+            Key(KeyCode.Return);
+            Application.Quit();
+            // The game ended with the lobby; the lobby starts anew in the same folder.
+            System.Threading.Thread.Sleep(300);
+            var before = Debug.Snapshot().Length;
+            Runtime.Start(Host.Scenes.Lobby, Engine.RuntimeFolder);
+            Engine.Run(3f);
+            Assert.Contains(Debug.Snapshot().Skip(before), l => l.EndsWith(AppLanguageDefine.g_start_current_game));
+            // Started from the lobby's folder, the game looks for its exit file there.
+            File.WriteAllText(Path.Combine(Engine.RuntimeFolder, "exit"), "");
+        }
+
+        [Fact]
+        public void TheLobbyTakesTheFocusBackFromAnotherWindow()
+        {
+            Lobby();
+            var own = ScreenHelper.GetActiveWindow();
+            ScreenHelper.SetActiveWindow(ScreenHelper.OpenWindow("another program"));
+            Assert.True(Engine.RunUntil(() => ScreenHelper.GetActiveWindow() == own, 12f));
+            Assert.NotEqual(System.IntPtr.Zero, own);
         }
 
         [Fact]

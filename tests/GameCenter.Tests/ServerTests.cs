@@ -246,6 +246,30 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void SaveUploadedAtTheEndOfAGameIsDownloadedAtTheNextLogin()
+        {
+            var server = LoggedIn(600);
+            // The update host as the host's run serves it.
+            using var files = Host.UpdateScene.Serve(Path.Combine(Engine.RuntimeFolder, "update-site"));
+            Until(() => GameModel.Instance.roomCode == Player);
+            Input.QueueKey(KeyCode.Return);
+            Engine.Run(0.1f);
+            Input.QueueKey(KeyCode.Return);
+            Engine.Run(0.5f);
+            string gameData = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, 1001).gameData;
+            File.WriteAllBytes(gameData, new byte[] { 4, 2 });
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(gameData), "exit"), "");
+            Until(() => server.SaveOf(Player, 1001) != null);
+            string local = Path.Combine(Application.persistentDataPath, "游戏存档", server.SaveOf(Player, 1001));
+            File.Delete(local);
+            HttpRequest.Instance.OrderCanceled();
+            Until(() => CommonModel.Instance.NewUserInfo == null);
+            server.ScanAndPay(Player, 600, "Alice");
+            Until(() => File.Exists(local));
+            Assert.Equal(new byte[] { 4, 2 }, File.ReadAllBytes(local));
+        }
+
+        [Fact]
         public void GameSaveIsUploadedOverFtpThenRegistered()
         {
             var server = LoggedIn(600);

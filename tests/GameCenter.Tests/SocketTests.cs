@@ -57,6 +57,11 @@ namespace GameCenter.Tests
             return UnityEngine.Object.FindObjectsOfType<LoadingView>().Any(v => v.gameObject.activeInHierarchy);
         }
 
+        static bool DisconnectShown()
+        {
+            return UnityEngine.Object.FindObjectsOfType<DisconnectView>().Any(v => v.isActiveAndEnabled);
+        }
+
         [Fact]
         public void LoginPutsTheRoleIntoTheModel()
         {
@@ -136,9 +141,11 @@ namespace GameCenter.Tests
             server.DropClients();
             Assert.True(Until(() => !LoginModel.instance().connected));
             Assert.False(SpinnerShown());
+            Assert.True(DisconnectShown());
             server.ReplyDelay = 0;
             SocketConnection.GetInstance().Connect(server.Host, server.Port);
             Assert.True(Until(() => LoginModel.instance().connected));
+            Assert.False(DisconnectShown());
             LoginModuleController.Instance.Login("code-7", 3);
             Assert.True(Until(() => LoginModel.instance().roleInfo != null));
         }

@@ -100,6 +100,8 @@ namespace GameCenter.Tests
             server.WriteVersionConfig(new UpdateVersion { version = Application.version, hideList = new List<int> { 1002, 1004 }, enableUsbDetect = false });
             Assert.True(RunUntil(() => CheckUpdate.Instance.OnlineVersion != null, 30));
             Assert.Equal(new[] { 1002, 1004 }, PlayerRefUtils.hideGamelds());
+            var grid = UnityEngine.Object.FindObjectOfType<UIGameCenter>().GetComponentsInChildren<GameItem>(false);
+            Assert.Equal(new[] { "Racing", "Football" }, grid.Select(i => i.TextName.text));
             Assert.False(CheckUpdate.Instance.EnableUsbDetect);
             // Not newer: the file list is not asked for.
             Engine.Run(5);

@@ -70,8 +70,19 @@ namespace module.login
             NotificationManager.GetInstance().sendSocketNotification(1098, new m_1098_tos());
         }
 
+        /// <summary>
+        /// A dropped connection shows the disconnect view; a new one hides it.
+        /// </summary>
         private void OnConnect(bool connected)
         {
+            if (connected)
+            {
+                DisconnectView.hideDisconnect();
+            }
+            else if (LoginModel.instance().connected)
+            {
+                DisconnectView.showDisconnect();
+            }
             LoginModel.instance().SetConnected(connected);
         }
 
