@@ -21,6 +21,8 @@ namespace Host
             root.AddComponent<AppRoot>();
             root.AddComponent<Globe.GameObjectPool>();
             root.AddComponent<AudioPlayer>().Audios = new[] { new AudioClip(aa.a.bc(), 1f), new AudioClip(aa.a.l(), 2f) };
+            // The request spinner that AppRoot's socket tick asks for.
+            SocketScene.Register();
 
             var canvas = Child(root, "Canvas", Width, Height);
             // Templates the scripts copy: active objects under an inactive holder.

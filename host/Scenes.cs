@@ -15,6 +15,9 @@ namespace Host
     {
         public const string Lobby = "lobby";
         public const string Menu = "menu";
+        /// <summary>The examples for the parts that nothing in the program calls.</summary>
+        public const string Widgets = "widgets";
+        public const string Devices = "devices";
 
         /// <summary>Fresh player loop under the runtime folder, then the named scene.</summary>
         public static void Start(string runtimeFolder, string scene)
@@ -38,6 +41,12 @@ namespace Host
                     break;
                 case Menu:
                     MenuScene.Build();
+                    break;
+                case Widgets:
+                    WidgetScene.BuildScreen();
+                    break;
+                case Devices:
+                    DevicesScene.Build();
                     break;
                 default:
                     Debug.Log("[host] no scene is built for " + scene);

@@ -10,7 +10,7 @@ namespace Host
     /// under a "Widgets" canvas. Nothing in the lobby places a widget; screens and tests call these.
     /// Each control is built inactive and then switched on, so it wakes as a loaded scene does.
     /// </summary>
-    public static class WidgetScene
+    public static partial class WidgetScene
     {
         public const string AlertWindow = "prefab/component/alertWindow";
 

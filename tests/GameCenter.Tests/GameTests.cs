@@ -192,23 +192,9 @@ namespace GameCenter.Tests
             var scene = CommonModel.Instance.MachGameSceneId;
             scene = CommonModel.Instance.MachGameSceneId;
 
-            var intro = new GameObject("CommonGameStart", typeof(RectTransform));
-            intro.SetActive(false);
-            ((RectTransform)intro.transform).sizeDelta = new Vector2(1920, 1080);
-            intro.AddComponent<Image>();
-            var start = intro.AddComponent<CommonGameStart>();
-            start.TopLight = (RectTransform)Child(intro, "TopLight").transform;
-            start.BottomLight = (RectTransform)Child(intro, "BottomLight").transform;
-            var rounds = Child(intro, "Rounds");
-            start.Rounds = new[] { "Round", "Index" }.Select(n => (RectTransform)Child(rounds, n).transform).ToArray();
-            start.Rounds[1].gameObject.AddComponent<Image>();
-            start.RoundIndexSprites = new[] { Blank(60, 80), Blank(70, 80), Blank(80, 80) };
-            intro.SetActive(true);
-
-            var over = new GameObject("CommonGameOver", typeof(RectTransform));
-            over.AddComponent<Image>();
-            Child(over, "Title").AddComponent<Image>();
-            over.AddComponent<CommonGameOver>();
+            var start = WidgetScene.RoundIntro();
+            var intro = start.gameObject;
+            var over = WidgetScene.GameOver().gameObject;
 
             Engine.Step(0.02f);
             Assert.Same(start.RoundIndexSprites[1], start.Rounds[1].GetComponent<Image>().sprite);
@@ -222,13 +208,9 @@ namespace GameCenter.Tests
         public void ScoreShowsSignedDigitsThenShrinksAway()
         {
             Runtime.Start("1");
-            var go = new GameObject("Score");
-            go.SetActive(false);
-            var sheet = go.AddComponent<SpriteSheet>();
-            sheet.sprites = Enumerable.Range(0, 12).Select(i => Blank(20, 30)).ToArray();
-            Child(go, "digit").AddComponent<SpriteRenderer>().sprite = sheet.sprites[0];
-            var score = go.AddComponent<ScoreSheet>();
-            go.SetActive(true);
+            var score = WidgetScene.Score();
+            var go = score.gameObject;
+            var sheet = go.GetComponent<SpriteSheet>();
 
             score.UpdateScoreView(42);
             var shown = go.GetComponentsInChildren<SpriteRenderer>().Select(r => r.sprite);

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.InteropServices;
 using System.Threading;
 using common;
 using StubServer;
@@ -356,16 +355,7 @@ namespace GameCenter.Tests
             NativeDetectors.Install();
             var seen = new List<(int dev, int x, int y)>();
             ExternalCall.pCallbackDetectedMoving callback = points =>
-            {
-                var xs = new int[points.length];
-                var ys = new int[points.length];
-                if (points.length > 0)
-                {
-                    Marshal.Copy(points.x, xs, 0, points.length);
-                    Marshal.Copy(points.y, ys, 0, points.length);
-                }
-                for (int i = 0; i < points.length; i++) seen.Add((points.devId, xs[i], ys[i]));
-            };
+                seen.AddRange(Host.DevicesScene.Points(points).Select(p => (points.devId, p.x, p.y)));
             Assert.Equal(0, ExternalCall.wh_kem_OpenRadarDetectMove(1, callback));
             Assert.Equal(0, ExternalCall.wh_kem_SetRadarDetectArg(1, 0, 0, 100, 0, 100, 80, 0, 80, 1024, 768));
             Assert.Equal(new[] { 0, 0, 100, 0, 100, 80, 0, 80, 1024, 768 }, NativeDetectors.Area(NativeDetectors.Radar, 1));
