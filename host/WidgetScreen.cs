@@ -1,4 +1,8 @@
+using System.Collections;
+using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using common;
 using component;
 using UnityEngine;
@@ -10,9 +14,9 @@ namespace Host
     /// <summary>
     /// The examples screen ("widgets"): a button for each part that no screen of the program
     /// places (the component/ widgets, the broadcast, tip, popup and effect panel of the framework,
-    /// the game scene's round scripts), each click doing that part's caller's call once, with a
-    /// short text for show to read back. The round scripts are built here as their scene holds
-    /// them, with blank art.
+    /// the game scene's round scripts, the scene tip, sound manager, effects, AssetsGC and RSAUtils),
+    /// each click doing that part's caller's call once, with a short text for show to read back.
+    /// The round scripts are built here as their scene holds them, with blank art.
     /// </summary>
     public static partial class WidgetScene
     {
@@ -63,6 +67,104 @@ namespace Host
                 var reward = new FishGiftReward { id = gift.fischID, name = gift.fishName };
                 Debug.Log("[widgets] fish gift reward " + reward.id + ": " + reward.name);
             });
+            // The free bundle the scene tip and the sound manager load their art from: a blank
+            // placeholder where the program looks, holding a blank clip or sprite under each name.
+            Directory.CreateDirectory(Path.GetDirectoryName(ResourceUtils.getFreePath));
+            File.WriteAllBytes(ResourceUtils.getFreePath, new byte[0]);
+            AssetBundle.Contents = (path, name, type) => type == typeof(AudioClip) ? new AudioClip(name, 1f) : type == typeof(Sprite) ? Blank(100, 40, name) : null;
+            Example(examples, "SceneTip", () =>
+            {
+                SceneTip.ShowSceneTip(new SceneTipParams("tip/high", 2, 0.3f));
+                SceneTip.ShowSceneTip(new SceneTipParams("tip/low", 1, 0.3f));
+                root.GetComponent<AppRoot>().StartCoroutine(WatchSceneTip());
+            });
+            Example(examples, "AudioUtils", PlaySounds);
+            Example(examples, "Effects", PlayEffects);
+            Example(examples, "AssetsGC", () =>
+            {
+                var registered = new GameObject("registered");
+                new GameObject("AssetsGC").AddComponent<AssetsGC>().RegisterGC(registered);
+                new ModelBase().eug(aa.a.bg());
+                Debug.Log("[widgets] assets gc: the registered object is " + (registered == null ? "gone" : "still there"));
+            });
+            Example(examples, "RSAUtils", () =>
+            {
+                var rsa = RSAUtils.getInstance();
+                rsa.onRSAGenerate = () =>
+                {
+                    using (var key = new RSACryptoServiceProvider())
+                    {
+                        key.ImportParameters(rsa.param);
+                        rsa.decodeAsy(key.Encrypt(Encoding.UTF8.GetBytes("rsa text"), false));
+                    }
+                };
+                rsa.onRSADecode = (data, token) => Debug.Log("[widgets] rsa decoded: " + Encoding.UTF8.GetString(data));
+                rsa.generate();
+            });
+        }
+
+        /// <summary>Prints each tip the scene tip shows, then that it hid itself.</summary>
+        static IEnumerator WatchSceneTip()
+        {
+            var image = Object.FindObjectOfType<SceneTip>().transform.Find("tip_bg").GetComponent<Image>();
+            Sprite shown = null;
+            while (SceneTip.IsSceneTipActive)
+            {
+                if (image.sprite != shown) Debug.Log("[widgets] scene tip shows " + (shown = image.sprite).name);
+                yield return null;
+            }
+            Debug.Log("[widgets] scene tip hidden");
+        }
+
+        /// <summary>Music fading in, one sound, two sounds in turn; prints the music once faded in.</summary>
+        static void PlaySounds()
+        {
+            var audio = AudioUtils.getIntance();
+            audio.playBackgroundMusic(ResourceUtils.HALL);
+            audio.playSoundEffect(ResourceUtils.LOGIN);
+            audio.playMultiSoundEffects(new[] { ResourceUtils.LOGIN, ResourceUtils.HALL }, () => Debug.Log("[widgets] both sounds played"));
+            var sources = GameObject.Find("backgroundGameObject").GetComponents<AudioSource>();
+            Debug.Log("[widgets] sound playing: " + sources[1].isPlaying);
+            TimerUtils.getInstance().StartTimer(1.2f, () => Debug.Log("[widgets] music " + sources[0].clip.name + " at volume " + sources[0].volume));
+        }
+
+        /// <summary>
+        /// The three effects on blank art and a clip whose events name the animation state's two
+        /// handlers, each played once; prints the keyframe, completion and handler lines that fire.
+        /// The sprite effects' animators send no clip events: their end event's name is hidden.
+        /// </summary>
+        static void PlayEffects()
+        {
+            var sprite = Animated("SpriteEffect", new AnimationClip("burst", 1f));
+            sprite.GetComponent<Animator>().fireEvents = false;
+            sprite.AddComponent<SpriteEffect>().CompleteCallback = go => Debug.Log("[widgets] sprite effect done");
+            var keyed = Animated("SpriteEffectWithCallback", new AnimationClip("walk", 1f));
+            keyed.GetComponent<Animator>().fireEvents = false;
+            var walk = keyed.AddComponent<SpriteEffectWithCallback>();
+            walk.addKeyframe(0.5f, (self, arg) => Debug.Log("[widgets] sprite keyframe " + arg), "half");
+            walk.completeHandler = self => Debug.Log("[widgets] sprite effect with callback done");
+            var sparks = new GameObject("ParticleEffect");
+            sparks.SetActive(false);
+            var main = sparks.AddComponent<ParticleSystem>().main;
+            main.duration = 1f;
+            var particles = sparks.AddComponent<ParticleEffect>();
+            particles.AutoDestroy = true;
+            particles.addKeyframe(0.5f, (self, arg) => Debug.Log("[widgets] particle keyframe " + arg), "half");
+            particles.completeHandler = self => Debug.Log("[widgets] particle effect done");
+            sparks.SetActive(true);
+            var clip = new AnimationClip("spell", 1f);
+            clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "AnimationSpellEventHandler", stringParameter = "spell" });
+            clip.AddEvent(new AnimationEvent { time = 1f, functionName = "AnimationEndHandler", stringParameter = "end" });
+            var state = Animated("AnimationEventState", clip).AddComponent<AnimationEventState>();
+            state.animationEventHandler = p => Debug.Log("[widgets] animation event hands on " + p);
+            state.animationEndHandler = p => Debug.Log("[widgets] animation end hands on " + p);
+        }
+
+        static GameObject Animated(string name, AnimationClip clip)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(clip.name, clip);
+            return go;
         }
 
         /// <summary>
