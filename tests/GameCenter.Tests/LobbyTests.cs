@@ -37,7 +37,8 @@ namespace GameCenter.Tests
 
         static void LogIn(int seconds)
         {
-            Assert.True(Runtime.Await(() => !string.IsNullOrEmpty(CommonModel.Instance.ScanQRcodeUrl), 10f));
+            // With the push channel open first, the player's time starts only as this wait ends.
+            Assert.True(Runtime.Await(() => !string.IsNullOrEmpty(CommonModel.Instance.ScanQRcodeUrl) && CommonModel.Instance.serviceConnectedState, 10f));
             Host.ServerScene.Server.ScanAndPay("player-1", seconds, "Ann");
             Assert.True(Runtime.Await(() => CommonModel.Instance.userInfo != null && CommonModel.Instance.serviceConnectedState, 10f));
         }

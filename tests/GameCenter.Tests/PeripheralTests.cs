@@ -283,12 +283,12 @@ namespace GameCenter.Tests
             var connection = new PrinterSocketConnection();
             pump.printer = connection;
             connection.Connect("127.0.0.1", port);
-            RunReal(2.5f);
+            // Up between the first retry (2 s after the refusal is handled) and the next, 5 s later.
+            RunReal(4.5f);
             Assert.False(connection.connected);
             using (var printer = new PrinterPeer(port).Start())
             {
-                // The first retry (at 2 s) was refused; the next comes 5 s after it.
-                RunReal(4f);
+                RunReal(2f);
                 Assert.Equal(0, printer.Accepted);
                 RunReal(1.5f);
                 Assert.True(Until(() => connection.connected));

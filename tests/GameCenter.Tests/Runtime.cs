@@ -20,17 +20,18 @@ namespace GameCenter.Tests
 
         /// <summary>
         /// Steps the loop until the condition holds; for waits on real peers the bound is both the
-        /// loop's seconds and as many real ones.
+        /// loop's seconds and as many real ones. Past gameLimit the loop's frames take no game time.
         /// </summary>
-        public static bool Await(Func<bool> condition, float seconds)
+        public static bool Await(Func<bool> condition, float seconds, float gameLimit = float.MaxValue)
         {
             var real = System.Diagnostics.Stopwatch.StartNew();
             var end = UnityEngine.Time.unscaledTime + seconds;
             while (!condition())
             {
                 if (UnityEngine.Engine.QuitRequested) return false;
-                if (UnityEngine.Time.unscaledTime >= end && real.Elapsed.TotalSeconds >= seconds) return false;
-                UnityEngine.Engine.Step(0.02f);
+                var stepping = UnityEngine.Time.unscaledTime + 0.02f <= gameLimit;
+                if ((UnityEngine.Time.unscaledTime >= end || !stepping) && real.Elapsed.TotalSeconds >= seconds) return false;
+                UnityEngine.Engine.Step(stepping ? 0.02f : 0f);
                 System.Threading.Thread.Sleep(1);
             }
             return true;

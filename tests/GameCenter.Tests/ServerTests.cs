@@ -26,10 +26,13 @@ namespace GameCenter.Tests
             return Host.ServerScene.Server;
         }
 
-        /// <summary>Game time runs ahead of real time; the wait allows as many real seconds for the loopback replies.</summary>
-        static void Until(Func<bool> condition, float seconds = 60)
+        /// <summary>
+        /// Game time runs ahead of real time; the wait allows as many real seconds for the loopback
+        /// replies, and game time stops at gameLimit.
+        /// </summary>
+        static void Until(Func<bool> condition, float seconds = 60, float gameLimit = float.MaxValue)
         {
-            Assert.True(Runtime.Await(condition, seconds),
+            Assert.True(Runtime.Await(condition, seconds, gameLimit),
                 "timed out:\n" + string.Join("\n", Debug.Snapshot().Reverse().Take(30).Reverse()));
         }
 
@@ -142,7 +145,8 @@ namespace GameCenter.Tests
         {
             var server = LoggedIn(600);
             HttpRequest.Instance.SendPlayGameIdRequest(1002);
-            Until(() => server.GameOn(Machine) == 1002);
+            // Within the lobby's first second of the player's time, however long the server takes.
+            Until(() => server.GameOn(Machine) == 1002, 60, Time.unscaledTime + 0.5f);
             Assert.Equal(600, server.Balance(Player));
             Assert.Equal(600, CommonModel.Instance._saveRemainingTime);
         }

@@ -132,11 +132,12 @@ namespace GameCenter.Tests
             // The serial heartbeat's check (mode 0) learns the version and size, downloads nothing,
             // even where an earlier download left its folder.
             Directory.CreateDirectory(Path.Combine(folder, "Documents", Application.productName + "_debug", "1.0.1"));
+            // Both are checked before game time reaches the start's check, however long the host takes.
+            var beforeStartCheck = Time.unscaledTime + 2.5f;
             CheckUpdate.Instance.CheckVersion(true);
-            Assert.True(RunUntil(() => CheckUpdate.Instance.CurrentUpdateSize > 0, 2));
+            Assert.True(Runtime.Await(() => CheckUpdate.Instance.CurrentUpdateSize > 0, 10, beforeStartCheck));
             Assert.Equal("1.0.1", CheckUpdate.Instance.OnlineVersion);
-            Engine.Run(0.5f);
-            Assert.False(Requested(AppLanguageDefine.g_Ver1_22_08_29));
+            Assert.False(Runtime.Await(() => Requested(AppLanguageDefine.g_Ver1_22_08_29), 1, beforeStartCheck));
             // The start's check at 3 s is forced by the server and installs it.
             Assert.True(RunUntil(() => Engine.QuitRequested, 120));
             Assert.Equal("read me", File.ReadAllText(Path.Combine(folder, "readme.txt")));
