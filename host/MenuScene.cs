@@ -12,6 +12,23 @@ namespace Host
     {
         public const int Width = 1920, Height = 1080;
 
+        /// <summary>
+        /// The built-in game's first scene: the licence panel on its canvas. Its own Start hands on
+        /// through CommonModel.LoginToLoadingScene to the menu.
+        /// </summary>
+        public static void BuildLicence()
+        {
+            var canvas = new GameObject("Canvas", typeof(RectTransform));
+            canvas.SetActive(false);
+            canvas.AddComponent<Canvas>();
+            canvas.AddComponent<GraphicRaycaster>();
+            var panel = Child(canvas, "ActiveLicensePanel", 800, 400).AddComponent<ActiveLicensePanel>();
+            panel.loginBtn = Label(panel.gameObject, "loginBtn", 200, 60).AddComponent<Button>();
+            panel.textInput = Child(panel.gameObject, "textInput", 400, 60).AddComponent<InputField>();
+            panel.textMsg = Child(panel.gameObject, "textMsg", 600, 40).AddComponent<Text>();
+            canvas.SetActive(true);
+        }
+
         public static void Build()
         {
             // Built inactive and woken at the end, as a loaded scene is: fields are set before Awake.

@@ -15,6 +15,8 @@ namespace Host
     {
         public const string Lobby = "lobby";
         public const string Menu = "menu";
+        /// <summary>The built-in game's first scene, where a start of the menu opens.</summary>
+        public const string Licence = "licence";
         /// <summary>The examples for the parts that nothing in the program calls.</summary>
         public const string Widgets = "widgets";
         public const string Devices = "devices";
@@ -29,7 +31,7 @@ namespace Host
             System.IO.Directory.SetCurrentDirectory(runtimeFolder);
             TablePack.Write(System.IO.File.ReadAllText(TablePack.SourceFile));
             Engine.SceneBuilder = Build;
-            SceneManager.LoadScene(scene);
+            SceneManager.LoadScene(scene == Menu ? Licence : scene);
         }
 
         static void Build(string scene)
@@ -38,6 +40,9 @@ namespace Host
             {
                 case Lobby:
                     BuildLobby();
+                    break;
+                case Licence:
+                    MenuScene.BuildLicence();
                     break;
                 case Menu:
                     MenuScene.Build();

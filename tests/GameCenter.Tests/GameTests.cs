@@ -31,13 +31,6 @@ namespace GameCenter.Tests
             return Sprite.Create(new Texture2D(width, height), new Rect(0, 0, width, height), new Vector2(0.5f, 0.5f));
         }
 
-        static GameObject Child(GameObject parent, string name)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
         [Fact]
         public void GameButtonPlaysItsEffectAndSoundThenLoadsItsScene()
         {
@@ -94,6 +87,7 @@ namespace GameCenter.Tests
         public void MenuBackgroundEffectsRun()
         {
             Runtime.Start(Scenes.Menu);
+            Engine.Step(0.02f);
             var cloud = GameObject.Find("GameMenu/Canvas/Cloud/Cloud1").transform.localPosition;
             var character = GameObject.Find("GameMenu/Canvas/Character").transform;
             var start = character.localPosition;
@@ -237,6 +231,7 @@ namespace GameCenter.Tests
             PlayerRefUtils.backgroundMusicVolumn = 0.4f;
             PlayerRefUtils.effectSoundVolumn = 0.6f;
             var ambience = new GameObject("Ambience").AddComponent<AudioSource>();
+            Object.DontDestroyOnLoad(ambience.gameObject);
             Engine.Step(0.02f);
             var player = AudioPlayer.instance;
             player.PlayMusic(aa.a.l());
@@ -332,20 +327,15 @@ namespace GameCenter.Tests
         [Fact]
         public void LicenceChecksRefuseAndThePanelPassesOnAsItStarts()
         {
-            Runtime.Start("1");
+            // The menu's start opens at the licence panel; a click before its Start runs.
+            Runtime.Start(Scenes.Menu);
             // A fresh process has no click block left by an earlier press.
             RayHitTest.SetOvertime(0f);
-            var go = new GameObject("ActiveLicensePanel", typeof(RectTransform));
-            go.SetActive(false);
-            var panel = go.AddComponent<ActiveLicensePanel>();
-            panel.loginBtn = Child(go, "loginBtn").AddComponent<Button>();
-            panel.textInput = Child(go, "textInput").AddComponent<InputField>();
-            panel.textMsg = Child(go, "textMsg").AddComponent<Text>();
-            go.SetActive(true);
+            var panel = Object.FindObjectOfType<ActiveLicensePanel>();
 
             // The debug phone makes no trial timer off debug mode; the network check refuses it.
             panel.textInput.text = Language.onlyretry();
-            Scenes.Click("ActiveLicensePanel/loginBtn");
+            Scenes.Click("Canvas/ActiveLicensePanel/loginBtn");
             Assert.Equal(Language.check_messange2(), panel.textMsg.text);
             Assert.Null(Object.FindObjectOfType<TestRuntime>());
             Assert.Equal(Language.onlyretry(), model.login.LoginModel.instance().phoneNumber);
@@ -353,6 +343,8 @@ namespace GameCenter.Tests
             var mark = Debug.Snapshot().Length;
             Engine.Step(0.02f);
             Assert.Contains("[scene] load " + Scenes.Menu, LogSince(mark));
+            Assert.Null(Object.FindObjectOfType<ActiveLicensePanel>());
+            Assert.NotNull(Object.FindObjectOfType<MainMenu>());
         }
 
         [Fact]
