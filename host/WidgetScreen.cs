@@ -14,8 +14,8 @@ namespace Host
     /// <summary>
     /// The examples screen ("widgets"): a button for each part that no screen of the program
     /// places (the component/ widgets, the broadcast, tip, popup and effect panel of the framework,
-    /// the game scene's round scripts, the scene tip, sound manager, effects, AssetsGC and RSAUtils),
-    /// each click doing that part's caller's call once, with a short text for show to read back.
+    /// the game scene's round scripts, the scene tip, sound manager, effects, AssetsGC, RSAUtils, and
+    /// the platform, selector, layer, cooldown, resize and loader-proxy helpers), each click doing that part's caller's call once, with a short text for show to read back.
     /// The round scripts are built here as their scene holds them, with blank art.
     /// </summary>
     public static partial class WidgetScene
@@ -101,6 +101,61 @@ namespace Host
                 rsa.onRSADecode = (data, token) => Debug.Log("[widgets] rsa decoded: " + Encoding.UTF8.GetString(data));
                 rsa.generate();
             });
+            Example(examples, "PlatformUtils", () =>
+            {
+                var platform = PlatformUtils.cfv();
+                Debug.Log("[widgets] platform isWin32 " + platform.isWin32 + ", isAndroid " + platform.isAndroid);
+                platform.callPhone("10086");
+                Debug.Log("[widgets] call phone tip: " + Object.FindObjectOfType<TipView>().GetComponentInChildren<Text>().text);
+                platform.setClipboard("copied text");
+                Debug.Log("[widgets] clipboard tip: " + Object.FindObjectOfType<TipView>().GetComponentInChildren<Text>().text);
+            });
+            Example(examples, "AndroidCallSelector", () => CallSelector(canvas));
+            Example(examples, "LayerUtils", () =>
+            {
+                var view = new GameObject("LayerView", typeof(RectTransform)).transform;
+                LayerUtils.setLayer(view, LayerUtils.LAYER_TIP);
+                Debug.Log("[widgets] layer view under " + view.parent.name);
+                try
+                {
+                    LayerUtils.setLayer(view, "LAYER_TOP");
+                }
+                catch (System.Exception e)
+                {
+                    Debug.Log("[widgets] layer refused: " + e.Message);
+                }
+            });
+            Example(examples, "MonoBehaviourWithCD", () =>
+            {
+                var cd = new GameObject("CoolDown").AddComponent<MonoBehaviourWithCD>();
+                cd.StartCD();
+                Debug.Log("[widgets] cooling down at once: " + cd.isCDing);
+                TimerUtils.getInstance().StartTimer(cd.CD + 0.1f, () =>
+                {
+                    Debug.Log("[widgets] cooling down after " + cd.CD + " s: " + cd.isCDing);
+                    cd.ClearCD();
+                });
+            });
+            Example(examples, "RectTransformResizeListener", () =>
+            {
+                // A size fitter over a layout element resizes the rect, as a layout pass does.
+                var rect = Node(canvas, "Resized", 100, 40, 0, 0);
+                var element = rect.AddComponent<LayoutElement>();
+                rect.AddComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;
+                rect.AddComponent<RectTransformResizeListener>().OnResizeCallback = go => Debug.Log("[widgets] resized to width " + ((RectTransform)go.transform).sizeDelta.x);
+                foreach (var width in new[] { 200f, 300f })
+                {
+                    element.preferredWidth = width;
+                    LayoutRebuilder.ForceRebuildLayoutImmediate((RectTransform)rect.transform);
+                }
+            });
+            Example(examples, "AssetLoaderProxy", () =>
+            {
+                var file = Path.Combine(Engine.RuntimeFolder, "example-asset.txt");
+                File.WriteAllText(file, "asset text");
+                AssetLoaderUtils.get().loadText("file://" + file, (option, asset) => Debug.Log("[widgets] loaded " + asset), null, null, AssetLoaderProxy.Instance());
+                root.GetComponent<AppRoot>().StartCoroutine(WatchLoader());
+            });
         }
 
         /// <summary>Prints each tip the scene tip shows, then that it hid itself.</summary>
@@ -114,6 +169,32 @@ namespace Host
                 yield return null;
             }
             Debug.Log("[widgets] scene tip hidden");
+        }
+
+        /// <summary>The selector shown as the canvas's first child, hidden, then shown again; prints its state after each.</summary>
+        static void CallSelector(GameObject canvas)
+        {
+            var templates = Node(canvas, "[templates]", 0, 0, 0, 0);
+            templates.SetActive(false);
+            var caller = canvas.AddComponent<AndroidCallSelector>();
+            caller.SelectorRootCanvas = canvas.GetComponent<Canvas>();
+            caller.VideoSelectorPrefab = Label(Node(templates, "VideoSelector", 400, 300, 0, 0), "video selector");
+            caller.CallSelector("call");
+            var selector = canvas.transform.GetChild(0).gameObject;
+            Debug.Log("[widgets] selector " + selector.name + " first child, active " + selector.activeSelf);
+            caller.CloseSelector("close");
+            Debug.Log("[widgets] selector closed, active " + selector.activeSelf);
+            caller.CallSelector("call");
+            Debug.Log("[widgets] selector called again, same one " + (canvas.transform.GetChild(0).gameObject == selector) + ", active " + selector.activeSelf);
+        }
+
+        /// <summary>Prints the loader panel's text as the load starts, then that it hid.</summary>
+        static IEnumerator WatchLoader()
+        {
+            var view = LoaderProxyView.createLoaderProxyView();
+            Debug.Log("[widgets] loader panel active " + view.gameObject.activeSelf + ": " + view.transform.Find("text").GetComponent<Text>().text);
+            while (view.gameObject.activeSelf) yield return null;
+            Debug.Log("[widgets] loader panel hidden");
         }
 
         /// <summary>Music fading in, one sound, two sounds in turn; prints the music once faded in.</summary>

@@ -47,6 +47,6 @@ public class AssetLoaderProxy : IAssetLoaderProxy
 
     public void AssetLoadError(AssetLoaderOption opt)
     {
-
+        AssetLoadComplete(opt);
     }
 }
