@@ -1,11 +1,14 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using common;
 using model.login;
+using model.serialport;
 using module.login;
 using module.role;
+using module.serialport;
 using StubServer;
 using UnityEngine;
 
@@ -14,7 +17,8 @@ namespace Host
     /// <summary>
     /// The devices example (`-- devices`), for the clients that nothing in the program starts: the
     /// stand-in printer, line server, detector library and socket server on this machine, the
-    /// program's own clients pointed at them and each used once, what came back printed, then the end.
+    /// program's own clients pointed at them and each used once, what came back printed, then the end;
+    /// then the serial framings and the board's requests and lights that nothing makes, on socat lines.
     /// </summary>
     public static class DevicesScene
     {
@@ -59,6 +63,28 @@ namespace Host
             return xs.Select((x, i) => (x, ys[i])).ToArray();
         }
 
+        static string Hex(byte[] bytes)
+        {
+            return StringUtils.ToHexString(bytes, " ");
+        }
+
+        /// <summary>A serial line whose device end keeps every byte the program sends.</summary>
+        class Wire : SerialLine
+        {
+            readonly List<byte> bytes = new List<byte>();
+
+            public Wire(string programEnd) : base(programEnd)
+            {
+            }
+
+            public byte[] Bytes { get { lock (bytes) return bytes.ToArray(); } }
+
+            protected override void Received(byte b)
+            {
+                lock (bytes) bytes.Add(b);
+            }
+        }
+
         class Example : MonoBehaviour
         {
             public SocketServer socket;
@@ -76,6 +102,13 @@ namespace Host
                 Detectors();
                 yield return EventLog();
                 yield return Socket();
+                yield return Framing("SerialConnection", end => new SerialConnection(end, 9600, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One, 5),
+                    new byte[] { 0xDA, 0xB7, 0x02, 0x01, 0x00 }, new byte[] { 0xDA, 0xB7, 0x01, 0x01 });
+                yield return Framing("SerialConnectionCharge", end => new SerialConnectionCharge(end, 9600, cnComm.Parity.None, 8, cnComm.StopBits.One, 8),
+                    new byte[] { 0x01, 0x06, 0x00, 0x01, 0x00, 0x01, 0x19, 0xCA }, new byte[] { 0x01, 0x06, 0x00, 0x02, 0x00, 0x00, 0x28, 0x0A });
+                yield return Framing("SerialConnectionIOKey", end => new SerialConnectionIOKey(end, 9600, cnComm.Parity.None, 8, cnComm.StopBits.One, 4),
+                    new byte[] { 0xDA, 0xB7, 0x03, 0x01 }, new byte[] { 0xDA, 0xB7, 0x07, 0x01, 0x00 });
+                yield return Board();
                 socket.Dispose();
                 Application.Quit();
             }
@@ -156,6 +189,72 @@ namespace Host
                 RoleModuleController.Instance.SearchPlayers("Tom", 1, players => found = players != null ? players.Count : 0);
                 yield return Until(() => found != null);
                 Print("socket search found " + found + " players");
+            }
+
+            /// <summary>A framing on its own line: a stray byte then a frame read, a frame written.</summary>
+            IEnumerator Framing(string name, System.Func<string, ISerialConnection> open, byte[] frame, byte[] written)
+            {
+                using (var line = new Wire(name))
+                {
+                    var connection = open(line.ProgramEnd);
+                    connection.connect();
+                    line.Write(new byte[] { 0x00 }.Concat(frame).ToArray());
+                    byte[] read = null;
+                    yield return Until(() => connection.read(out read));
+                    connection.write(written);
+                    yield return Until(() => line.Bytes.Length >= written.Length);
+                    Print(name + " read " + Hex(read) + "; wrote " + Hex(line.Bytes));
+                    connection.shutdown();
+                }
+            }
+
+            /// <summary>
+            /// The board's requests on its line, first in the old protocol, then in VALLALIN (the
+            /// settings the program holds are switched, not written); then the lights' sensor
+            /// events and the launcher's calls. HttpRequest is there for the QR code that
+            /// continuing asks for and the version upload that the board's answer to 10 makes.
+            /// </summary>
+            IEnumerator Board()
+            {
+                string folder = Directory.GetCurrentDirectory();
+                var config = CommonModel.Instance.ReadPortConfig();
+                var spmc = SerialPortModuleController.DEKA_Controller;
+                using (var server = new GameServer(Path.Combine(folder, "server")).Start())
+                {
+                    config.ServerUrl = server.BaseUrl;
+                    gameObject.AddComponent<HttpRequest>();
+                    gameObject.AddComponent<SSERequest>();
+                    SerialLauncher.Install(folder);
+                    int launched = SerialLauncher.Calls(folder).Length;
+                    new ModelMessageObserver(new[] { SerialPortModel.SENSOR_ENTER, SerialPortModel.SENSOR_LEAVE },
+                        m => Print("sensor event " + m + " " + SerialPortModel.Instance.LastSensorIndex)).jxo = true;
+                    config.SerialUseOldProtocol = config.ConnectLYY1 = true;
+                    yield return OnBoard(BoardProtocol.Old, 2, () => { spmc.ReqWoken(); spmc.ReqLogUpload(); });
+                    config.SerialUseOldProtocol = config.ConnectLYY1 = false;
+                    config.SerialUseVALLALIN = true;
+                    yield return OnBoard(BoardProtocol.Vallalin, 3, () => { spmc.ReqGameStart(); spmc.ReqProcessOver(); spmc.ResetContinueState(); spmc.CancelContinueGame(); });
+                    config.SerialUseVALLALIN = false;
+                    spmc.LightForLevel(5);
+                    spmc.LightListTiaoGanGame(4);
+                    yield return Until(() => !SerialPortModel.Instance.IsSensorOn(3));
+                    spmc.ContinueGameProcessOnce();
+                    spmc.StopGameProcess();
+                    yield return Until(() => SerialLauncher.Calls(folder).Length >= launched + 2);
+                    Print("launcher calls: " + string.Join(", ", SerialLauncher.Calls(folder).Skip(launched)));
+                }
+            }
+
+            IEnumerator OnBoard(BoardProtocol protocol, int frames, System.Action calls)
+            {
+                using (var board = new SerialBoard("COM" + CommonModel.Instance.ReadPortConfig().Port, protocol))
+                {
+                    SerialPortModuleController.DEKA_Controller.TryRestartSerialPort();
+                    calls();
+                    yield return Until(() => board.Replies.Length >= frames);
+                    yield return new WaitForSeconds(0.5f);
+                    Print(protocol + " board received " + string.Join(", ", board.Replies.AsEnumerable()) + "; bad frames " + board.BadFrames);
+                    SerialPortUtils.Instance.shutdown();
+                }
             }
         }
     }

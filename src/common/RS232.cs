@@ -100,7 +100,7 @@ public class SerialConnection : ISerialConnection
             }
             if (len == 0) //读取流结束
             {
-                break;
+                mcPacketCounter = 0; return false;
             }
             if(mcPacketCounter > 0 || _pBuffer[0] == 0xDA)
             {
