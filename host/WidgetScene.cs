@@ -61,7 +61,7 @@ namespace Host
         {
             var root = Root("Stepper", 200, 40);
             foreach (var b in new[] { "Button_plus", "Button_minus" })
-                Button(root, b, 40, 40, b == "Button_plus" ? -80 : 80, 0).AddComponent<RepeatButton>();
+                Button(root, b, 40, 40, b == "Button_plus" ? 80 : -80, 0).AddComponent<RepeatButton>();
             var field = Node(root, "InputField", 100, 40, 0, 0);
             field.AddComponent<Image>();
             field.AddComponent<InputField>().textComponent = Node(field, "Text", 100, 40, 0, 0).AddComponent<Text>();

@@ -620,9 +620,9 @@ namespace component
 			{
 				if (r.date != DateTime.MinValue){
 					var date = r.date;
-					// Inclusive upper bound: a date of exactly midnight on the next month's first
+					// Exclusive upper bound, else a date of exactly midnight on the next month's first
 					// day would pass, and its Day of 1 marks this month's first cell.
-					if (date.Ticks >= startTicks && date.Ticks <= endTicks){
+					if (date.Ticks >= startTicks && date.Ticks < endTicks){
 						titleDatesTextIndexs.Add(date.Day);
 					}
 				}

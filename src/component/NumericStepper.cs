@@ -11,7 +11,7 @@ namespace component {
         private string _valueFormat = "{0}";
 
         /// <summary>
-        /// Found by child name in Awake; "Button_plus" is wired to minus and "Button_minus" to
+        /// Found by child name in Awake; "Button_minus" is wired to minus and "Button_plus" to
         /// plus.
         /// </summary>
         private Button minusButton;
@@ -40,7 +40,7 @@ namespace component {
             Transform[] anchildren = GetComponentsInChildren<Transform> ();
             foreach (Transform t in anchildren) {
                 string name = t.name;
-                if (name == "Button_plus") {
+                if (name == "Button_minus") {
                     minusRepeatButton = t.GetComponent<RepeatButton> ();
                     if (minusRepeatButton != null) {
                         minusRepeatButton.onMouseDownHandler += onMinusClick;
@@ -49,7 +49,7 @@ namespace component {
                         ;
                         minusButton.onClick.AddListener (onMinusClick);
                     }
-                } else if (name == "Button_minus") {
+                } else if (name == "Button_plus") {
                     plusRepeatButton = t.GetComponent<RepeatButton> ();
                     if (plusRepeatButton != null) {
                         plusRepeatButton.onMouseDownHandler += onPlusClick;
@@ -75,8 +75,12 @@ namespace component {
         }
 
         private void onInputChange(string a) {
-            // Convert.ToSingle throws on text that is not a number.
-            float d = Convert.ToSingle (a);
+            // Text that is not a number puts the field back to the value.
+            float d;
+            if (!float.TryParse (a, out d)) {
+                value = _value;
+                return;
+            }
             if (restrictByStepSizeWhenInput) {
                 // Truncation toward zero snaps downward when above minValue, e.g. min 1, step 5,
                 // input 13 gives 1 + 5 * 2 = 11; the value setter then clamps to the range.

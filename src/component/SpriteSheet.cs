@@ -165,7 +165,7 @@ namespace component
 
 		private void SetAlignLeft()
 		{
-			Vector3 localPosition = new Vector3(0f, m_pivot.y, 0f);
+			Vector3 localPosition = new Vector3(m_pivot.x, m_pivot.y, 0f);
 			for (int j = 0; j < m_iUseCount; j++)
 			{
 				SpriteRenderer spriteRenderer = spriteRenderers[j];

@@ -146,6 +146,17 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void RangeDateAtMidnightAfterTheMonthLeavesItsFirstDayOpen()
+        {
+            Start();
+            var chooser = Host.WidgetScene.DateChooser();
+            chooser.SetDisplayTime(2024, 2);
+            chooser.renderRanges = new[] { new DateRange(new DateTime(2024, 3, 1), DateTime.MinValue, DateTime.MinValue) };
+            Engine.Step(0.02f);
+            Assert.True(Day(chooser, 1).active);
+        }
+
+        [Fact]
         public void MenuItemClickedReachesTheHandlerWhateverWasSelectedBefore()
         {
             Start();
@@ -176,15 +187,51 @@ namespace GameCenter.Tests
             var values = new List<float>();
             stepper.onValueChanged = values.Add;
             Engine.Step(0.02f);
-            // NumericStepper steps up from its "Button_minus".
-            var button = stepper.transform.Find("Button_minus");
+            var button = stepper.transform.Find("Button_plus");
             var press = Press(button);
             Engine.Run(0.95f);
             Release(button, press);
             Engine.Run(0.5f);
-            // On the press, at 0.5 s held, then every 0.1 s.
-            Assert.Equal(new float[] { 2, 3, 4, 5, 6, 7 }, values);
-            Assert.Equal("7", stepper.GetComponentInChildren<InputField>().text);
+            Tap(stepper.transform.Find("Button_minus"));
+            // On the press, at 0.5 s held, then every 0.1 s; then one step down.
+            Assert.Equal(new float[] { 2, 3, 4, 5, 6, 7, 6 }, values);
+            Assert.Equal("6", stepper.GetComponentInChildren<InputField>().text);
+        }
+
+        [Fact]
+        public void StepperTypedTextThatIsNoNumberShowsTheValueAgain()
+        {
+            Start();
+            var stepper = Host.WidgetScene.Stepper();
+            stepper.inputable = true;
+            var field = stepper.GetComponentInChildren<InputField>();
+            foreach (var typed in new[] { "abc", "" })
+            {
+                Tap(field);
+                field.text = typed;
+                field.DeactivateInputField();
+                Assert.Equal("1", field.text);
+            }
+            Assert.Equal(1f, stepper.value);
+        }
+
+        [Fact]
+        public void SpriteSheetLeftAlignedStartsAtItsTemplateGlyphAsCentredDoes()
+        {
+            Start();
+            var root = new GameObject("Sheet");
+            root.SetActive(false);
+            var sheet = root.AddComponent<SpriteSheet>();
+            sheet.sprites = Enumerable.Range(0, 10).Select(_ => Sprite.Create(new Texture2D(20, 30), new Rect(0, 0, 20, 30), new Vector2(0.5f, 0.5f))).ToArray();
+            var glyph = new GameObject("digit").AddComponent<SpriteRenderer>();
+            glyph.sprite = sheet.sprites[0];
+            glyph.transform.SetParent(root.transform, false);
+            glyph.transform.localPosition = new Vector3(50, 5, 0);
+            root.SetActive(true);
+            sheet.SetIntData(7, AlignType.CENTER);
+            Assert.Equal(new Vector3(50, 5, 0), glyph.transform.localPosition);
+            sheet.SetIntData(7);
+            Assert.Equal(new Vector3(50, 5, 0), glyph.transform.localPosition);
         }
 
         [Fact]
