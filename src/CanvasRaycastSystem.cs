@@ -53,7 +53,7 @@ public class CanvasRaycastSystem : MonoBehaviour
             Helper helper = new Helper();
             CanvasRaycaster raycaster = raycasters[i];
             helper.raycaster = raycaster;
-            helper.layerId = raycaster.Canvas.sortingLayerID;
+            helper.layerId = SortingLayer.GetLayerValueFromID(raycaster.Canvas.sortingLayerID);
             // The order is scaled by int.MaxValue so the tiny index offset never changes the order
             // between different sortingOrder values.
             helper.sortKei = raycaster.Canvas.sortingOrder * (double)int.MaxValue + i * 0.0001f;//因为sortingOrder排序只会相对于同个layer,所以也要加上sortingLayerID 
@@ -106,7 +106,7 @@ class Helper
 class SortCompare : IComparer<Helper>
 {
     /// <summary>
-    /// Sorts by layer id first, then by the combined order key, both ascending, so the topmost
+    /// Sorts by the layer's render order first, then by the combined order key, both ascending, so the topmost
     /// canvas ends up last.
     /// </summary>
     public int Compare(Helper x, Helper y)

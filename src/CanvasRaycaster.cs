@@ -187,8 +187,8 @@ public class CanvasRaycaster : ModelMessageCarer
             if (testX < 0 || testY < 0 || testX >= size.x || testY >= size.y)
                 continue;
 
-            // GetPixel needs the texture to be readable.
-            Color col = texture2D.GetPixel(testX, testY);
+            // GetPixel needs the texture to be readable; its rows count from the bottom.
+            Color col = texture2D.GetPixel(testX, (int)size.y - 1 - testY);
             if (col.a > 0)
             {
                 raycastResult = result;

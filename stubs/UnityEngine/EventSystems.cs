@@ -99,7 +99,8 @@ namespace UnityEngine.EventSystems
                 if (r.isActiveAndEnabled) r.Raycast(eventData, raycastResults);
             raycastResults.Sort((a, b) =>
             {
-                if (a.sortingLayer != b.sortingLayer) return b.sortingLayer.CompareTo(a.sortingLayer);
+                int la = SortingLayer.GetLayerValueFromID(a.sortingLayer), lb = SortingLayer.GetLayerValueFromID(b.sortingLayer);
+                if (la != lb) return lb.CompareTo(la);
                 if (a.sortingOrder != b.sortingOrder) return b.sortingOrder.CompareTo(a.sortingOrder);
                 if (a.depth != b.depth) return b.depth.CompareTo(a.depth);
                 if (a.distance != b.distance) return a.distance.CompareTo(b.distance);

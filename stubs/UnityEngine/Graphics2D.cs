@@ -34,6 +34,20 @@ namespace UnityEngine
         public override string ToString() { return string.Format("RectOffset (l:{0} r:{1} t:{2} b:{3})", left, right, top, bottom); }
     }
 
+    /// <summary>
+    /// The project's sorting layers in render order (Unity's project settings: Default alone, with id 0, unless the host
+    /// sets more). A layer's value is its place in that order; an unknown id answers 0.
+    /// </summary>
+    public struct SortingLayer
+    {
+        public SortingLayer(int id, string name) { this.id = id; this.name = name; }
+        public int id { get; }
+        public string name { get; }
+        public int value { get { return GetLayerValueFromID(id); } }
+        public static SortingLayer[] layers { get; set; } = { new SortingLayer(0, "Default") };
+        public static int GetLayerValueFromID(int id) { return Math.Max(0, Array.FindIndex(layers, l => l.id == id)); }
+    }
+
     /// <summary>A root canvas (not world space) is sized to the screen divided by scaleFactor and centred on it, as Unity drives it.</summary>
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
@@ -63,7 +77,7 @@ namespace UnityEngine
         public bool isRootCanvas { get { var p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; } }
         public Canvas rootCanvas { get { var c = this; foreach (var p in GetComponentsInParent<Canvas>()) c = p; return c; } }
         public int renderOrder { get { return 0; } }
-        public int cachedSortingLayerValue { get { return sortingLayerID; } }
+        public int cachedSortingLayerValue { get { return SortingLayer.GetLayerValueFromID(sortingLayerID); } }
         public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
 
         public static void ForceUpdateCanvases()

@@ -264,6 +264,48 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void PixelTestReadsTheTextureRowUnderThePoint()
+        {
+            Start();
+            var catcher = OrderedCanvas(10, out var image);
+            var topHalf = new Texture2D(100, 100);
+            var pixels = new Color32[100 * 100];
+            // Texture rows count from the bottom: rows 50 to 99 are the image's top half.
+            for (int i = 50 * 100; i < pixels.Length; i++) pixels[i] = new Color32(255, 255, 255, 255);
+            topHalf.SetPixels32(pixels);
+            image.sprite = Sprite.Create(topHalf, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f));
+            image.rectTransform.sizeDelta = new Vector2(100, 100);
+            catcher.IgnoreImageTransparentPixels = true;
+            var centre = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+            Assert.True(catcher.HitTest(centre + new Vector3(0, 25, 0), out GameObject hit));
+            Assert.False(catcher.HitTest(centre - new Vector3(0, 25, 0), out hit));
+        }
+
+        [Fact]
+        public void ClickGoesToTheCanvasWhoseSortingLayerDrawsInFront()
+        {
+            Start();
+            CommonModel.Instance.gameStartPlaying = true;
+            var projectLayers = SortingLayer.layers;
+            // Layer ids are not in render order: Back (id 9) draws first, Front (id 4) last.
+            SortingLayer.layers = new[] { new SortingLayer(9, "Back"), new SortingLayer(0, "Default"), new SortingLayer(4, "Front") };
+            try
+            {
+                var back = OrderedCanvas(20, out _);
+                back.Canvas.sortingLayerID = 9;
+                var front = OrderedCanvas(10, out _);
+                front.Canvas.sortingLayerID = 4;
+                Engine.Step(0.02f);
+                ClickScreenCentre();
+                Assert.Equal((1, 0), (front.clicks, back.clicks));
+            }
+            finally
+            {
+                SortingLayer.layers = projectLayers;
+            }
+        }
+
+        [Fact]
         public void AssetsGCDestroysWhatWasRegisteredOnItsKey()
         {
             Start();
