@@ -69,6 +69,7 @@ public class LayerManager
         // Fades and panel effects are enabled only once Init has run; before that EffectEnabled
         // stays false.
         EffectEnabled = true;
+        initialized = true;
     }
 
     private GameObject CreateLayerRoot(string root, int sortingOrder = 0, bool raycaster = true)

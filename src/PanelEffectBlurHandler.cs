@@ -73,7 +73,7 @@ public class PanelEffectBlurHandler : PanelEffectHandlerBase
             var args = GetToScaleHashTable(mainCamera);
             args.Add(AA_BK.AA.sy(), new iTween.iTweenCallBack(CallbackAfterScaleToTargetScale));
             iTween.ScaleTo(mainCamera, args);
-            // This flag is never cleared here, so later Hide calls on this instance also tween the
+            // Cleared when the effect completes, so a later Hide on this instance does not tween the
             // UI root.
             haveTransform = true;
         }
@@ -181,6 +181,7 @@ public class PanelEffectBlurHandler : PanelEffectHandlerBase
     {
         resourceLoadOption1 = null;
         panelDisplayExcutor1 = null;
+        haveTransform = false;
         if (mBlurEffect != null)
         {
             // Only the blur component is removed; the camera object stays. It is re-added on the

@@ -34,11 +34,11 @@ public class PanelEffectUtil
             // another leaves it unchanged.
             if (currentHandler == null && value != null)
             {
-                LayerManager.GetInstance().isPlayEffect = false;
+                LayerManager.GetInstance().isPlayEffect = true;
             }
             else if (currentHandler != null && value == null)
             {
-                LayerManager.GetInstance().isPlayEffect = true;
+                LayerManager.GetInstance().isPlayEffect = false;
             }
             currentHandler = value;
         }
@@ -239,12 +239,12 @@ public class PanelEffectUtil
 
     public bool CheckPanelResourceLoadOpOfCloseState(string path)
     {
-        return HandlerBase != null && HandlerBase.resourceLoadOption1.PrefabName == path && HandlerBase.panelEffectOperation1 == PanelEffectOperation.close;
+        return HandlerBase != null && HandlerBase.resourceLoadOption1?.PrefabName == path && HandlerBase.panelEffectOperation1 == PanelEffectOperation.close;
     }
 
     public bool CheckPanelResourceLoadOpOf(string path, bool isCheckList = false)
     {
-        if(HandlerBase != null && HandlerBase.resourceLoadOption1.PrefabName == path)
+        if(HandlerBase != null && HandlerBase.resourceLoadOption1?.PrefabName == path)
         {
             // When the running handler matches the path, its operation decides the result and the
             // queue is not checked.

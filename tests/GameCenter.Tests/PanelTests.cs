@@ -306,6 +306,24 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void EffectFlagFollowsTheQueueAndAnOpenBetweenQueuedEffectsWaits()
+        {
+            var layers = Start();
+            Panel("test/scale_panel");
+            Panel("test/second_panel");
+            Panel("test/third_panel");
+            layers.OpenPanel(new PanelOpenOption("test/scale_panel", null, true, PanelEffectType.scaleUp), null, LayerType.LAYER_SECOND);
+            Assert.True(layers.isPlayEffect);
+            layers.OpenPanel(new PanelOpenOption("test/second_panel", null, true, PanelEffectType.alphaFadeIn), null, LayerType.LAYER_SECOND);
+            // The first effect has ended and the second waits out the 0.1 s between them.
+            Assert.True(Engine.RunUntil(() => !PanelEffectUtil.Instance.CheckPanelResourceLoadOpOf("test/scale_panel"), 1f));
+            Assert.Null(layers.GetPanel("test/second_panel"));
+            layers.OpenPanel(new PanelOpenOption("test/third_panel", null, true, PanelEffectType.alphaFadeIn), null, LayerType.LAYER_SECOND);
+            Assert.True(Engine.RunUntil(() => layers.GetPanel("test/third_panel") != null, 2f));
+            Assert.True(Engine.RunUntil(() => !layers.isPlayEffect, 2f));
+        }
+
+        [Fact]
         public void AssetsGCDestroysWhatWasRegisteredOnItsKey()
         {
             Start();
