@@ -107,8 +107,8 @@ public class LoadingView : MonoBehaviour
     {
         if (cmd == Notification_OfNotifiticationName.DO_NETWORK_GUANBI_HTTP_TIMEOUT)
         {
-            // A timeout command goes to the show path instead and shows the loading panel again.
-            this.tryShowLoading(Notification_OfNotifiticationName.DO_NETWORK_GUANBI_HTTP_TIMEOUT);
+            // The HTTP timeout command closes the panel.
+            this.hideLoading();
         }
         else
         {

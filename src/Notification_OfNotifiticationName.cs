@@ -4,7 +4,7 @@
 public class Notification_OfNotifiticationName
 {
     /// <summary>
-    /// A hide command that keeps the loading view up: LoadingView.tryHidLoading shows it again.
+    /// A hide command that closes the loading view: LoadingView.tryHidLoading hides it without the timeout tip.
     /// </summary>
     public const string DO_NETWORK_GUANBI_HTTP_TIMEOUT = "DO_NETWORK_GUANBI_HTTP_TIMEOUT";
 }

@@ -116,6 +116,18 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void HttpTimeoutCommandClosesTheSpinner()
+        {
+            Runtime.Start();
+            Host.SocketScene.Register();
+            var view = LoadingView.createLoadingView();
+            view.tryShowLoading("request");
+            Assert.True(SpinnerShown());
+            view.tryHidLoading(Notification_OfNotifiticationName.DO_NETWORK_GUANBI_HTTP_TIMEOUT);
+            Assert.False(SpinnerShown());
+        }
+
+        [Fact]
         public void ErrorRepliesLeaveTheStreamInStep()
         {
             server.AddRole("code-7", 7, "Tom");
