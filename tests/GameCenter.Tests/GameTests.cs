@@ -133,17 +133,18 @@ namespace GameCenter.Tests
         {
             Runtime.Start("1");
             var controller = new RuntimeAnimatorController("burst", new AnimationClip("burst", 1f, true));
-            var ends = new int[2];
-            for (int i = 0; i < 2; i++)
+            var ends = new int[4];
+            for (int i = 0; i < 4; i++)
             {
                 int k = i;
                 var go = new GameObject("burst" + i);
                 go.AddComponent<Animator>().runtimeAnimatorController = controller;
                 go.AddComponent<EndEventReceiver>();
-                go.AddComponent<SpriteEffect>().CompleteCallback = sender => ends[k]++;
+                if (i % 2 == 0) go.AddComponent<SpriteEffect>().CompleteCallback = sender => ends[k]++;
+                else go.AddComponent<SpriteEffectWithCallback>().completeHandler = self => ends[k]++;
             }
             Engine.Run(1.5f);
-            Assert.Equal(new[] { 1, 1 }, ends);
+            Assert.Equal(new[] { 1, 1, 1, 1 }, ends);
         }
 
         [Fact]
