@@ -178,7 +178,7 @@ public class CanvasRaycaster : ModelMessageCarer
             // fills the whole screen.
             imageScreenPos.y = Screen.currentResolution.height - imageScreenPos.y;
             imageScreenPos.x -= image.rectTransform.pivot.x * size.x;
-            imageScreenPos.y -= image.rectTransform.pivot.y * size.y;
+            imageScreenPos.y -= (1 - image.rectTransform.pivot.y) * size.y;
             int testX = (int)(position.x - imageScreenPos.x);
             int testY = (int)(Screen.currentResolution.height - position.y - imageScreenPos.y);
 

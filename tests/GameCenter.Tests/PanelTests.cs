@@ -279,6 +279,10 @@ namespace GameCenter.Tests
             var centre = new Vector3(Screen.width / 2, Screen.height / 2, 0);
             Assert.True(catcher.HitTest(centre + new Vector3(0, 25, 0), out GameObject hit));
             Assert.False(catcher.HitTest(centre - new Vector3(0, 25, 0), out hit));
+            // With the pivot at its bottom edge the image stands above the centre.
+            image.rectTransform.pivot = new Vector2(0.5f, 0f);
+            Assert.True(catcher.HitTest(centre + new Vector3(0, 75, 0), out hit));
+            Assert.False(catcher.HitTest(centre + new Vector3(0, 25, 0), out hit));
         }
 
         [Fact]
