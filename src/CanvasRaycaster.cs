@@ -178,7 +178,7 @@ public class CanvasRaycaster : ModelMessageCarer
             // fills the whole screen.
             imageScreenPos.y = Screen.currentResolution.height - imageScreenPos.y;
             imageScreenPos.x -= image.rectTransform.pivot.x * size.x;
-            imageScreenPos.y -= image.rectTransform.pivot.y * size.y;
+            imageScreenPos.y -= (1 - image.rectTransform.pivot.y) * size.y;
             int testX = (int)(position.x - imageScreenPos.x);
             int testY = (int)(Screen.currentResolution.height - position.y - imageScreenPos.y);
 
@@ -187,8 +187,8 @@ public class CanvasRaycaster : ModelMessageCarer
             if (testX < 0 || testY < 0 || testX >= size.x || testY >= size.y)
                 continue;
 
-            // GetPixel needs the texture to be readable.
-            Color col = texture2D.GetPixel(testX, testY);
+            // GetPixel needs the texture to be readable; its rows count from the bottom.
+            Color col = texture2D.GetPixel(testX, (int)size.y - 1 - testY);
             if (col.a > 0)
             {
                 raycastResult = result;
