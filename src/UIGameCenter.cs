@@ -1588,7 +1588,10 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         pinfo.WorkingDirectory = finfo.DirectoryName;
         _gameProcess = new Process();
         _gameProcess.StartInfo = pinfo;
-        _gameProcess.Start();
+        if (!StartGameProcess())
+        {
+            return;
+        }
         Log.Ins.Info(pinfo.FileName);
         // The monitor loop needs _isInGame already true and _gameProcess already set, or it exits
         // on its first pass.
@@ -1698,8 +1701,8 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         {
             UseShellExecute = false
         };
-        // FileName stays unset when the exe is missing. new FileInfo then throws on the empty path
-        // before any process starts, but _isInGame and the loading panel are already set by then.
+        // FileName stays unset when the exe is missing; the start then fails and the game closes
+        // again.
         if (File.Exists(setting.exe))
         {
             pinfo.FileName = setting.exe;
@@ -1716,16 +1719,38 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         }
 
         Log.Ins.Info("进入游戏，启动主程序");
-        FileInfo finfo = new FileInfo(pinfo.FileName);
-        pinfo.WorkingDirectory = finfo.DirectoryName;
+        pinfo.WorkingDirectory = Path.GetDirectoryName(pinfo.FileName);
         // Only game ids listed in _gameLaunchNoUac get the delayed window-focusing helper in
         // UpdateGameViewLoop.
         _launch4J = _gameLaunchNoUac.ContainsKey(setting.id);
         _gameProcess = new Process();
         _gameProcess.StartInfo = pinfo;
-        _gameProcess.Start();
+        if (!StartGameProcess())
+        {
+            return;
+        }
         Log.Ins.Info(pinfo.FileName);
         StartCoroutine(UpdateGameViewLoop());
+    }
+
+    /// <summary>
+    /// Starts _gameProcess; a game that can't be started is closed again, so the loading panel and
+    /// the in-game state don't stay behind.
+    /// </summary>
+    private bool StartGameProcess()
+    {
+        try
+        {
+            _gameProcess.Start();
+            return true;
+        }
+        catch (Exception e)
+        {
+            Log.Ins.Info(e.Message);
+            _gameProcess = null;
+            CloseGame();
+            return false;
+        }
     }
 
     /// <summary>

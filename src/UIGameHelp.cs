@@ -199,11 +199,15 @@ public class UIGameHelp : ModelMessageCarer
         {
             TextTime.text = string.Format(StringUtils.GetHourMinuteSecondFormat(), timeValue / 3600, (timeValue % 3600) / 60, timeValue % 60);
         }
-        // The shutdown text is refreshed only while its panel is visible; the power-off check runs
-        // on that path.
+        // The shutdown text is refreshed while its panel is visible, and the power-off check runs
+        // on that path; otherwise the panel is shown once the last 5 minutes begin.
         if (goShutdown.activeSelf)
         {
             RefreshShutdownTime();
+        }
+        else
+        {
+            UpdateShutdown();
         }
     }
 

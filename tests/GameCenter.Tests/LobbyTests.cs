@@ -124,6 +124,19 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void AGameThatCannotStartLeavesTheLobbyAsItWas()
+        {
+            var ui = Lobby();
+            LogIn(600);
+            File.SetUnixFileMode(Path.Combine(GameFolder(ui), "racing.exe"), UnixFileMode.UserRead | UnixFileMode.UserWrite);
+            Key(KeyCode.Return);
+            Key(KeyCode.Return);
+            Assert.Contains(Debug.Snapshot(), l => l.Contains("进入游戏，启动主程序"));
+            Assert.False(ui.GameLoading.activeSelf);
+            Assert.Equal(0, CommonModel.CurrentGameId);
+        }
+
+        [Fact]
         public void TimeUsedUpClosesTheGame()
         {
             var ui = Lobby();
@@ -192,6 +205,19 @@ namespace GameCenter.Tests
             Key(KeyCode.Return);
             Assert.True(Engine.RunUntil(() => ui.GameHelp.activeSelf, 30f));
             File.WriteAllText(Path.Combine(GameFolder(ui), "exit"), "");
+        }
+
+        [Fact]
+        public void HelpScreenShowsTheShutdownCountdownAtTheFiveMinuteMark()
+        {
+            var ui = Lobby();
+            CommonModel.Instance.SaveGuiOffTime(22, 0);
+            typeof(CommonModel).GetProperty("shutdownTime").SetValue(CommonModel.Instance, DateTime.Now.AddMinutes(5).AddSeconds(2));
+            ui.GameHelp.SetActive(true);
+            var help = ui.GameHelp.GetComponent<UIGameHelp>();
+            Assert.False(help.goShutdown.activeSelf);
+            Assert.True(Runtime.Await(() => help.goShutdown.activeSelf, 5));
+            Assert.StartsWith("4", help.TextShutdown.text);
         }
 
         [Fact]
