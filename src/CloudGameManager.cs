@@ -554,14 +554,24 @@ public class CloudGameManager : MonoBehaviour
                 RedirectStandardError = true,
                 Arguments = string.Format(aa.a.et(), extractorDirectory, extractorFileName) + url,
             };
-            extractorProcess = Process.Start(startInfo);
-            extractorProcess.EnableRaisingEvents = true;
-            extractorProcess.BeginOutputReadLine();
-            extractorProcess.BeginErrorReadLine();
+            // The handlers and the running flag are set before the start, so a quick exit or an
+            // early line is not missed; a start that fails clears the flag again.
+            extractorProcess = new Process { StartInfo = startInfo, EnableRaisingEvents = true };
             extractorProcess.Exited += OnExtractExited;
             extractorProcess.OutputDataReceived += OnOutputDataReceived;
             extractorProcess.ErrorDataReceived += OnErrorDataReceived;
             extractorRunning = true;
+            try
+            {
+                extractorProcess.Start();
+            }
+            catch
+            {
+                extractorRunning = false;
+                throw;
+            }
+            extractorProcess.BeginOutputReadLine();
+            extractorProcess.BeginErrorReadLine();
             Log.fuy.bbs(startInfo.Arguments);
         }
         else
@@ -619,6 +629,8 @@ public class CloudGameManager : MonoBehaviour
     /// </summary>
     void OnExtractExited(object sender, EventArgs e)
     {
+        // Waits for the last output lines (the restart request) to be handled.
+        extractorProcess.WaitForExit();
         int code = extractorProcess.ExitCode;
         extractorProcess.Exited -= OnExtractExited;
         extractorProcess = null;

@@ -106,6 +106,15 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void AnExtractorThatAsksForARestartAndExitsAtOnceIsFollowed()
+        {
+            File.WriteAllText(Path.Combine(Directory.GetCurrentDirectory(), aa.a.ep()), "#!/bin/sh\necho '" + aa.a.fb() + "'\n");
+            CloudGameModel.GetInstance().SetCloudGameEnabled(true);
+            // The restart looks for the extractor's copy, which this install folder lacks.
+            Assert.True(Until(() => CloudGameModel.GetInstance().ProgressMessage?.StartsWith(aa.a.ff()) == true));
+        }
+
+        [Fact]
         public void DepartmentRegistersAndBindsTheDeviceThenAUserGetsItsToken()
         {
             CloudGameModel.GetInstance().SetCloudGameEnabled(true);
@@ -143,6 +152,20 @@ namespace GameCenter.Tests
             Assert.True(Until(() => File.Exists(args) && File.ReadAllText(args).Length > 0));
             Assert.Equal("--app-hwc_url=" + CloudGameModel.GetInstance().GetCloudGameUrl(2001) + " --app-hwc_token=" + Data.cloudidentitytoken
                 + " --app-hwc_id=" + Data.cloudappinstancecode + " --app-hwc_time=180 --app-hwc_action=set\n", File.ReadAllText(args));
+        }
+
+        [Fact]
+        public void ACloudClientThatCannotStartLeavesTheLobbyAsItWas()
+        {
+            var ui = CloudLobby();
+            OpenFirstCloudGame(ui);
+            File.SetUnixFileMode(Path.GetFullPath(CloudGameModel.GetInstance().VirtualDrvFile), UnixFileMode.UserRead | UnixFileMode.UserWrite);
+            var before = UnityEngine.Debug.Snapshot().Length;
+            Input.QueueKey(KeyCode.Return);
+            Engine.Run(0.5f);
+            Assert.Contains(UnityEngine.Debug.Snapshot().Skip(before), l => l.Contains("进入游戏，启动：云游戏盘符"));
+            Assert.False(ui.GameLoading.activeSelf);
+            Assert.Equal(0, CommonModel.CurrentGameId);
         }
 
         [Fact]
