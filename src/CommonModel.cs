@@ -312,9 +312,9 @@ public class CommonModel : common.ModelBase
                 {
                     var res = matchResult.Groups[1].Value.ToUpper();
                     var fullPath = matchResult.Groups[0].Value;
-                    // The token is cut at one character past the start of "player/", so for
-                    // "player/AB12" it is "layer/AB12". The weimaqi key stores that same string.
-                    _haveToken = fullPath.Substring(fullPath.IndexOf("player/") + 1);
+                    // The token is the player code after "player/", upper-cased: for "player/ab12"
+                    // it is "AB12". The weimaqi key stores that same string.
+                    _haveToken = res;
                     _haveValidToken = true;
                     PlayerRefUtils.weimaqi_player_key = _haveToken;
                 }

@@ -211,16 +211,17 @@ public class GameModel : ModelBase
             if (_gameSaveNames[i].gameId == gameId)
             {
                 _gameSaveNames[i].saveName = gameName;
+                _gameSaveNames[i].isDownload = enter;
                 return;
             }
         }
-        // New entries are always added with isDownload set to true, whatever the argument.
+        // New entries take isDownload from the argument, as updates to known entries do.
         _gameSaveNames.Add(new GameSaveName()
         {
             openId = roomCode,
             gameId = gameId,
             saveName = gameName,
-            isDownload = true
+            isDownload = enter
         });
     }
 }

@@ -250,6 +250,17 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void SaveInfoKeepsTheDownloadFlagItIsGiven()
+        {
+            LoggedIn(600);
+            Until(() => GameModel.Instance.roomCode == Player);
+            GameModel.Instance.UpdateGameSaveInfo(Player, 1002, "1002_01", false);
+            Assert.False(GameModel.Instance.GetGameSaveInfo(1002).isDownload);
+            GameModel.Instance.UpdateGameSaveInfo(Player, 1002, "1002_02", true);
+            Assert.True(GameModel.Instance.GetGameSaveInfo(1002).isDownload);
+        }
+
+        [Fact]
         public void SaveUploadedAtTheEndOfAGameIsDownloadedAtTheNextLogin()
         {
             var server = LoggedIn(600);

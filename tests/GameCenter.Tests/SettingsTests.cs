@@ -27,6 +27,15 @@ namespace GameCenter.Tests
             Assert.Equal(4, LocalDataUtil.GetGameSettings().Count);
         }
 
+        [Fact]
+        public void WeimaqiPlayerTokenIsThePlayerCode()
+        {
+            Runtime.Start();
+            CommonModel.Instance.payType = PayType.weimaqi;
+            CommonModel.Instance.PlayerToken = "/token/player/ab12";
+            Assert.Equal("AB12", PlayerRefUtils.weimaqi_player_key);
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
