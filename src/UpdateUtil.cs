@@ -506,13 +506,22 @@ public class UpdateUtil
         unzipState = UnzipState.replace;
         unzipError = null;
 
-        if(isReplace)
+        // A failed copy or listing sets the error state instead of ending this thread.
+        try
         {
-            ReplaceUnzipThread();
+            if(isReplace)
+            {
+                ReplaceUnzipThread();
+            }
+            else
+            {
+                SilentUpdate();
+            }
         }
-        else
+        catch (Exception e)
         {
-            SilentUpdate();
+            unzipError = e.Message;
+            unzipState = UnzipState.error;
         }
     }
 
@@ -533,8 +542,9 @@ public class UpdateUtil
                 Directory.CreateDirectory(directory);
             }
 
-            FileStream stream = File.OpenRead(fileLocalPath);
-            ZipInputStream s = new ZipInputStream(stream);
+            // The streams are closed on an error too, so the bad archive can be deleted below.
+            using FileStream stream = File.OpenRead(fileLocalPath);
+            using ZipInputStream s = new ZipInputStream(stream);
             ZipEntry theEntry;
 
             UnityEngine.Debug.Log("开始解压文件目录 : " + directory);
@@ -555,7 +565,7 @@ public class UpdateUtil
                         File.Delete(targetFilePath);
                     }
                     Log.Instance.LogGreen("开始解压 : " + targetFilePath);
-                    FileStream streamWriter = File.Create(targetFilePath);
+                    using FileStream streamWriter = File.Create(targetFilePath);
 
                     byte[] data = new byte[size];
                     while (true)

@@ -205,6 +205,18 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void AFailedCopyShowsTheErrorAndKeepsTheLobbyRunning()
+        {
+            Start();
+            // A file stands where the update puts a folder.
+            File.WriteAllText(Path.Combine(folder, "sub"), "");
+            server.PublishVersion("1.0.1", Files("sub/readme.txt", "read me"));
+            Assert.True(RunUntil(() => Status?.Contains(Path.Combine(folder, "sub")) == true, 120));
+            Engine.Run(2);
+            Assert.False(Engine.QuitRequested);
+        }
+
+        [Fact]
         public void NewGameOfferedByDataJsonIsDownloaded()
         {
             Start();
