@@ -27,7 +27,7 @@ public class AcountVo
     {
         // Two characters are the shortest a valid key can be ("a|"), so anything shorter is
         // rejected before splitting.
-        if (key == null || key.Length < 3)
+        if (key == null || key.Length < 2)
         {
             return false;
         }

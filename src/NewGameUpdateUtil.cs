@@ -92,6 +92,11 @@ public class NewGameUpdateUtil
 
 	public static void StartUpdateGame(int id, System.Collections.Generic.List<FileItem> files)
 	{
+		// Downloads of an earlier run are stopped, so none keeps writing to the files this run uses.
+		foreach (NewGameUpdateUtil.DownloadTask t in runningTasks)
+		{
+			t.Stop();
+		}
 		waitingTasks.Clear();
 		runningTasks.Clear();
 		finishedTasks.Clear();
@@ -224,6 +229,7 @@ public class NewGameUpdateUtil
 				{
 					errorMessage = d.Error;
 					NotifyError(errorMessage);
+					return;
 				}
 			}
 		}
@@ -475,6 +481,8 @@ public class NewGameUpdateUtil
 
 	private static void OnGameUnzipped(object sender, EventArgs e)
 	{
+		// Waits for the last error lines to be handled before the error flag is read.
+		NewGameUpdateUtil.unzipProcess.WaitForExit();
 		Log.fuy.bbs(aa.a.ul() + NewGameUpdateUtil.unzipProcess.ExitCode.ToString());
 		NewGameUpdateUtil.unzipProcess.OutputDataReceived -= NewGameUpdateUtil.OnUnzipOutput;
 		NewGameUpdateUtil.unzipProcess.ErrorDataReceived -= NewGameUpdateUtil.OnUnzipError;
@@ -818,6 +826,15 @@ public class NewGameUpdateUtil
 			request.downloadHandler = new UnityEngine.Networking.DownloadHandlerFile(filePath, num > 0);
 			operation = request.SendWebRequest();
 			Log.fuy.bbs(aa.a.bgl() + Item.relativePath);
+		}
+
+		public void Stop()
+		{
+			if (request != null)
+			{
+				request.Dispose();
+				request = null;
+			}
 		}
 
 		public bool Retry()

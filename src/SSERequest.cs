@@ -142,8 +142,9 @@ public class SSERequest : MonoBehaviour
     private void OnStateChangedHandler(Best.ServerSentEvents.EventSource source, Best.ServerSentEvents.States oldState, Best.ServerSentEvents.States newState)
     {
         Log.Instance.Print(aa.a.pb() + newState.ToString());
-        // After a close the source is disposed and set to null, so Open builds a new one.
-        if (newState == Best.ServerSentEvents.States.Closed)
+        // After a close the source is disposed and set to null, so Open builds a new one. A source
+        // already torn down by the ping check is no longer the field and is left alone.
+        if (newState == Best.ServerSentEvents.States.Closed && source == this.m_Source)
         {
             this.m_Source.Dispose();
             this.m_Source = null;
