@@ -193,7 +193,15 @@ public class RSAUtils
         System.Security.Cryptography.RSACryptoServiceProvider _rsa_provider = new System.Security.Cryptography.RSACryptoServiceProvider(_rsaProvider.KeySize);
         _rsa_provider.ImportParameters(_param);
 
-        byte[] outBPara = _rsa_provider.Decrypt(_currentDecoder.data, false);
+        // A payload that is corrupt or for another key is handed on as null, so the queue goes on.
+        byte[] outBPara = null;
+        try
+        {
+            outBPara = _rsa_provider.Decrypt(_currentDecoder.data, false);
+        }
+        catch (CryptographicException)
+        {
+        }
         _currentDecoder.data = outBPara;
 
         Debug.Log("decode RSA para over");

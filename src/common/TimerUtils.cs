@@ -78,9 +78,13 @@ namespace common
         /// </summary>
         public void delayCall(DelayCallHandler call)
         {
-            if(!delayCalls.ContainsKey(call))
+            // Worker threads queue calls too (RSAUtils), so the queue is locked.
+            lock(delayCalls)
             {
-                delayCalls.Add(call, Countdown.NextId);
+                if(!delayCalls.ContainsKey(call))
+                {
+                    delayCalls.Add(call, Countdown.NextId);
+                }
             }
         }
 
@@ -89,15 +93,19 @@ namespace common
             if(delayCalls.Count > 0)
             {
                 var keys = delayCalls.Keys;
-                // The keys are copied first because a call may queue another through delayCall. Clear
-                // then drops those too, so they never run.
-                DelayCallHandler[] calls = new DelayCallHandler[delayCalls.Count];
-                keys.CopyTo(calls, 0);
+                // The keys are copied and cleared first because a call may queue another through
+                // delayCall; that one then runs on the next etx.
+                DelayCallHandler[] calls;
+                lock(delayCalls)
+                {
+                    calls = new DelayCallHandler[delayCalls.Count];
+                    keys.CopyTo(calls, 0);
+                    delayCalls.Clear();
+                }
                 foreach(var dh in calls)
                 {
                     dh.Invoke();
                 }
-                delayCalls.Clear();
             }
             if(countdowns.Count == 0)
             {
@@ -121,7 +129,8 @@ namespace common
                         {
                             // With Repeat > 1 a large step catches up on several missed intervals,
                             // up to Repeat calls; each call gets the same remaining time.
-                            for(var i = cdown.Repeat; cdown.IntervalElapsed >= cdown.Interval && i > 0; --i)
+                            // A handler that stops its own timer clears UpdateHandle, which ends the loop.
+                            for(var i = cdown.Repeat; cdown.HasUpdateHandle && cdown.IntervalElapsed >= cdown.Interval && i > 0; --i)
                             {
                                 cdown.IntervalElapsed -= cdown.Interval;
                                 cdown.UpdateHandle.Invoke(remainTime);

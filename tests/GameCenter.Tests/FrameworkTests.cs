@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Security.Cryptography;
 using common;
 using UnityEngine;
 using Xunit;
@@ -31,6 +32,43 @@ namespace GameCenter.Tests
             TimerUtils.getInstance().StopTimer(id);
             Engine.Run(0.5f);
             Assert.False(fired);
+        }
+
+        [Fact]
+        public void CallQueuedByADelayedCallRunsNextTickAndATimerStoppedInItsCatchUpEnds()
+        {
+            Runtime.Start();
+            var timers = TimerUtils.getInstance();
+            var ran = new List<string>();
+            timers.delayCall(() => { ran.Add("first"); timers.delayCall(() => ran.Add("second")); });
+            timers.etx();
+            timers.etx();
+            Assert.Equal(new[] { "first", "second" }, ran);
+
+            // A 0.01 s interval against the 0.02 s step catches up twice in one tick.
+            int id = 0, updates = 0;
+            id = timers.StartTimer(10f, null, remain => { updates++; timers.StopTimer(id); }, 0.01f, 3);
+            timers.etx();
+            Assert.Equal(1, updates);
+        }
+
+        [Fact]
+        public void CorruptRsaPayloadIsHandedOnAsNullAndTheNextStillDecrypts()
+        {
+            Runtime.Start();
+            var rsa = RSAUtils.getInstance();
+            rsa.generateSync();
+            var got = new List<byte[]>();
+            rsa.onRSADecode = (data, token) => got.Add(data);
+            rsa.decodeAsy(new byte[] { 1, 2, 3 });
+            using (var key = new RSACryptoServiceProvider())
+            {
+                key.ImportParameters(rsa.param);
+                rsa.decodeAsy(key.Encrypt(new byte[] { 42 }, false));
+            }
+            Assert.True(Runtime.Await(() => got.Count == 2, 5f));
+            Assert.Null(got[0]);
+            Assert.Equal(new byte[] { 42 }, got[1]);
         }
 
         class Carer : ModelMessageCarer
