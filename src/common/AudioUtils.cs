@@ -133,9 +133,10 @@ namespace common
             }
 
             bgName = name;
-            // The start time is saved even while paused, so un-pausing resumes from this offset.
+            // The start time is saved even while paused or muted, so un-pausing or un-muting resumes
+            // from this offset.
             pausePosition = _startTime;
-            if (pauseBg)
+            if (pauseBg || mutedBg)
             {
                 return;
             }
@@ -463,6 +464,11 @@ namespace common
             if (callback != null)
             {
                 multiSound.multiSoundComplete += callback;
+                // With no clip to play it completes inside its constructor, before the callback is added.
+                if (multiSound.complete)
+                {
+                    callback();
+                }
             }
         }
 

@@ -325,6 +325,32 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void MutedMusicStaysSilentTillUnmutedAndAnEmptySoundListStillCallsBack()
+        {
+            var contents = StartWithSoundBundle(30f);
+            try
+            {
+                var audio = AudioUtils.getIntance();
+                audio.mutedBackground = true;
+                audio.playBackgroundMusic(ResourceUtils.HALL);
+                Engine.Run(1.2f);
+                var music = GameObject.Find("backgroundGameObject")?.GetComponent<AudioSource>();
+                Assert.False(music != null && music.isPlaying);
+                audio.mutedBackground = false;
+                Engine.Run(1.2f);
+                Assert.True(GameObject.Find("backgroundGameObject").GetComponent<AudioSource>().isPlaying);
+
+                bool done = false;
+                audio.playMultiSoundEffects(new string[0], () => done = true);
+                Assert.True(done);
+            }
+            finally
+            {
+                AssetBundle.Contents = contents;
+            }
+        }
+
+        [Fact]
         public void LicenceChecksRefuseAndThePanelPassesOnAsItStarts()
         {
             // The menu's start opens at the licence panel; a click before its Start runs.
