@@ -640,13 +640,11 @@ namespace common
                     }
                 }
                 // A downloadProgress of 0 or less turns off early closing; otherwise the progress
-                // loader leaves the running list once it reaches that value.
+                // display is closed once the loader reaches that value, and the loader, kept in the
+                // running list without its proxy, loads on to its completion.
                 if (assetLoaderProxy.downloadProgress > 0f && assetLoaderProxyLoader.loadVal >= assetLoaderProxy.downloadProgress)
                 {
-                    if (listLoadingAssetLoader.Contains(assetLoaderProxyLoader))
-                    {
-                        listLoadingAssetLoader.Remove(assetLoaderProxyLoader);
-                    }
+                    assetLoaderProxyLoader.opt.assetLoaderProxy = null;
                     assetLoaderProxy.AssetLoadComplete(assetLoaderProxyLoader.opt);
                     assetLoaderProxyLoader = null;
                     assetLoaderProxy = null;

@@ -224,15 +224,15 @@ namespace common
                     mLoaderOption.Proxy.Complete(mLoaderOption.Name);
                 }
             }
-            // The loader is cleared before the callback runs, so a handler that queues new work
-            // starts a fresh loader rather than merging into this one.
+            // The loader and its timer are cleared before the callback runs, so a handler that
+            // queues new work starts a fresh loader, with its own timer, rather than merging into this one.
             onLoadingOption.Results = null;
             onLoadingOption = null;
+            RemoveTimer();
             if(mLoaderOption.CompleteHandle != null)
             {
                 mLoaderOption.CompleteHandle(results, mLoaderOption.Name);
             }
-            RemoveTimer();
             Check2ExecuteLoader();
         }
 

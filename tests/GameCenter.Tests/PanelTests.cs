@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using common;
 using UnityEngine;
@@ -167,10 +171,12 @@ namespace GameCenter.Tests
         {
             public readonly List<float> progress = new List<float>();
             public float unpackProgress { get { return 0f; } }
-            public float downloadProgress { get { return 0f; } }
+            public float close;
+            public int completed;
+            public float downloadProgress { get { return close; } }
             public void AssetLoadStart(AssetLoaderOption a) { }
             public void AssetLoadProgress(AssetLoaderOption a, float f) { progress.Add(f); }
-            public void AssetLoadComplete(AssetLoaderOption a) { }
+            public void AssetLoadComplete(AssetLoaderOption a) { completed++; }
             public void AssetLoadError(AssetLoaderOption a) { }
         }
 
@@ -183,6 +189,63 @@ namespace GameCenter.Tests
             AssetLoaderUtils.get().loadAssetByUrl("test/asset", null, null, null, proxy);
             Assert.True(Engine.RunUntil(() => AssetLoaderUtils.get().isLoaded("test/asset"), 1f));
             Assert.Equal(1f, proxy.progress[proxy.progress.Count - 1]);
+        }
+
+        [Fact]
+        public void LoaderWhoseProgressDisplayClosedEarlyStillCompletes()
+        {
+            Start();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var rest = new ManualResetEventSlim();
+            // Half the body at once, the rest once the test has seen the display closed.
+            Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    var reader = new StreamReader(stream);
+                    while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                    var half = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 4\r\n\r\nab");
+                    stream.Write(half, 0, half.Length);
+                    rest.Wait(10000);
+                    stream.Write(Encoding.ASCII.GetBytes("cd"), 0, 2);
+                }
+            });
+            var proxy = new Proxy { close = 0.4f };
+            object loaded = null;
+            var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/half";
+            AssetLoaderUtils.get().loadAssetByUrl(url, (o, asset) => loaded = asset, null, null, proxy);
+            Assert.True(Runtime.UntilReal(() => proxy.completed == 1, 10));
+            rest.Set();
+            Assert.True(Runtime.UntilReal(() => loaded != null, 5));
+            Assert.Equal("abcd", loaded);
+            Assert.Equal(1, proxy.completed);
+            listener.Stop();
+        }
+
+        class MultiProxy : IMultiLoaderProxy
+        {
+            public readonly List<string> started = new List<string>();
+            public float unpackProgress { get { return 0.01f; } }
+            public float downloadProgress { get { return 0f; } }
+            public void Start(string s) { started.Add(s); }
+            public void Progress(float progress, int currentIndex, int totalCount, string name) { }
+            public void Complete(string name) { }
+        }
+
+        [Fact]
+        public void GroupQueuedFromACompletionStillGetsItsSlowLoadNotice()
+        {
+            Start();
+            Panel("test/first");
+            Panel("test/second");
+            var proxy = new MultiProxy();
+            bool done = false;
+            MultiLoaderUtils.eso().esp(new[] { "test/first" }, "first", (assets, name) =>
+                MultiLoaderUtils.eso().esq(new[] { "test/second" }, "second", (a, n) => done = true, proxy));
+            Assert.True(Engine.RunUntil(() => done, 1f));
+            Assert.Equal(new[] { "second" }, proxy.started);
         }
 
         [Fact]
