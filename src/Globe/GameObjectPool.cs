@@ -81,7 +81,8 @@ namespace Globe
             if (pool.ContainsKey(resName))
             {
                 // Returns the first inactive object. An object that was destroyed outside the pool
-                // compares equal to null in Unity, so reading activeSelf on it throws.
+                // compares equal to null in Unity and reading activeSelf on it throws, so it is dropped first.
+                pool[resName].RemoveAll(delegate (GameObject tempItem) { return tempItem == null; });
                 return pool[resName].Find(delegate (GameObject tempItem)
                 {
                     return !tempItem.activeSelf;
