@@ -484,6 +484,13 @@ public class SerialConnectionDorviBex : SerialConnectionCpp
                         _lyyo1Data.Add(_pBuffer[1]);
                         if (_lyyo1Data.Count > 2)
                         {
+                            // A length shorter than the header itself is line noise: the header
+                            // is dropped and the search for the next one starts over.
+                            if (_lyyo1Data[2] < 3)
+                            {
+                                _lyyo1Data.Clear();
+                                continue;
+                            }
                             // Example: bytes D3 B7 05 x y give a 5-byte packet. Any later bytes
                             // stay in the list as the start of the next packet.
                             if (_lyyo1Data.Count >= _lyyo1Data[2])//读取到一个数据包的长度

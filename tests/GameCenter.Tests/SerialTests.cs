@@ -177,6 +177,23 @@ namespace GameCenter.Tests
         }
 
         [Fact]
+        public void StandbyTimeIsCachedAndAKeyHeaderOfNoLengthIsSkipped()
+        {
+            StartLobby(c => { OldProtocol(c); c.ConnectCJ = true; c.DeviceStyleS = true; });
+            var board = Device(new SerialBoard(BoardPort, BoardProtocol.OldCJ));
+            Run(0.5f);
+            // Standby: 10 minutes at price 30; the minutes are what the cache keeps.
+            board.Send(0x03, 0, 10, 0, 30, 0);
+            Assert.NotNull(Reply(board, 0x03));
+            Assert.Equal(10, CommonModel.Instance.ConsumeSpanCache);
+
+            // Noise on the key channel: a D3 B7 header whose length is 0; the next key frame still counts.
+            board.Write(0xA1, 0xD3, 0xA1, 0xB7, 0xA1, 0x00);
+            board.SendKey(0x06, 100, 1);
+            Assert.True(Run(() => Debug.Snapshot().Any(l => l.EndsWith("继续游戏状态100:1")), 3));
+        }
+
+        [Fact]
         public void PowerOffGoesToTheBoardsPowerRelay()
         {
             StartLobby(OldProtocol);

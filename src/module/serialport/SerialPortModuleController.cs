@@ -179,7 +179,8 @@ namespace module.serialport
                         break;
                     }
                     // Both values are read little-endian from offsets 1 and 3; the log prints them
-                    // in the other order, and the value from offset 3 goes into ConsumeSpanCache.
+                    // in the other order. The time from offset 1 goes into ConsumeSpanCache, as the
+                    // key board's standby setting does.
                     int spanTime = BitConverter.ToUInt16(msg, 1);
                     int spanPrice = BitConverter.ToUInt16(msg, 3);
                     bool hasnetwork = CommonModel.Instance.HasNetwork;
@@ -188,7 +189,7 @@ namespace module.serialport
                     {
                         SendData(data_pid, new byte[] { 0x01 });
                         Log.Data("发送【请求续费金额】");
-                        CommonModel.Instance.ConsumeSpanCache = spanPrice;
+                        CommonModel.Instance.ConsumeSpanCache = spanTime;
                         HttpRequest.Instance.BuyGameTime(spanTime * 60);
                     }
                     else
