@@ -45,7 +45,7 @@ public class DorvibexTcpConnection
     public DorvibexTcpConnection()
     {
         buf = new byte[4096];
-        notificationQueue = new Queue();
+        notificationQueue = Queue.Synchronized(new Queue());
     }
 
     public static DorvibexTcpConnection GetInstance()
@@ -72,8 +72,14 @@ public class DorvibexTcpConnection
 
     public void Connect(string _address, int _port)
     {
-        if (null == sock)
+        if (null == sock || !Connecting && !Connected)
         {
+            // A socket whose connect failed or whose link dropped can't connect again: a new one
+            // takes its place.
+            if (null != sock)
+            {
+                sock.Close();
+            }
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.NoDelay, true);
         }
@@ -211,14 +217,28 @@ public class DorvibexTcpConnection
                     EnqueueNotification("testTcpDiff", s);
                     continue;
                 }
+                // Nothing read: the peer closed the stream or the link failed. Unless Shutdown let
+                // go of this thread, the socket is closed, so Connected turns false, and the owner
+                // hears of it as a failed connection; a line cut off by the drop is dropped too.
+                Socket closed = sock;
+                if (closed != null && thr == Thread.CurrentThread)
+                {
+                    closed.Close();
+                    bufIndex = 0;
+                    overflow = false;
+                    if (ConnectionHandler != null)
+                    {
+                        EnqueueNotification(onConnect, false);
+                    }
+                }
             }
             Thread.Sleep(50);
         }
     }
 
     /// <summary>
-    /// A read that fails because the socket was closed or reset reads nothing; the loop then
-    /// waits, and ends once Shutdown has let go of its thread.
+    /// A read that fails because the socket was closed or reset reads nothing, as a closed stream
+    /// does; the loop ends once Shutdown has let go of its thread.
     /// </summary>
     private int Receive()
     {

@@ -58,6 +58,11 @@ public class TcpCameraHitTestInput : IHitTestInput
 
     public void UnInitialDetectArea()
     {
+        TcpHitTestConnection.Instance().mOnConnectHandle -= OnClientConnectHandler;
+        TcpHitTestConnection.Instance().mOnExceptionHandle -= OnClientExceptionHandler;
+        TcpHitTestConnection.Instance().mOnHitTest -= OnClientReceiveMessage;
+        TcpHitTestConnection.Instance().mOnLogin -= OnClientAfterLoginHandler;
+        TcpHitTestConnection.Instance().mTestMsg -= OnLogMessage;
         TcpHitTestConnection.Instance().Close();
     }
 

@@ -64,7 +64,7 @@ public class TcpHitTestConnection
         // ReceiveCallback.
         _readBuffer = new byte[2048];
         _bufferLen = _readBuffer.Length - RevLimit;
-        _receiveQueue = new Queue();
+        _receiveQueue = Queue.Synchronized(new Queue());
     }
 
     static public TcpHitTestConnection Instance()
@@ -174,6 +174,9 @@ public class TcpHitTestConnection
         try
         {
             _socket.EndConnect(ar);
+            // A new stream starts with a header, whatever a dropped one left half read.
+            _dataLength = 0;
+            _currentDataLength = 0;
             _socket.BeginReceive(_readBuffer, 0, Limit, SocketFlags.None, ReceiveCallback, null);
 
             Debug.Log("热点挖掘连接成功？");
@@ -520,13 +523,15 @@ public class TcpHitTestConnection
 
             if (tPack.pnum == CONNECT_CODE)
             {
-                // Invoked without a null check; CONNECT_CODE is only queued when mOnConnectHandle
-                // was set at that time.
-                mOnConnectHandle((bool)tPack.p);
+                // CONNECT_CODE is only queued when mOnConnectHandle was set at that time; the
+                // camera input may have let go of it since (UnInitialDetectArea).
+                if (mOnConnectHandle != null)
+                    mOnConnectHandle((bool)tPack.p);
             }
             else if (tPack.pnum == EXCEPTION_CODE)
             {
-                mOnExceptionHandle((Exception)tPack.p);
+                if (mOnExceptionHandle != null)
+                    mOnExceptionHandle((Exception)tPack.p);
             }
 
             else

@@ -36,7 +36,7 @@ namespace common
         public PrinterSocketConnection()
         {
             buffer = new byte[1024];
-            mMessageThread = new Queue();
+            mMessageThread = Queue.Synchronized(new Queue());
 
             // Hooks its own reconnect logic onto onConnect. So onConnect is never null, and
             // failures are always queued rather than logged.
@@ -146,7 +146,7 @@ namespace common
             {
                 m_socket.EndConnect(socket);
                 //receive bytes
-                m_socket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(SP_ReceiveHead), null);
+                m_socket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(SP_ReceiveHead), m_socket);
 
                 Debug.Log(CL.GetL(400000015), null);
                 if (onConnect != null)
@@ -170,11 +170,18 @@ namespace common
         void SP_ReceiveHead(IAsyncResult result)
         {
             int read = EndReceive(result);
-            // The count is updated before the zero check. A closed stream still ends reception,
-            // with no notification.
+            // The count is updated before the zero check. A closed stream ends reception: the
+            // socket that read it, unless Connect or a close already replaced it, is closed so
+            // connected turns false, and the failure is queued, which starts the reconnect.
             haveReadedBytes += read;
             if (read == 0)
             {
+                Socket socket = (Socket)result.AsyncState;
+                if (socket == m_socket)
+                {
+                    socket.Close();
+                    EnqueueMsg(SOCKET_CONNECT, false);
+                }
                 return;
             }
             try
@@ -182,7 +189,7 @@ namespace common
 
                 if (haveReadedBytes < BUFFER_SIZE)
                 {
-                    m_socket.BeginReceive(buffer, haveReadedBytes, (BUFFER_SIZE - haveReadedBytes), SocketFlags.None, new AsyncCallback(SP_ReceiveHead), null);
+                    m_socket.BeginReceive(buffer, haveReadedBytes, (BUFFER_SIZE - haveReadedBytes), SocketFlags.None, new AsyncCallback(SP_ReceiveHead), m_socket);
                     return;
                 }
 
@@ -249,13 +256,14 @@ namespace common
         }
 
         /// <summary>
-        /// A read that fails because the socket was closed or reset counts as a closed stream (0).
+        /// Ends a read on the socket that began it (its state); a read that fails because the socket
+        /// was closed or reset counts as a closed stream (0).
         /// </summary>
         int EndReceive(IAsyncResult result)
         {
             try
             {
-                return m_socket.EndReceive(result);
+                return ((Socket)result.AsyncState).EndReceive(result);
             }
             catch (Exception)
             {
@@ -271,7 +279,7 @@ namespace common
 
             bufferExtendPointer = 0;
             haveReadedBytes = 0;
-            m_socket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(SP_ReceiveHead), null);
+            m_socket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(SP_ReceiveHead), m_socket);
         }
 
 

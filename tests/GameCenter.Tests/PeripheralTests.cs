@@ -230,6 +230,94 @@ namespace GameCenter.Tests
             }
         }
 
+        [Fact]
+        public void TheCameraInputLetsGoOfTheLinkWhenItIsClosed()
+        {
+            using (var camera = new CameraService().Start())
+            {
+                StartHitTestLobby();
+                int calls = 0;
+                var input = new TcpCameraHitTestInput { OnCall = points => calls++ };
+                input.InitialDetectArea();
+                Assert.True(LoggedIn(camera));
+                input.UnInitialDetectArea();
+                input.InitialDetectArea();
+                Assert.True(LoggedIn(camera, 2));
+                camera.SendHit(0, (700f, 568f));
+                Assert.True(Until(() => calls > 0));
+                Engine.Run(0.1f);
+                Assert.Equal(1, calls);
+                Assert.Equal(2, camera.Sessions.Length);
+            }
+        }
+
+        [Fact]
+        public void ACameraLinkDroppedMidPacketLeavesNothingBehindForTheNextOne()
+        {
+            StartLobby();
+            var connection = TcpHitTestConnection.Instance();
+            var hits = new List<m_hit_toc>();
+            connection.mOnHitTest += hits.Add;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            connection.Connect("127.0.0.1", port);
+            using (var first = listener.AcceptTcpClient())
+            {
+                // A header that announces 100 bytes, then 50 of them, then the link drops.
+                first.GetStream().Write(new byte[] { 0, 100, 3 }.Concat(new byte[50]).ToArray());
+                Thread.Sleep(300);
+            }
+            connection.Close();
+            connection.Connect("127.0.0.1", port);
+            using (var second = listener.AcceptTcpClient())
+            {
+                var payload = System.Text.Encoding.UTF8.GetBytes("{\"camera\":0,\"points\":[{\"x\":700.0,\"y\":568.0}]}");
+                var frame = new byte[] { 0, (byte)payload.Length, 3 }.Concat(payload).ToArray();
+                // The packet comes in two pieces.
+                second.GetStream().Write(frame, 0, 13);
+                Thread.Sleep(300);
+                second.GetStream().Write(frame, 13, frame.Length - 13);
+                Assert.True(Until(() => hits.Count > 0, 2));
+                Assert.Equal(700f, hits[0].points[0].x);
+            }
+            listener.Stop();
+            connection.Close();
+        }
+
+        [Fact]
+        public void APrinterOrLineServerThatClosesTheLinkIsConnectedAgain()
+        {
+            using (var printer = new PrinterPeer().Start())
+            using (var server = new LineServer().Start())
+            {
+                var connection = ConnectPrinter(StartLobby(), printer, new List<int>());
+                Assert.True(Until(() => connection.connected));
+                printer.DropClients();
+                Assert.True(Until(() => printer.Accepted == 2 && connection.connected));
+                connection.ClosePrinterConnect();
+
+                var line = DorvibexTcpConnection.GetInstance();
+                var states = new List<bool>();
+                var lines = new List<string>();
+                line.ConnectionHandler = states.Add;
+                line.MessageInvocation = lines.Add;
+                line.Connect(server.Host, server.Port);
+                Assert.True(Until(() => states.Count == 1));
+                server.DropClients();
+                Assert.True(Until(() => states.Count == 2));
+                Assert.False(states[1]);
+                Assert.False(line.Connected);
+                line.ContinueConnect();
+                Assert.True(Until(() => states.Count == 3));
+                Assert.Equal(new[] { true, false, true }, states);
+                server.SendLine("again");
+                Assert.True(Until(() => lines.Count == 1));
+                Assert.Equal("again\r\n", lines[0]);
+                line.Shutdown();
+            }
+        }
+
         static PrinterSocketConnection ConnectPrinter(Pump pump, PrinterPeer printer, List<int> statuses)
         {
             var connection = new PrinterSocketConnection();
