@@ -17,7 +17,7 @@ public class AppRoot : MonoBehaviour
         CommonModel.Instance.OrderURL = CommonModel.Instance.MachineID;
     }
 
-    void Start()
+    System.Collections.IEnumerator Start()
     {
         module.serialport.SerialPortModuleController.DEKA_Controller.Connect();
         var portConfig = CommonModel.Instance.ReadPortConfig();
@@ -25,6 +25,9 @@ public class AppRoot : MonoBehaviour
         {
             SocketConnection.GetInstance().Connect(portConfig.SocketHost, portConfig.SocketPort);
         }
+        // The code's reply opens the push channel, which UIGameCenter's Start makes: the request
+        // waits a frame, so every Start has run whatever their order.
+        yield return null;
         if (HttpRequest.Instance != null)
         {
             HttpRequest.Instance.GetQRCodeFromPinter();
