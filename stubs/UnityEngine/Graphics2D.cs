@@ -43,7 +43,6 @@ namespace UnityEngine
         public SortingLayer(int id, string name) { this.id = id; this.name = name; }
         public int id { get; }
         public string name { get; }
-        public int value { get { return GetLayerValueFromID(id); } }
         public static SortingLayer[] layers { get; set; } = { new SortingLayer(0, "Default") };
         public static int GetLayerValueFromID(int id) { return Math.Max(0, Array.FindIndex(layers, l => l.id == id)); }
     }
