@@ -285,7 +285,7 @@ public class BrocastOption
     /// </summary>
     public int distance = 100;
     public string message;
-    private static int autoPriority;
+    private static int nextId;
     public int id { get; private set; }
     public Text msgText;
     public bool measure;
@@ -294,7 +294,7 @@ public class BrocastOption
     public BrocastOption(string msg, int priority = 0, int distance = 100)
     {
         // Ids increase in creation order and act as the tie-breaker when priorities are equal.
-        id = autoPriority++;
+        id = nextId++;
         this.priority = priority;
         message = msg;
         this.distance = distance;

@@ -521,7 +521,7 @@ public class CheckUpdate : MonoBehaviour
         else
         {
             var set = new HashSet<int>();
-            var guard_ids = PlayerRefUtils.GetGameIds();
+            var guard_ids = PlayerRefUtils.GetGameIdsToDelete();
             if (guard_ids.Count > 0)
             {
                 foreach (var v in guard_ids)
@@ -642,7 +642,7 @@ public class CheckUpdate : MonoBehaviour
         {
             PlayerRefUtils.isDataUpdated = true;
         }
-        PlayerRefUtils.SetGameIds(failed);
+        PlayerRefUtils.SetGameIdsToDelete(failed);
     }
 
     void Ensure_game_attribute_as_normal(GameSetting note, string dir)

@@ -46,7 +46,7 @@ public class CommonGameStart:ModelMessageCarer
         seq.Append(Rounds[0].parent.DOScale(1f, 0.35f));
         seq.AppendInterval(0.35f);
         // Exit starts after the grow, shrink and a 0.35 s hold.
-        seq.AppendCallback(entryLeftToCenter);
+        seq.AppendCallback(ExitToLeft);
 
         backgroundImage = GetComponent<Image>();
         backgroundImage.GetComponent<CanvasRenderer>().SetAlpha(0);
@@ -78,7 +78,7 @@ public class CommonGameStart:ModelMessageCarer
         }
     }
 
-    void entryLeftToCenter()
+    void ExitToLeft()
     {
         var parentRect = (transform as RectTransform).rect;
 

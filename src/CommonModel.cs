@@ -1409,9 +1409,9 @@ public class CommonModel : common.ModelBase
     public void OnServerDeleteGames(List<int> ids)
     {
         if (ids == null || ids.Count == 0) return;
-        var all = PlayerRefUtils.GetGameIds();
+        var all = PlayerRefUtils.GetGameIdsToDelete();
         all.AddRange(ids);
-        PlayerRefUtils.SetGameIds(all);
+        PlayerRefUtils.SetGameIdsToDelete(all);
     }
 
     public void GotoPage(string pageName)

@@ -40,16 +40,16 @@ public class GameVideoPlayer : MonoBehaviour
             }
         }
 
-        OnGameVideoStarted?.Invoke(playerId);
+        OnGameVideoStarted?.Invoke(playingGameId);
         CommonModel.Instance.SetRestartGameSign("游戏视频正在播放中...");
     }
     void OnEndHandler(VideoPlayer source)
     {
-        OnGameVideoEnded?.Invoke(playerId);
+        OnGameVideoEnded?.Invoke(playingGameId);
     }
     public GameVideoState OnGameVideoStarted;
     public GameVideoState OnGameVideoEnded;
-    int playerId;
+    int playingGameId;
 
     /// <summary>
     /// 播放指定游戏的视频
@@ -69,7 +69,7 @@ public class GameVideoPlayer : MonoBehaviour
             ClearRenderTexture(videoPlayer.targetTexture);
         }
 
-        playerId = gameId;
+        playingGameId = gameId;
         videoPlayer.url = ConsUtils.PATH_FILE + tempFilePath;
 
         return true;

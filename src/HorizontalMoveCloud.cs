@@ -58,7 +58,7 @@ public class HorizontalMoveCloud : MonoBehaviour
         }
     }
 
-    float randomY()
+    float randomGap()
     {
         // Extra gap between recycled clouds: 0 to 290 in steps of 10.
         return Random.Range(0, 30) * 10;
@@ -88,7 +88,7 @@ public class HorizontalMoveCloud : MonoBehaviour
                 replaceCloud(lastRt);
 
                 var p = firstTransform.localPosition;
-                p.x -= lastRt.rect.width + randomY(); ;
+                p.x -= lastRt.rect.width + randomGap(); ;
                 p.y = Random.Range(-5, 6) * 50;
                 lastRt.localPosition = p;
             }
@@ -108,7 +108,7 @@ public class HorizontalMoveCloud : MonoBehaviour
                 replaceCloud(firstRt);
 
                 var p = lastTransform.localPosition;
-                p.x += firstRt.rect.width + randomY(); ;
+                p.x += firstRt.rect.width + randomGap(); ;
                 p.y = Random.Range(-5, 6) * 50;
                 firstRt.localPosition = p;
             }

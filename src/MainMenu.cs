@@ -40,9 +40,9 @@ public class MainMenu : ModelMessageCarer
     }
     void Start()
     {
-        GameBtn1.onClick.AddListener(BtnBuy);
-        GameBtn2.onClick.AddListener(BtnTrial);
-        GameBtn3.onClick.AddListener(BtnBuy2);
+        GameBtn1.onClick.AddListener(OnGame1Click);
+        GameBtn2.onClick.AddListener(OnGame2Click);
+        GameBtn3.onClick.AddListener(OnGame3Click);
 
         TierInArgs();
         // Skipped when empty, since Random.Range(0, 0) would index an empty array.
@@ -109,14 +109,14 @@ public class MainMenu : ModelMessageCarer
         while (true);
     }
 
-    private void BtnBuy()
+    private void OnGame1Click()
     {
         if (fgm) return;
         fgm = true;
         GameBtn1.GetComponentInChildren<ParticleSystem>().Play();
         JumpGame(1);
     }
-    private void BtnTrial()
+    private void OnGame2Click()
     {
         if (fgm) return;
         fgm = true;
@@ -124,7 +124,7 @@ public class MainMenu : ModelMessageCarer
 
         JumpGame(2);
     }
-    private void BtnBuy2()
+    private void OnGame3Click()
     {
         if (fgm) return;
         fgm = true;

@@ -14,13 +14,13 @@ public class MoveTargetHorizontal : MonoBehaviour
 
     void Start()
     {
-        entryToCenter();
+        StartCrossing();
     }
 
     /// <summary>
     /// Picks a direction at random each trip, so the character keeps crossing until destroyed.
     /// </summary>
-    void entryToCenter()
+    void StartCrossing()
     {
         // rd 50%
         if (Random.value > 0.5f)
@@ -77,6 +77,6 @@ public class MoveTargetHorizontal : MonoBehaviour
 
     void onComplete()
     {
-        entryToCenter();
+        StartCrossing();
     }
 }

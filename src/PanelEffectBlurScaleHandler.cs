@@ -97,10 +97,9 @@ public class PanelEffectBlurScaleHandler : PanelEffectHandlerBase
     Hashtable GetScaleTweenHash(GameObject go)
     {
         float _originalScale = 1;
-        // The name aside, this value is a tween time: 0.2 - 0.05 = 0.15s. That keeps the scale
-        // shorter than the 0.2s mask fade.
-        float _targetScale = DURATION - 0.05f;
-        Hashtable hashtable = iTween.Hash(iTween.iTweenArgs.scale,Vector3.one * 1.5f, iTween.iTweenArgs.time, _targetScale, iTween.iTweenArgs.easetype, iTween.EaseType.easeInOutCubic);
+        // 0.2 - 0.05 = 0.15s keeps the scale shorter than the 0.2s mask fade.
+        float _duration = DURATION - 0.05f;
+        Hashtable hashtable = iTween.Hash(iTween.iTweenArgs.scale,Vector3.one * 1.5f, iTween.iTweenArgs.time, _duration, iTween.iTweenArgs.easetype, iTween.EaseType.easeInOutCubic);
         // The layer is reset to scale 1 before the tween runs to 1.5, so a repeated run always
         // starts from the same size.
         if (go.transform.localScale.x != _originalScale || go.transform.localScale.y != _originalScale)
@@ -120,8 +119,8 @@ public class PanelEffectBlurScaleHandler : PanelEffectHandlerBase
         // The restore starts from 1.2 rather than the 1.5 reached earlier, so the scale jumps once
         // before it eases back to 1 over 0.15s.
         float _originalScale = 1.2f;
-        float _targetScale = DURATION - 0.05f;
-        Hashtable hashtable = iTween.Hash(iTween.iTweenArgs.scale, Vector3.one, iTween.iTweenArgs.time, _targetScale, iTween.iTweenArgs.easetype, iTween.EaseType.easeInOutCubic);
+        float _duration = DURATION - 0.05f;
+        Hashtable hashtable = iTween.Hash(iTween.iTweenArgs.scale, Vector3.one, iTween.iTweenArgs.time, _duration, iTween.iTweenArgs.easetype, iTween.EaseType.easeInOutCubic);
         if (target.transform.localScale.x != _originalScale || target.transform.localScale.y != _originalScale)
         {
             target.transform.localScale = Vector3.one * _originalScale;

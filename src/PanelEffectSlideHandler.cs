@@ -70,9 +70,9 @@ public class PanelEffectSlideHandler : PanelEffectHandlerBase
     }
 
     /// <summary>
-    /// The name aside, this is the slide duration in seconds (0.8) shared by all three tweens.
+    /// The slide duration in seconds (0.8) shared by all three tweens.
     /// </summary>
-    float overshootDis = 0.8f;
+    float slideDuration = 0.8f;
     /// <summary>
     /// 幻灯片显示面板的特效
     /// </summary>
@@ -80,7 +80,7 @@ public class PanelEffectSlideHandler : PanelEffectHandlerBase
     /// <returns></returns>
     Hashtable GetTweenHash(GameObject target)
     {
-        float _duration = overshootDis;
+        float _duration = slideDuration;
 
         Vector3 _fromPos, _toPosition;
 
@@ -129,7 +129,7 @@ public class PanelEffectSlideHandler : PanelEffectHandlerBase
     /// <returns></returns>
     Hashtable GetSlideTweenHash(GameObject go)
     {
-        float _duration = overshootDis;
+        float _duration = slideDuration;
         Vector3 _fromPos, _toPosition;
         var _rect = (go.transform as RectTransform).rect;
         var _parentRect = ((go.transform.parent as RectTransform).rect);
@@ -172,7 +172,7 @@ public class PanelEffectSlideHandler : PanelEffectHandlerBase
 
     Hashtable GetTweenHash2(GameObject target)
     {
-        float _duration = overshootDis;
+        float _duration = slideDuration;
 
         Vector3 _fromPos, _toPosition;
 

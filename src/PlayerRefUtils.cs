@@ -400,12 +400,12 @@ public class PlayerRefUtils
     /// <summary>
     /// 待删除的游戏id，与invalidIds同一存储
     /// </summary>
-    public static List<int> GetGameIds()
+    public static List<int> GetGameIdsToDelete()
     {
         return PlayerPrefs.GetString(PlayerRefType.INVALID_IDS).ToIntList(',');
     }
 
-    public static void SetGameIds(List<int> value)
+    public static void SetGameIdsToDelete(List<int> value)
     {
         PlayerPrefs.SetString(PlayerRefType.INVALID_IDS, string.Join(",", value));
     }

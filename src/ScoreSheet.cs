@@ -18,11 +18,11 @@ public class ScoreSheet : MonoBehaviour
         sp.SetIntData(score, AlignType.CENTER, true);
         if (needMove)
         {
-            StartCoroutine(Move());
+            StartCoroutine(HideAfterDelay());
         }
     }
 
-    private IEnumerator Move()
+    private IEnumerator HideAfterDelay()
     {
         yield return new WaitForSeconds(0.5f);
         SetHide();

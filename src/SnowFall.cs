@@ -23,15 +23,15 @@ public class SnowFall : MonoBehaviour
     /// <summary>
     /// Seconds to wait between spawns, one per band in Times.
     /// </summary>
-    readonly float[] Counts = new float[] { 1f, 1f, 1f };
+    readonly float[] SpawnIntervals = new float[] { 1f, 1f, 1f };
     /// <summary>
     /// One value per band in Times; it is stored in amount, which the spawner does not read.
     /// </summary>
-    readonly int[] Intervals = new int[] { 10, 10, 10 };
+    readonly int[] SpawnAmounts = new int[] { 10, 10, 10 };
 
     List<SnowItem> items;
 
-    float startInterval;
+    float cycleStartTime;
     public Image Mask;
     float interval;
     int amount;
@@ -42,10 +42,10 @@ public class SnowFall : MonoBehaviour
     protected void Start()
     {
         items = new List<SnowItem>();
-        startInterval = Time.time;
+        cycleStartTime = Time.time;
 
-        interval = Counts[0];
-        amount = Intervals[0];
+        interval = SpawnIntervals[0];
+        amount = SpawnAmounts[0];
 
         // Hide the mask at once so it can fade in when snowing begins.
         Mask.CrossFadeAlpha(0f, 0f, true);
@@ -75,22 +75,22 @@ public class SnowFall : MonoBehaviour
     /// </summary>
     void AdjustInterval()
     {
-        float span = Time.time - startInterval;
+        float span = Time.time - cycleStartTime;
 
         int count = Times.Count;
         // Past the last bound (60 s) the cycle restarts from zero.
         if (span >= Times[count - 1])
         {
             span = 0;
-            startInterval = Time.time;
+            cycleStartTime = Time.time;
         }
 
         for (int i = 0; i < count; i++)
         {
             if (span <= Times[i])
             {
-                amount = Intervals[i];
-                interval = Counts[i];
+                amount = SpawnAmounts[i];
+                interval = SpawnIntervals[i];
                 break;
             }
         }

@@ -170,7 +170,7 @@ namespace GameCenter.Tests
             Assert.True(Engine.RunUntil(() => !Host.Scenes.Show().Any(l => l.EndsWith(": toast text")), 5f));
         }
 
-        // ---- while playing and idle (#7) ----
+        // ---- while playing and idle ----
 
         [Fact]
         public void RemainingTimeCountsDownOnScreen()
