@@ -259,7 +259,7 @@ public class AudioPlayer : MonoBehaviour
     /// 语音播报: the announcement is the clip named by its text, played as a sound effect.
     /// </summary>
     /// <param name="text"></param>
-    public void SwitchCRadio(string text)
+    public void PlayAnnouncement(string text)
     {
         PlayActionOneShort(text);
     }

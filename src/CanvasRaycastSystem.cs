@@ -56,7 +56,7 @@ public class CanvasRaycastSystem : MonoBehaviour
             helper.layerId = SortingLayer.GetLayerValueFromID(raycaster.Canvas.sortingLayerID);
             // The order is scaled by int.MaxValue so the tiny index offset never changes the order
             // between different sortingOrder values.
-            helper.sortKei = raycaster.Canvas.sortingOrder * (double)int.MaxValue + i * 0.0001f;//因为sortingOrder排序只会相对于同个layer,所以也要加上sortingLayerID 
+            helper.sortKey = raycaster.Canvas.sortingOrder * (double)int.MaxValue + i * 0.0001f;//因为sortingOrder排序只会相对于同个layer,所以也要加上sortingLayerID 
             raycasterList.Add(helper);
         }
 
@@ -100,7 +100,7 @@ class Helper
 {
     public CanvasRaycaster raycaster;
     public int layerId;
-    public double sortKei;
+    public double sortKey;
 }
 
 class SortCompare : IComparer<Helper>
@@ -121,11 +121,11 @@ class SortCompare : IComparer<Helper>
             return 1;
         }
 
-        if (x.sortKei < y.sortKei)
+        if (x.sortKey < y.sortKey)
         {
             return -1;
         }
-        else if (x.sortKei > y.sortKei)
+        else if (x.sortKey > y.sortKey)
         {
             return 1;
         }

@@ -767,7 +767,7 @@ public class CommonModel : common.ModelBase
 
     public void PutUserContrbuteIds(List<int> userContrbuteIds)
     {
-        var lastIds = PlayerRefUtils.GetLastUserContrbuteIds();
+        var lastIds = PlayerRefUtils.GetLastUserContributeIds();
         if (userContrbuteIds == null) userContrbuteIds = new List<int>();
         if (lastIds == null) lastIds = new List<int>();
 
@@ -787,7 +787,7 @@ public class CommonModel : common.ModelBase
             if (isSame) return;
         }
         
-        PlayerRefUtils.SetLastUserContrbuteIds(userContrbuteIds);
+        PlayerRefUtils.SetLastUserContributeIds(userContrbuteIds);
         Event(EventID.UPDATE_USER_CONTRIBUTE);
     }
 
@@ -1307,7 +1307,7 @@ public class CommonModel : common.ModelBase
     {
         isShutdown = hour >= 0 && hour <= 23 && minute >= 0 && minute <= 59;
         if (!isShutdown) return;
-        PlayerRefUtils.saveShunDownTimeHourAndMin(hour, minute);
+        PlayerRefUtils.saveShutDownTimeHourAndMin(hour, minute);
         var now = DateTime.Now;
         shutdownTime = new DateTime(now.Year, now.Month, now.Day, hour, minute, 0);
         if (shutdownTime <= now) shutdownTime = shutdownTime.AddDays(1);

@@ -92,7 +92,7 @@ public class GameIdleVideoPlayer : ModelMessageCarer
     public void UIEventPlayNext()
     {
         int maxTry = 10;
-        var findList = CommonModel.Instance.DisableGameIds;
+        var disabledGameIds = CommonModel.Instance.DisableGameIds;
         var gameSettings = LocalDataUtil.GetGameSettings();
         if (gameSettings == null || gameSettings.Count == 0)
         {
@@ -108,7 +108,7 @@ public class GameIdleVideoPlayer : ModelMessageCarer
             if (recordIndex >= gameSettings.Count || recordIndex < 0) recordIndex = 0;
 
             var gameSetting = gameSettings[recordIndex];
-            if (findList != null && findList.Contains(gameSetting.id)) continue;
+            if (disabledGameIds != null && disabledGameIds.Contains(gameSetting.id)) continue;
 
             if (FindVideo(gameSetting.id)) break;
         }

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// </summary>
 public class LayerManager
 {
-    private float maskAlpha = 0.6f;
+    private float maskAlpha = DefaultMaskAlpha;
     Dictionary<LayerType, RectTransform> layerRoots;
     private Dictionary<string, ResourceLoadOption> loadOptions = new Dictionary<string, ResourceLoadOption>();
     private Dictionary<string, List<string>> dependentPanels = new Dictionary<string, List<string>>();
@@ -90,7 +90,7 @@ public class LayerManager
         {
             go.AddComponent<GraphicRaycaster>();
         }
-        var fitter = go.AddComponent<CanvasScalerFitter>();
+        go.AddComponent<CanvasScalerFitter>();
 
         return go;
     }
@@ -105,8 +105,7 @@ public class LayerManager
         float r = ((rgb & 0xff0000) >> 16) / 255f;
         float g = ((rgb & 0xff00) >> 8) / 255f;
         float blue = ((rgb & 0xff)) / 255f;
-        Color color = new Color(r, g, blue, alpha);
-        return color;
+        return new Color(r, g, blue, alpha);
     }
     public const uint DefaultMaskColor = 0;
     public const float DefaultMaskAlpha = 0.6f;
@@ -181,9 +180,8 @@ public class LayerManager
             {
                 if (fadeTimerId == 0)
                 {
-                    float fadeTime = FadeDuration;
-                    fadeTimerId = TimerUtils.getInstance().StartTimer(fadeTime, OnMaskFadeOver, null, 1f);
-                    FadeMask(1f, 0, fadeTime);
+                    fadeTimerId = TimerUtils.getInstance().StartTimer(FadeDuration, OnMaskFadeOver, null, 1f);
+                    FadeMask(1f, 0, FadeDuration);
                 }
             }
         }
@@ -602,7 +600,7 @@ public class LayerManager
     {
         GameObject target = (GameObject)common.AssetLoaderUtils.get().loadAsset(option.PrefabName, null);
         Transform parent = layerRoots[option.Layer];
-        option.Instance = GameObject.Instantiate(target, parent, false) as GameObject;
+        option.Instance = GameObject.Instantiate(target, parent, false);
         // Each name listed by the sub panel is recorded as a panel that, when closed, also closes
         // this one.
         if (option.Instance.GetComponent<ISubPanel>() is ISubPanel panel)

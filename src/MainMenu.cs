@@ -21,7 +21,7 @@ public class MainMenu : ModelMessageCarer
     /// Set by a game button press and cleared again when the model refuses it, so only one game
     /// loads.
     /// </summary>
-    bool fgm;
+    bool isStartingGame;
 
 
     public Transform[] ScaleTweenObjects;
@@ -44,14 +44,14 @@ public class MainMenu : ModelMessageCarer
         GameBtn2.onClick.AddListener(OnGame2Click);
         GameBtn3.onClick.AddListener(OnGame3Click);
 
-        TierInArgs();
+        PlayEntranceTweens();
         // Skipped when empty, since Random.Range(0, 0) would index an empty array.
         if (ScaleTweenObjects.Length != 0)
-            StartCoroutine(TweenSThread());
+            StartCoroutine(PulseRandomObjects());
     }
 
 
-    private void TierInArgs()
+    private void PlayEntranceTweens()
     {
         var rt = transform as RectTransform;
         var tp = Title.localPosition;
@@ -82,7 +82,7 @@ public class MainMenu : ModelMessageCarer
         }
 
     }
-    IEnumerator TweenSThread()
+    IEnumerator PulseRandomObjects()
     {
         do
         {
@@ -111,23 +111,23 @@ public class MainMenu : ModelMessageCarer
 
     private void OnGame1Click()
     {
-        if (fgm) return;
-        fgm = true;
+        if (isStartingGame) return;
+        isStartingGame = true;
         GameBtn1.GetComponentInChildren<ParticleSystem>().Play();
         JumpGame(1);
     }
     private void OnGame2Click()
     {
-        if (fgm) return;
-        fgm = true;
+        if (isStartingGame) return;
+        isStartingGame = true;
         GameBtn2.GetComponentInChildren<ParticleSystem>().Play();
 
         JumpGame(2);
     }
     private void OnGame3Click()
     {
-        if (fgm) return;
-        fgm = true;
+        if (isStartingGame) return;
+        isStartingGame = true;
         GameBtn3.GetComponentInChildren<ParticleSystem>().Play();
         JumpGame(3);
     }
@@ -135,7 +135,7 @@ public class MainMenu : ModelMessageCarer
     private void JumpGame(int gameId)
     {
         // When iold is false the press does nothing, and the buttons take presses again.
-        if (!CommonModel.Instance.iold) { fgm = false; return; }
+        if (!CommonModel.Instance.iold) { isStartingGame = false; return; }
         AudioPlayer.instance.PlayActionOneShort(aa.a.bc());
         StartCoroutine(JumpGameThread(gameId));
     }

@@ -50,7 +50,6 @@ public class PanelEffectFadeHandler : PanelEffectHandlerBase
 
     Hashtable CreateTweenHashtable()
     {
-        GameObject _srcObject = resourceLoadOption1.srcObject;
         // The operation picks which configured effect applies. Any type other than alphaFadeIn or
         // alphaFadeOut returns null here, and the later hash.Add calls need a table.
         var _panelEffectType = (panelEffectOperation1 == PanelEffectOperation.open ? resourceLoadOption1.OpenEffect : resourceLoadOption1.CloseEffect);

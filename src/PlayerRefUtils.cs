@@ -223,7 +223,7 @@ public class PlayerRefUtils
     /// <param name="hour"></param>
     /// <param name="min"></param>
     /// <returns></returns>
-    public static void saveShunDownTimeHourAndMin(int hour, int min)
+    public static void saveShutDownTimeHourAndMin(int hour, int min)
     {
         // Minutes are written without padding, e.g. 7 and 5 are stored as "7:5".
         PlayerPrefs.SetString(PlayerRefType.SHUTDOWN_TIME, string.Format("{0}:{1}", hour, min));
@@ -387,12 +387,12 @@ public class PlayerRefUtils
         PlayerPrefs.SetString(PlayerRefType.REQUEST_AD_TIME, string.Format("{0}:{1}", hour, min));
     }
 
-    public static List<int> GetLastUserContrbuteIds()
+    public static List<int> GetLastUserContributeIds()
     {
         return PlayerPrefs.GetString(PlayerRefType.LAST_USER_CONTRIBUTE_IDS).ToIntList(',');
     }
 
-    public static void SetLastUserContrbuteIds(List<int> value)
+    public static void SetLastUserContributeIds(List<int> value)
     {
         PlayerPrefs.SetString(PlayerRefType.LAST_USER_CONTRIBUTE_IDS, string.Join(",", value));
     }

@@ -473,7 +473,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             _hostLastMoveTime = Time.time;
         }
 
-        AudioPlayer.instance.SwitchCRadio("对不起，正在为玩家提供服务！");
+        AudioPlayer.instance.PlayAnnouncement("对不起，正在为玩家提供服务！");
     }
 
     public override string[] interests

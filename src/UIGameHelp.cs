@@ -174,17 +174,17 @@ public class UIGameHelp : ModelMessageCarer
         {
             // Ticks once per second with a practically endless duration; the id stays 0 until a
             // timer is added, which keeps this from adding twice.
-            csTimerID = TimerUtils.getInstance().StartTimer(float.MaxValue, null, CountdownDayUpdate, 1f, 1);
+            csTimerID = TimerUtils.getInstance().StartTimer(float.MaxValue, null, OnCountdownTick, 1f, 1);
         }
         // Draws the time at once instead of waiting one second for the first tick.
-        CountdownDayUpdate(0);
+        OnCountdownTick(0);
     }
 
     /// <summary>
     /// Example: 3725 seconds gives hours 1, minutes 2, seconds 5; 125 seconds gives minutes 2,
     /// seconds 5.
     /// </summary>
-    private void CountdownDayUpdate(float dt)
+    private void OnCountdownTick(float dt)
     {
         int timeValue = CommonModel.Instance._saveRemainingTime;
         if (timeValue <= 0)

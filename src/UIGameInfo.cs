@@ -224,12 +224,12 @@ public class UIGameInfo : ModelMessageCarer
     {
         if(csTimerID == 0)
         {
-            csTimerID = TimerUtils.getInstance().StartTimer(float.MaxValue, null, CountdownDayUpdate, 1f, 1);
+            csTimerID = TimerUtils.getInstance().StartTimer(float.MaxValue, null, OnCountdownTick, 1f, 1);
         }
-        CountdownDayUpdate(0);
+        OnCountdownTick(0);
     }
 
-    private void CountdownDayUpdate(float dt)
+    private void OnCountdownTick(float dt)
     {
         int timeValue = CommonModel.Instance._saveRemainingTime;
         if (timeValue <= 0)

@@ -34,11 +34,11 @@ public class UIShutdownTip : MonoBase
         {
             // Lasts 15 seconds with a tick every second; OnTipClose runs when it ends.
             csTimerID = TimerUtils.getInstance()
-                .StartTimer(15, OnTipClose, CountdownDayUpdate, 1f, 1);
+                .StartTimer(15, OnTipClose, OnCountdownTick, 1f, 1);
         }
-        CountdownDayUpdate(0);
+        OnCountdownTick(0);
     }
-    private void CountdownDayUpdate(float dt)
+    private void OnCountdownTick(float dt)
     {
         RefreshShutdownTime();
     }
