@@ -18,7 +18,7 @@ public class ChargeSerialPort : MonoBehaviour
 	private void Start()
 	{
 		base.StartCoroutine(this.RestartCharge());
-		if (CommonModel.Instance.jgn)
+		if (CommonModel.Instance.IsChargeViaModule)
 		{
 			this.moduleMode = true;
 			return;
@@ -39,7 +39,7 @@ public class ChargeSerialPort : MonoBehaviour
 	{
 		PortConfig config = CommonModel.Instance.ReadPortConfig();
 		int chargePort = config.ChargePort;
-		if (CommonModel.Instance.jgo)
+		if (CommonModel.Instance.IsChargeNegativeViaModule)
 		{
 			this.portViaModule = (chargePort < 0);
 		}

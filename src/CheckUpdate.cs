@@ -420,7 +420,7 @@ public class CheckUpdate : MonoBehaviour
     }
     void OnProgress(float percent, ulong size)
     {
-        CommonModel.Instance.SetHintWidgetText(UpdateUtil.GetDownloadProgress((float)percent, size));
+        CommonModel.Instance.SetHintWidgetText(UpdateUtil.GetDownloadProgress(percent, size));
     }
     public void RestartUpdate(bool is_from_file = false)
     {
@@ -454,11 +454,11 @@ public class CheckUpdate : MonoBehaviour
         if (_restart_standalone_update == true)
         {//启动独立更新程序
             _restart_standalone_update = false;
-            _Quit();
+            StartStandaloneUpdater();
         }
     }
 
-    void _Quit()
+    void StartStandaloneUpdater()
     {
         var full_path = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), AppLanguageDefine.g_Talrilio_Game_updater_exe);
         if (File.Exists(full_path))
@@ -533,12 +533,12 @@ public class CheckUpdate : MonoBehaviour
             if (set.Count > 0)
             {
                 Log.Data(AppLanguageDefine.g_start_bak_Update);
-                OnFileGetIconAndStartGame(set);
+                DeleteGames(set);
             }
         }
     }
 
-    public void OnFileGetIconAndStartGame(HashSet<int> olds)
+    public void DeleteGames(HashSet<int> olds)
     {
         var ids = new List<GameSetting>();
         foreach (var v in olds)
@@ -554,11 +554,11 @@ public class CheckUpdate : MonoBehaviour
             {
                 StopCoroutine(check_and_start_logic_coroutine);
             }
-            check_and_start_logic_coroutine = StartCoroutine(_StartGameAfterStart(ids));
+            check_and_start_logic_coroutine = StartCoroutine(_DeleteGamesAfterStart(ids));
         }
     }
 
-    IEnumerator _StartGameAfterStart(List<GameSetting> ids)
+    IEnumerator _DeleteGamesAfterStart(List<GameSetting> ids)
     {
         yield return new WaitForSeconds(1);
 
@@ -621,7 +621,7 @@ public class CheckUpdate : MonoBehaviour
 
             yield return 0;
 
-            var wenxi_path = NewGameUpdateUtil.cgw(old.id);
+            var wenxi_path = NewGameUpdateUtil.GetCacheDirectory(old.id);
             try
             {//清除温习模式数据
                 if (Directory.Exists(wenxi_path))

@@ -153,7 +153,7 @@ public class CheckUpdateNewGame : MonoBehaviour
         for (int i = 0; i < gameIds.Count; i++)
         {
             var id = gameIds[i];
-            if (ConsContainGame(id)) continue;
+            if (IsGameInstalled(id)) continue;
 
             var gameFileEtagUrl = System.IO.Path.Combine(CheckUpdate.HTTP_BASE_URL, "lorlebex-game-resource", id.ToString(), "file.json");
             UnityWebRequest requestFiles = UnityWebRequest.Get(gameFileEtagUrl);
@@ -226,7 +226,7 @@ public class CheckUpdateNewGame : MonoBehaviour
         return hash;
     }
 
-    public bool ConsContainGame(int id)
+    public bool IsGameInstalled(int id)
     {
         if (!PlayerRefUtils.downloadedGameIds().Contains(id)) return false;
         if (!System.IO.File.Exists(LocalDataUtil.GetGameSetting(lo.GameSettingField.id, id).exe)) return false;
@@ -238,7 +238,7 @@ public class CheckUpdateNewGame : MonoBehaviour
     /// </summary>
     public bool ManualAudit_PC_POP(int gameId)
     {
-        if (gameId <= 0 || !PlayerRefUtils.downloadedGameIds().Contains(gameId) || ConsContainGame(gameId)) return false;
+        if (gameId <= 0 || !PlayerRefUtils.downloadedGameIds().Contains(gameId) || IsGameInstalled(gameId)) return false;
         CheckUpdateGame(gameId);
         return true;
     }
@@ -260,7 +260,7 @@ public class CheckUpdateNewGame : MonoBehaviour
         long fileSize = 0;
         foreach (var item in fileItems)
         {
-            fileSize += (long)item.size;
+            fileSize += item.size;
         }
         float allSize = (fileSize * 1f) / 1024 / 1024;
         Log.Debug("游戏文件数量:" + id + " 需要更新全部文件数量:" + fileItems.Count + " 文件大小:" + allSize.ToString("0.00"));
@@ -342,7 +342,7 @@ public class CheckUpdateNewGame : MonoBehaviour
         int seconds = UnityEngine.Random.Range(30, 120) * 60; //30m - 120m
         if (gameTimerId == 0)
         {
-            gameTimerId = TimerUtils.getInstance().StartTimer(seconds, TiemrOver);
+            gameTimerId = TimerUtils.getInstance().StartTimer(seconds, OnRetryTimer);
         }
     }
     void ClearRetryTimer()
@@ -354,7 +354,7 @@ public class CheckUpdateNewGame : MonoBehaviour
         }
     }
 
-    void TiemrOver()
+    void OnRetryTimer()
     {
         gameTimerId = 0;
         CheckUpdateGame();

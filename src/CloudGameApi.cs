@@ -77,8 +77,8 @@ public class CloudGameApi : MonoBehaviour
             return string.IsNullOrEmpty(url) ? "https://api.cloudgame.example" : url.TrimEnd('/');
         }
     }
-    private static readonly string AppMainKey = "<APP_SECRET>";
-    private static readonly string AppBackupKey = "<APP_CLIENT_ID>";
+    private static readonly string AppSecret = "<APP_SECRET>";
+    private static readonly string AppClientId = "<APP_CLIENT_ID>";
     private static readonly string GetDepartmentUrl = "/api/company/dpt";
     private static readonly string RegisterDeviceUrl = "/api/device/register";
     private static readonly string BindDeviceUrl = "/api/device/bind";
@@ -176,7 +176,7 @@ public class CloudGameApi : MonoBehaviour
     /// </summary>
     private UnityWebRequest CreateRequest(string url, string data)
     {
-        string signature =  SignatureGenerator.Sign(data, AppMainKey); 
+        string signature =  SignatureGenerator.Sign(data, AppSecret); 
         
         byte[] bytes = System.Text.Encoding.UTF8.GetBytes(data);
         
@@ -188,7 +188,7 @@ public class CloudGameApi : MonoBehaviour
         
         // The client-id header travels next to the signature so the server can pick the key to
         // verify with.
-        request.SetRequestHeader(CloudGameAppConfig.SIGNATURE_CLIENT_ID_TAG, AppBackupKey);
+        request.SetRequestHeader(CloudGameAppConfig.SIGNATURE_CLIENT_ID_TAG, AppClientId);
         request.SetRequestHeader(CloudGameAppConfig.SIGNATURE_TAG, signature);
         request.SetRequestHeader(CloudGameAppConfig.CONTENT_TYPE_TAG, CloudGameAppConfig.JSON_UTF8_TAG);
         return request;
@@ -547,18 +547,18 @@ public class CloudGameApi : MonoBehaviour
     private IEnumerator GetGameListCoroutine()
     {
         Dictionary<string, string> dic = new Dictionary<string, string>();
-        dic.Add(CloudGameAppConfig.APP_MAIN_KEY, AppBackupKey);
+        dic.Add(CloudGameAppConfig.CLIENT_ID_KEY, AppClientId);
         dic.Add(CloudGameAppConfig.BUSINESS_APP_ID_TAG, GetAppId().ToString());
         dic.Add(CloudGameAppConfig.API_VERSION_TAG, CloudGameAppConfig.API_VERSION);
         // This GET is signed over the key/app-id/version dictionary rather than over a body,
         // because a GET has no body to sign.
-        string sign = SignatureGenerator.GetSign2(dic, AppMainKey);
+        string sign = SignatureGenerator.GetSign2(dic, AppSecret);
 
         // GetGameListUrl has no placeholders, so the format arguments are ignored and the URL
         // carries no query string.
-        UnityWebRequest request = UnityWebRequest.Get(string.Format( Host + string.Format(GetGameListUrl, dic[CloudGameAppConfig.APP_MAIN_KEY], dic[CloudGameAppConfig.BUSINESS_APP_ID_TAG])));
+        UnityWebRequest request = UnityWebRequest.Get(string.Format( Host + string.Format(GetGameListUrl, dic[CloudGameAppConfig.CLIENT_ID_KEY], dic[CloudGameAppConfig.BUSINESS_APP_ID_TAG])));
 
-        request.SetRequestHeader(CloudGameAppConfig.SIGNATURE_CLIENT_ID_TAG, AppBackupKey);
+        request.SetRequestHeader(CloudGameAppConfig.SIGNATURE_CLIENT_ID_TAG, AppClientId);
         request.SetRequestHeader(CloudGameAppConfig.SIGNATURE_TAG, sign);
 
         ShowLog(request.url);

@@ -26,7 +26,7 @@ public static class CloudGameAppConfig
     public const string GAME_ID_TAG = "gameId";
 
     // keys signed for the game list (a GET, signed over these instead of a body)
-    public const string APP_MAIN_KEY = "clientId";
+    public const string CLIENT_ID_KEY = "clientId";
     public const string API_VERSION_TAG = "version";
     public const string API_VERSION = "1.0";
 

@@ -104,7 +104,7 @@ public class CloudGameManager : MonoBehaviour
         DelIconFile(); // delete temporary icon files
         List<int> failedIds = new List<int>();
 
-        int installedIconsCount = 0;
+        int failedIconsCount = 0;
         
         for (int index = 0; index < games.Count; index++)
         {
@@ -146,13 +146,13 @@ public class CloudGameManager : MonoBehaviour
             // false so a later call can retry.
             if (failedIds.Contains(item.id))
             {
-                installedIconsCount += 1;
+                failedIconsCount += 1;
             }
             
             yield return null;
         }
         iconsLoading = false;
-        if (installedIconsCount == 0)
+        if (failedIconsCount == 0)
         {
             iconsLoaded = true;
         }

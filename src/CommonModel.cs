@@ -1339,11 +1339,11 @@ public class CommonModel : common.ModelBase
     public bool IsMachineActive { get; set; }
 
     //充值继电器经由机台串口板
-    public bool jgn { get { return ReadPortConfig().ChargeViaModule; } }
-    public bool jgo { get { return ReadPortConfig().ChargeNegativeViaModule; } }
+    public bool IsChargeViaModule { get { return ReadPortConfig().ChargeViaModule; } }
+    public bool IsChargeNegativeViaModule { get { return ReadPortConfig().ChargeNegativeViaModule; } }
 
     //游戏菜单可以开始游戏(没有正在退出)
-    public bool iold { get { return !exitGame; } }
+    public bool CanStartGame { get { return !exitGame; } }
 
     //场景规则轮次
     public int step { get { return _machSceneRule; } }
@@ -1526,7 +1526,7 @@ public class CommonModel : common.ModelBase
     }
 
     //游戏中提醒剩余时长
-    public bool gseconutdown { get; set; } = true;
+    public bool remainTimeReminderPending { get; set; } = true;
     public int helpReminderSeconds { get; set; } = 60;
 
     //扣时上报间隔(秒)

@@ -122,7 +122,7 @@ public class GameIdleVideoPlayer : ModelMessageCarer
     /// <returns></returns>
     bool FindVideo(int gameId)
     {
-        var tempFilePath = Path.Combine(GameIconCache.GameRes, string.Format(ConsUtils.PATH_GAME_CONTENT_MEITIZHIDI, gameId));
+        var tempFilePath = Path.Combine(GameIconCache.GameRes, string.Format(ConsUtils.PATH_GAME_CONTENT_VIDEO_MP4, gameId));
         CurPlayGameId = gameId;
 
         if (Video.targetTexture != null)

@@ -57,7 +57,7 @@ public class GameVideoPlayer : MonoBehaviour
     /// <param name="gameId">游戏ID</param>
     public bool PlayVideo(int gameId)
     {
-        var tempFilePath = Path.Combine(GameIconCache.GameRes, string.Format(ConsUtils.PATH_GAME_CONTENT_MEITIZHIDI, gameId));
+        var tempFilePath = Path.Combine(GameIconCache.GameRes, string.Format(ConsUtils.PATH_GAME_CONTENT_VIDEO_MP4, gameId));
         if (!File.Exists(tempFilePath))
         {
             Log.Debug("轮播视频文件不存在:" + tempFilePath);

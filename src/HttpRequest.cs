@@ -992,7 +992,7 @@ public class HttpRequest : MonoBehaviour
     /// <summary>
     /// 下载单个存档
     /// </summary>
-    public void DownloadCacheGameImage(GameSaveName gameSaveName)
+    public void DownloadSaveFile(GameSaveName gameSaveName)
     {
         StartCoroutine(ReqDownloadSaveFile(gameSaveName));
     }

@@ -134,8 +134,8 @@ public class MainMenu : ModelMessageCarer
 
     private void JumpGame(int gameId)
     {
-        // When iold is false the press does nothing, and the buttons take presses again.
-        if (!CommonModel.Instance.iold) { isStartingGame = false; return; }
+        // When CanStartGame is false the press does nothing, and the buttons take presses again.
+        if (!CommonModel.Instance.CanStartGame) { isStartingGame = false; return; }
         AudioPlayer.instance.PlayActionOneShort(aa.a.bc());
         StartCoroutine(JumpGameThread(gameId));
     }

@@ -67,7 +67,7 @@ public class NewGameUpdateUtil
 		get { return timerId > 0; }
 	}
 
-	public static bool gxh { get; private set; }
+	public static bool IsPaused { get; private set; }
 
 	// 本次运行中安装完成的新游戏，大厅重启后由CheckUpdate交给CommonModel刷新游戏信息
 	public static List<GameSetting> gameInfos = new List<GameSetting>();
@@ -104,7 +104,7 @@ public class NewGameUpdateUtil
 		unzipHasError = false;
 		progress = 0f;
 		totalSize = 0L;
-		string d = cgw(0);
+		string d = GetCacheDirectory(0);
 		string f = System.IO.Path.Combine(CheckUpdate.Instance.BaseURL, aa.a.jc(), id.ToString());
 		if (!System.IO.Directory.Exists(d))
 		{
@@ -147,25 +147,25 @@ public class NewGameUpdateUtil
 	{
 		if (CommonModel.Instance.userInfo != null)
 		{
-			if(!gxh)
+			if(!IsPaused)
 			{
-				gxh = true;
+				IsPaused = true;
 				Log.fuy.bbs(aa.a.bgm());
 			}
 			return;
 		}
 		if(UpdateUtil.bIsDeltaTimerInUsing)
 		{
-			if(!gxh)
+			if(!IsPaused)
 			{
-				gxh = true;
+				IsPaused = true;
 				Log.fuy.bbs(aa.a.bgn());
 			}
 			return;
 		}
-		if(gxh)
+		if(IsPaused)
 		{
-			gxh = false;
+			IsPaused = false;
 			Log.fuy.bbs(aa.a.bgo());
 		}
 		if (updateState != UpdateState.unzip)
@@ -233,7 +233,7 @@ public class NewGameUpdateUtil
 				}
 			}
 		}
-		if (runningTasks.Count < 3 && waitingTasks.Count > 0)
+		if (runningTasks.Count < DownloadLimit && waitingTasks.Count > 0)
 		{
 			NewGameUpdateUtil.DownloadTask f = waitingTasks[0];
 			waitingTasks.RemoveAt(0);
@@ -266,14 +266,14 @@ public class NewGameUpdateUtil
 		}
 	}
 
-	public static string cgw(int id = 0)
+	public static string GetCacheDirectory(int id = 0)
 	{
 		return System.IO.Path.Combine(aa.a.bgq(), (id > 0) ? id.ToString() : gameId.ToString());
 	}
 
 	private static string GetLocalPath(FileItem item)
 	{
-		return System.IO.Path.Combine(cgw(), item.relativePath);
+		return System.IO.Path.Combine(GetCacheDirectory(), item.relativePath);
 	}
 
 	private static string GetDirectory(string path)
@@ -320,7 +320,7 @@ public class NewGameUpdateUtil
 		PlayerRefUtils.isDataUpdated = true;
 		gameInfos.Add(LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId));
 		Log.fuy.bbs(string.Format(aa.a.bgr(), gameId));
-		string text = NewGameUpdateUtil.cgw(0);
+		string text = NewGameUpdateUtil.GetCacheDirectory(0);
 		try
 		{
 			if (System.IO.Directory.Exists(text))
@@ -335,7 +335,7 @@ public class NewGameUpdateUtil
 
 	private static void RunInstaller()
 	{
-		string s = System.IO.Path.Combine(NewGameUpdateUtil.cgw(0), gameId.ToString() + aa.a.tx()).Replace(aa.a.cu(), aa.a.es());
+		string s = System.IO.Path.Combine(NewGameUpdateUtil.GetCacheDirectory(0), gameId.ToString() + aa.a.tx()).Replace(aa.a.cu(), aa.a.es());
 		if (System.IO.File.Exists(s))
 		{
 			System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo
@@ -395,7 +395,7 @@ public class NewGameUpdateUtil
 	private static void CopyGameMedia()
 	{
 		GameSetting v = LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId);
-		string text = NewGameUpdateUtil.cgw(0);
+		string text = NewGameUpdateUtil.GetCacheDirectory(0);
 		string text2 = System.IO.Path.Combine(text, aa.a.tj(), v.id.ToString() + aa.a.tk());
 		string text3 = System.IO.Path.Combine(text, aa.a.tj(), v.id.ToString() + aa.a.tl());
 		string text4 = System.IO.Path.Combine(aa.a.jx(), v.id.ToString() + aa.a.tk());
@@ -529,7 +529,7 @@ public class NewGameUpdateUtil
 
 	private static string FindAppDataArchive()
 	{
-		string text = NewGameUpdateUtil.cgw(0);
+		string text = NewGameUpdateUtil.GetCacheDirectory(0);
 		foreach (NewGameUpdateUtil.DownloadTask current in NewGameUpdateUtil.finishedTasks)
 		{
 			string relativePath = current.Item.relativePath;
@@ -548,7 +548,7 @@ public class NewGameUpdateUtil
 
 	private static string FindGameArchive()
 	{
-		string text = NewGameUpdateUtil.cgw(0);
+		string text = NewGameUpdateUtil.GetCacheDirectory(0);
 		foreach (NewGameUpdateUtil.DownloadTask current in NewGameUpdateUtil.finishedTasks)
 		{
 			string text2 = current.Item.relativePath;

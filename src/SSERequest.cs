@@ -87,7 +87,7 @@ public class SSERequest : MonoBehaviour
         if (_pingTimer == 0) 
         {
             // Checks every 5 seconds with an effectively endless total length.
-            _pingTimer = common.TimerUtils.getInstance().StartTimer(2.1474836E+09f, null, OnCheckPing, 5.0f);
+            _pingTimer = common.TimerUtils.getInstance().StartTimer(int.MaxValue, null, OnCheckPing, 5.0f);
         }
     }
 

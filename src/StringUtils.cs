@@ -183,7 +183,7 @@ public static class StringUtils
     /// <summary>
     /// Pattern of a key label that the game doesn't use (an empty one).
     /// </summary>
-    public static string GetKeyList()
+    public static string GetEmptyKeyPattern()
     {
         return @"^\s*$";
     }

@@ -176,7 +176,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
     private const int MinuteSeconds = 60;
 
-    private float _hostLastMoveTime;
+    private float _lastBusyPromptTime;
 
     private int _selectIndex;
 
@@ -343,7 +343,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         if (remainSeconds == 0 && CommonModel.Ins.serverIsFree && CommonModel.Ins.sseConnectTime >= 20)
         {
             CommonModel.Ins.UpdateServerPayTypeNotify();
-            CheckQrCodeChangeTime(false);
+            PlayBusyPrompt(false);
         }
 
         // A fallback for a missed logout notice: at zero time with the dirty flag set, the player
@@ -360,15 +360,15 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         if (_checkGameWindowFrequency >= MinuteSeconds)
         {
             _checkGameWindowFrequency = 0;
-            UpdateRechargeQrCodeFromSSE();
+            CheckShutdownTime();
             //拉起云游戏管理器
             LaunchCloudGameManager();
         }
 
         // The in-game time reminder is shown only after the game has been running for its
-        // configured time plus 10 s. The gseconutdown flag is cleared in ShowHelpInGame and set
+        // configured time plus 10 s. The remainTimeReminderPending flag is cleared in ShowHelpInGame and set
         // again in ShowGameInfo, so it shows once a game.
-        if (!GameLoading.activeSelf && _isInGame && CommonModel.Ins.gseconutdown)
+        if (!GameLoading.activeSelf && _isInGame && CommonModel.Ins.remainTimeReminderPending)
         {
             var s = CommonModel.Ins.helpReminderSeconds;
             if (remainSeconds > 0 && remainSeconds <= s)
@@ -416,7 +416,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     /// <summary>
     /// 游戏中提示下机时间
     /// </summary>
-    private void UpdateRechargeQrCodeFromSSE()
+    private void CheckShutdownTime()
     {
         if (CommonModel.Ins.isShutdown)
         {
@@ -461,16 +461,16 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         }
     }
 
-    private void CheckQrCodeChangeTime(bool force = false)
+    private void PlayBusyPrompt(bool force = false)
     {
         if (!force)
         {
-            if (_hostLastMoveTime >= 0 && (Time.time - _hostLastMoveTime < 3))
+            if (_lastBusyPromptTime >= 0 && (Time.time - _lastBusyPromptTime < 3))
             {
                 return;
             }
 
-            _hostLastMoveTime = Time.time;
+            _lastBusyPromptTime = Time.time;
         }
 
         AudioPlayer.instance.PlayAnnouncement("对不起，正在为玩家提供服务！");
@@ -1080,7 +1080,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     {
         if (!GameLoading.activeSelf)
         {
-            UpdateQrCodeState();
+            ReportPlayTime();
         }
 
         UserInfo user = CommonModel.Ins.userInfo;
@@ -1091,7 +1091,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             {
                 _countdownBToken += Time.deltaTime;
                 // After 180 s with no player logged in and no game running, the idle video opens.
-                if (_countdownBToken >= 3 * 60)
+                if (_countdownBToken >= 3 * MinuteSeconds)
                 {
                     _countdownBToken = 0;
                     Log.Ins.Info("玩家长时间离线了，打开游戏视频");
@@ -1109,7 +1109,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
                 _freeQrcodeToken += Time.deltaTime;
                 // A logged-in player left out of a game for 180 s triggers an offline check with
                 // the server.
-                if (_freeQrcodeToken >= 3 * 60)
+                if (_freeQrcodeToken >= 3 * MinuteSeconds)
                 {
                     _freeQrcodeToken = 0;
                     Log.Ins.Info("[健康检查]玩家长时间异常了，尝试主动获取下线状态");
@@ -1156,7 +1156,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     /// <summary>
     /// 累计并上报玩家的游戏时长
     /// </summary>
-    private void UpdateQrCodeState()
+    private void ReportPlayTime()
     {
         UserInfo user = CommonModel.Ins.userInfo;
         if (user != null)
@@ -1219,7 +1219,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
                 }
                 else
                 {
-                    CheckQrCodeChangeTime(false);
+                    PlayBusyPrompt(false);
                 }
             }
         }
@@ -1468,7 +1468,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         // Otherwise the busy prompt plays.
         if (CommonModel.Ins.userInfo == null || CommonModel.Ins._saveRemainingTime == 0)
         {
-            CheckQrCodeChangeTime(false);
+            PlayBusyPrompt(false);
             return;
         }
 
@@ -1482,12 +1482,12 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     private void ShowGameInfo()
     {
         var setting = CommonModel.Ins.gameSetting;
-        CommonModel.Ins.gseconutdown = true;
+        CommonModel.Ins.remainTimeReminderPending = true;
         // Games that have a cloud package go through the virtual drive manager, and all others
         // start from a local exe.
         if (CommonModel.Ins.IsCloudGame(setting.id))
         {
-            UpdateFileInfoReg();
+            RunCloudGame();
         }
         else
         {
@@ -1499,7 +1499,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     {
     }
 
-    private void UpdateFileInfoReg()
+    private void RunCloudGame()
     {
         var setting = CommonModel.Ins.gameSetting;
         //无网关不替换信息
@@ -1546,11 +1546,11 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
         int remain = CommonModel.Ins._saveRemainingTime;
         CloudGameApi.I.OnlineTimeStamp(remain);
-        Txt_FileInfoReg(resinfo, data.cloudidentitytoken, data.cloudappinstancecode);
+        StartCloudGame(resinfo, data.cloudidentitytoken, data.cloudappinstancecode);
     }
 
 
-    private void Txt_FileInfoReg(string gameurl, string token, string instanceid)
+    private void StartCloudGame(string gameurl, string token, string instanceid)
     {
         if (_isInGame == true)
         {
@@ -2048,7 +2048,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             return;
         }
 
-        CommonModel.Ins.gseconutdown = false;
+        CommonModel.Ins.remainTimeReminderPending = false;
         if (CommonModel.Ins.userInfo == null)
         {
             return;

@@ -50,7 +50,7 @@ public class UIGameHelp : ModelMessageCarer
         {
             // Every key label goes through the same pattern, so the pattern is built once here and
             // the replacement text comes from StringUtils.GetNoNeedKey.
-            Regex r = new Regex(StringUtils.GetKeyList());
+            Regex r = new Regex(StringUtils.GetEmptyKeyPattern());
             TextA.text = r.Replace(gs.A, StringUtils.GetNoNeedKey());
             TextB.text = r.Replace(gs.B, StringUtils.GetNoNeedKey());
             TextX.text = r.Replace(gs.X, StringUtils.GetNoNeedKey());

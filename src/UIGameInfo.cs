@@ -145,7 +145,7 @@ public class UIGameInfo : ModelMessageCarer
             }
             if (!string.IsNullOrEmpty(imgUrl))
             {
-                StartCoroutine(GetRequest(imgUrl, joystickIconUrl));
+                StartCoroutine(DownloadJoystickImage(imgUrl, joystickIconUrl));
             }
         }
     }
@@ -153,7 +153,7 @@ public class UIGameInfo : ModelMessageCarer
     /// Downloads the joystick image, shows it, then writes it as PNG to savePath so the next
     /// opening reads it from the cache.
     /// </summary>
-    IEnumerator GetRequest(string strUrl, string savePath)
+    IEnumerator DownloadJoystickImage(string strUrl, string savePath)
     {
         UnityWebRequest request = UnityWebRequest.Get(strUrl);
         UnityEngine.Debug.Log(StringUtils.GetImageDownloadStartMessage() + strUrl);
@@ -193,7 +193,7 @@ public class UIGameInfo : ModelMessageCarer
 
     void UpdateLocalInfo(GameSetting gs)
     {
-        Regex r = new Regex(StringUtils.GetKeyList());
+        Regex r = new Regex(StringUtils.GetEmptyKeyPattern());
         TextA.text = r.Replace(gs.A, StringUtils.GetNoNeedKey());
         TextB.text = r.Replace(gs.B, StringUtils.GetNoNeedKey());
         TextX.text = r.Replace(gs.X, StringUtils.GetNoNeedKey());
@@ -210,7 +210,7 @@ public class UIGameInfo : ModelMessageCarer
         // The picture and the cached game image are requested again when the matching messages
         // arrive.
         DownloadLocalGamePic();
-        DownloadLocalGameImage();
+        DownloadGameSave();
     }
 
     void OnDisable()
@@ -274,12 +274,12 @@ public class UIGameInfo : ModelMessageCarer
                 DownloadLocalGamePic();
                 break;
             case MessageType.MESSAGE_TYPE_RECENTGAMEPLAYLIST:
-                DownloadLocalGameImage();
+                DownloadGameSave();
                 break;
         }
     }
 
-    void DownloadLocalGameImage()
+    void DownloadGameSave()
     {
         Model.GameSetting gs = CommonModel.Instance.gameSetting;
         if(gs == null)
@@ -297,7 +297,7 @@ public class UIGameInfo : ModelMessageCarer
         {
             return;
         }
-        HttpRequest.Instance.DownloadCacheGameImage(gameSaveName);
+        HttpRequest.Instance.DownloadSaveFile(gameSaveName);
     }
 
     void DownloadLocalGamePic()

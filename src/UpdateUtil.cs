@@ -290,7 +290,7 @@ public class UpdateUtil
         if (state == UpdateState.download)
         {
             UpdateDownloadState();
-            UpdateInMemoryData();
+            UpdateDownloadProgress();
         
         }
         else if (state == UpdateState.unzip)
@@ -384,7 +384,7 @@ public class UpdateUtil
     /// <summary>
     /// 统计已下载的字节数，进度变化时通知
     /// </summary>
-    private static void UpdateInMemoryData()
+    private static void UpdateDownloadProgress()
     {
         long downloadedBytes = 0;
         foreach (var item in FinishedQueue)

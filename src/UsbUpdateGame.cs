@@ -25,7 +25,7 @@ public class UsbUpdateGame : MonoBehaviour
     private static Process process = null;
     private bool hadUsingUsbGamesManagerError = false;
     private string lastUsbGameStatus = null;
-    private bool setWorkDir = false;
+    private bool statusChanged = false;
     private bool _isUpdateAllDone = false;
 
     void Start()
@@ -481,7 +481,7 @@ public class UsbUpdateGame : MonoBehaviour
 
     private void AddLog2(string line)
     {
-        setWorkDir = true;
+        statusChanged = true;
         lastUsbGameStatus = line;
     }
 
@@ -489,9 +489,9 @@ public class UsbUpdateGame : MonoBehaviour
 
     void Update()
     {
-        if (setWorkDir)
+        if (statusChanged)
         {
-            setWorkDir = false;
+            statusChanged = false;
             CommonModel.Instance.SetHintWidgetText(lastUsbGameStatus);
         }
 
