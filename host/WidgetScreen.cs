@@ -103,7 +103,7 @@ namespace Host
             });
             Example(examples, "PlatformUtils", () =>
             {
-                var platform = PlatformUtils.cfv();
+                var platform = PlatformUtils.GetInstance();
                 Debug.Log("[widgets] platform isWin32 " + platform.isWin32 + ", isAndroid " + platform.isAndroid);
                 platform.callPhone("10086");
                 Debug.Log("[widgets] call phone tip: " + Object.FindObjectOfType<TipView>().GetComponentInChildren<Text>().text);

@@ -9,7 +9,7 @@ using common;
 public class AndroidUtil : IPlatformUtil
 {
     
-    public static AndroidUtil cfk()
+    public static AndroidUtil GetInstance()
     {
         if (instance == null)
         {
@@ -34,7 +34,7 @@ public class AndroidUtil : IPlatformUtil
         }
         if (!isCall)
         {
-            TipView.cnx(aa.a.bfp(), 2f);
+            TipView.ShowTextTip(aa.a.bfp(), 2f);
         }
     }
 
@@ -54,7 +54,7 @@ public class AndroidUtil : IPlatformUtil
         }
         if (!isCall)
         {
-            TipView.cnx(aa.a.bfr(), 2f);
+            TipView.ShowTextTip(aa.a.bfr(), 2f);
         }
     }
 
@@ -74,7 +74,7 @@ public class AndroidUtil : IPlatformUtil
         }
         if(!isCall)
         {
-            TipView.cnx(aa.a.bft(), 2f);
+            TipView.ShowTextTip(aa.a.bft(), 2f);
         }
     }
 
@@ -90,17 +90,17 @@ public class AndroidUtil : IPlatformUtil
                 }
                 catch(Exception e)
                 {
-                    TipView.cnx(e.Message, 2f);
+                    TipView.ShowTextTip(e.Message, 2f);
                     return;
                 }
         }
         if (isCall)
         {
-            TipView.cnx(aa.a.bfv(), 2f);
+            TipView.ShowTextTip(aa.a.bfv(), 2f);
         }
         else
         {
-            TipView.cnx(aa.a.bfw(), 2f);
+            TipView.ShowTextTip(aa.a.bfw(), 2f);
         }
     }
 
@@ -182,7 +182,7 @@ public class AndroidUtil : IPlatformUtil
         }
         if (!isCall)
         {
-            TipView.cnx(aa.a.bgb(), 2f);
+            TipView.ShowTextTip(aa.a.bgb(), 2f);
         }
 
     }
@@ -198,7 +198,7 @@ public class AndroidUtil : IPlatformUtil
             }
             catch(Exception e)
             {
-                TipView.cnx(e.Message, 2f);
+                TipView.ShowTextTip(e.Message, 2f);
                 return;
             }
 

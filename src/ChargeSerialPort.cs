@@ -181,14 +181,14 @@ public class ChargeSerialPort : MonoBehaviour
 			{
 				Log.fuy.bbs(aa.a.gs());
 			}
-			byte[] references = new byte[]
+			byte[] command = new byte[]
 			{
 				160,
 				1,
 				1,
 				162
 			};
-			this.QueueCommand(references);
+			this.QueueCommand(command);
 		}
 	}
 
@@ -209,14 +209,14 @@ public class ChargeSerialPort : MonoBehaviour
 			{
 				Log.fuy.bbs(aa.a.gt());
 			}
-			byte[] references = new byte[]
+			byte[] command = new byte[]
 			{
 				160,
 				1,
 				0,
 				161
 			};
-			this.QueueCommand(references);
+			this.QueueCommand(command);
 		}
 	}
 

@@ -7,7 +7,7 @@ using common;
 /// </summary>
 public class IOSUtil : IPlatformUtil
 {
-	public static IOSUtil cft()
+	public static IOSUtil GetInstance()
 	{
 		if (instance == null)
 		{
@@ -89,7 +89,7 @@ public class IOSUtil : IPlatformUtil
 
 	public void cfu(string text)
 	{
-		TipView.cnx(aa.a.bgd(), 2f);
+		TipView.ShowTextTip(aa.a.bgd(), 2f);
 	}
 
 	[DllImport("__Internal")]

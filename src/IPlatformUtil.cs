@@ -61,7 +61,7 @@ public interface IPlatformUtil
     /// <summary>
     /// 设置不熄灭
     /// </summary>
-    void SetScreenAlwaysOn(bool a);
+    void SetScreenAlwaysOn(bool keepAwake);
     /// <summary>
     /// 手机是否横屏
     /// </summary>

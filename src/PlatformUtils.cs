@@ -6,7 +6,7 @@ using common;
 /// </summary>
 public class PlatformUtils : IPlatformUtil
 {
-    public static PlatformUtils cfv()
+    public static PlatformUtils GetInstance()
     {
         if (instance == null)
         {
@@ -19,10 +19,10 @@ public class PlatformUtils : IPlatformUtil
         switch (Application.platform)
         {
             case RuntimePlatform.Android:
-                platformUtil = AndroidUtil.cfk();
+                platformUtil = AndroidUtil.GetInstance();
                 break;
             case RuntimePlatform.IPhonePlayer:
-                platformUtil = IOSUtil.cft();
+                platformUtil = IOSUtil.GetInstance();
                 break;
             case RuntimePlatform.WindowsPlayer:
                 platformUtil = new WindowsUtil();
@@ -41,7 +41,7 @@ public class PlatformUtils : IPlatformUtil
         }
         else
         {
-            TipView.cnx(aa.a.bge(), 2f);
+            TipView.ShowTextTip(aa.a.bge(), 2f);
         }
     }
 
@@ -71,7 +71,7 @@ public class PlatformUtils : IPlatformUtil
 
     public void setVibrator()
     {
-        if (platformUtil != null && AudioUtils.getIntance().iky)
+        if (platformUtil != null && AudioUtils.getIntance().isVibratorOpen)
         {
             platformUtil.setVibrator();
         }

@@ -49,7 +49,7 @@ public class ProcessGuard : MonoBehaviour
         
         yield return new WaitForSeconds(2f);
         // The first heartbeat logs on success; periodic ones stay quiet.
-        InitGuardMem(true);
+        SendGuardHeartbeat(true);
     }
     
     /// <summary>
@@ -92,7 +92,7 @@ public class ProcessGuard : MonoBehaviour
         startInfo.WorkingDirectory = mainDir;
         startInfo.FileName = guardPath;
         startInfo.UseShellExecute = false;
-        // Redirected input is needed so InitGuardMem can write heartbeat commands.
+        // Redirected input is needed so SendGuardHeartbeat can write heartbeat commands.
         startInfo.RedirectStandardInput = true;
 
         // 保存进程引用
@@ -108,7 +108,7 @@ public class ProcessGuard : MonoBehaviour
         if (_monitorTimer == 0) 
         {
             // Repeats every 15 seconds; int.MaxValue acts as a total length with no practical end.
-            _monitorTimer = common.TimerUtils.getInstance().StartTimer(int.MaxValue, null, OnUpdateMainMono, 15.0f);
+            _monitorTimer = common.TimerUtils.getInstance().StartTimer(int.MaxValue, null, OnMonitorTick, 15.0f);
         }
     }
 
@@ -124,15 +124,15 @@ public class ProcessGuard : MonoBehaviour
     /// <summary>
     /// 监控Guard进程状态
     /// </summary>
-    void OnUpdateMainMono(float deltaTime)
+    void OnMonitorTick(float deltaTime)
     {
-        InitGuardMem(false);
+        SendGuardHeartbeat(false);
     }
 
     /// <summary>
     /// Does nothing while _guardProcess is null, for example while a restart is pending.
     /// </summary>
-    private void InitGuardMem(bool isEchoLog = false)
+    private void SendGuardHeartbeat(bool isEchoLog = false)
     {
         if (_guardProcess != null) 
         {
@@ -192,7 +192,7 @@ public class ProcessGuard : MonoBehaviour
         StartGuardProcess();
         yield return new WaitForSeconds(2f);
         
-        InitGuardMem(true);
+        SendGuardHeartbeat(true);
     }
     
     /// <summary>
@@ -273,7 +273,7 @@ public class ProcessGuard : MonoBehaviour
         if (processGuard != null)
         {
             processGuard.ReleaseMonitorTimer();
-            processGuard.InitGuardMem(true);
+            processGuard.SendGuardHeartbeat(true);
         }
     }
 }

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 public class RayHitTest : MonoBehaviour
 {
     public static RayHitTest Instance;
-    private float _isPause;
+    private float _ignoreWindowStart;
 
     /// <summary>
     /// 是否前一帧是用Input获取坐标，用于取消当管理类知道的事项点
@@ -121,12 +121,12 @@ public class RayHitTest : MonoBehaviour
     private string trueAdress2 = Manager.Instance().InitAdress();
 
     /// <summary>
-    /// Initialising _isPause here makes PostBackOccasionalSpd ignore input for the first second.
+    /// Initialising _ignoreWindowStart here makes PostBackOccasionalSpd ignore input for the first second.
     /// </summary>
     protected void Awake()
     {
         Instance = this;
-        _isPause = Time.time;
+        _ignoreWindowStart = Time.time;
         IsOccasionalLastFrame = false;
         MouseFlag = false;
         isFrame = true;
@@ -287,7 +287,7 @@ public class RayHitTest : MonoBehaviour
     protected void OnApplicationPause(bool pause)
     {
         // Resuming restarts the one-second ignore window used by PostBackOccasionalSpd.
-        _isPause = Time.time;
+        _ignoreWindowStart = Time.time;
     }
 
     /// <summary>
@@ -322,7 +322,7 @@ public class RayHitTest : MonoBehaviour
     public void PostBackOccasionalSpd(int[] realResult)
     {
         // 如果刚启动接受线程未启动完成
-        if (Time.time - _isPause < 1) return;
+        if (Time.time - _ignoreWindowStart < 1) return;
 
         if (realResult == null || realResult.Length == 0)
         {
@@ -334,11 +334,11 @@ public class RayHitTest : MonoBehaviour
 
         if (m_TrackCount == 1)
         {
-            HandleOccasionalSignally(realResult);
+            HandleSinglePoint(realResult);
         }
         else
         {
-            HandleOccasionally(realResult);
+            HandleMultiPoint(realResult);
         }
     }
 
@@ -346,7 +346,7 @@ public class RayHitTest : MonoBehaviour
     /// 为了握手功能双坐标，只处理单点
     /// </summary>
     /// <param name="realResult"></param>
-    private void HandleOccasionalSignally(int[] realResult)
+    private void HandleSinglePoint(int[] realResult)
     {
         // Needs at least 6 entries; a shorter array throws IndexOutOfRange. Example: x values 100
         // and 120 give 110.
@@ -364,7 +364,7 @@ public class RayHitTest : MonoBehaviour
     /// 处理多点
     /// </summary>
     /// <param name="realResult"></param>
-    private void HandleOccasionally(int[] realResult)
+    private void HandleMultiPoint(int[] realResult)
     {
         int point_x = 0, point_y = 0;
 

@@ -95,12 +95,12 @@ public class TcpCameraHitTestInput : IHitTestInput
                 // Delay cycles through 2 to 6 seconds: try 0 waits 2, try 4 waits 6, try 5 waits 2
                 // again.
                 tryKeyID =TimerUtils.getInstance().StartTimer(totalTryCount % 5 + 2f, 
-                    OnCountDown, null, 1f, 1);
+                    OnRetryTimer, null, 1f, 1);
             }
         }
     }
 
-    private void OnCountDown()
+    private void OnRetryTimer()
     {
         // Cleared first so a failure raised by SocketConnect below can schedule the next timer.
         tryKeyID = 0;

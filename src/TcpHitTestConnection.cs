@@ -53,8 +53,8 @@ public class TcpHitTestConnection
     // 自己的信息
     private string _session;
 
-    // 心跳频率
-    private float _timer = 0.0f;
+    // 最后收包时间
+    private float _lastPacketTime = 0.0f;
     public const int CONNECT_CODE = -1;
     private const int EXCEPTION_CODE = -2;
 
@@ -251,7 +251,7 @@ public class TcpHitTestConnection
                         _readBuffer = newBytes;
                         _bufferLen = bufferLen - Limit;
                     }
-                    _socket.BeginReceive(_readBuffer, Limit, _dataLength, SocketFlags.None, ReceiveCallback2, null);
+                    _socket.BeginReceive(_readBuffer, Limit, _dataLength, SocketFlags.None, ReceivePayloadCallback, null);
                 }
             }
         }
@@ -277,7 +277,7 @@ public class TcpHitTestConnection
     /// Payload stage. _currentDataLength counts header bytes too, so the packet is complete at
     /// Limit + _dataLength.
     /// </summary>
-    private void ReceiveCallback2(IAsyncResult ar)
+    private void ReceivePayloadCallback(IAsyncResult ar)
     {
         int nRead = EndReceive(ar);
         if (nRead == 0)
@@ -288,7 +288,7 @@ public class TcpHitTestConnection
         {
             if (_currentDataLength < Limit + _dataLength)
             {
-                _socket.BeginReceive(_readBuffer, _currentDataLength, Limit + _dataLength - _currentDataLength, SocketFlags.None, ReceiveCallback2, null);
+                _socket.BeginReceive(_readBuffer, _currentDataLength, Limit + _dataLength - _currentDataLength, SocketFlags.None, ReceivePayloadCallback, null);
             }
             else
             {
@@ -398,7 +398,7 @@ public class TcpHitTestConnection
 
         // Frame layout mirrors the receiver: big-endian ushort length, protocol byte, payload.
         // Payloads over 65535 bytes would get a wrapped length.
-        byte[] packBuff = new byte[len + 3];
+        byte[] packBuff = new byte[len + Limit];
         byte[] lenBuff = BitConverter.GetBytes((ushort)len);
         Array.Reverse(lenBuff);
         lenBuff.CopyTo(packBuff, 0);
@@ -406,7 +406,7 @@ public class TcpHitTestConnection
         // 协议数据
         if (buffer != null && buffer.Length > 0)
         {
-            buffer.CopyTo(packBuff, 3);
+            buffer.CopyTo(packBuff, Limit);
         }
 
         try
@@ -494,9 +494,9 @@ public class TcpHitTestConnection
         // Watchdog: if nothing arrived for 10 seconds, the link is closed and the connect handler
         // gets false. Only login, heartbeat and hit packets reset the timer; resolution replies do
         // not.
-        if (count == 0 && Time.time - _timer >= 10.0f)
+        if (count == 0 && Time.time - _lastPacketTime >= 10.0f)
         {
-            _timer = Time.time;
+            _lastPacketTime = Time.time;
             if (IsConnected)
             {
                 Close();
@@ -536,20 +536,20 @@ public class TcpHitTestConnection
 
             else
             {
-                switch (Convert.ToInt32(tPack.pnum))
+                switch (tPack.pnum)
                 { 
                     case 1:
-                        _timer = Time.time;
+                        _lastPacketTime = Time.time;
                         // The cast gives null when parsing failed; the handlers skip a null vo.
                         LoginHandle((m_login_toc)tPack.p);
                         break;
                     case 2:
-                        _timer = Time.time;
+                        _lastPacketTime = Time.time;
                         HeartBeatHandle();
                         break;
                     case 3:
-                        _timer = Time.time;
-                        Cs2(((m_hit_toc)tPack.p));
+                        _lastPacketTime = Time.time;
+                        HitHandle((m_hit_toc)tPack.p);
                         break;
                     case 4:
                         ScreenInform((m_resolution_toc)tPack.p);
@@ -619,7 +619,7 @@ public class TcpHitTestConnection
 
         SendPack(2, System.Text.Encoding.UTF8.GetBytes(strHB));
     }
-    public void Cs2(m_hit_toc vo)
+    public void HitHandle(m_hit_toc vo)
     {
         if (mOnHitTest != null)
         {
@@ -665,19 +665,19 @@ public class TcpHitTestConnection
     // 接收Pack
     public object GetRealVo(int p, byte[] buff)
     {
-        string lua = System.Text.Encoding.UTF8.GetString(buff);
+        string json = System.Text.Encoding.UTF8.GetString(buff);
 
         switch (p)
         {
 
             case 1:
-                return JsonUtility.FromJson<m_login_toc>(lua);
+                return JsonUtility.FromJson<m_login_toc>(json);
             case 2:
-                return JsonUtility.FromJson<m_heartbeat_toc>(lua);
+                return JsonUtility.FromJson<m_heartbeat_toc>(json);
             case 3:
-                return JsonUtility.FromJson<m_hit_toc>(lua);
+                return JsonUtility.FromJson<m_hit_toc>(json);
             case 4:
-                return JsonUtility.FromJson<m_resolution_toc>(lua);
+                return JsonUtility.FromJson<m_resolution_toc>(json);
             default:
                 return null;
         }

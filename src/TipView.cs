@@ -163,8 +163,6 @@ public class TipView : ModelMessageCarer
         Ins._ShowTip(text, time);
     }
 
-    public static void cnx(string text, float time = 2f) { ShowTextTip(text, time); } // the callers' other name
-
     public static void HideTextTip()
     {
         if (Ins != null && Ins.isActiveAndEnabled)

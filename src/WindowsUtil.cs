@@ -37,27 +37,27 @@ public class WindowsUtil : IPlatformUtil
 
 	public void IsOrientationLandscape()
 	{
-		TipView.cnx(aa.a.bgd(), 2f);
+		TipView.ShowTextTip(aa.a.bgd(), 2f);
 	}
 
 	public void callPhone(string phone)
 	{
-		TipView.cnx(aa.a.bgd(), 2f);
+		TipView.ShowTextTip(aa.a.bgd(), 2f);
 	}
 
 	public void callQQ(string qq)
 	{
-		TipView.cnx(aa.a.bgd(), 2f);
+		TipView.ShowTextTip(aa.a.bgd(), 2f);
 	}
 
 	public void callWebchat(string acount)
 	{
-		TipView.cnx(aa.a.bgd(), 2f);
+		TipView.ShowTextTip(aa.a.bgd(), 2f);
 	}
 
 	public void setClipboard(string text)
 	{
-		TipView.cnx(aa.a.bgd(), 2f);
+		TipView.ShowTextTip(aa.a.bgd(), 2f);
 	}
 
 	public void setVibrator()
@@ -70,6 +70,6 @@ public class WindowsUtil : IPlatformUtil
 
 	public void cfw(string text)
 	{
-		TipView.cnx(aa.a.bgd(), 2f);
+		TipView.ShowTextTip(aa.a.bgd(), 2f);
 	}
 }

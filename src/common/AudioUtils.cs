@@ -54,7 +54,7 @@ namespace common
         /// <summary>
         /// 震动开关(存在PlayerRefUtils)
         /// </summary>
-        public bool iky
+        public bool isVibratorOpen
         {
             get
             {

@@ -35,7 +35,7 @@ namespace module.serialport
         private static readonly Encoding TextEncoding = GetTextEncoding();
 
         #region 按键串口协议
-        private void Parse2Data(byte[] data)
+        private void ParseKeyData(byte[] data)
         {
             // Key frame is at least start, header, length, command and check, so 5 bytes.
             if (data.Length < 5)
@@ -287,10 +287,9 @@ namespace module.serialport
                 case 0x36:
                     Log.Data("查询租赁游戏");
 
-                    System.Text.Encoding encoding = System.Text.Encoding.GetEncoding("GB2312");
                     // At most 30 GB2312 bytes are read and zero padding is trimmed; strings of 3
                     // characters or fewer are treated as no rental list.
-                    string gameIdStr = msg != null ? encoding.GetString(msg, 0, Math.Min(msg.Length, 30)).Trim('\0') : string.Empty;
+                    string gameIdStr = msg != null ? TextEncoding.GetString(msg, 0, Math.Min(msg.Length, 30)).Trim('\0') : string.Empty;
 
                     List<int> gameIds = null;
                     if (!string.IsNullOrEmpty(gameIdStr) && gameIdStr.Length > 3)
@@ -300,7 +299,7 @@ namespace module.serialport
                         CommonModel.Instance.SaveMachineRentGames(gameIds);
                     }
 
-                    ReqSendGameSelectTimes(data_pid, gameIds);
+                    RespRentGames(data_pid, gameIds);
                     break;
                 default:
                     Log.Data(string.Format("未处理的命令:{0}:{1}", data_pid, StringUtils.ToHexString(msg, " ")));
@@ -324,7 +323,7 @@ namespace module.serialport
         /// </summary>
         /// <param name="pidByte"></param>
         /// <param name="list"></param>
-        void ReqSendGameSelectTimes(byte pidByte, List<int> list)
+        void RespRentGames(byte pidByte, List<int> list)
         {
             if (list != null && list.Count > 0)
             {
@@ -515,7 +514,7 @@ namespace module.serialport
                     }
                     else
                     {
-                        Parse2Data(data);
+                        ParseKeyData(data);
                     }
                 }
                 else
@@ -560,7 +559,7 @@ namespace module.serialport
 
                 if (msgData != null)
                 {
-                    Handle2Msg(msgData);
+                    HandleVallalinMsg(msgData);
                 }
                 else
                 {
@@ -584,11 +583,11 @@ namespace module.serialport
                 // SendSerialMsg.
                 byte[] newMsg = new byte[msg.Length - 2];
                 Array.Copy(msg, 1, newMsg, 0, newMsg.Length);
-                Handle2Msg(newMsg);
+                HandleVallalinMsg(newMsg);
             }
         }
 
-        void Handle2Msg(byte[] newMsg)
+        void HandleVallalinMsg(byte[] newMsg)
         {
             if (newMsg.Length < 4)
             {
@@ -637,10 +636,10 @@ namespace module.serialport
                     // back in 0x85 and cached becomes 0.
                     int seconds = BitConverter.ToUInt16(newMsg, 2);
                     var userInfo = CommonModel.Instance.userInfo;
-                    bool isWifiConnected = CommonModel.Instance.HasNetwork;
+                    bool hasNetwork = CommonModel.Instance.HasNetwork;
 
                     Log.Data($"在线总消费时长:{seconds}");
-                    if (isWifiConnected)
+                    if (hasNetwork)
                     {
                         if (userInfo == null)
                         {
@@ -771,7 +770,7 @@ namespace module.serialport
                     {
                         byte uploadMode = newMsg[3];
                         Log.Data("硬件定时上传日志" + uploadMode);
-                        GetZipLogInfo();
+                        SendLogSizes();
                         if (uploadMode > 0 && uploadMode <= 0x03)
                         {
                             LogUploadMode mode = (LogUploadMode)uploadMode;
@@ -1105,20 +1104,20 @@ namespace module.serialport
             HttpRequest.Instance.UseridVerify(verifyType);
 
             // 5秒后返回游戏默认数据
-            SendGameBalance();
+            StartVerifyTimer();
         }
 
-        void SendGameBalance()
+        void StartVerifyTimer()
         {
             if (verifyTimerId == 0)
             {
                 // Polls every 0.2 s; the first EnterGameType other than None is sent, and if none
                 // arrives within 5 s the default text is sent.
-                verifyTimerId = TimerUtils.getInstance().StartTimer(5f, SendGameMoney1S, SendGameMoney2S, 0.2f, 1);
+                verifyTimerId = TimerUtils.getInstance().StartTimer(5f, OnVerifyTimerOver, OnVerifyTimerTick, 0.2f, 1);
             }
         }
 
-        void Counter2SEnd()
+        void StopVerifyTimer()
         {
             if (verifyTimerId > 0)
             {
@@ -1127,26 +1126,26 @@ namespace module.serialport
             }
         }
 
-        void SendGameMoney2S(float delay)
+        void OnVerifyTimerTick(float delay)
         {
             AdultVerifyType enterType = CommonModel.Instance.customAdultVerify;
             if (enterType != AdultVerifyType.None)
             {
-                Counter2SEnd();
-                SendGameMoney(enterType == AdultVerifyType.Y ? AdultVerifyType.Y.GetDescription() : AdultVerifyType.N.GetDescription());
+                StopVerifyTimer();
+                SendVerifyText(enterType == AdultVerifyType.Y ? AdultVerifyType.Y.GetDescription() : AdultVerifyType.N.GetDescription());
             }
         }
 
-        void SendGameMoney1S()
+        void OnVerifyTimerOver()
         {
             verifyTimerId = 0;
             // The default text is cut to the 10-byte field.
-            SendGameMoney("默认实名制用户");
+            SendVerifyText("默认实名制用户");
         }
 
-        void SendGameMoney(string url)
+        void SendVerifyText(string text)
         {
-            byte[] buf = TextEncoding.GetBytes(url);
+            byte[] buf = TextEncoding.GetBytes(text);
             byte[] needData = new byte[10];
             Array.Copy(buf, 0, needData, 0, Math.Min(buf.Length, needData.Length));
             SendSerialMsg(0x84, needData);
@@ -1155,7 +1154,7 @@ namespace module.serialport
         /// <summary>
         /// 获取PC相关日志信息
         /// </summary>
-        void GetZipLogInfo()
+        void SendLogSizes()
         {
             string logPath = Application.consoleLogPath;
             long size1 = 0;
@@ -1241,7 +1240,7 @@ namespace module.serialport
                 crc += data[i];
             }
             // The sum over code, length and payload is cut to 16 bits and written little-endian
-            // after the payload, which is the check Handle2Msg verifies on receive.
+            // after the payload, which is the check HandleVallalinMsg verifies on receive.
             var bytes = System.BitConverter.GetBytes((ushort)crc);
             Array.Copy(bytes, 0, data, length + 2, 2);
 
@@ -1317,10 +1316,10 @@ namespace module.serialport
         private void StartActiveTimer()
         {
             if (activeTimerId == 0)
-                activeTimerId = TimerUtils.getInstance().StartTimer(float.MaxValue, null, OnCounterCountDown, 1f, 1);
+                activeTimerId = TimerUtils.getInstance().StartTimer(float.MaxValue, null, OnActiveTimerTick, 1f, 1);
         }
 
-        private void OnCounterCountDown(float delay)
+        private void OnActiveTimerTick(float delay)
         {
             if (keyDownTime == 0)
             {
