@@ -227,7 +227,7 @@ namespace Host
                     SerialLauncher.Install(folder);
                     int launched = SerialLauncher.Calls(folder).Length;
                     new ModelMessageObserver(new[] { SerialPortModel.SENSOR_ENTER, SerialPortModel.SENSOR_LEAVE },
-                        m => Print("sensor event " + m + " " + SerialPortModel.Instance.LastSensorIndex)).jxo = true;
+                        m => Print("sensor event " + m + " " + SerialPortModel.Instance.LastSensorIndex)).IsListening = true;
                     config.SerialUseOldProtocol = config.ConnectLYY1 = true;
                     yield return OnBoard(BoardProtocol.Old, 2, () => { spmc.ReqWoken(); spmc.ReqLogUpload(); });
                     config.SerialUseOldProtocol = config.ConnectLYY1 = false;

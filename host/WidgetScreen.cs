@@ -51,7 +51,7 @@ namespace Host
             Example(examples, "Tabbar", () => Tabbar().TabNames = new[] { "Games", "Prizes" });
             Example(examples, "Broadcast", () => BrocastView.showBroadcast(new BrocastOption("broadcast text")));
             Example(examples, "Tip", () => TipView.ShowTextTip("tip text"));
-            Example(examples, "Popup", () => PopupUtils.etl().etn(Popup, null, LayerType.LAYER_SECOND));
+            Example(examples, "Popup", () => PopupUtils.GetInstance().ShowPopup(Popup, null, LayerType.LAYER_SECOND));
             Example(examples, "Panel", OpenPanel);
             Example(examples, "RoundStart", () => RoundIntro());
             Example(examples, "GameOver", () => GameOver());
@@ -84,7 +84,7 @@ namespace Host
             {
                 var registered = new GameObject("registered");
                 new GameObject("AssetsGC").AddComponent<AssetsGC>().RegisterGC(registered);
-                new ModelBase().eug(aa.a.bg());
+                new ModelBase().Event(aa.a.bg());
                 Debug.Log("[widgets] assets gc: the registered object is " + (registered == null ? "gone" : "still there"));
             });
             Example(examples, "RSAUtils", () =>

@@ -45,6 +45,6 @@ public class AppRoot : MonoBehaviour
 
     void FixedUpdate()
     {
-        TimerUtils.getInstance().etx();
+        TimerUtils.getInstance().Tick();
     }
 }

@@ -157,7 +157,7 @@ public class CloudGameManager : MonoBehaviour
             iconsLoaded = true;
         }
         CloudGameModel.GetInstance().UpdateCloudGameSettings();
-        CommonModel.Instance.eug(aa.a.dt());
+        CommonModel.Instance.Event(aa.a.dt());
         
         yield return null;
         UpdateProgress(aa.a.m()); // clear progress

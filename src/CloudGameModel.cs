@@ -192,7 +192,7 @@ public class CloudGameModel : common.ModelBase
         {
             // 关闭云游戏
             cloudGameSettings.Clear();
-            eug(aa.a.dt());
+            Event(aa.a.dt());
         }
     }
 
@@ -245,7 +245,7 @@ public class CloudGameModel : common.ModelBase
     public void SetProgressMessage(string message)
     {
         ProgressMessage = message;
-        eug(aa.a.gb());
+        Event(aa.a.gb());
     }
 
     /// <summary>

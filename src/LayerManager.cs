@@ -298,7 +298,7 @@ public class LayerManager
             }
             else
             {
-                MultiLoaderUtils.eso().esq(prefabNames, loadOption.PrefabName, OnPreloadComplete, MultiLoaderProxyView.createLoaderProxyView());
+                MultiLoaderUtils.GetInstance().LoadWithProxy(prefabNames, loadOption.PrefabName, OnPreloadComplete, MultiLoaderProxyView.createLoaderProxyView());
             }
         }
         if (flag)
@@ -400,7 +400,7 @@ public class LayerManager
         if (option.Preloads != null && option.Preloads.Length != 0 && !resourceLoadOption.Loaded)
         {
             resourceLoadOption.CancelOpen = true;
-            MultiLoaderUtils.eso().esp(option.Preloads, option.PrefabName, OnPreloadComplete);
+            MultiLoaderUtils.GetInstance().Load(option.Preloads, option.PrefabName, OnPreloadComplete);
         }
 
         // Null when an open effect delays creation, so callers may get the default value back.

@@ -3,7 +3,7 @@ using System;
 namespace common
 {
     /// <summary>
-    /// Pairs one message key with its handler for IModelMessageCare.jev.
+    /// Pairs one message key with its handler for IModelMessageCare.messageActions.
     /// </summary>
     public struct MessageAction
     {

@@ -8,17 +8,12 @@ namespace common
     /// </summary>
     public class ModelBase
     {
-        public void eug(string message)
-        {
-            ModelMessageCenter.euh().euk(message);
-        }
-
         /// <summary>
-        /// The models' name for eug: announces a change to the views that listen for the key.
+        /// Announces a change to the views that listen for the key.
         /// </summary>
         public void Event(string message)
         {
-            eug(message);
+            ModelMessageCenter.GetInstance().Dispatch(message);
         }
     }
 
@@ -46,7 +41,7 @@ namespace common
             return _instance;
         }
 
-        public static ModelMessageCenter euh()
+        public static ModelMessageCenter GetInstance()
         {
             if (_instance == null)
             {
@@ -76,7 +71,7 @@ namespace common
             }
         }
 
-        public void euk(string message)
+        public void Dispatch(string message)
         {
             List<Action<string>> list = null;
             if (_mMessages.TryGetValue(message, out list))
@@ -105,7 +100,7 @@ namespace common
             }
         }
 
-        public void euj(string message, Action<string> handle)
+        public void RemoveObserver(string message, Action<string> handle)
         {
             List<Action<string>> list = null;
             if (_mMessages.TryGetValue(message, out list))
@@ -147,7 +142,7 @@ namespace common
         /// <summary>
         /// Subscribes once; the same delegate on the same key is not added twice.
         /// </summary>
-        public void eui(string message,Action<string> handle)
+        public void AddObserver(string message,Action<string> handle)
         {
             List<Action<string>> list = null;
             if(!_mMessages.TryGetValue(message,out list))

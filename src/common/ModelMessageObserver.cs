@@ -33,7 +33,7 @@ namespace common
                     return;
                 }
             }
-            // Only MonoBehaviours get automatic on/off; other callers set jxo themselves.
+            // Only MonoBehaviours get automatic on/off; other callers set IsListening themselves.
             if(messageCare is MonoBehaviour)
             {
                 var mono = messageCare as MonoBehaviour;
@@ -55,21 +55,21 @@ namespace common
 
         private void OnMonoEnable()
         {
-            jxo = true;
+            IsListening = true;
         }
 
         private void OnMonoDisable()
         {
-            jxo = false;
+            IsListening = false;
         }
 
         private void OnMonoDestory()
         {
-            euq();
+            Dispose();
         }
 
         /// <summary>
-        /// This form never subscribes by itself; set jxo to true to start listening.
+        /// This form never subscribes by itself; set IsListening to true to start listening.
         /// </summary>
         public ModelMessageObserver(string[] messages, Action<string> updateData)
         {
@@ -84,7 +84,7 @@ namespace common
             }
         }
 
-        public bool jxo
+        public bool IsListening
         {
             get
             {
@@ -105,14 +105,14 @@ namespace common
                     {
                         foreach (var s in simpleMessages)
                         {
-                            ModelMessageCenter.euh().eui(s, updateData);
+                            ModelMessageCenter.GetInstance().AddObserver(s, updateData);
                         }
                     }
                     else
                     {
                         foreach (var s in simpleMessages)
                         {
-                            ModelMessageCenter.euh().euj(s, updateData);
+                            ModelMessageCenter.GetInstance().RemoveObserver(s, updateData);
                         }
                     }
                 }
@@ -123,14 +123,14 @@ namespace common
                     {
                         foreach (var s in messages)
                         {
-                            ModelMessageCenter.euh().eui(s.Message, s.Action);
+                            ModelMessageCenter.GetInstance().AddObserver(s.Message, s.Action);
                         }
                     }
                     else
                     {
                         foreach (var s in messages)
                         {
-                            ModelMessageCenter.euh().euj(s.Message, s.Action);
+                            ModelMessageCenter.GetInstance().RemoveObserver(s.Message, s.Action);
                         }
                     }
                 }
@@ -141,9 +141,9 @@ namespace common
         /// Unsubscribes first, while the lists are still set; the observer cannot be reused after
         /// this.
         /// </summary>
-        public void euq()
+        public void Dispose()
         {
-            jxo = false;
+            IsListening = false;
             messages = null;
             simpleMessages.Clear();
             simpleMessages = null;

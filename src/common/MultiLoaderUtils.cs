@@ -13,7 +13,7 @@ namespace common
         /// <summary>
         /// Lazily created singleton; not thread-safe, so call from the main thread only.
         /// </summary>
-        public static MultiLoaderUtils eso()
+        public static MultiLoaderUtils GetInstance()
         {
             if(_instance == null)
             {
@@ -26,7 +26,7 @@ namespace common
         /// Queues a path group. A request with the same name and the same set of paths joins the
         /// running or queued loader instead of loading twice.
         /// </summary>
-        public void esp(string[] assetPaths, string name, OnMultiLoadComplete completeHandle, OnMultiLoadUpdate updateHandle = null, OnMultiLoadProgress progressHandle = null)
+        public void Load(string[] assetPaths, string name, OnMultiLoadComplete completeHandle, OnMultiLoadUpdate updateHandle = null, OnMultiLoadProgress progressHandle = null)
         {
             // An empty group would finish with no results, so it is rejected outright.
             if(assetPaths == null || assetPaths.Length == 0)
@@ -57,10 +57,10 @@ namespace common
         }
 
         /// <summary>
-        /// Same as esp, but progress and timing go through a proxy; the proxy is kept only if the
+        /// Same as Load, but progress and timing go through a proxy; the proxy is kept only if the
         /// matching loader has none yet.
         /// </summary>
-        public void esq(string[] assetPaths,string name,OnMultiLoadComplete completeHandle,IMultiLoaderProxy proxy)
+        public void LoadWithProxy(string[] assetPaths,string name,OnMultiLoadComplete completeHandle,IMultiLoaderProxy proxy)
         {
             if (assetPaths == null || assetPaths.Length == 0)
             {
@@ -90,7 +90,7 @@ namespace common
         /// Takes prebuilt asset options and is never merged with an existing loader, so two
         /// identical calls load twice.
         /// </summary>
-        public void esr(AssetLoaderOption[] assetOptions,string name, OnMultiLoadComplete completeHandle, OnMultiLoadUpdate updateHandle = null, OnMultiLoadProgress progressHandle = null)
+        public void LoadOptions(AssetLoaderOption[] assetOptions,string name, OnMultiLoadComplete completeHandle, OnMultiLoadUpdate updateHandle = null, OnMultiLoadProgress progressHandle = null)
         {
             if (assetOptions == null || assetOptions.Length == 0)
             {
@@ -204,16 +204,16 @@ namespace common
             // acts as a minimum display time.
             if(onLoadingOption.Proxy != null && onLoadingOption.Proxy.downloadProgress > 0 && onLoadingOption.LoadTime >= onLoadingOption.Proxy.unpackProgress)
             {
-                TimerUtils.getInstance().StartTimer(onLoadingOption.Proxy.downloadProgress, OnTimeError);
+                TimerUtils.getInstance().StartTimer(onLoadingOption.Proxy.downloadProgress, CompleteLoadingOption);
                 return;
             }
-            OnTimeError();
+            CompleteLoadingOption();
         }
         /// <summary>
-        /// Despite its name this is the normal completion path, reached directly or after the downloadProgress
+        /// The normal completion path, reached directly or after the downloadProgress
         /// delay.
         /// </summary>
-        private void OnTimeError()
+        private void CompleteLoadingOption()
         {
             var mLoaderOption = onLoadingOption;
             List<object> results = mLoaderOption.Results;

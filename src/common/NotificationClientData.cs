@@ -1,16 +1,16 @@
 namespace common
 {
     /// <summary>
-    /// Caller data kept until its reply arrives. flag holds the client id it was stored under.
+    /// Caller data kept until its reply arrives, with the client id it was stored under.
     /// </summary>
     public class NotificationClientData
     {
         public object data {get; private set;}
-        public int flag {get; private set;}
-        public NotificationClientData (object data, int flag)
+        public int clientId {get; private set;}
+        public NotificationClientData (object data, int clientId)
         {
             this.data = data;
-            this.flag = flag;
+            this.clientId = clientId;
         }
     }
 }

@@ -191,7 +191,7 @@ namespace common
                 mReqClientDatas.TryGetValue(key, out v);
                 // Drops data whose reply has not arrived within about 30 later requests. Example:
                 // stored at id 10, removed once the counter passes 40.
-                if (v == null || (sClientId - v.flag) > 30)
+                if (v == null || (sClientId - v.clientId) > 30)
                 {
                     if (removingKeys == null)
                     {

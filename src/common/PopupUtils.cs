@@ -12,7 +12,7 @@ namespace common
         /// <summary>
         /// Eagerly created singleton.
         /// </summary>
-        public static PopupUtils etl()
+        public static PopupUtils GetInstance()
         {
             return instance ?? (instance = new PopupUtils());
         }
@@ -34,7 +34,7 @@ namespace common
         /// Shows a popup. An existing instance is reactivated. A pair still loading (no gameObject
         /// yet) is left alone, so repeated calls do not start duplicate loads.
         /// </summary>
-        public void etn(string paths,string names = null,LayerType type = LayerType.LAYER_BASE,IAssetLoaderProxy proxy = null)
+        public void ShowPopup(string paths,string names = null,LayerType type = LayerType.LAYER_BASE,IAssetLoaderProxy proxy = null)
         {
             
             PopupUtils.PopupLoader popupLoader = FindLoader(paths,names);
@@ -60,8 +60,8 @@ namespace common
                 popupLoader.hasProxy = proxy != null;
                 popupLoader.layerType = type;
                 popupLoaders.Add(popupLoader);
-                // Without a proxy an already-loaded asset from eqr is used at once; with a proxy
-                // it always goes through eqn so the proxy sees the load.
+                // Without a proxy an already-loaded asset from loadAssetAndDeleteUnused is used at once; with a proxy
+                // it always goes through loadAssetByUrl so the proxy sees the load.
                 if(!popupLoader.hasProxy)
                 {
                     var asset = AssetLoaderUtils.get().loadAssetAndDeleteUnused(paths);
@@ -76,7 +76,7 @@ namespace common
         }
 
         /// <summary>
-        /// A failed path drops every entry sharing that path, whatever its name, so a later etn can
+        /// A failed path drops every entry sharing that path, whatever its name, so a later ShowPopup can
         /// try again.
         /// </summary>
         private void OnLoadAssetError(AssetLoaderOption option, string str)
@@ -168,7 +168,7 @@ namespace common
         /// Hides a popup, or with destory removes its entry and destroys it. Destroying an entry
         /// still loading drops it, and a later load result finds no entry for it.
         /// </summary>
-        public void etr(string paths,string names = null,bool destory = false)
+        public void ClosePopup(string paths,string names = null,bool destory = false)
         {
             PopupUtils.PopupLoader popupLoader = FindLoader(paths, names);
             if (popupLoader != null)
@@ -199,7 +199,7 @@ namespace common
         /// <param name="names">可选参数，需要加载物体名字</param>
         /// <param name="loadIfNull">本地资源没有加载完成，默认开启，尽可能降低操作卡顿</param>
         /// <returns></returns>
-        public bool ets(string paths, string names = null,bool loadIfNull = true)
+        public bool IsPopupOpen(string paths, string names = null,bool loadIfNull = true)
         {
             PopupUtils.PopupLoader popupLoader = FindLoader(paths, names);
             if (popupLoader != null)

@@ -12,7 +12,7 @@ namespace common
     /// </summary>
     public class PrinterSocketConnection
     {
-        Queue mMessageThread;
+        Queue mMessageQueue;
         public SocketConnectHandler onConnect;
         public SocketExceptionHandler onException;
         public OnPrinterReceive onPrinterReceive;
@@ -36,7 +36,7 @@ namespace common
         public PrinterSocketConnection()
         {
             buffer = new byte[1024];
-            mMessageThread = Queue.Synchronized(new Queue());
+            mMessageQueue = Queue.Synchronized(new Queue());
 
             // Hooks its own reconnect logic onto onConnect. So onConnect is never null, and
             // failures are always queued rather than logged.
@@ -197,7 +197,7 @@ namespace common
                 bufferExtendPointer = 0;
                 // Each frame is a single status byte, and bufferExtendPointer stays 0, so no body
                 // read ever starts.
-                readByte = (int)buffer[0];
+                readByte = buffer[0];
 
                 SP_OnReceivedBody();
 
@@ -383,11 +383,11 @@ namespace common
         /// <summary>
         /// flush all queue
         /// </summary>
-        public void ClearMessageThread()
+        public void ClearMessageQueue()
         {
-            if (mMessageThread.Count > 0)
+            if (mMessageQueue.Count > 0)
             {
-                mMessageThread.Clear();
+                mMessageQueue.Clear();
             }
         }
 
@@ -396,21 +396,21 @@ namespace common
         /// </summary>
         public void update()
         {
-            int count = mMessageThread.Count;
+            int count = mMessageQueue.Count;
             // A backlog over 50 entries is dropped whole, events included.
             if (count > 50)
             {
                 count = 0;
-                mMessageThread.Clear();
+                mMessageQueue.Clear();
                 return;
             }
             while (count > 0)
             {
-                Notification note = (Notification)mMessageThread.Dequeue();
+                Notification note = (Notification)mMessageQueue.Dequeue();
                 if (note == null)
                 {
                     count = 0;
-                    mMessageThread.Clear();
+                    mMessageQueue.Clear();
                     break;
                 }
 
@@ -448,7 +448,7 @@ namespace common
             msg.mdata = data;
             msg.maction = action;
 
-            mMessageThread.Enqueue(msg);
+            mMessageQueue.Enqueue(msg);
         }
 
         /// <summary>

@@ -417,11 +417,11 @@ public class SerialConnectionDorviBex : SerialConnectionCpp
     {
         if (CommonModel.Instance.IsConnectCJ)
         {
-            return read_1(out data);
+            return readChannelPairs(out data);
         }
         else
         {
-            return read_2(out data);
+            return readPlainFrame(out data);
         }
         
     }
@@ -430,7 +430,7 @@ public class SerialConnectionDorviBex : SerialConnectionCpp
     /// Reads byte pairs of channel byte and data byte. Each channel builds up its own packet in a
     /// list, and that list is kept across calls.
     /// </summary>
-    private bool read_1(out byte[] data)
+    private bool readChannelPairs(out byte[] data)
     {
         data = null;
 
@@ -517,7 +517,7 @@ public class SerialConnectionDorviBex : SerialConnectionCpp
                         _lyyo2Data.Add(_pBuffer[1]);
                         if (_lyyo2Data.Count >= mcPacketMinSize)
                         {
-                            // Channel 0xA2 packets use the length rule from read_2. Example: AA 03
+                            // Channel 0xA2 packets use the length rule from readPlainFrame. Example: AA 03
                             // then three bytes, with plusMaxLen 1, gives 2+3+1 = 6 bytes.
                             int packLen = mcPacketMinSize + _lyyo2Data[mcPacketMinSize - 1] + plusMaxLen;
                             if (_lyyo2Data.Count >= packLen)//读取到一个数据包的长度
@@ -551,7 +551,7 @@ public class SerialConnectionDorviBex : SerialConnectionCpp
     /// <summary>
     /// Plain framing: skip bytes until 0xAA; the second byte holds the payload length.
     /// </summary>
-    private bool read_2(out byte[] data)
+    private bool readPlainFrame(out byte[] data)
     {
         data = null;
 

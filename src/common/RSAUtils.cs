@@ -79,7 +79,7 @@ public class RSAUtils
 		param = _rsaProvider.ExportParameters(false);
 	}
     
-    public bool hasGenerate
+    public bool isGenerating
     {
         get
         {

@@ -16,7 +16,7 @@ namespace common
     /// </summary>
     public class SocketConnection
     {
-        private Queue mMessageThread;
+        private Queue mMessageQueue;
         private int inBufferSizeLimit;
         public SocketConnectHandler onConnect;
         public SocketExceptionHandler onException;
@@ -62,7 +62,7 @@ namespace common
             // Largest body that fits behind the 11-byte header. With the initial 2048-byte buffer
             // this is 2037.
             inBufferSizeLimit = buffer.Length - BUFFER_SIZE;
-            mMessageThread = Queue.Synchronized(new Queue());
+            mMessageQueue = Queue.Synchronized(new Queue());
         }
 
 
@@ -456,7 +456,7 @@ namespace common
             //async send
             try
             {
-                m_socket.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(OnBeginSend), null);
+                m_socket.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(OnSendComplete), null);
             }
             catch (Exception e)
             {
@@ -489,7 +489,7 @@ namespace common
             try
             {
                 byte[] buffer = System.Text.Encoding.UTF8.GetBytes(msg);
-                m_socket.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(OnBeginSend), null);
+                m_socket.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(OnSendComplete), null);
             }
             catch (Exception e)
             {
@@ -497,7 +497,7 @@ namespace common
             }
         }
 
-        private void OnBeginSend(IAsyncResult result)
+        private void OnSendComplete(IAsyncResult result)
         {
             try
             {
@@ -560,11 +560,11 @@ namespace common
         /// <summary>
         /// flush all queue
         /// </summary>
-        public void ClearMessageThread()
+        public void ClearMessageQueue()
         {
-            if (mMessageThread.Count > 0)
+            if (mMessageQueue.Count > 0)
             {
-                mMessageThread.Clear();
+                mMessageQueue.Clear();
             }
         }
 
@@ -573,15 +573,15 @@ namespace common
         /// </summary>
         public void update()
         {
-            int count = mMessageThread.Count;
+            int count = mMessageQueue.Count;
             while (count > 0)
             {
-                Notification note = (Notification)mMessageThread.Dequeue();
+                Notification note = (Notification)mMessageQueue.Dequeue();
                 // A null entry is treated as corruption and the whole queue is discarded.
                 if (note == null)
                 {
                     count = 0;
-                    mMessageThread.Clear();
+                    mMessageQueue.Clear();
                     break;
                 }
 
@@ -626,7 +626,7 @@ namespace common
         {
             queueMessage = vMode;
             if (queueMessage)
-                ClearMessageThread();
+                ClearMessageQueue();
         }
 
         #endregion
@@ -639,7 +639,7 @@ namespace common
             msg.mclientId = clientId;
             msg.mdata = data;
 
-            mMessageThread.Enqueue(msg);
+            mMessageQueue.Enqueue(msg);
         }
 
         private void EnqueueMsg(string action, object data)
@@ -648,7 +648,7 @@ namespace common
             msg.mdata = data;
             msg.maction = action;
 
-            mMessageThread.Enqueue(msg);
+            mMessageQueue.Enqueue(msg);
         }
     }
 

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace common
 {
     /// <summary>
-    /// Countdown timers advanced by calls to etx; nothing here advances them on its own.
+    /// Countdown timers advanced by calls to Tick; nothing here advances them on its own.
     /// </summary>
     public class TimerUtils
     {
@@ -19,13 +19,13 @@ namespace common
         }
 
         /// <summary>
-        /// Creates a countdown of motation seconds. updateHandle fires every delay seconds, at most
+        /// Creates a countdown of duration seconds. updateHandle fires every delay seconds, at most
         /// number times per tick. Returns an id greater than 0.
         /// </summary>
-        public int StartTimer(float motation,CountdownOverHandler overHandle,CountdownUpdateHandler updateHandle = null,float delay = 1,int number = 1)
+        public int StartTimer(float duration,CountdownOverHandler overHandle,CountdownUpdateHandler updateHandle = null,float delay = 1,int number = 1)
         {
-            Countdown tme = new Countdown(motation, overHandle, updateHandle, delay, number);
-            // While etx iterates, new timers wait in pendingCountdowns so the dictionary is not
+            Countdown tme = new Countdown(duration, overHandle, updateHandle, delay, number);
+            // While Tick iterates, new timers wait in pendingCountdowns so the dictionary is not
             // changed during enumeration.
             if(lockTimeline)
             {
@@ -74,7 +74,7 @@ namespace common
         }
 
         /// <summary>
-        /// Queues a call for the next etx; a delegate already queued is not added again.
+        /// Queues a call for the next Tick; a delegate already queued is not added again.
         /// </summary>
         public void delayCall(DelayCallHandler call)
         {
@@ -88,13 +88,13 @@ namespace common
             }
         }
 
-        public void etx()
+        public void Tick()
         {
             if(delayCalls.Count > 0)
             {
                 var keys = delayCalls.Keys;
                 // The keys are copied and cleared first because a call may queue another through
-                // delayCall; that one then runs on the next etx.
+                // delayCall; that one then runs on the next Tick.
                 DelayCallHandler[] calls;
                 lock(delayCalls)
                 {
@@ -111,7 +111,7 @@ namespace common
             {
                 return;
             }
-            // Uses fixedDeltaTime, so etx is expected once per fixed step.
+            // Uses fixedDeltaTime, so Tick is expected once per fixed step.
             var deltaTime = Time.fixedDeltaTime;
             lockTimeline = true;
             foreach(var cdown in countdowns.Values)
@@ -214,7 +214,7 @@ namespace common
                 Interval = delay;
                 Repeat = number;
                 HasUpdateHandle = true;
-                // A non-positive interval would make the catch-up loop in etx spin, so it throws;
+                // A non-positive interval would make the catch-up loop in Tick spin, so it throws;
                 // the check comes after the fields are set.
                 if(delay <= 0)
                 {

@@ -41,14 +41,14 @@ namespace GameCenter.Tests
             var timers = TimerUtils.getInstance();
             var ran = new List<string>();
             timers.delayCall(() => { ran.Add("first"); timers.delayCall(() => ran.Add("second")); });
-            timers.etx();
-            timers.etx();
+            timers.Tick();
+            timers.Tick();
             Assert.Equal(new[] { "first", "second" }, ran);
 
             // A 0.01 s interval against the 0.02 s step catches up twice in one tick.
             int id = 0, updates = 0;
             id = timers.StartTimer(10f, null, remain => { updates++; timers.StopTimer(id); }, 0.01f, 3);
-            timers.etx();
+            timers.Tick();
             Assert.Equal(1, updates);
         }
 
@@ -95,7 +95,7 @@ namespace GameCenter.Tests
             Runtime.Start();
             var listening = MakeCarer(ModelMessageType.LOGIN);
             var other = MakeCarer(ModelMessageType.FORCE_LOGOUT);
-            new ModelBase().eug(ModelMessageType.LOGIN);
+            new ModelBase().Event(ModelMessageType.LOGIN);
             Assert.Equal(new[] { ModelMessageType.LOGIN }, listening.got);
             Assert.Empty(other.got);
         }
@@ -106,11 +106,11 @@ namespace GameCenter.Tests
             Runtime.Start();
             var carer = MakeCarer(ModelMessageType.LOGIN);
             carer.gameObject.SetActive(false);
-            new ModelBase().eug(ModelMessageType.LOGIN);
+            new ModelBase().Event(ModelMessageType.LOGIN);
             carer.gameObject.SetActive(true);
-            new ModelBase().eug(ModelMessageType.LOGIN);
+            new ModelBase().Event(ModelMessageType.LOGIN);
             Object.DestroyImmediate(carer.gameObject);
-            new ModelBase().eug(ModelMessageType.LOGIN);
+            new ModelBase().Event(ModelMessageType.LOGIN);
             Assert.Single(carer.got);
         }
     }

@@ -242,8 +242,8 @@ namespace GameCenter.Tests
             Panel("test/second");
             var proxy = new MultiProxy();
             bool done = false;
-            MultiLoaderUtils.eso().esp(new[] { "test/first" }, "first", (assets, name) =>
-                MultiLoaderUtils.eso().esq(new[] { "test/second" }, "second", (a, n) => done = true, proxy));
+            MultiLoaderUtils.GetInstance().Load(new[] { "test/first" }, "first", (assets, name) =>
+                MultiLoaderUtils.GetInstance().LoadWithProxy(new[] { "test/second" }, "second", (a, n) => done = true, proxy));
             Assert.True(Engine.RunUntil(() => done, 1f));
             Assert.Equal(new[] { "second" }, proxy.started);
         }
@@ -254,16 +254,16 @@ namespace GameCenter.Tests
             Start();
             Panel("test/popup");
             var view = LoaderProxyView.createLoaderProxyView();
-            PopupUtils.etl().etn("test/popup", null, LayerType.LAYER_SECOND, view);
+            PopupUtils.GetInstance().ShowPopup("test/popup", null, LayerType.LAYER_SECOND, view);
             Assert.True(view.gameObject.activeSelf);
             Assert.True(Engine.RunUntil(() => Layer(LayerType.LAYER_SECOND).childCount == 1, 1f));
-            Assert.True(PopupUtils.etl().ets("test/popup"));
+            Assert.True(PopupUtils.GetInstance().IsPopupOpen("test/popup"));
             Assert.False(view.gameObject.activeSelf);
 
             var bundle = Path.Combine(Engine.RuntimeFolder, "empty.assetbundle");
             File.WriteAllBytes(bundle, new byte[1]);
-            Assert.True(Task.Run(() => PopupUtils.etl().etn(bundle)).Wait(2000));
-            Assert.False(PopupUtils.etl().ets(bundle));
+            Assert.True(Task.Run(() => PopupUtils.GetInstance().ShowPopup(bundle)).Wait(2000));
+            Assert.False(PopupUtils.GetInstance().IsPopupOpen(bundle));
         }
 
         class Catcher : CanvasRaycaster
@@ -397,7 +397,7 @@ namespace GameCenter.Tests
             var gc = new GameObject("gc").AddComponent<AssetsGC>();
             var registered = new GameObject("registered");
             gc.RegisterGC(registered);
-            new ModelBase().eug(aa.a.bg());
+            new ModelBase().Event(aa.a.bg());
             Assert.True(registered == null);
         }
 
