@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using component;
 
 /// <summary>
-/// Calendar day cell; its colour is derived from flags, with focused above selected above
+/// Calendar day cell; its colour is derived from flags, with today above selected above
 /// non-interactive above the original colour.
 /// </summary>
 public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
@@ -11,11 +11,11 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
     private Button bt;
     private Text txt;
     private Image img;
-    private Color myColor;
-    bool _data = false;
-    bool _selcted = false;
-    bool _focused = false;
-    int _labelVal = 0;
+    private Color originalColor;
+    bool _gray = false;
+    bool _selected = false;
+    bool _today = false;
+    int _day = 0;
     bool _interactive = true;
     private void Awake()
     {
@@ -23,7 +23,7 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
         txt = transform.GetComponentInChildren<Text>();
         img = transform.GetComponent<Image>();
         // Saved before any tint so an unflagged cell can return to its prefab colour.
-        myColor = img.color;
+        originalColor = img.color;
         ShowUI();
 
         // Setting day before Awake skips the text update because txt is still null; it is
@@ -42,15 +42,15 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
     {
         get
         {
-            return _selcted;
+            return _selected;
         }
         set
         {
-            if (_selcted == value)
+            if (_selected == value)
             {
                 return;
             }
-            _selcted = value;
+            _selected = value;
             ShowUI();
         }
     }
@@ -62,15 +62,15 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
     {
         get
         {
-            return _focused;
+            return _today;
         }
         set
         {
-            if (_focused == value)
+            if (_today == value)
             {
                 return;
             }
-            _focused = value;
+            _today = value;
             ShowUI();
         }
     }
@@ -106,15 +106,15 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
     {
         get
         {
-            return _labelVal;
+            return _day;
         }
         set
         {
-            if (_labelVal == value)
+            if (_day == value)
             {
                 return;
             }
-            _labelVal = value;
+            _day = value;
             if (txt != null)
             {
                 txt.text = value.ToString();
@@ -150,7 +150,7 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
             }
             else
             {
-                img.color = myColor;
+                img.color = originalColor;
             }
         }
     }
@@ -162,15 +162,15 @@ public class DateItemRenderer : MonoBehaviour, IDateItemRenderer
     {
         get
         {
-            return _data;
+            return _gray;
         }
         set
         {
-            if (_data == value)
+            if (_gray == value)
             {
                 return;
             }
-            _data = value;
+            _gray = value;
             ShowUI();
         }
     }

@@ -321,7 +321,7 @@ namespace component
 		/// <summary>
 		/// Returns CHECK only when the checkbox is shown and ticked, otherwise 0.
 		/// </summary>
-		private int checkfla {
+		private int checkedFlag {
 			get {
 				int checkflag = 0;
 				if((mFlags & Alert.CHECK) == Alert.CHECK) {
@@ -337,7 +337,7 @@ namespace component
 			// instance and can read its fields.
 			Close();
 			if(mCloseHandler != null) {
-				mCloseHandler(Alert.OK | checkfla);
+				mCloseHandler(Alert.OK | checkedFlag);
 			}
 		}
 
@@ -345,7 +345,7 @@ namespace component
 		{
 			Close();
 			if(mCloseHandler != null) {
-				mCloseHandler(Alert.CANCEL | checkfla);
+				mCloseHandler(Alert.CANCEL | checkedFlag);
 			}
 		}
 
@@ -353,7 +353,7 @@ namespace component
 		{
 			Close();
 			if(mCloseHandler != null) {
-				mCloseHandler(Alert.YES | checkfla);
+				mCloseHandler(Alert.YES | checkedFlag);
 			}
 		}
 
@@ -361,7 +361,7 @@ namespace component
 		{
 			Close();
 			if(mCloseHandler != null) {
-				mCloseHandler(Alert.NO | checkfla);
+				mCloseHandler(Alert.NO | checkedFlag);
 			}
 		}
 

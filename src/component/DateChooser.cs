@@ -102,12 +102,12 @@ namespace component
 			var rowHeightVect = new Vector3(0, renderObj.rect.height, 0);
 			var wordWidthVect = new Vector3(renderObj.rect.width, 0, 0);
 			while(daysRenderers.Count < maxDaysCount) {
-				var newRendererT = GameObject.Instantiate<RectTransform>(renderObj) as RectTransform;
+				var newRendererT = GameObject.Instantiate<RectTransform>(renderObj);
 				var newRenderer = newRendererT.GetComponent<IDateItemRenderer>();
 				newRendererT.transform.SetParent(transform, false);
 				// Cell n goes to column n % 7 and row n / 7, rows stacking downward. Cell 9 is
 				// column 2, row 1.
-				newRendererT.transform.localPosition = (renderObj.transform as RectTransform).localPosition + (wordWidthVect * (daysRenderers.Count % 7)) - (rowHeightVect * (daysRenderers.Count/7));
+				newRendererT.transform.localPosition = renderObj.localPosition + (wordWidthVect * (daysRenderers.Count % 7)) - (rowHeightVect * (daysRenderers.Count/7));
 				daysRenderers.Add(newRenderer);
 				InitRenderTriggers(newRendererT);
 			}
@@ -506,7 +506,7 @@ namespace component
 			DateTime firstday = new DateTime(mYear, mMonth, 1);
 			// Count of leading cells from the previous month, wrapped below. If the month begins
 			// on Sunday and weekFirst is 1, -1 becomes 6.
-			int pretimes = (int)(firstday.DayOfWeek.GetHashCode() - mWeekFirst);
+			int pretimes = firstday.DayOfWeek.GetHashCode() - mWeekFirst;
 			int[] days = new int[]{ 31, 28, 31, 30, 31, 30, 31, 31, 30, 31, 30, 31 };
 			int dayt = days[mMonth-1];
 			if (mMonth == 2)  {

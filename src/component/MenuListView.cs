@@ -150,10 +150,10 @@ public class MenuListView : MonoBehaviour {
         int isp = 0;
         int ise = 0;
         for (; isp < itemCount; isp++) {
-            ((IItemRenderer)items [isp] as MonoBehaviour).gameObject.SetActive (true);
+            (items [isp] as MonoBehaviour).gameObject.SetActive (true);
         }
         for (; isp < items.Count; isp++) {
-            ((IItemRenderer)items [isp] as MonoBehaviour).gameObject.SetActive (false);
+            (items [isp] as MonoBehaviour).gameObject.SetActive (false);
         }
         for (; ise < seperatorCount; ise++) {
             seperators [ise].gameObject.SetActive (true);
@@ -205,8 +205,7 @@ public class MenuListView : MonoBehaviour {
         while (items.Count < c) {
             RectTransform newOne = Instantiate (itemRenderer);
             newOne.SetParent (container, false);
-            IItemRenderer aIItemRenderer = newOne.GetComponent<IItemRenderer> ();
-            items.Add(aIItemRenderer);
+            items.Add(newOne.GetComponent<IItemRenderer> ());
             addClickHandler (newOne);
         }
     }
@@ -233,7 +232,7 @@ public class MenuListView : MonoBehaviour {
         if (eTrigger == null) {
             eTrigger = aTransform.gameObject.AddComponent<PointerEventTrigger> ();
         }
-        eTrigger.onClickHandler = trriggerClickHandler;
+        eTrigger.onClickHandler = onRowClick;
     }
 
     /// <summary>
@@ -241,7 +240,7 @@ public class MenuListView : MonoBehaviour {
     /// _options, and the index passed on is that option's position in _options, which has no auto
     /// separators.
     /// </summary>
-    void trriggerClickHandler(PointerEventData aEventData) {
+    void onRowClick(PointerEventData aEventData) {
         // Clicks with no pressed object or no IItemRenderer on it are ignored.
         if (aEventData.pointerPress == null) {
             return;

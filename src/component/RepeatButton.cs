@@ -23,7 +23,7 @@ namespace component {
         /// but skip the immediate callback.
         /// </summary>
         public float mouseDownIgnoreDuration;
-        private float mouseDownIgnoreTimer = 0;
+        private float lastMouseDownTime = 0;
 
         private bool _evaluable = true;
 
@@ -86,12 +86,11 @@ namespace component {
                 beginMouseDownRepeat ();
             }
             if (mouseDownIgnoreDuration > 0) {
-                float oldDownTime = mouseDownIgnoreTimer;
-                if (Time.time - oldDownTime < mouseDownIgnoreDuration) {
+                if (Time.time - lastMouseDownTime < mouseDownIgnoreDuration) {
                     return;
                 }
             }
-            mouseDownIgnoreTimer = Time.time;
+            lastMouseDownTime = Time.time;
             if (onMouseDownHandler != null) {
                 onMouseDownHandler (this);
             }

@@ -38,8 +38,8 @@ namespace component {
         private RectTransform.Axis scrollSizeAxis;
 
         void Awake() {
-            RectTransform scrollViewContent = transform.Find ("Viewport") as RectTransform;
-            container = scrollViewContent.Find ("Content") as RectTransform;
+            RectTransform viewport = transform.Find ("Viewport") as RectTransform;
+            container = viewport.Find ("Content") as RectTransform;
             scrollBar = GetComponentInChildren<Scrollbar> (true);
             scrollBar.onValueChanged.AddListener(onScrollValueChange);
             if (scrollBar.direction == Scrollbar.Direction.LeftToRight || scrollBar.direction == Scrollbar.Direction.RightToLeft) {
@@ -96,8 +96,7 @@ namespace component {
                 RectTransform newOne = Instantiate (renderItem1);
                 newOne.SetParent (container, false);
                 newOne.localPosition = item1Pos + itemPositionOffset * renderItems.Count;
-                IItemRenderer aIItemRenderer = newOne.GetComponent<IItemRenderer> ();
-                renderItems.Add (aIItemRenderer);
+                renderItems.Add (newOne.GetComponent<IItemRenderer> ());
             }
 
             if (_data != null) {
@@ -255,18 +254,18 @@ namespace component {
                 return;
             }
 
-            float untowardScroll;
+            float scrollBarValue;
             if (scrollSizeAxis == RectTransform.Axis.Vertical) {
                 // The vertical scrollbar value runs from 1 at the top to 0 at the bottom, so the
                 // fraction is inverted.
-                untowardScroll = 1f - (index * step + contentSize) / (height - containerSize);
+                scrollBarValue = 1f - (index * step + contentSize) / (height - containerSize);
                 container.localPosition = new Vector3(container.localPosition.x, scroll, 0);
             } else {
-                untowardScroll = (index * step + contentSize) / (height - containerSize);
+                scrollBarValue = (index * step + contentSize) / (height - containerSize);
                 container.localPosition = new Vector3(-scroll, container.localPosition.y, 0);
             }
-            scrollBar.value = untowardScroll;
-            onScrollValueChange(untowardScroll);
+            scrollBar.value = scrollBarValue;
+            onScrollValueChange(scrollBarValue);
         }
     }
 }

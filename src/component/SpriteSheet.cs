@@ -98,7 +98,7 @@ namespace component
 				spriteRenderer2.gameObject.SetActive(false);
 			}
 			// An empty vs gives a width of minus one gap and positions nothing.
-			m_width += (float)(vs.Length - 1) * gap;
+			m_width += (vs.Length - 1) * gap;
 			m_iUseCount = vs.Length;
 			switch (sat)
 			{

@@ -42,8 +42,7 @@ namespace component
 		private void Awake()
 		{
 			Toggle[] componentsInChildren = GetComponentsInChildren<Toggle>();
-			Toggle[] array = componentsInChildren;
-			foreach (Toggle toggle in array)
+			foreach (Toggle toggle in componentsInChildren)
 			{
 				toggle.onValueChanged.AddListener(ValueChanged);
 				m_toggleGroup.Add(toggle);
@@ -81,7 +80,7 @@ namespace component
 			{
 				return;
 			}
-			int selected = Selected;
+			int oldSelected = Selected;
 			for (int i = 0; i < m_toggleGroup.Count; i++)
 			{
 				Toggle toggle = m_toggleGroup[i];
@@ -95,7 +94,7 @@ namespace component
 					Selected = i;
 					if (onSelectedChanged != null)
 					{
-						onSelectedChanged.Invoke(Selected, selected);
+						onSelectedChanged.Invoke(Selected, oldSelected);
 					}
 					return;
 				}
