@@ -218,7 +218,7 @@ namespace Host
             {
                 string folder = Directory.GetCurrentDirectory();
                 var config = CommonModel.Instance.ReadPortConfig();
-                var spmc = SerialPortModuleController.DEKA_Controller;
+                var controller = SerialPortModuleController.DEKA_Controller;
                 using (var server = new GameServer(Path.Combine(folder, "server")).Start())
                 {
                     config.ServerUrl = server.BaseUrl;
@@ -229,16 +229,16 @@ namespace Host
                     new ModelMessageObserver(new[] { SerialPortModel.SENSOR_ENTER, SerialPortModel.SENSOR_LEAVE },
                         m => Print("sensor event " + m + " " + SerialPortModel.Instance.LastSensorIndex)).IsListening = true;
                     config.SerialUseOldProtocol = config.ConnectLYY1 = true;
-                    yield return OnBoard(BoardProtocol.Old, 2, () => { spmc.ReqWoken(); spmc.ReqLogUpload(); });
+                    yield return OnBoard(BoardProtocol.Old, 2, () => { controller.ReqWoken(); controller.ReqLogUpload(); });
                     config.SerialUseOldProtocol = config.ConnectLYY1 = false;
                     config.SerialUseVALLALIN = true;
-                    yield return OnBoard(BoardProtocol.Vallalin, 3, () => { spmc.ReqGameStart(); spmc.ReqProcessOver(); spmc.ResetContinueState(); spmc.CancelContinueGame(); });
+                    yield return OnBoard(BoardProtocol.Vallalin, 3, () => { controller.ReqGameStart(); controller.ReqProcessOver(); controller.ResetContinueState(); controller.CancelContinueGame(); });
                     config.SerialUseVALLALIN = false;
-                    spmc.LightForLevel(5);
-                    spmc.LightListTiaoGanGame(4);
+                    controller.LightForLevel(5);
+                    controller.LightListTiaoGanGame(4);
                     yield return Until(() => !SerialPortModel.Instance.IsSensorOn(3));
-                    spmc.ContinueGameProcessOnce();
-                    spmc.StopGameProcess();
+                    controller.ContinueGameProcessOnce();
+                    controller.StopGameProcess();
                     yield return Until(() => SerialLauncher.Calls(folder).Length >= launched + 2);
                     Print("launcher calls: " + string.Join(", ", SerialLauncher.Calls(folder).Skip(launched)));
                 }

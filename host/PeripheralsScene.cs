@@ -5,7 +5,7 @@ namespace Host
     /// <summary>
     /// The hit-test part of the scenes: RayHitTest, which turns the camera's hit points into taps
     /// for the ordered-canvas click system, and the launcher that starts the hit detection (as the
-    /// first commit has it, it takes the Android camera path, whose start is refused off a device).
+    /// program has it, it takes the Android camera path, whose start is refused off a device).
     /// </summary>
     public static class PeripheralsScene
     {

@@ -1,5 +1,5 @@
-// Stand-in for the hit-test camera service that the program's TcpHitTestConnection talks to
-// (protocol C in shared/gaps/devices.md); not the real service, and there is no camera. It listens
+// Stand-in for the hit-test camera service that the program's TcpHitTestConnection talks to; not
+// the real service, and there is no camera. It listens
 // on 127.0.0.1, port 6666 where the program connects; frames are a big-endian u16 payload length,
 // a protocol byte and UTF-8 JSON. It checks the login (the lowercase MD5 of "user@password" of the
 // account it is given) and hands out a session, takes the screen size, counts the heartbeat

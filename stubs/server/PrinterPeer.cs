@@ -1,5 +1,5 @@
 // Stand-in for the ticket printer on the network that the program's PrinterSocketConnection and
-// PrinterCommand talk to (protocol D in shared/gaps/devices.md); not a printer. It listens on
+// PrinterCommand talk to; not a printer. It listens on
 // 127.0.0.1 and takes the ASCII commands as the program sends them, one command a write with
 // nothing added: feed "d=<n>", close "0" / open "1", reset "Z", battery factor "K66<v>" and its
 // query "J", paper left "M<hex>", head "H<v>", level "S<n>". It keeps their effect, answers the

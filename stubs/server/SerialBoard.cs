@@ -1,5 +1,5 @@
 // Stand-in for the cabinet's serial board (the cabinet's MCU: keys, version, shutdown time, rental
-// list, power relay), speaking protocol B of shared/gaps/devices.md. Not the real board: it sends
+// list, power relay), speaking its old and its VALLALIN protocol. Not the real board: it sends
 // the frames a test or run asks for, answers the program's version query, and keeps and checks
 // every frame the program sends back.
 using System;
@@ -12,11 +12,11 @@ namespace StubServer
 {
     public enum BoardProtocol
     {
-        /// <summary>B1: AA LEN 02 PID DATA XOR DD, key frames D3 B7 LEN CMD DATA XOR.</summary>
+        /// <summary>The old protocol: AA LEN 02 PID DATA XOR DD, key frames D3 B7 LEN CMD DATA XOR.</summary>
         Old,
-        /// <summary>B1 over the CJ wiring: every byte after a channel byte, A2 for AA frames, A1 for the rest.</summary>
+        /// <summary>The old protocol over the CJ wiring: every byte after a channel byte, A2 for AA frames, A1 for the rest.</summary>
         OldCJ,
-        /// <summary>B2: AA Lc DES(CODE n PAYLOAD SUM16) SUM16 AB.</summary>
+        /// <summary>VALLALIN: AA Lc DES(CODE n PAYLOAD SUM16) SUM16 AB.</summary>
         Vallalin,
     }
 
@@ -53,7 +53,7 @@ namespace StubServer
             this.protocol = protocol;
         }
 
-        /// <summary>B1 frames (PID, data) or VALLALIN messages (code, payload) from the program.</summary>
+        /// <summary>Old-protocol frames (PID, data) or VALLALIN messages (code, payload) from the program.</summary>
         public BoardFrame[] Replies { get { lock (replies) return replies.ToArray(); } }
         /// <summary>Key board commands (D5 B9 LEN CMD DATA XOR) from the program.</summary>
         public BoardFrame[] KeyCommands { get { lock (replies) return keyCommands.ToArray(); } }
@@ -62,7 +62,7 @@ namespace StubServer
         /// <summary>Frames from the program that failed their checks.</summary>
         public int BadFrames { get { lock (replies) return badFrames; } }
 
-        /// <summary>A B1 frame (PID, data) or a VALLALIN message (code, payload) to the program.</summary>
+        /// <summary>An old-protocol frame (PID, data) or a VALLALIN message (code, payload) to the program.</summary>
         public void Send(byte code, params byte[] data)
         {
             if (protocol == BoardProtocol.Vallalin)

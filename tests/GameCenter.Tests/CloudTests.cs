@@ -53,7 +53,7 @@ namespace GameCenter.Tests
             return texture;
         }
 
-        /// <summary>The server's cloud flag on (E1 at the program's start) and a player who scanned and paid.</summary>
+        /// <summary>The server's cloud flag on (read at the program's start) and a player who scanned and paid.</summary>
         static UIGameCenter CloudLobby()
         {
             Host.ServerScene.Server.Cloud = CommonModel.NormalState;

@@ -92,7 +92,7 @@ namespace GameCenter.Tests
             var character = GameObject.Find("GameMenu/Canvas/Character").transform;
             var start = character.localPosition;
             Engine.Run(7f);
-            Assert.Equal(new Vector2(1920, 1080), ((RectTransform)GameObject.Find("GameMenu/Canvas/Background").transform).sizeDelta);
+            Assert.Equal(new Vector2(MenuScene.Width, MenuScene.Height), ((RectTransform)GameObject.Find("GameMenu/Canvas/Background").transform).sizeDelta);
             Assert.NotEqual(cloud, GameObject.Find("GameMenu/Canvas/Cloud/Cloud1").transform.localPosition);
             Assert.NotEqual(start, character.localPosition);
             Assert.True(Object.FindObjectOfType<SceneLoading>().complete);
@@ -184,8 +184,8 @@ namespace GameCenter.Tests
         {
             Runtime.Start("2");
             // The model's scene rotation has reached its second round.
-            var scene = CommonModel.Instance.MachGameSceneId;
-            scene = CommonModel.Instance.MachGameSceneId;
+            _ = CommonModel.Instance.MachGameSceneId;
+            _ = CommonModel.Instance.MachGameSceneId;
 
             var start = WidgetScene.RoundIntro();
             var intro = start.gameObject;

@@ -18,9 +18,9 @@ namespace GameCenter.Tests
         const string Modal = "test/modal_panel";
 
         /// <summary>
-        /// The lobby as the host builds it. Until Scenes.cs and AppRoot make the two calls
-        /// (PanelScene.Build, LayerManager.Init), the test makes them; Build is skipped once its
-        /// views are registered and Init ignores a second call.
+        /// The lobby as the host builds it, and the two calls Scenes.cs and AppRoot make
+        /// (PanelScene.Build, LayerManager.Init) made again: Build is skipped once its views are
+        /// registered and Init ignores a second call.
         /// </summary>
         static LayerManager Start()
         {

@@ -91,7 +91,7 @@ namespace GameCenter.Tests
             return clicks;
         }
 
-        /// <summary>The camera input as the launcher's TCP path makes it (that path is off in the first commit): hits go to RayHitTest.</summary>
+        /// <summary>The camera input as the launcher's TCP path makes it (that path is off in the program): hits go to RayHitTest.</summary>
         static TcpCameraHitTestInput OpenCamera()
         {
             var input = new TcpCameraHitTestInput { OnCall = RayHitTest.Instance.SetOcasionalPoints };

@@ -13,7 +13,7 @@ using Xunit;
 namespace GameCenter.Tests
 {
     /// <summary>
-    /// The top-up relay (protocol A) and the cabinet board (protocol B) on socat pty pairs, driven
+    /// The top-up relay and the cabinet board on socat pty pairs, driven
     /// from the lobby's own start. The ports are polled by threads in real time, so the player
     /// loop is stepped at about twice real speed.
     /// </summary>

@@ -74,7 +74,7 @@ namespace GameCenter.Tests
         public void LobbyShowsTheCodeThenThePaidPlayerWhoseTimeRunsDownWithTheServerUntilLogout()
         {
             var server = LoggedIn(60);
-            // Until the connected state redraws the code itself (needs/server.txt).
+            // The connected state does not redraw the code itself.
             CommonModel.Instance.UpdateServerPayTypeNotify();
             Assert.Contains(Host.ServerScene.QrCodes(), l => l.EndsWith("[QR] " + CommonModel.Instance.ScanQRcodeUrl));
             var ui = UnityEngine.Object.FindObjectOfType<UIGameCenter>();

@@ -29,9 +29,8 @@ namespace GameCenter.Tests
         }
 
         /// <summary>
-        /// The lobby, then the start-up calls that AppRoot and Scenes.cs are still to make
-        /// (LayerManager.Init among them; repeating them there is harmless), and the connect to
-        /// the stand-in server.
+        /// The lobby, then the start-up calls that AppRoot and Scenes.cs make too (LayerManager.Init
+        /// among them; repeating them is harmless), and the connect to the stand-in server.
         /// </summary>
         static void Start(SocketServer server)
         {

@@ -252,8 +252,8 @@ namespace GameCenter.Tests
                 return; // this machine lets no test mount a drive (see README)
             try
             {
-                var res = Directory.CreateDirectory(Path.Combine(drive, aa.a.ts(), aa.a.tt())).FullName;
-                File.WriteAllText(Path.Combine(res, "1001.jpg"), "cover");
+                var mediaFolder = Directory.CreateDirectory(Path.Combine(drive, aa.a.ts(), aa.a.tt())).FullName;
+                File.WriteAllText(Path.Combine(mediaFolder, "1001.jpg"), "cover");
                 File.WriteAllText(Path.Combine(drive, aa.a.ur()), "");
                 Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<UsbUpdateGame>()?.IsLazyStartTesting != false, 40));
                 File.Delete(Path.Combine(drive, aa.a.ur())); // other lobbies on this machine see the drive too
