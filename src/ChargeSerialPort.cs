@@ -50,7 +50,7 @@ public class ChargeSerialPort : MonoBehaviour
 		string portName = aa.a.gl() + chargePort.ToString();
 		if (this.loggingEnabled)
 		{
-			Log.fuy.bbs(aa.a.gm() + config.ChargePort.ToString());
+			Log.Ins.Info(aa.a.gm() + config.ChargePort.ToString());
 		}
 		this.connection = new SerialConnectionChargeSTC_ISP(portName, 9600, cnComm.Parity.None, 8, cnComm.StopBits.One, 4);
 		if (!this.connection.isConnected)
@@ -145,17 +145,17 @@ public class ChargeSerialPort : MonoBehaviour
 			{
 				if (text == aa.a.go())
 				{
-					Log.fuy.bbs(aa.a.gq());
+					Log.Ins.Info(aa.a.gq());
 					this.switchState = ChargeSwitchState.closed;
 				}
 				else
 				{
-					Log.fuy.bbs(aa.a.gr() + text);
+					Log.Ins.Info(aa.a.gr() + text);
 				}
 			}
 			else
 			{
-				Log.fuy.bbs(aa.a.gp());
+				Log.Ins.Info(aa.a.gp());
 				this.switchState = ChargeSwitchState.open;
 			}
 			this.lastResponse = text;
@@ -179,7 +179,7 @@ public class ChargeSerialPort : MonoBehaviour
 		{
 			if (this.loggingEnabled)
 			{
-				Log.fuy.bbs(aa.a.gs());
+				Log.Ins.Info(aa.a.gs());
 			}
 			byte[] command = new byte[]
 			{
@@ -207,7 +207,7 @@ public class ChargeSerialPort : MonoBehaviour
 		{
 			if (this.loggingEnabled)
 			{
-				Log.fuy.bbs(aa.a.gt());
+				Log.Ins.Info(aa.a.gt());
 			}
 			byte[] command = new byte[]
 			{
@@ -275,11 +275,11 @@ public class ChargeSerialPort : MonoBehaviour
 					if (this.loggingEnabled && this.failedRounds >= 10)
 					{
 						this.loggingEnabled = false;
-						Log.fuy.bbs(aa.a.gj());
+						Log.Ins.Info(aa.a.gj());
 					}
 					if (this.loggingEnabled)
 					{
-						Log.fuy.bbs(aa.a.gk());
+						Log.Ins.Info(aa.a.gk());
 					}
 					try
 					{
@@ -313,7 +313,7 @@ public class ChargeSerialPort : MonoBehaviour
 		this.ClosePort();
 		if (this.loggingEnabled)
 		{
-			Log.fuy.bbs(aa.a.gu());
+			Log.Ins.Info(aa.a.gu());
 		}
 	}
 

@@ -428,7 +428,7 @@ public class CloudGameManager : MonoBehaviour
         avalible = Available_Case_None();
         if (avalible)
         {
-            Log.fuy.bbs(aa.a.ee());
+            Log.Ins.Info(aa.a.ee());
             return;
         }
         if (Available_Case_HasWorkinDir())
@@ -443,7 +443,7 @@ public class CloudGameManager : MonoBehaviour
         }
         else
         {
-            Log.fuy.bbs(aa.a.eh());
+            Log.Ins.Info(aa.a.eh());
             UpdateProgress(aa.a.ei());
             ExecuteGameUpdateExtractor();
         }
@@ -465,7 +465,7 @@ public class CloudGameManager : MonoBehaviour
         {
             if (!File.Exists(CloudGameModel.GetInstance().SelfExtractionResultPath))
             {
-                Log.fuy.bbs(aa.a.ek());
+                Log.Ins.Info(aa.a.ek());
                 return false;
             }
             return true;
@@ -508,7 +508,7 @@ public class CloudGameManager : MonoBehaviour
     void ApplySelfExtractionResult()
     {
         File.WriteAllText(CloudGameModel.GetInstance().SelfExtractionResultPath, aa.a.em()); // write result file
-        Log.fuy.bbs(aa.a.en());
+        Log.Ins.Info(aa.a.en());
         string extractor_hopes_directory = GetExtractorHopesLocation();
         if (File.Exists(extractor_hopes_directory))
         {
@@ -519,7 +519,7 @@ public class CloudGameManager : MonoBehaviour
         {
             File.Delete(extractor_hopes_location);
         }
-        Log.fuy.bbs(aa.a.eo());
+        Log.Ins.Info(aa.a.eo());
     }
 
     /// <summary>
@@ -533,13 +533,13 @@ public class CloudGameManager : MonoBehaviour
         
         if (extractorRunning)
         {
-            Log.fuy.bbs(aa.a.eq());
+            Log.Ins.Info(aa.a.eq());
             return;
         }
         extractorNeedsRestart = false;
         if (File.Exists(exePath))
         {
-            Log.fuy.bbs(aa.a.er() + exePath);
+            Log.Ins.Info(aa.a.er() + exePath);
             // Exit and output events only fire with EnableRaisingEvents set and output redirected.
             string url = CloudGameModel.GetInstance().GetUpdateUrl().Replace(aa.a.es(), aa.a.cu());
             // Configure process startup information
@@ -572,12 +572,12 @@ public class CloudGameManager : MonoBehaviour
             }
             extractorProcess.BeginOutputReadLine();
             extractorProcess.BeginErrorReadLine();
-            Log.fuy.bbs(startInfo.Arguments);
+            Log.Ins.Info(startInfo.Arguments);
         }
         else
         {
             extractorRunning = false;
-            Log.fuy.bbs(aa.a.eu());
+            Log.Ins.Info(aa.a.eu());
         }
     }
 
@@ -587,7 +587,7 @@ public class CloudGameManager : MonoBehaviour
         {
             return;
         }
-        Log.fuy.bbs(aa.a.ev() + e.Data);
+        Log.Ins.Info(aa.a.ev() + e.Data);
     }
 
     /// <summary>
@@ -599,7 +599,7 @@ public class CloudGameManager : MonoBehaviour
         {
             return;
         }
-        Log.fuy.bbs(aa.a.ew() + e.Data);
+        Log.Ins.Info(aa.a.ew() + e.Data);
         string data = e.Data.TrimStart();
         // Progress lines must match the pattern's four groups: target name and size, current name
         // and size.
@@ -635,7 +635,7 @@ public class CloudGameManager : MonoBehaviour
         extractorProcess.Exited -= OnExtractExited;
         extractorProcess = null;
         extractorRunning = false;
-        Log.fuy.bbs(string.Format(aa.a.fd(), code));
+        Log.Ins.Info(string.Format(aa.a.fd(), code));
         if (code == 0)
         {
             if (extractorNeedsRestart)
@@ -672,7 +672,7 @@ public class CloudGameManager : MonoBehaviour
                 pendingMessage = aa.a.fg() + e.Message;
                 return;
             }
-            Log.fuy.bbs(aa.a.fh());
+            Log.Ins.Info(aa.a.fh());
         }
         ExecuteInstalledProgram(extractor_hopes_location, aa.a.fi());
     }
@@ -727,7 +727,7 @@ public class CloudGameManager : MonoBehaviour
         {
         }
         installerProcess = null;
-        Log.fuy.bbs(aa.a.fm() + code.ToString());
+        Log.Ins.Info(aa.a.fm() + code.ToString());
         if (code == 0)
         {
             pendingMessage = aa.a.fn();
@@ -746,7 +746,7 @@ public class CloudGameManager : MonoBehaviour
             return;
         }
         pendingMessage = aa.a.fp() + e.Data;
-        Log.fuy.bbs(e.Data);
+        Log.Ins.Info(e.Data);
     }
 
     Regex progressRegex = new Regex(aa.a.fv(), RegexOptions.IgnoreCase);
@@ -765,7 +765,7 @@ public class CloudGameManager : MonoBehaviour
             int progress = int.Parse(match.Groups[1].Value);
             pendingMessage = aa.a.fq() + string.Format(aa.a.fr(), progress);
         }
-        Log.fuy.bbs(e.Data);
+        Log.Ins.Info(e.Data);
     }
 
     /// <summary>

@@ -8,14 +8,12 @@ public class Log : MonoBehaviour
     public static Log Ins => Instance;
     public static Log I => Instance;
     public static Log instance => Instance;
-    public static Log fuy => Instance;
     public static Log LogUtilityAF => Instance;
     public static void Data(object str) { Instance.Print(str + ""); }
     public static void Debug(object str) { Instance.Print(str + ""); }
     public void Info(object str) { Print(str + ""); }
     public void V(object str) { Print(str + ""); }
     public void LogInformation(object str) { Print(str + ""); }
-    public void bbs(object str) { Print(str + ""); }
     public void LogGreen(object str) { Print(str + ""); }
     public void LogInfo(object str) { Print(str + ""); }
 

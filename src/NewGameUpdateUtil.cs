@@ -150,7 +150,7 @@ public class NewGameUpdateUtil
 			if(!IsPaused)
 			{
 				IsPaused = true;
-				Log.fuy.bbs(aa.a.bgm());
+				Log.Ins.Info(aa.a.bgm());
 			}
 			return;
 		}
@@ -159,14 +159,14 @@ public class NewGameUpdateUtil
 			if(!IsPaused)
 			{
 				IsPaused = true;
-				Log.fuy.bbs(aa.a.bgn());
+				Log.Ins.Info(aa.a.bgn());
 			}
 			return;
 		}
 		if(IsPaused)
 		{
 			IsPaused = false;
-			Log.fuy.bbs(aa.a.bgo());
+			Log.Ins.Info(aa.a.bgo());
 		}
 		if (updateState != UpdateState.unzip)
 		{
@@ -319,7 +319,7 @@ public class NewGameUpdateUtil
 		PlayerRefUtils.AddDownloadedGameId(gameId);
 		PlayerRefUtils.isDataUpdated = true;
 		gameInfos.Add(LocalDataUtil.GetGameSetting(lo.GameSettingField.id, gameId));
-		Log.fuy.bbs(string.Format(aa.a.bgr(), gameId));
+		Log.Ins.Info(string.Format(aa.a.bgr(), gameId));
 		string text = NewGameUpdateUtil.GetCacheDirectory(0);
 		try
 		{
@@ -357,7 +357,7 @@ public class NewGameUpdateUtil
 
 	private static void OnInstallerExited(object sender, EventArgs e)
 	{
-		Log.fuy.bbs(aa.a.ua());
+		Log.Ins.Info(aa.a.ua());
 	}
 
 	private static bool UnzipAppData()
@@ -388,7 +388,7 @@ public class NewGameUpdateUtil
 			NewGameUpdateUtil.RunUnzip(text, directoryInfo.Parent.FullName, new EventHandler(NewGameUpdateUtil.OnGameUnzipped));
 			return;
 		}
-		Log.fuy.bbs(aa.a.uh());
+		Log.Ins.Info(aa.a.uh());
 		unzipState = UnzipState.error;
 	}
 
@@ -407,23 +407,23 @@ public class NewGameUpdateUtil
 		}
 		if (System.IO.File.Exists(text2))
 		{
-			Log.fuy.bbs(aa.a.tm() + text4);
+			Log.Ins.Info(aa.a.tm() + text4);
 			try
 			{
 				System.IO.File.Copy(text2, text4, true);
 			}
 			catch (System.Exception ex)
 			{
-				Log.fuy.bbs(ex.Message);
+				Log.Ins.Info(ex.Message);
 			}
 		}
 		else
 		{
-			Log.fuy.bbs(aa.a.tn() + text4);
+			Log.Ins.Info(aa.a.tn() + text4);
 		}
 		if (System.IO.File.Exists(text3))
 		{
-			Log.fuy.bbs(aa.a.to() + text5);
+			Log.Ins.Info(aa.a.to() + text5);
 			try
 			{
 				System.IO.File.Copy(text3, text5, true);
@@ -431,11 +431,11 @@ public class NewGameUpdateUtil
 			}
 			catch (System.Exception ex2)
 			{
-				Log.fuy.bbs(ex2.Message);
+				Log.Ins.Info(ex2.Message);
 				return;
 			}
 		}
-		Log.fuy.bbs(aa.a.tp() + text3);
+		Log.Ins.Info(aa.a.tp() + text3);
 	}
 
 	private static void RunUnzip(string archivePath, string targetDirectory, EventHandler onExited)
@@ -460,12 +460,12 @@ public class NewGameUpdateUtil
 		NewGameUpdateUtil.unzipProcess.Start();
 		NewGameUpdateUtil.unzipProcess.BeginOutputReadLine();
 		NewGameUpdateUtil.unzipProcess.BeginErrorReadLine();
-		Log.fuy.bbs(aa.a.uj() + archivePath);
+		Log.Ins.Info(aa.a.uj() + archivePath);
 	}
 
 	private static void OnAppDataUnzipped(object sender, EventArgs e)
 	{
-		Log.fuy.bbs(aa.a.uk() + NewGameUpdateUtil.unzipProcess.ExitCode.ToString());
+		Log.Ins.Info(aa.a.uk() + NewGameUpdateUtil.unzipProcess.ExitCode.ToString());
 		NewGameUpdateUtil.unzipProcess.OutputDataReceived -= NewGameUpdateUtil.OnUnzipOutput;
 		NewGameUpdateUtil.unzipProcess.ErrorDataReceived -= NewGameUpdateUtil.OnUnzipError;
 		try
@@ -483,7 +483,7 @@ public class NewGameUpdateUtil
 	{
 		// Waits for the last error lines to be handled before the error flag is read.
 		NewGameUpdateUtil.unzipProcess.WaitForExit();
-		Log.fuy.bbs(aa.a.ul() + NewGameUpdateUtil.unzipProcess.ExitCode.ToString());
+		Log.Ins.Info(aa.a.ul() + NewGameUpdateUtil.unzipProcess.ExitCode.ToString());
 		NewGameUpdateUtil.unzipProcess.OutputDataReceived -= NewGameUpdateUtil.OnUnzipOutput;
 		NewGameUpdateUtil.unzipProcess.ErrorDataReceived -= NewGameUpdateUtil.OnUnzipError;
 		try
@@ -509,7 +509,7 @@ public class NewGameUpdateUtil
 			return;
 		}
 		NewGameUpdateUtil.unzipHasError = true;
-		Log.fuy.bbs(e.Data);
+		Log.Ins.Info(e.Data);
 	}
 
 	private static void OnUnzipOutput(object sender, System.Diagnostics.DataReceivedEventArgs e)
@@ -561,7 +561,7 @@ public class NewGameUpdateUtil
 					text2 = text2.Substring(0, text2.Length - extension.Length) + aa.a.bgu();
 				}
 				string text3 = System.IO.Path.Combine(text, text2);
-				Log.fuy.bbs(text3);
+				Log.Ins.Info(text3);
 				if(System.IO.File.Exists(text3))
 				{
 					return text3;
@@ -739,20 +739,20 @@ public class NewGameUpdateUtil
 				if (result == UnityEngine.Networking.UnityWebRequest.Result.Success)
 				{
 					IsCompleted = true;
-					Log.fuy.bbs(aa.a.bgf() + Item.relativePath);
+					Log.Ins.Info(aa.a.bgf() + Item.relativePath);
 					return;
 				}
 				IsFailed = true;
 				if (!string.IsNullOrEmpty(request.error))
 				{
-					Log.fuy.bbs(aa.a.bgg() + request.error);
+					Log.Ins.Info(aa.a.bgg() + request.error);
 					string fileName = NewGameUpdateUtil.GetLocalPath(Item);
 					if (System.IO.File.Exists(fileName))
 					{
 						try
 						{
 							System.IO.File.Delete(fileName);
-							Log.fuy.bbs(aa.a.bgh() + fileName);
+							Log.Ins.Info(aa.a.bgh() + fileName);
 						}
 						catch
 						{
@@ -821,11 +821,11 @@ public class NewGameUpdateUtil
 			if (num > 0)
 			{
 				request.SetRequestHeader(aa.a.bgi(), aa.a.bgj() + num.ToString() + aa.a.bfl());
-				Log.fuy.bbs(string.Format(aa.a.bgk(), Item.relativePath, Size, num));
+				Log.Ins.Info(string.Format(aa.a.bgk(), Item.relativePath, Size, num));
 			}
 			request.downloadHandler = new UnityEngine.Networking.DownloadHandlerFile(filePath, num > 0);
 			operation = request.SendWebRequest();
-			Log.fuy.bbs(aa.a.bgl() + Item.relativePath);
+			Log.Ins.Info(aa.a.bgl() + Item.relativePath);
 		}
 
 		public void Stop()
