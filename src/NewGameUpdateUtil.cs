@@ -646,18 +646,18 @@ public class NewGameUpdateUtil
 			}
 			return string.Format(aa.a.bgy(), UnityEngine.Mathf.Floor((float)(downloadedBytes / 1024UL)));
 		}
-		ulong num = 0UL;
+		ulong estimatedTotalBytes = 0UL;
 		if (progressValue > 0f && downloadedBytes > 0UL)
 		{
-			num = (ulong)((float)downloadedBytes / progressValue);
+			estimatedTotalBytes = (ulong)((float)downloadedBytes / progressValue);
 		}
-		if (num > 0UL)
+		if (estimatedTotalBytes > 0UL)
 		{
-			if (num > 1048576UL)
+			if (estimatedTotalBytes > 1048576UL)
 			{
-				return string.Format(aa.a.bgz(), UnityEngine.Mathf.Floor(progressValue * 100f), UnityEngine.Mathf.Floor((float)(downloadedBytes / 1024UL / 1024UL)), UnityEngine.Mathf.Floor((float)(num / 1024UL / 1024UL)));
+				return string.Format(aa.a.bgz(), UnityEngine.Mathf.Floor(progressValue * 100f), UnityEngine.Mathf.Floor((float)(downloadedBytes / 1024UL / 1024UL)), UnityEngine.Mathf.Floor((float)(estimatedTotalBytes / 1024UL / 1024UL)));
 			}
-			return string.Format(aa.a.bha(), UnityEngine.Mathf.Floor(progressValue * 100f), UnityEngine.Mathf.Floor((float)(downloadedBytes / 1024UL)), UnityEngine.Mathf.Floor((float)(num / 1024UL)));
+			return string.Format(aa.a.bha(), UnityEngine.Mathf.Floor(progressValue * 100f), UnityEngine.Mathf.Floor((float)(downloadedBytes / 1024UL)), UnityEngine.Mathf.Floor((float)(estimatedTotalBytes / 1024UL)));
 		}
 		else
 		{

@@ -157,10 +157,10 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
     private float _startTime;
     private IntPtr _mainWindow;
-    private int _checkGameWindowFrequency = Mathf.Max(0, 50);
+    private int _minuteRefreshTick = Mathf.Max(0, 50);
 
     //倒计时定时器
-    private int _countdownATick;
+    private int _countdownTimerId;
 
     private string[] _weeksEn =
         { "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday" };
@@ -169,7 +169,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
     //检测活动窗口的轮数
     private const int CheckCountdownRounds = 10;
-    private int _countdownBTick;
+    private int _windowCheckTick;
 
     //游戏类型名称
     private string[] _gameTypeStr;
@@ -184,9 +184,9 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
     private float _lastActiveWindowTime;
 
-    private float _countdownBToken;
+    private float _noPlayerIdleTime;
 
-    private float _freeQrcodeToken;
+    private float _playerIdleTime;
 
     private float lockChangeSelect;
 
@@ -315,9 +315,9 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
     private void LoadQrCode()
     {
-        if (_countdownATick == 0)
+        if (_countdownTimerId == 0)
         {
-            _countdownATick = TimerUtils.getInstance()
+            _countdownTimerId = TimerUtils.getInstance()
                 .StartTimer(float.MaxValue, null, CountdownUpdate, 1f, 1);
         }
     }
@@ -356,10 +356,10 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
         // The counter starts at 50, so the first refresh runs after about 10 ticks and then every
         // 60 ticks, about once a minute at the 1 s timer interval.
-        _checkGameWindowFrequency++;
-        if (_checkGameWindowFrequency >= MinuteSeconds)
+        _minuteRefreshTick++;
+        if (_minuteRefreshTick >= MinuteSeconds)
         {
-            _checkGameWindowFrequency = 0;
+            _minuteRefreshTick = 0;
             CheckShutdownTime();
             //拉起云游戏管理器
             LaunchCloudGameManager();
@@ -384,10 +384,10 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
         // Every 10 ticks, about 10 s, the kiosk window is forced back to the front if something
         // else took focus while no game is running.
-        _countdownBTick++;
-        if (_countdownBTick >= CheckCountdownRounds)
+        _windowCheckTick++;
+        if (_windowCheckTick >= CheckCountdownRounds)
         {
-            _countdownBTick = 0;
+            _windowCheckTick = 0;
             if (!_isInGame)
             {
                 IntPtr handle = _mainWindow;
@@ -454,10 +454,10 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
     private void HideHelpInGame()
     {
-        if (_countdownATick > 0)
+        if (_countdownTimerId > 0)
         {
-            TimerUtils.getInstance().StopTimer(_countdownATick);
-            _countdownATick = 0;
+            TimerUtils.getInstance().StopTimer(_countdownTimerId);
+            _countdownTimerId = 0;
         }
     }
 
@@ -736,7 +736,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     /// </summary>
     private void UpdateRemainTimeView()
     {
-        _freeQrcodeToken = 0;
+        _playerIdleTime = 0;
         if (CommonModel.Ins.gameHelpMode == GameHelpMode.none)
         {
             return;
@@ -760,7 +760,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     {
         if (CommonModel.Ins.serverIsFree && GameIdleVideoPlayer.Ins.gameObject.activeSelf)
         {
-            _countdownBToken = 0;
+            _noPlayerIdleTime = 0;
             GameIdleVideoPlayer.Ins.gameObject.SetActive(false);
         }
     }
@@ -786,7 +786,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
 
             if (GameIdleVideoPlayer.Ins.gameObject.activeSelf)
             {
-                _countdownBToken = 0;
+                _noPlayerIdleTime = 0;
                 GameIdleVideoPlayer.Ins.gameObject.SetActive(false);
             }
         }
@@ -970,8 +970,8 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     /// </summary>
     private void UpdateSelection()
     {
-        _countdownBToken = 0;
-        _freeQrcodeToken = 0;
+        _noPlayerIdleTime = 0;
+        _playerIdleTime = 0;
         // Clamping against an empty list gives -1, so with no games no item is selected.
         if (_selectIndex < 0)
         {
@@ -1089,29 +1089,29 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
         {
             if (!_isInGame && !GameIdleVideoPlayer.Ins.gameObject.activeSelf)
             {
-                _countdownBToken += Time.deltaTime;
+                _noPlayerIdleTime += Time.deltaTime;
                 // After 180 s with no player logged in and no game running, the idle video opens.
-                if (_countdownBToken >= 3 * MinuteSeconds)
+                if (_noPlayerIdleTime >= 3 * MinuteSeconds)
                 {
-                    _countdownBToken = 0;
+                    _noPlayerIdleTime = 0;
                     Log.Ins.Info("玩家长时间离线了，打开游戏视频");
                     GameIdleVideoPlayer.Ins.gameObject.SetActive(true);
                 }
             }
 
-            _freeQrcodeToken = 0;
+            _playerIdleTime = 0;
         }
         else
         {
-            _countdownBToken = 0;
+            _noPlayerIdleTime = 0;
             if (_isInGame == false && user.saveTime > 0)
             {
-                _freeQrcodeToken += Time.deltaTime;
+                _playerIdleTime += Time.deltaTime;
                 // A logged-in player left out of a game for 180 s triggers an offline check with
                 // the server.
-                if (_freeQrcodeToken >= 3 * MinuteSeconds)
+                if (_playerIdleTime >= 3 * MinuteSeconds)
                 {
-                    _freeQrcodeToken = 0;
+                    _playerIdleTime = 0;
                     Log.Ins.Info("[健康检查]玩家长时间异常了，尝试主动获取下线状态");
                     HttpRequest.Ins.OrderCanceled();
                 }
@@ -1136,7 +1136,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
             if (Input.anyKeyDown || Input.GetKeyDown(KeyCode.Keypad0) || Input.GetKeyDown(KeyCode.Keypad1)
                 || Input.GetKeyDown(KeyCode.Keypad2) || Input.GetKeyDown(KeyCode.Keypad3))
             {
-                _countdownBToken = 0;
+                _noPlayerIdleTime = 0;
                 GameIdleVideoPlayer.Ins.gameObject.SetActive(false);
             }
         }
@@ -1457,8 +1457,8 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     /// <param name="clickIndex">选中游戏下标</param>
     private void EnterGame(int clickIndex = 0)
     {
-        _countdownBToken = 0;
-        _freeQrcodeToken = 0;
+        _noPlayerIdleTime = 0;
+        _playerIdleTime = 0;
         if (clickIndex < 0 || clickIndex >= _gameList.Count)
         {
             return;
@@ -1984,7 +1984,7 @@ public class UIGameCenter : ModelMessageCarer, IPointerClickHandler
     {
         if (GameIdleVideoPlayer.Ins.gameObject.activeSelf)
         {
-            _countdownBToken = 0;
+            _noPlayerIdleTime = 0;
             GameIdleVideoPlayer.Ins.gameObject.SetActive(false);
         }
 

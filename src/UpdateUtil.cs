@@ -951,21 +951,21 @@ public class UpdateUtil
             }
             return string.Format(LanguageDataProvider.GetText(300029), Mathf.Floor(bytes / 1024));
         }
-        ulong bytesPerSecond = 0;
+        ulong estimatedTotalBytes = 0;
         if (percent > 0 && bytes > 0)
         {
-            bytesPerSecond = (ulong)(bytes / percent);
+            estimatedTotalBytes = (ulong)(bytes / percent);
         }
 
 
-        if (bytesPerSecond > 0)
+        if (estimatedTotalBytes > 0)
         {
-            if (bytesPerSecond > 1048576)
+            if (estimatedTotalBytes > 1048576)
             {
                 //正在下载中...
-                return string.Format(LanguageDataProvider.GetText(300030), Mathf.Floor(percent * 100), Mathf.Floor(bytes / 1024 / 1024), Mathf.Floor(bytesPerSecond / 1024 / 1024));
+                return string.Format(LanguageDataProvider.GetText(300030), Mathf.Floor(percent * 100), Mathf.Floor(bytes / 1024 / 1024), Mathf.Floor(estimatedTotalBytes / 1024 / 1024));
             }
-            return string.Format(LanguageDataProvider.GetText(300031), Mathf.Floor(percent * 100), Mathf.Floor(bytes / 1024), Mathf.Floor(bytesPerSecond / 1024));
+            return string.Format(LanguageDataProvider.GetText(300031), Mathf.Floor(percent * 100), Mathf.Floor(bytes / 1024), Mathf.Floor(estimatedTotalBytes / 1024));
         }
         return string.Format(LanguageDataProvider.GetText(300032), Mathf.Floor(percent * 100));
     }
