@@ -16,7 +16,7 @@ public class LayerUtils
 
     public static void initLayerCache() 
     {
-        var names = new string[] { "LAYER_BASE", "LAYER_SECOND", "LAYER_MODAL", "LAYER_TIP" };
+        var names = new string[] { LAYER_BASE, LAYER_SECOND, LAYER_MODAL, LAYER_TIP };
         // Rebuilding replaces any earlier cache; a missing layer throws part way, leaving only the
         // layers found before it.
         dict_layer_cache = new Dictionary<string, Transform>();

@@ -11,7 +11,7 @@ public class LoadingView : MonoBehaviour
     private GameObject ic_bg;
 
     private bool _showLoading = true;
-    private int _cdIndex;
+    private int _timeoutTimerId;
 
 
     void Awake()
@@ -44,7 +44,7 @@ public class LoadingView : MonoBehaviour
         else
         {
             // Any other command cancels a pending disconnect timer, so the spinner stays up.
-            this.cancleCountDown();
+            this.cancelCountDown();
             this.showIcLoading = true;
         }
         this.showLoading();
@@ -77,17 +77,17 @@ public class LoadingView : MonoBehaviour
     {
         // Does nothing while a timer is already running, so repeated disconnects do not extend the
         // 3 seconds.
-        if (this._cdIndex == 0) this._cdIndex = TimerUtils.getInstance().StartTimer(3, onCountDownHandler, null);
+        if (this._timeoutTimerId == 0) this._timeoutTimerId = TimerUtils.getInstance().StartTimer(3, onCountDownHandler, null);
     }
     /// <summary>
     /// 取消倒计时
     /// </summary>
-    private void cancleCountDown()
+    private void cancelCountDown()
     {
-        if (this._cdIndex > 0)
+        if (this._timeoutTimerId > 0)
         {
-            TimerUtils.getInstance().StopTimer(this._cdIndex);
-            this._cdIndex = 0;
+            TimerUtils.getInstance().StopTimer(this._timeoutTimerId);
+            this._timeoutTimerId = 0;
         }
     }
     /// <summary>
@@ -95,8 +95,8 @@ public class LoadingView : MonoBehaviour
     /// </summary>
     private void onCountDownHandler()
     {
-        // Clears the index first so a new disconnect can start a new timer.
-        this._cdIndex = 0;
+        // Clears the timer id first so a new disconnect can start a new timer.
+        this._timeoutTimerId = 0;
         this.forceHidLoading();
     }
     /// <summary>

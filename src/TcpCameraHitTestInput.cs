@@ -14,7 +14,7 @@ public class TcpCameraHitTestInput : IHitTestInput
     private bool isResultIsPoint;
     private List<Vector2> temp_vs = new List<Vector2>();
     private int totalTryCount = 0;
-    private int tryKeyID = 0;
+    private int retryTimerId = 0;
     public void InitialDetectArea()
     {
         screenWidth = RayHitTest.Width;
@@ -88,13 +88,13 @@ public class TcpCameraHitTestInput : IHitTestInput
             {
                 return;
             }
-            // A nonzero tryKeyID means a retry timer is already pending, which keeps repeated
+            // A nonzero retryTimerId means a retry timer is already pending, which keeps repeated
             // failures from stacking timers.
-            if (tryKeyID == 0)
+            if (retryTimerId == 0)
             {
                 // Delay cycles through 2 to 6 seconds: try 0 waits 2, try 4 waits 6, try 5 waits 2
                 // again.
-                tryKeyID =TimerUtils.getInstance().StartTimer(totalTryCount % 5 + 2f, 
+                retryTimerId =TimerUtils.getInstance().StartTimer(totalTryCount % 5 + 2f, 
                     OnRetryTimer, null, 1f, 1);
             }
         }
@@ -103,7 +103,7 @@ public class TcpCameraHitTestInput : IHitTestInput
     private void OnRetryTimer()
     {
         // Cleared first so a failure raised by SocketConnect below can schedule the next timer.
-        tryKeyID = 0;
+        retryTimerId = 0;
         if (TcpHitTestConnection.Instance().IsConnected==false)
         { 
             totalTryCount++;

@@ -778,18 +778,18 @@ public class ErrorCodeType
     public static Dictionary<int, string> ErrorDict()
     {
         Dictionary<int, string>  _dict = new Dictionary<int, string>();
-        _dict.Add(1, "参数不正确");
-        _dict.Add(2, "未鉴权");
-        _dict.Add(3, "重复鉴权");
-        _dict.Add(4, "未知client操作");
-        _dict.Add(5, "未知session");
-        _dict.Add(6, "未知server操作");
-        _dict.Add(7, "client屏幕尺寸不支持");
-        _dict.Add(8, "解析数据错误");
-        _dict.Add(9, "pb操作失败");
-        _dict.Add(10, "内部错误");
-        _dict.Add(11, "校验错误");
-        _dict.Add(12, "post地址不支持");
+        _dict.Add(INVALID_ARGS, "参数不正确");
+        _dict.Add(NOT_LOGIN_YET, "未鉴权");
+        _dict.Add(ALREADY_LOGIN, "重复鉴权");
+        _dict.Add(OPERATION_NOT_FOUND, "未知client操作");
+        _dict.Add(INVALID_SESSION, "未知session");
+        _dict.Add(OPERATION_NOT_SUPPORT, "未知server操作");
+        _dict.Add(UNAVAILABLE_RESOLUTION, "client屏幕尺寸不支持");
+        _dict.Add(ARGS_PARSE_ERROR, "解析数据错误");
+        _dict.Add(PB_OPERATION_ERROR, "pb操作失败");
+        _dict.Add(INTERNAL_ERROR, "内部错误");
+        _dict.Add(VERIFY_ERROR, "校验错误");
+        _dict.Add(POST_URL_ERROR, "post地址不支持");
 
         return _dict;
     }

@@ -36,7 +36,7 @@ public class UIGameHelp : ModelMessageCarer
     [SerializeField] public QRCodeGenerator QRCode;
     [SerializeField] public Text TextTime;
 
-    private int csTimerID;
+    private int countdownTimerId;
     // Use this for initialization
     private void Start()
     {
@@ -170,11 +170,11 @@ public class UIGameHelp : ModelMessageCarer
 
     private void StartCountdown()
     {
-        if(csTimerID == 0)
+        if(countdownTimerId == 0)
         {
             // Ticks once per second with a practically endless duration; the id stays 0 until a
             // timer is added, which keeps this from adding twice.
-            csTimerID = TimerUtils.getInstance().StartTimer(float.MaxValue, null, OnCountdownTick, 1f, 1);
+            countdownTimerId = TimerUtils.getInstance().StartTimer(float.MaxValue, null, OnCountdownTick, 1f, 1);
         }
         // Draws the time at once instead of waiting one second for the first tick.
         OnCountdownTick(0);
@@ -233,10 +233,10 @@ public class UIGameHelp : ModelMessageCarer
 
     private void ClearTimer()
     {
-        if(csTimerID > 0)
+        if(countdownTimerId > 0)
         {
-            TimerUtils.getInstance().StopTimer(csTimerID);
-            csTimerID = 0;
+            TimerUtils.getInstance().StopTimer(countdownTimerId);
+            countdownTimerId = 0;
         }
     }
 }

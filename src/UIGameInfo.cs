@@ -44,7 +44,7 @@ public class UIGameInfo : ModelMessageCarer
     [SerializeField] public Text TextDesc;
     [SerializeField] public RawImage RawimgIcon;
 
-    private int csTimerID;
+    private int countdownTimerId;
     // Use this for initialization
     private void Start()
     {
@@ -222,9 +222,9 @@ public class UIGameInfo : ModelMessageCarer
 
     private void StartCountdown()
     {
-        if(csTimerID == 0)
+        if(countdownTimerId == 0)
         {
-            csTimerID = TimerUtils.getInstance().StartTimer(float.MaxValue, null, OnCountdownTick, 1f, 1);
+            countdownTimerId = TimerUtils.getInstance().StartTimer(float.MaxValue, null, OnCountdownTick, 1f, 1);
         }
         OnCountdownTick(0);
     }
@@ -248,10 +248,10 @@ public class UIGameInfo : ModelMessageCarer
 
     private void ClearTimer()
     {
-        if(csTimerID > 0)
+        if(countdownTimerId > 0)
         {
-            TimerUtils.getInstance().StopTimer(csTimerID);
-            csTimerID = 0;
+            TimerUtils.getInstance().StopTimer(countdownTimerId);
+            countdownTimerId = 0;
         }
     }
 

@@ -12,7 +12,7 @@ public class UIShutdownTip : MonoBase
 {
     [SerializeField] public Text TextShutdown;
 
-    private int csTimerID;
+    private int countdownTimerId;
     // Use this for initialization
     private void Start()
     {
@@ -30,10 +30,10 @@ public class UIShutdownTip : MonoBase
 
     private void StartCountdown()
     {
-        if (csTimerID == 0)
+        if (countdownTimerId == 0)
         {
             // Lasts 15 seconds with a tick every second; OnTipClose runs when it ends.
-            csTimerID = TimerUtils.getInstance()
+            countdownTimerId = TimerUtils.getInstance()
                 .StartTimer(15, OnTipClose, OnCountdownTick, 1f, 1);
         }
         OnCountdownTick(0);
@@ -63,16 +63,16 @@ public class UIShutdownTip : MonoBase
     }
     void ClearTimer()
     {
-        if (csTimerID > 0)
+        if (countdownTimerId > 0)
         {
-            TimerUtils.getInstance().StopTimer(csTimerID);
-            csTimerID = 0;
+            TimerUtils.getInstance().StopTimer(countdownTimerId);
+            countdownTimerId = 0;
         }
     }
     void OnTipClose()
     {
         // Reset here because the timer has ended or been removed, so a re-enable adds a new one.
-        csTimerID = 0;
+        countdownTimerId = 0;
         gameObject.SetActive(false);
     }
 }

@@ -702,13 +702,13 @@ namespace common
             {
                 return;
             }
-            int _listLoadingAssetLoader = listLoadingAssetLoader.Count;
-            if (_listLoadingAssetLoader == 0)
+            int loadingCount = listLoadingAssetLoader.Count;
+            if (loadingCount == 0)
             {
                 return;
             }
 
-            for (int i = 0; i < _listLoadingAssetLoader; i++)
+            for (int i = 0; i < loadingCount; i++)
             {
                 AssetLoader _loader = listLoadingAssetLoader[i];
                 AssetLoaderOption _option = _loader.opt;

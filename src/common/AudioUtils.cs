@@ -511,7 +511,7 @@ namespace common
         }
         private string[] names;
         private int index;
-        private int conutdown;
+        private int timerId;
         private bool isCompleted;
         public bool complete
         {
@@ -523,9 +523,9 @@ namespace common
 
         private void start()
         {
-            if (conutdown == 0)
+            if (timerId == 0)
             {
-                conutdown = TimerUtils.getInstance().StartTimer(float.MaxValue, null, playerRefresh, Time.fixedDeltaTime);
+                timerId = TimerUtils.getInstance().StartTimer(float.MaxValue, null, playerRefresh, Time.fixedDeltaTime);
             }
         }
         private void begin()
@@ -549,10 +549,10 @@ namespace common
 
         private void deleteTimerInterval()
         {
-            if (conutdown > 0)
+            if (timerId > 0)
             {
-                TimerUtils.getInstance().StopTimer(conutdown);
-                conutdown = 0;
+                TimerUtils.getInstance().StopTimer(timerId);
+                timerId = 0;
             }
         }
 

@@ -369,10 +369,10 @@ namespace common
                 }
             }
             // Cancels a pending retry, so a manual close stops the reconnect cycle.
-            if (reContCounter > 0)
+            if (reconnectTimerId > 0)
             {
-                TimerUtils.getInstance().StopTimer(reContCounter);
-                reContCounter = 0;
+                TimerUtils.getInstance().StopTimer(reconnectTimerId);
+                reconnectTimerId = 0;
             }
             isConnecting = false;
             m_socket = null;
@@ -452,10 +452,10 @@ namespace common
         }
 
         /// <summary>
-        /// Retry state. reContCounter holds the active timer id, with 0 meaning none.
+        /// Retry state. reconnectTimerId is 0 when no retry timer runs.
         /// </summary>
         int reContTimes = 0;
-        int reContCounter = 0;
+        int reconnectTimerId = 0;
         bool sureConnected = false;
 
         void OnPrinterConnect(bool success)
@@ -477,16 +477,16 @@ namespace common
                 }
                 // Only one retry timer at a time. The delay is 2 + 3·tries seconds, capped at 60.
                 // Example: after 5 tries it waits 17 s, after 20 or more it waits 60 s.
-                if (reContCounter == 0)
+                if (reconnectTimerId == 0)
                 {
-                    reContCounter = TimerUtils.getInstance().StartTimer(Mathf.Min(reContTimes * 3 + 2f, 60f), PrinterCounterRetryConn, null, 1f, 1);
+                    reconnectTimerId = TimerUtils.getInstance().StartTimer(Mathf.Min(reContTimes * 3 + 2f, 60f), PrinterCounterRetryConn, null, 1f, 1);
                 }
             }
         }
 
         void PrinterCounterRetryConn()
         {
-            reContCounter = 0;
+            reconnectTimerId = 0;
             // A manual close sets the socket to null and cancels the retry. If the timer still
             // fires, this returns without reconnecting.
             if (m_socket == null)

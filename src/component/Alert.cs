@@ -42,7 +42,7 @@ namespace component
 		private Text mYesLabelControl;
 		private Text mNoLabelControl;
 		private Button mOkButtonControl;
-		private Button mCloseButtonControl;
+		private Button mCancelButtonControl;
 		private Button mNoButtonControl;
 		private Button mYesButtonControl;
 		private Toggle mCheckToggleControl;
@@ -173,7 +173,7 @@ namespace component
 			bool showCheckbox = (mFlags & Alert.CHECK) == Alert.CHECK;
 
 			mOkButtonControl.gameObject.SetActive(showOK);
-			mCloseButtonControl.gameObject.SetActive(showCancel);
+			mCancelButtonControl.gameObject.SetActive(showCancel);
 			mYesButtonControl.gameObject.SetActive(showYes);
 			mNoButtonControl.gameObject.SetActive(showNo);
 			// NONMODAL hides the modal blocker object; without the flag it stays active.
@@ -207,7 +207,7 @@ namespace component
 				i++;
 			}
 			if(showCancel) {
-				mCloseButtonControl.transform.localPosition = new Vector3((btnWid + space) * (i +0.5f) - (fullWidth / 2), mButtonY, 0);
+				mCancelButtonControl.transform.localPosition = new Vector3((btnWid + space) * (i +0.5f) - (fullWidth / 2), mButtonY, 0);
 				i++;
 			}
 			if(showNo) {
@@ -245,8 +245,8 @@ namespace component
 					mOkButtonControl.onClick.AddListener(Alert_OnOkButtonClicked);
 					break;
 				case "btnCancel":
-					mCloseButtonControl = trans.GetComponent<Button>();
-					mCloseButtonControl.onClick.AddListener(Alert_OnCancelButtonClicked);
+					mCancelButtonControl = trans.GetComponent<Button>();
+					mCancelButtonControl.onClick.AddListener(Alert_OnCancelButtonClicked);
 					break;
 				case "yesLabel":
 					mYesLabelControl = trans.GetComponent<Text>();

@@ -41,7 +41,7 @@ namespace component
 		private Button mNextTrigger;
 		private Button mDecYear;
 		private Button mIncYear;
-		private Text mDayText;
+		private Text mTitleText;
 		private Text mDayTest;
 		private Color mDayTestColor;
 		private bool mInit = false;
@@ -76,7 +76,7 @@ namespace component
 					mDecYear.onClick.AddListener(OnDecYearClick);
 					break;
 				case "dayText":
-					mDayText = trans.GetComponent<Text>();
+					mTitleText = trans.GetComponent<Text>();
 					break;
 				case "dayTest":
 					mDayTest = trans.GetComponent<Text>();
@@ -94,10 +94,10 @@ namespace component
 			var addVect = new Vector3(ccWidth, 0, 0);
 			// The first label stays put; each clone sits one label-width further right.
 			while(weekTexts.Count < 7) {
-				var newLable = GameObject.Instantiate<Text>(mDayTest);
-				newLable.transform.SetParent(transform, false);
-				newLable.transform.localPosition = mDayTest.transform.localPosition + (addVect * weekTexts.Count);
-				weekTexts.Add(newLable);
+				var newLabel = GameObject.Instantiate<Text>(mDayTest);
+				newLabel.transform.SetParent(transform, false);
+				newLabel.transform.localPosition = mDayTest.transform.localPosition + (addVect * weekTexts.Count);
+				weekTexts.Add(newLabel);
 			}
 			var rowHeightVect = new Vector3(0, renderObj.rect.height, 0);
 			var wordWidthVect = new Vector3(renderObj.rect.width, 0, 0);
@@ -573,7 +573,7 @@ namespace component
 				}
 			}
 
-			mDayText.text = string.Format(DateStringFormat, mYear, mMonth);
+			mTitleText.text = string.Format(DateStringFormat, mYear, mMonth);
 			RefreshDayItemRenders(firstday, pretimes, dayt);
 		}
 		
@@ -615,7 +615,7 @@ namespace component
 			var ticksPerDay = 864000000000;
 			var startTicks = firstDate.Ticks;
 			var endTicks = startTicks + dayt * ticksPerDay;
-			var titleDatesTextIndexs = new List<int>();
+			var rangeDays = new List<int>();
 			foreach (var r in mRenderRanges)
 			{
 				if (r.date != DateTime.MinValue){
@@ -623,7 +623,7 @@ namespace component
 					// Exclusive upper bound, else a date of exactly midnight on the next month's first
 					// day would pass, and its Day of 1 marks this month's first cell.
 					if (date.Ticks >= startTicks && date.Ticks < endTicks){
-						titleDatesTextIndexs.Add(date.Day);
+						rangeDays.Add(date.Day);
 					}
 				}
 
@@ -638,14 +638,14 @@ namespace component
 					if (rangeEnd.Ticks > startTicks){
 						for (var i = rangeEnd.Ticks < endTicks ? rangeEnd.Day : dayt; i > 0; i--)
 						{
-							titleDatesTextIndexs.Add(i);
+							rangeDays.Add(i);
 						}
 					}
 				}else if (rangeEnd == DateTime.MinValue){
 					if (rangeStart.Ticks < endTicks){
 						for (var i = rangeStart.Ticks < startTicks ? 1 : rangeStart.Day; i <= dayt; i++)
 						{
-							titleDatesTextIndexs.Add(i);
+							rangeDays.Add(i);
 						}
 					}
 				}else{
@@ -668,15 +668,15 @@ namespace component
 						// then capped at the month end.
 						var rangeEndTicks = Math.Min(endTicks, new DateTime(rangeEnd.Year, rangeEnd.Month, rangeEnd.Day).Ticks + ticksPerDay);
 						while(renderTicks < rangeEndTicks) {
-							titleDatesTextIndexs.Add(i);
+							rangeDays.Add(i);
 							i++;
 							renderTicks += ticksPerDay;
 						}
 					}
 				}
 			}
-			if (titleDatesTextIndexs.Count == 0) return;
-			foreach (var d in titleDatesTextIndexs)
+			if (rangeDays.Count == 0) return;
+			foreach (var d in rangeDays)
 			{
 				dayText = daysRenderers[pretimes + d - 1];
 				dayText.active = false;
