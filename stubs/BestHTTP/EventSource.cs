@@ -19,13 +19,9 @@ namespace Best.HTTP
     /// <summary>The request an EventSource sends: only its headers are used here.</summary>
     public class HTTPRequest
     {
-        public Uri Uri { get; }
         internal readonly Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-        public HTTPRequest(Uri uri)
-        {
-            Uri = uri;
-        }
+        public HTTPRequest(Uri uri) { }
 
         /// <summary>Sets a header, replacing any value set before under that name.</summary>
         public void SetHeader(string name, string value)
@@ -50,11 +46,8 @@ namespace Best.ServerSentEvents
     /// <summary>One dispatched event of the stream.</summary>
     public sealed class Message
     {
-        public string Id { get; internal set; }
         public string Event { get; internal set; }
         public string Data { get; internal set; }
-        public TimeSpan Retry { get; internal set; }
-        public bool IsComment { get; internal set; }
 
         public override string ToString()
         {
@@ -225,7 +218,6 @@ namespace Best.ServerSentEvents
             bool hasData = false;
             string eventName = null;
             string id = null;
-            TimeSpan retry = TimeSpan.Zero;
             while (!token.IsCancellationRequested)
             {
                 string line = await reader.ReadLineAsync(token);
@@ -237,7 +229,7 @@ namespace Best.ServerSentEvents
                     {
                         string text = data.ToString();
                         if (text.EndsWith("\n")) text = text.Substring(0, text.Length - 1);
-                        var message = new Message { Id = id ?? LastEventId, Event = eventName ?? "message", Data = text, Retry = retry };
+                        var message = new Message { Event = eventName ?? "message", Data = text };
                         Post(gen, () => { if (state == States.Open && OnMessage != null) OnMessage(this, message); });
                     }
                     data.Clear();
@@ -262,10 +254,6 @@ namespace Best.ServerSentEvents
                         break;
                     case "id":
                         if (value.IndexOf('\0') < 0) id = value;
-                        break;
-                    case "retry":
-                        int ms;
-                        if (int.TryParse(value, out ms)) retry = TimeSpan.FromMilliseconds(ms);
                         break;
                 }
             }

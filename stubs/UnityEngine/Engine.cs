@@ -17,7 +17,6 @@ namespace UnityEngine
         static readonly List<Routine> routines = new List<Routine>();
         static readonly List<Scheduled> scheduled = new List<Scheduled>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        static readonly object gate = new object();
         static float fixedAccumulator;
 
         /// <summary>The folder under which Application's paths and PlayerPrefs live.</summary>
@@ -451,8 +450,6 @@ namespace UnityEngine
             foreach (var go in objects.ToArray())
                 foreach (var mb in go.components.OfType<MonoBehaviour>().ToArray()) if (!mb.destroyed) Call(mb, "OnApplicationQuit");
         }
-
-        internal static object Gate { get { return gate; } }
     }
 
     /// <summary>Posts work to the next frame, as Unity's synchronization context does.</summary>
@@ -504,7 +501,6 @@ namespace UnityEngine
     {
         public virtual bool isDone { get; internal set; } = true;
         public virtual float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation = true;
         public int priority;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
@@ -526,14 +522,12 @@ namespace UnityEngine
         public static float timeScale = 1f;
         public static float fixedDeltaTime = 0.02f;
         public static int frameCount { get; internal set; }
-        public static float timeSinceLevelLoad { get { return time; } }
         public static float unscaledDeltaTime { get; private set; }
         internal static bool inFixedStep;
         static float frameDelta;
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
         /// <summary>The loop's unscaled clock, so real-time waits run at simulated speed too.</summary>
         public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static double realtimeSinceStartupAsDouble { get { return unscaledTime; } }
 
         internal static void Reset() { time = unscaledTime = fixedTime = frameDelta = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1f; }
         internal static void Advance(float dt)

@@ -15,13 +15,7 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
-        public bool IsDestroyed() { return this == null; }
         protected virtual void OnRectTransformDimensionsChange() { }
-        protected virtual void OnBeforeTransformParentChanged() { }
-        protected virtual void OnTransformParentChanged() { }
-        protected virtual void OnDidApplyAnimationProperties() { }
-        protected virtual void OnCanvasGroupChanged() { }
-        protected virtual void OnCanvasHierarchyChanged() { }
 
         internal override Object CloneShallow()
         {
@@ -47,8 +41,6 @@ namespace UnityEngine.EventSystems
         GameObject m_CurrentSelected;
         bool m_SelectionGuard;
         public GameObject firstSelectedGameObject;
-        public bool sendNavigationEvents = true;
-        public int pixelDragThreshold = 10;
 
         public static EventSystem current
         {
@@ -72,7 +64,6 @@ namespace UnityEngine.EventSystems
         protected override void Start() { base.Start(); if (firstSelectedGameObject != null && m_CurrentSelected == null) SetSelectedGameObject(firstSelectedGameObject); }
 
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
-        public GameObject lastSelectedGameObject { get { return null; } }
         public bool alreadySelecting { get { return m_SelectionGuard; } }
         public bool isFocused { get { return true; } }
 
@@ -90,23 +81,6 @@ namespace UnityEngine.EventSystems
         /// <summary>No pointer hovers in a headless run.</summary>
         public bool IsPointerOverGameObject() { return false; }
         public bool IsPointerOverGameObject(int pointerId) { return false; }
-
-        /// <summary>Asks every active raycaster, then orders the hits front-most first.</summary>
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
-        {
-            raycastResults.Clear();
-            foreach (var r in FindObjectsOfType<BaseRaycaster>())
-                if (r.isActiveAndEnabled) r.Raycast(eventData, raycastResults);
-            raycastResults.Sort((a, b) =>
-            {
-                int la = SortingLayer.GetLayerValueFromID(a.sortingLayer), lb = SortingLayer.GetLayerValueFromID(b.sortingLayer);
-                if (la != lb) return lb.CompareTo(la);
-                if (a.sortingOrder != b.sortingOrder) return b.sortingOrder.CompareTo(a.sortingOrder);
-                if (a.depth != b.depth) return b.depth.CompareTo(a.depth);
-                if (a.distance != b.distance) return a.distance.CompareTo(b.distance);
-                return a.index.CompareTo(b.index);
-            });
-        }
         public override string ToString() { return "EventSystem selected: " + m_CurrentSelected; }
     }
 
@@ -139,22 +113,15 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
 
-        public List<GameObject> hovered = new List<GameObject>();
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
             eligibleForClick = false; pointerId = -1; position = Vector2.zero; delta = Vector2.zero; pressPosition = Vector2.zero;
             clickTime = 0f; clickCount = 0; scrollDelta = Vector2.zero; useDragThreshold = true; dragging = false; button = InputButton.Left;
         }
 
-        public GameObject pointerEnter { get; set; }
         public GameObject lastPress { get; private set; }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public GameObject pointerClick { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
         public bool eligibleForClick { get; set; }
         public int pointerId { get; set; }
         public Vector2 position { get; set; }
@@ -166,15 +133,12 @@ namespace UnityEngine.EventSystems
         public bool useDragThreshold { get; set; }
         public bool dragging { get; set; }
         public InputButton button { get; set; }
-        public float pressure { get; set; } = 1f;
         public GameObject pointerPress
         {
             get { return m_PointerPress; }
             set { if (m_PointerPress == value) return; lastPress = m_PointerPress; m_PointerPress = value; }
         }
         GameObject m_PointerPress;
-        public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
-        public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
         public override string ToString() { return "<b>Position</b>: " + position + "\n<b>button</b>: " + button + "\n<b>pointerPress</b>: " + pointerPress; }
     }
 
@@ -191,7 +155,6 @@ namespace UnityEngine.EventSystems
         public Vector3 worldPosition;
         public Vector3 worldNormal;
         public Vector2 screenPosition;
-        public int displayIndex;
         public bool isValid { get { return module != null && gameObject != null; } }
         public void Clear() { this = default(RaycastResult); }
         public override string ToString()
@@ -206,15 +169,6 @@ namespace UnityEngine.EventSystems
         public abstract Camera eventCamera { get; }
         public virtual int sortOrderPriority { get { return int.MinValue; } }
         public virtual int renderOrderPriority { get { return int.MinValue; } }
-        public BaseRaycaster rootRaycaster
-        {
-            get
-            {
-                BaseRaycaster root = this;
-                foreach (var r in GetComponentsInParent<BaseRaycaster>()) root = r;
-                return root;
-            }
-        }
         public override string ToString() { return "Name: " + gameObject + "\nsort order priority: " + sortOrderPriority + "\nrender order priority: " + renderOrderPriority; }
     }
 
@@ -222,7 +176,6 @@ namespace UnityEngine.EventSystems
     [RequireComponent(typeof(Camera))]
     public class PhysicsRaycaster : BaseRaycaster
     {
-        public int maxRayIntersections;
         public override Camera eventCamera { get { var c = GetComponent<Camera>(); return c != null ? c : null; } }
         public float depth { get { return 0f; } }
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
@@ -257,23 +210,12 @@ namespace UnityEngine.EventSystems
             return data as T;
         }
 
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
         public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
         public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag { get; } = (h, d) => h.OnInitializePotentialDrag(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IDropHandler> dropHandler { get; } = (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
         public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } = (h, d) => h.OnUpdateSelected(d);
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
-        public static EventFunction<IMoveHandler> moveHandler { get; } = (h, d) => h.OnMove(ValidateEventData<AxisEventData>(d));
-        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
-        public static EventFunction<ICancelHandler> cancelHandler { get; } = (h, d) => h.OnCancel(d);
 
         /// <summary>The components of an active object that take T: behaviours count only when enabled.</summary>
         static List<T> Handlers<T>(GameObject go) where T : IEventSystemHandler
@@ -306,23 +248,6 @@ namespace UnityEngine.EventSystems
             foreach (var go in chain)
                 if (Execute(go, eventData, callbackFunction)) return go;
             return null;
-        }
-
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler { return Handlers<T>(go).Count > 0; }
-
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            if (root == null) return null;
-            for (var t = root.transform; t != null; t = t.parent)
-                if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
-            return null;
-        }
-
-        public static void GetEventChain(GameObject root, IList<Transform> eventChain)
-        {
-            eventChain.Clear();
-            if (root == null) return;
-            for (var t = root.transform; t != null; t = t.parent) eventChain.Add(t);
         }
     }
 

@@ -11,8 +11,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
-
     [Serializable]
     public abstract class UnityEventBase
     {
@@ -23,11 +21,6 @@ namespace UnityEngine.Events
         /// <summary>A copy of the listeners, so a listener may add or remove listeners while the event runs.</summary>
         protected Delegate[] Calls() { return calls.ToArray(); }
 
-        public void RemoveAllListeners() { calls.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
-        public string GetPersistentMethodName(int index) { return ""; }
-        public Object GetPersistentTarget(int index) { return null; }
-        public void SetPersistentListenerState(int index, UnityEventCallState state) { }
         public override string ToString() { return base.ToString() + " " + GetType().FullName; }
 
         /// <summary>The same kind of event without listeners: what a clone gets, as Unity's Instantiate drops runtime listeners.</summary>

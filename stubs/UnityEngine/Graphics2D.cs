@@ -11,7 +11,6 @@ using UnityEngine.Experimental.Rendering;
 namespace UnityEngine
 {
     public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
-    public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
     public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
     public enum RenderTextureFormat
@@ -51,19 +50,12 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        public delegate void WillRenderCanvases();
-        public static event WillRenderCanvases willRenderCanvases;
-
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder;
         public int sortingLayerID;
         public string sortingLayerName = "Default";
         public bool overrideSorting;
-        public bool pixelPerfect;
-        public bool overridePixelPerfect;
-        public float planeDistance = 100f;
         public float referencePixelsPerUnit = 100f;
-        public float normalizedSortingGridSize = 0.1f;
         public int targetDisplay;
         public Camera worldCamera;
         float m_ScaleFactor = 1f;
@@ -76,14 +68,7 @@ namespace UnityEngine
         public bool isRootCanvas { get { var p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; } }
         public Canvas rootCanvas { get { var c = this; foreach (var p in GetComponentsInParent<Canvas>()) c = p; return c; } }
         public int renderOrder { get { return 0; } }
-        public int cachedSortingLayerValue { get { return SortingLayer.GetLayerValueFromID(sortingLayerID); } }
         public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
-
-        public static void ForceUpdateCanvases()
-        {
-            UI.LayoutRebuilder.RunAll();
-            willRenderCanvases?.Invoke();
-        }
 
         internal void FitScreen()
         {
@@ -128,25 +113,12 @@ namespace UnityEngine
         Color m_Color = Color.white;
         Texture m_Texture;
         public bool cull;
-        public bool cullTransparentMesh;
-        public bool hasPopInstruction;
-        public int materialCount;
-        public int popMaterialCount;
-        public bool hasMoved { get { return false; } }
         public int absoluteDepth { get { return -1; } }
-        public int relativeDepth { get { return -1; } }
 
         public void SetColor(Color color) { m_Color = color; }
         public Color GetColor() { return m_Color; }
         public void SetAlpha(float alpha) { m_Color.a = alpha; }
         public float GetAlpha() { return m_Color.a; }
-        /// <summary>This renderer's alpha times the alpha of the CanvasGroups above it.</summary>
-        public float GetInheritedAlpha()
-        {
-            float a = m_Color.a;
-            CanvasGroup.All(gameObject, g => { a *= g.alpha; return true; });
-            return a;
-        }
         public void SetTexture(Texture texture) { m_Texture = texture; }
         public void Clear() { }
     }
@@ -187,7 +159,6 @@ namespace UnityEngine
         }
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) { return cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint); }
         public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) { return point; }
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) { return rectTransform.rect; }
     }
 
     public class Texture : Object
@@ -195,16 +166,9 @@ namespace UnityEngine
         protected int m_Width, m_Height;
         public virtual int width { get { return m_Width; } set { m_Width = value; } }
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
-        public FilterMode filterMode = FilterMode.Bilinear;
         public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
-        public int anisoLevel = 1;
-        public float mipMapBias;
-        public virtual int mipmapCount { get { return 1; } }
-        public virtual bool isReadable { get { return true; } }
-        public Vector2 texelSize { get { return new Vector2(m_Width == 0 ? 0 : 1f / m_Width, m_Height == 0 ? 0 : 1f / m_Height); } }
         public uint updateCount { get; private set; }
         public void IncrementUpdateCount() { updateCount++; }
-        public IntPtr GetNativeTexturePtr() { return IntPtr.Zero; }
     }
 
     /// <summary>Pixels as Color32, row 0 at the bottom as in Unity.</summary>
@@ -212,7 +176,6 @@ namespace UnityEngine
     {
         Color32[] m_Pixels;
         public TextureFormat format { get; private set; }
-        public bool alphaIsTransparency;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { Init(width, height, textureFormat); }
@@ -229,15 +192,13 @@ namespace UnityEngine
         public override int width { get { return m_Width; } set { throw new NotSupportedException("Texture2D width is read-only; use Reinitialize"); } }
         public override int height { get { return m_Height; } set { throw new NotSupportedException("Texture2D height is read-only; use Reinitialize"); } }
 
-        static Texture2D s_White, s_Black, s_Gray;
+        static Texture2D s_White;
         static Texture2D Filled(ref Texture2D cache, Color32 c)
         {
             if (cache == null) { cache = new Texture2D(4, 4); cache.SetPixels32(Enumerable.Repeat(c, 16).ToArray()); }
             return cache;
         }
         public static Texture2D whiteTexture { get { return Filled(ref s_White, new Color32(255, 255, 255, 255)); } }
-        public static Texture2D blackTexture { get { return Filled(ref s_Black, new Color32(0, 0, 0, 255)); } }
-        public static Texture2D grayTexture { get { return Filled(ref s_Gray, new Color32(128, 128, 128, 255)); } }
 
         int Wrap(int v, int size)
         {
@@ -253,15 +214,6 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) { return m_Width == 0 || m_Height == 0 ? Color.clear : (Color)m_Pixels[Index(x, y)]; }
         public Color GetPixel(int x, int y, int mipLevel) { return GetPixel(x, y); }
-        public Color GetPixelBilinear(float u, float v)
-        {
-            float fx = u * m_Width - 0.5f, fy = v * m_Height - 0.5f;
-            int x0 = Mathf.FloorToInt(fx), y0 = Mathf.FloorToInt(fy);
-            float tx = fx - x0, ty = fy - y0;
-            var bottom = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
-            var top = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-            return Color.Lerp(bottom, top, ty);
-        }
         public Color[] GetPixels() { return m_Pixels.Select(c => (Color)c).ToArray(); }
         public Color[] GetPixels(int miplevel) { return GetPixels(); }
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) { return GetPixels32Block(x, y, blockWidth, blockHeight).Select(c => (Color)c).ToArray(); }
@@ -296,7 +248,6 @@ namespace UnityEngine
 
         public void Apply() { Apply(true, false); }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { IncrementUpdateCount(); }
-        public void Compress(bool highQuality) { }
         /// <summary>Nothing is rendered, so there is nothing to read back: the pixels stay as they are.</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) { }
         public bool Resize(int width, int height) { Init(width, height, format); return true; }
@@ -381,10 +332,6 @@ namespace UnityEngine
         public RenderTextureFormat format = RenderTextureFormat.Default;
         public GraphicsFormat graphicsFormat = GraphicsFormat.R8G8B8A8_UNorm;
         public int antiAliasing = 1;
-        public bool useMipMap;
-        public bool autoGenerateMips = true;
-        public bool enableRandomWrite;
-        public int volumeDepth = 1;
         public static RenderTexture active { get; set; }
 
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
@@ -402,8 +349,6 @@ namespace UnityEngine
         public bool Create() { m_Created = true; return true; }
         public void Release() { m_Created = false; }
         public bool IsCreated() { return m_Created; }
-        public void DiscardContents() { }
-        public void MarkRestoreExpected() { }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default,
             RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)
@@ -428,12 +373,9 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Rect textureRect { get { return rect; } }
-        public Vector2 textureRectOffset { get { return Vector2.zero; } }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public Vector4 border { get; private set; }
-        public bool packed { get { return false; } }
-        public Texture2D associatedAlphaSplitTexture { get { return null; } }
         public Bounds bounds
         {
             get
@@ -466,9 +408,6 @@ namespace UnityEngine
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly List<string> idNames = new List<string>();
         Shader() { }
-        public static int globalMaximumLOD = int.MaxValue;
-        public int maximumLOD = -1;
-        public bool isSupported { get { return true; } }
         public int renderQueue { get { return 2000; } }
         /// <summary>Every name is found: the shader is just that name.</summary>
         public static Shader Find(string name) { return name == null ? null : new Shader { name = name }; }
@@ -487,25 +426,21 @@ namespace UnityEngine
     public class Material : Object
     {
         Dictionary<string, object> props = new Dictionary<string, object>();
-        HashSet<string> keywords = new HashSet<string>();
         public Shader shader;
         public int renderQueue = 2000;
         public Vector2 mainTextureOffset;
         public Vector2 mainTextureScale = Vector2.one;
-        public bool enableInstancing;
-        public int passCount { get { return 1; } }
 
         public Material(Shader shader) { this.shader = shader; name = shader == null ? "" : shader.name; }
         public Material(Material source)
         {
             shader = source.shader; name = source.name; renderQueue = source.renderQueue;
             mainTextureOffset = source.mainTextureOffset; mainTextureScale = source.mainTextureScale;
-            props = new Dictionary<string, object>(source.props); keywords = new HashSet<string>(source.keywords);
+            props = new Dictionary<string, object>(source.props);
         }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public string[] shaderKeywords { get { return keywords.ToArray(); } set { keywords = new HashSet<string>(value ?? new string[0]); } }
 
         T Get<T>(string name, T fallback) { return props.TryGetValue(name, out var v) && v is T t ? t : fallback; }
         public bool HasProperty(string name) { return props.ContainsKey(name) || name == "_Color" || name == "_MainTex"; }
@@ -530,16 +465,11 @@ namespace UnityEngine
         public void SetTexture(int nameID, Texture value) { SetTexture(Shader.NameOf(nameID), value); }
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }
         public Texture GetTexture(int nameID) { return GetTexture(Shader.NameOf(nameID)); }
-        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
-        public bool SetPass(int pass) { return true; }
-        public void CopyPropertiesFromMaterial(Material mat) { props = new Dictionary<string, object>(mat.props); keywords = new HashSet<string>(mat.keywords); }
 
         internal override Object CloneShallow()
         {
             var copy = (Material)base.CloneShallow();
-            copy.props = new Dictionary<string, object>(props); copy.keywords = new HashSet<string>(keywords);
+            copy.props = new Dictionary<string, object>(props);
             return copy;
         }
     }
@@ -550,15 +480,9 @@ namespace UnityEngine
         public Font(string name) { this.name = name; }
         public Material material;
         public string[] fontNames = new string[0];
-        public bool dynamic { get { return true; } }
         public int fontSize { get; private set; }
-        public int ascent { get { return fontSize; } }
-        public int lineHeight { get { return Mathf.CeilToInt(fontSize * 1.15f); } }
         public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font(fontname) { fontSize = size, fontNames = new[] { fontname } }; }
         public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) { return new Font(fontnames.FirstOrDefault() ?? "") { fontSize = size, fontNames = fontnames }; }
-        public static string[] GetOSInstalledFontNames() { return new string[0]; }
-        public bool HasCharacter(char c) { return true; }
-        public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
     }
 
     public class TextAsset : Object
@@ -578,7 +502,6 @@ namespace UnityEngine
             }
         }
         public byte[] bytes { get { return m_Bytes != null ? (byte[])m_Bytes.Clone() : Encoding.UTF8.GetBytes(m_Text); } }
-        public long dataSize { get { return m_Bytes != null ? m_Bytes.Length : Encoding.UTF8.GetByteCount(m_Text); } }
         public override string ToString() { return text; }
     }
 
@@ -591,16 +514,11 @@ namespace UnityEngine
         public static void Blit(Texture source, Material mat) { }
         public static void Blit(Texture source, Material mat, int pass) { }
         public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { }
-        public static void CopyTexture(Texture src, Texture dst) { }
     }
 
     public static class GL
     {
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth = 1f) { }
-        public static void PushMatrix() { }
-        public static void PopMatrix() { }
-        public static void LoadOrtho() { }
-        public static void LoadIdentity() { }
         public static void Flush() { }
     }
 }

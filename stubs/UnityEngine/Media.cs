@@ -12,14 +12,12 @@ namespace UnityEngine.Video
 {
     public enum VideoSource { VideoClip = 0, Url = 1 }
     public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
-    public enum VideoAudioOutputMode { None = 0, AudioSource = 1, Direct = 2, APIOnly = 3 }
     public enum VideoAspectRatio { NoScaling = 0, FitVertically = 1, FitHorizontally = 2, FitInside = 3, FitOutside = 4, Stretch = 5 }
     public enum VideoTimeSource { AudioDSPTimeSource = 0, GameTimeSource = 1 }
 
     /// <summary>A clip's description; the host makes them (Unity imports them).</summary>
     public class VideoClip : Object
     {
-        public string originalPath;
         public double length = 5;
         public double frameRate = 30;
         public uint width = 1920, height = 1080;
@@ -59,36 +57,18 @@ namespace UnityEngine.Video
 
         public VideoSource source = VideoSource.VideoClip;
         public bool playOnAwake = true;
-        public bool waitForFirstFrame = true;
         public bool isLooping;
-        public bool skipOnDrop = true;
         public bool sendFrameReadyEvents;
         public float playbackSpeed = 1f;
         public VideoRenderMode renderMode = VideoRenderMode.RenderTexture;
         public RenderTexture targetTexture;
-        public Camera targetCamera;
-        public float targetCameraAlpha = 1f;
-        public Renderer targetMaterialRenderer;
-        public string targetMaterialProperty = "_MainTex";
         public VideoAspectRatio aspectRatio = VideoAspectRatio.FitVertically;
-        public VideoAudioOutputMode audioOutputMode = VideoAudioOutputMode.Direct;
         public VideoTimeSource timeSource = VideoTimeSource.AudioDSPTimeSource;
-        public ushort controlledAudioTrackCount = 1;
-        Dictionary<ushort, bool> mutes = new Dictionary<ushort, bool>();
-        Dictionary<ushort, float> volumes = new Dictionary<ushort, float>();
-        Dictionary<ushort, AudioSource> audioTargets = new Dictionary<ushort, AudioSource>();
 
         public string url { get { return urlValue; } set { bool changed = urlValue != value; urlValue = value; source = VideoSource.Url; if (changed) SourceChanged(); } }
         public VideoClip clip { get { return clipValue; } set { bool changed = clipValue != value; clipValue = value; source = VideoSource.VideoClip; if (changed) SourceChanged(); } }
         public bool isPlaying { get { return playing && !paused; } }
         public bool isPaused { get { return paused; } }
-        public bool isPrepared { get { return prepared; } }
-        public bool canSetTime { get { return true; } }
-        public bool canSetPlaybackSpeed { get { return true; } }
-        public bool canStep { get { return true; } }
-        public bool canSetSkipOnDrop { get { return true; } }
-        public bool canSetTimeSource { get { return true; } }
-        public bool isContentValid { get { return HasSource(); } }
         public double length { get { return source == VideoSource.VideoClip ? clipValue?.length ?? 0 : HasSource() ? DefaultUrlLength : 0; } }
         public float frameRate { get { return (float)(source == VideoSource.VideoClip ? clipValue?.frameRate ?? 0 : DefaultUrlFrameRate); } }
         public ulong frameCount { get { return (ulong)Math.Round(length * frameRate); } }
@@ -96,18 +76,7 @@ namespace UnityEngine.Video
         public uint height { get { return !prepared ? 0 : source == VideoSource.VideoClip ? clipValue?.height ?? 0 : DefaultUrlHeight; } }
         public ushort audioTrackCount { get { return (ushort)(HasSource() ? 1 : 0); } }
         public double time { get { return clock; } set { clock = Math.Max(0, value); seekCompleted?.Invoke(this); } }
-        public double clockTime { get { return clock; } }
         public long frame { get { return (long)(clock * frameRate); } set { clock = frameRate > 0 ? value / (double)frameRate : 0; } }
-        public static ushort controlledAudioTrackMaxCount { get { return 64; } }
-
-        public void SetDirectAudioMute(ushort trackIndex, bool mute) { mutes[trackIndex] = mute; }
-        public bool GetDirectAudioMute(ushort trackIndex) { return mutes.TryGetValue(trackIndex, out var m) && m; }
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) { volumes[trackIndex] = Mathf.Clamp01(volume); }
-        public float GetDirectAudioVolume(ushort trackIndex) { return volumes.TryGetValue(trackIndex, out var v) ? v : 1f; }
-        public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { audioTargets[trackIndex] = source; }
-        public AudioSource GetTargetAudioSource(ushort trackIndex) { return audioTargets.TryGetValue(trackIndex, out var a) ? a : null; }
-        public void EnableAudioTrack(ushort trackIndex, bool enabled) { }
-        public bool IsAudioTrackEnabled(ushort trackIndex) { return true; }
 
         bool HasSource() { return source == VideoSource.VideoClip ? clipValue != null : !string.IsNullOrEmpty(urlValue); }
 
@@ -131,7 +100,6 @@ namespace UnityEngine.Video
         }
         public void Pause() { if (playing) paused = true; else if (HasSource()) { Prepare(); } }
         public void Stop() { playing = paused = prepared = startPending = prepareRequested = false; clock = 0; }
-        public void StepForward() { if (frameRate > 0) clock += 1.0 / frameRate; }
 
         void OnEnable() { if (playOnAwake && HasSource()) Play(); }
         void OnDisable() { Stop(); }
@@ -184,9 +152,6 @@ namespace UnityEngine.Video
         internal override Object CloneShallow()
         {
             var copy = (VideoPlayer)base.CloneShallow();
-            copy.mutes = new Dictionary<ushort, bool>(mutes);
-            copy.volumes = new Dictionary<ushort, float>(volumes);
-            copy.audioTargets = new Dictionary<ushort, AudioSource>(audioTargets);
             copy.playing = copy.paused = copy.prepared = copy.startPending = copy.prepareRequested = false;
             copy.clock = 0;
             copy.ClearEvents();
@@ -199,9 +164,6 @@ namespace UnityEngine.Video
 namespace UnityEngine
 {
     // ---------------- audio ----------------
-    public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
-    public enum AudioClipLoadType { DecompressOnLoad = 0, CompressedInMemory = 1, Streaming = 2 }
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
 
     /// <summary>A clip's description (length = samples / frequency); no sound data is decoded.</summary>
     public sealed class AudioClip : Object
@@ -210,11 +172,6 @@ namespace UnityEngine
         public int channels { get; private set; } = 2;
         public int frequency { get; private set; } = 44100;
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
-        public AudioClipLoadType loadType = AudioClipLoadType.DecompressOnLoad;
-        public bool preloadAudioData = true;
-        public bool loadInBackground;
-        public bool ambisonic;
-        public AudioDataLoadState loadState { get; private set; } = AudioDataLoadState.Loaded;
         float[] sampleData;
 
         public AudioClip() { }
@@ -227,8 +184,6 @@ namespace UnityEngine
         {
             return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
         }
-        public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
-        public bool UnloadAudioData() { loadState = AudioDataLoadState.Unloaded; return true; }
         public bool SetData(float[] data, int offsetSamples)
         {
             if (sampleData == null) sampleData = new float[samples * channels];
@@ -253,17 +208,11 @@ namespace UnityEngine
 
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
         public int priority = 128;
         public float spatialBlend;
-        public float panStereo;
-        public float spread;
-        public float dopplerLevel = 1f;
-        public float reverbZoneMix = 1f;
-        public float minDistance = 1f, maxDistance = 500f;
-        public AudioRolloffMode rolloffMode;
-        public bool bypassEffects, bypassListenerEffects, bypassReverbZones, ignoreListenerVolume, ignoreListenerPause, spatialize;
+        public float maxDistance = 500f;
+        public bool bypassEffects, bypassListenerEffects, bypassReverbZones, ignoreListenerVolume, ignoreListenerPause;
 
         public AudioClip clip
         {
@@ -272,22 +221,15 @@ namespace UnityEngine
         }
         public float volume { get { return volumeValue; } set { volumeValue = Mathf.Clamp01(value); } }
         public bool isPlaying { get { return (playing && !paused) || oneShots.Count > 0; } }
-        public bool isVirtual { get { return false; } }
         public float time
         {
             get { return timeValue; }
             set { timeValue = clipValue == null ? 0 : Mathf.Clamp(value, 0, clipValue.length); }
         }
-        public int timeSamples
-        {
-            get { return clipValue == null ? 0 : (int)(timeValue * clipValue.frequency); }
-            set { time = clipValue == null || clipValue.frequency == 0 ? 0 : (float)value / clipValue.frequency; }
-        }
 
         public void Play() { Begin(0); }
         public void Play(ulong delaySamples) { Begin(delaySamples / 44100f); }
         public void PlayDelayed(float delay) { Begin(Math.Max(0, delay)); }
-        public void PlayScheduled(double time) { Begin((float)Math.Max(0, time - AudioSettings.dspTime)); }
         void Begin(float wait)
         {
             if (clipValue == null) return;
@@ -296,7 +238,6 @@ namespace UnityEngine
             playing = true; paused = false; delay = wait;
         }
         public void Pause() { if (playing) paused = true; }
-        public void UnPause() { paused = false; }
         public void Stop() { playing = paused = false; timeValue = 0; delay = 0; oneShots.Clear(); }
         public void Stop(bool stopOneShots) { playing = paused = false; timeValue = 0; if (stopOneShots) oneShots.Clear(); }
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
@@ -354,16 +295,9 @@ namespace UnityEngine
         public static bool pause;
     }
 
-    public static class AudioSettings
-    {
-        public static double dspTime { get { return Time.realtimeSinceStartupAsDouble; } }
-        public static int outputSampleRate = 48000;
-    }
-
     // ---------------- animation ----------------
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
     public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
-    public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
 
     public sealed class AnimationEvent
     {
@@ -377,7 +311,6 @@ namespace UnityEngine
         public AnimatorStateInfo animatorStateInfo { get; internal set; }
         public AnimatorClipInfo animatorClipInfo { get; internal set; }
         public bool isFiredByAnimator { get; internal set; }
-        public bool isFiredByLegacy { get; internal set; }
     }
 
     /// <summary>A clip as data: the host sets its name, length and looping; events are called by name on the animated object.</summary>
@@ -387,7 +320,6 @@ namespace UnityEngine
         public float length { get; set; } = 1f;
         public float frameRate = 60f;
         public WrapMode wrapMode;
-        public bool legacy;
         public bool isLooping { get; set; }
         public bool empty { get { return length <= 0; } }
         public Bounds localBounds;
@@ -400,9 +332,6 @@ namespace UnityEngine
             eventList.Add(evt);
             eventList.Sort((a, b) => a.time.CompareTo(b.time));
         }
-        public void SampleAnimation(GameObject go, float time) { }
-        public void ClearCurves() { }
-        public void EnsureQuaternionContinuity() { }
         internal AnimationEvent[] EventsRaw() { return eventList.ToArray(); }
     }
 
@@ -418,26 +347,18 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         internal AnimationClip clipValue;
-        internal float weightValue;
         public AnimationClip clip { get { return clipValue; } }
-        public float weight { get { return weightValue; } }
     }
 
     public struct AnimatorStateInfo
     {
-        internal int m_Name, m_Path, m_FullPath, m_Tag, m_Loop;
-        internal float m_NormalizedTime, m_Length, m_Speed, m_SpeedMultiplier;
-        public int fullPathHash { get { return m_FullPath; } }
-        public int nameHash { get { return m_Path; } }
+        internal int m_Name, m_Loop;
+        internal float m_NormalizedTime, m_Length, m_Speed;
         public int shortNameHash { get { return m_Name; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
         public float length { get { return m_Length; } }
         public float speed { get { return m_Speed; } }
-        public float speedMultiplier { get { return m_SpeedMultiplier; } }
-        public int tagHash { get { return m_Tag; } }
         public bool loop { get { return m_Loop != 0; } }
-        public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_FullPath || h == m_Name || h == m_Path; }
-        public bool IsTag(string tag) { return Animator.StringToHash(tag) == m_Tag; }
     }
 
     /// <summary>
@@ -454,25 +375,15 @@ namespace UnityEngine
         Dictionary<int, object> parameters = new Dictionary<int, object>();
 
         public float speed = 1f;
-        public bool applyRootMotion;
         public AnimatorUpdateMode updateMode;
-        public AnimatorCullingMode cullingMode;
         public bool keepAnimatorStateOnDisable;
         public bool fireEvents = true;
-        public bool logWarnings = true;
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
             get { return controller; }
             set { controller = value; Rebind(); }
         }
-        public bool isInitialized { get { return controller != null; } }
-        public bool hasBoundPlayables { get { return controller != null; } }
-        public int layerCount { get { return controller == null ? 0 : 1; } }
-        public int parameterCount { get { return parameters.Count; } }
-        public bool isOptimizable { get { return false; } }
-        public bool isHuman { get { return false; } }
-        public bool hasRootMotion { get { return false; } }
 
         /// <summary>Unity's hash: the CRC-32 of the text.</summary>
         public static int StringToHash(string name)
@@ -502,21 +413,8 @@ namespace UnityEngine
             if (!float.IsNegativeInfinity(normalizedTime)) { stateTime = normalizedTime * clip.length; evaluated = false; }
             else if (!same) { stateTime = 0; evaluated = false; }
         }
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity) { PlayInFixedTime(StringToHash(stateName), layer, fixedTime); }
-        public void PlayInFixedTime(int stateNameHash, int layer = -1, float fixedTime = float.NegativeInfinity)
-        {
-            var clip = Find(stateNameHash);
-            Play(stateNameHash, layer, clip == null || float.IsNegativeInfinity(fixedTime) || clip.length <= 0 ? float.NegativeInfinity : fixedTime / clip.length);
-        }
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { Play(stateName, layer, normalizedTimeOffset); }
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { Play(stateHashName, layer, normalizedTimeOffset); }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) { PlayInFixedTime(stateName, layer, fixedTimeOffset); }
-        public bool HasState(int layerIndex, int stateID) { return Find(stateID) != null; }
-        public bool IsInTransition(int layerIndex) { return false; }
-        public string GetLayerName(int layerIndex) { return "Base Layer"; }
-        public int GetLayerIndex(string layerName) { return layerName == "Base Layer" ? 0 : -1; }
-        public float GetLayerWeight(int layerIndex) { return 1f; }
-        public void SetLayerWeight(int layerIndex, float weight) { }
 
         public void SetTrigger(string name) { parameters[StringToHash(name)] = true; }
         public void SetTrigger(int id) { parameters[id] = true; }
@@ -538,22 +436,19 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            if (current == null) return new AnimatorStateInfo { m_Speed = 1, m_SpeedMultiplier = 1 };
-            int shortHash = StringToHash(current.name), full = StringToHash("Base Layer." + current.name);
+            if (current == null) return new AnimatorStateInfo { m_Speed = 1 };
+            int shortHash = StringToHash(current.name);
             return new AnimatorStateInfo
             {
-                m_Name = shortHash, m_Path = full, m_FullPath = full, m_Length = current.length,
+                m_Name = shortHash, m_Length = current.length,
                 m_NormalizedTime = current.length > 0 ? stateTime / current.length : 0f,
-                m_Speed = 1f, m_SpeedMultiplier = 1f, m_Loop = current.isLooping ? 1 : 0,
+                m_Speed = 1f, m_Loop = current.isLooping ? 1 : 0,
             };
         }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
-            return current == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clipValue = current, weightValue = 1f } };
+            return current == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clipValue = current } };
         }
-        public int GetCurrentAnimatorClipInfoCount(int layerIndex) { return current == null ? 0 : 1; }
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
 
         /// <summary>Back to the default state at time 0, parameters cleared.</summary>
         public void Rebind()
@@ -563,9 +458,6 @@ namespace UnityEngine
             evaluated = false;
             parameters.Clear();
         }
-        public void WriteDefaultValues() { }
-        public void StopPlayback() { }
-        public void StartPlayback() { }
 
         /// <summary>Advances the current state by deltaTime (times speed) and fires the events passed.</summary>
         public void Update(float deltaTime)
@@ -598,7 +490,7 @@ namespace UnityEngine
         void Fire(AnimationEvent e, AnimationClip clip)
         {
             e.animatorStateInfo = GetCurrentAnimatorStateInfo(0);
-            e.animatorClipInfo = new AnimatorClipInfo { clipValue = clip, weightValue = 1f };
+            e.animatorClipInfo = new AnimatorClipInfo { clipValue = clip };
             e.isFiredByAnimator = true;
             bool received = false;
             foreach (var mb in gameObject.GetComponents<MonoBehaviour>())
@@ -644,11 +536,7 @@ namespace UnityEngine
         public AnimationClip clip;
         public bool playAutomatically = true;
         public WrapMode wrapMode;
-        public bool animatePhysics;
         public bool isPlaying { get { return playingClip != null; } }
-        public int GetClipCount() { return clips.Count; }
-        public void AddClip(AnimationClip c, string newName) { if (c != null) { c.name = newName; clips.Add(c); } }
-        public void RemoveClip(string clipName) { clips.RemoveAll(c => c.name == clipName); }
         public AnimationClip GetClip(string clipName) { return clips.FirstOrDefault(c => c.name == clipName) ?? (clip != null && clip.name == clipName ? clip : null); }
         public bool Play() { return Play(PlayMode.StopSameLayer); }
         public bool Play(PlayMode mode) { if (clip == null) return false; playingClip = clip; clock = 0; return true; }
@@ -656,8 +544,6 @@ namespace UnityEngine
         public bool IsPlaying(string name) { return playingClip != null && playingClip.name == name; }
         public void Stop() { playingClip = null; clock = 0; }
         public void Stop(string name) { if (IsPlaying(name)) Stop(); }
-        public void Rewind() { clock = 0; }
-        public void Sample() { }
         void OnEnable() { if (playAutomatically && clip != null) Play(); }
         void OnDisable() { Stop(); }
         void LateUpdate()
@@ -717,9 +603,6 @@ namespace UnityEngine
             public MinMaxCurve startRotation { get { return ps.startRotation; } set { ps.startRotation = value; } }
             public MinMaxGradient startColor { get { return ps.startColor; } set { ps.startColor = value; } }
             public MinMaxCurve gravityModifier { get { return ps.gravityModifier; } set { ps.gravityModifier = value; } }
-            public float startLifetimeMultiplier { get { return ps.startLifetime.constant; } set { ps.startLifetime = value; } }
-            public float startSpeedMultiplier { get { return ps.startSpeed.constant; } set { ps.startSpeed = value; } }
-            public float startSizeMultiplier { get { return ps.startSize.constant; } set { ps.startSize = value; } }
             public float simulationSpeed { get { return ps.simulationSpeed; } set { ps.simulationSpeed = value; } }
             public bool useUnscaledTime { get { return ps.useUnscaledTime; } set { ps.useUnscaledTime = value; } }
             public bool playOnAwake { get { return ps.playOnAwake; } set { ps.playOnAwake = value; } }
@@ -727,17 +610,6 @@ namespace UnityEngine
             public ParticleSystemStopAction stopAction { get { return ps.stopAction; } set { ps.stopAction = value; } }
             public ParticleSystemSimulationSpace simulationSpace { get { return ps.simulationSpace; } set { ps.simulationSpace = value; } }
             public ParticleSystemScalingMode scalingMode { get { return ps.scalingMode; } set { ps.scalingMode = value; } }
-        }
-
-        public struct EmissionModule
-        {
-            readonly ParticleSystem ps;
-            internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get { return ps.emissionEnabled; } set { ps.emissionEnabled = value; } }
-            public MinMaxCurve rateOverTime { get { return ps.rateOverTime; } set { ps.rateOverTime = value; } }
-            public float rateOverTimeMultiplier { get { return ps.rateOverTime.constant; } set { ps.rateOverTime = value; } }
-            public MinMaxCurve rateOverDistance { get { return 0f; } set { } }
-            public int burstCount { get { return 0; } set { } }
         }
     }
 
@@ -760,18 +632,11 @@ namespace UnityEngine
 
         bool playing, paused, emitting;
         float clock, elapsed, sinceStop, extra;
-        public bool useAutoRandomSeed = true;
-        public uint randomSeed;
 
         public MainModule main { get { return new MainModule(this); } }
-        public EmissionModule emission { get { return new EmissionModule(this); } }
         public bool isPlaying { get { return playing && !paused; } }
         public bool isPaused { get { return paused; } }
-        public bool isStopped { get { return !playing && !paused && particleCount == 0; } }
-        public bool isEmitting { get { return emitting && !paused; } }
         public float time { get { return clock; } set { clock = Math.Max(0, value); } }
-        public float totalTime { get { return elapsed; } }
-        public bool proceduralSimulationSupported { get { return true; } }
         public int particleCount
         {
             get
@@ -813,7 +678,6 @@ namespace UnityEngine
         public void Clear(bool withChildren) { foreach (var ps in Targets(withChildren)) { ps.extra = 0; if (!ps.emitting) ps.sinceStop = float.MaxValue; } }
         public bool IsAlive() { return IsAlive(true); }
         public bool IsAlive(bool withChildren) { return Targets(withChildren).Any(ps => ps.playing || ps.particleCount > 0); }
-        public void Emit(int count) { extra += count; if (!playing) { playing = true; emitting = false; sinceStop = 0; } }
         public void Simulate(float t) { Simulate(t, true, true, true); }
         public void Simulate(float t, bool withChildren, bool restart = true, bool fixedTimeStep = true)
         {
@@ -868,8 +732,6 @@ namespace UnityEngine
     }
 
     // ---------------- rendering ----------------
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public struct Ray
     {
         Vector3 o, d;
@@ -888,14 +750,11 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f, farClipPlane = 1000f;
         public float depth;
-        public int cullingMask = -1;
-        public int eventMask = -1;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture;
         public int targetDisplay;
         public Rect rect = new Rect(0, 0, 1, 1);
-        public bool allowHDR = true, allowMSAA = true, useOcclusionCulling = true;
+        public bool allowMSAA = true, useOcclusionCulling = true;
         float? aspectValue;
 
         /// <summary>The first enabled camera tagged MainCamera, else the first enabled camera.</summary>
@@ -909,20 +768,15 @@ namespace UnityEngine
         }
         public static Camera current { get { return null; } }
         public static Camera[] allCameras { get { return FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c.depth).ToArray(); } }
-        public static int allCamerasCount { get { return allCameras.Length; } }
-        public static int GetAllCameras(Camera[] cameras) { var all = allCameras; Array.Copy(all, cameras, Math.Min(all.Length, cameras.Length)); return Math.Min(all.Length, cameras.Length); }
 
         public int pixelWidth { get { return (int)(TargetWidth() * rect.width); } }
         public int pixelHeight { get { return (int)(TargetHeight() * rect.height); } }
-        public int scaledPixelWidth { get { return pixelWidth; } }
-        public int scaledPixelHeight { get { return pixelHeight; } }
         public Rect pixelRect
         {
             get { return new Rect(rect.x * TargetWidth(), rect.y * TargetHeight(), pixelWidth, pixelHeight); }
             set { rect = new Rect(value.x / TargetWidth(), value.y / TargetHeight(), value.width / TargetWidth(), value.height / TargetHeight()); }
         }
         public float aspect { get { return aspectValue ?? (pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight); } set { aspectValue = value; } }
-        public void ResetAspect() { aspectValue = null; }
         float TargetWidth() { return targetTexture != null ? targetTexture.width : Screen.width; }
         float TargetHeight() { return targetTexture != null ? targetTexture.height : Screen.height; }
 
@@ -944,7 +798,6 @@ namespace UnityEngine
         public Vector3 ViewportToScreenPoint(Vector3 p) { var r = pixelRect; return new Vector3(r.x + p.x * r.width, r.y + p.y * r.height, p.z); }
         public Vector3 ScreenToViewportPoint(Vector3 p) { var r = pixelRect; return new Vector3(r.width == 0 ? 0 : (p.x - r.x) / r.width, r.height == 0 ? 0 : (p.y - r.y) / r.height, p.z); }
         public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
         public Ray ViewportPointToRay(Vector3 p)
         {
             if (orthographic) return new Ray(ViewportToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)), transform.forward);
@@ -954,8 +807,6 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 p) { return ViewportPointToRay(ScreenToViewportPoint(p)); }
 
         public void Render() { }
-        public void ResetWorldToCameraMatrix() { }
-        public void ResetProjectionMatrix() { }
     }
 
     public class Renderer : Component
@@ -963,39 +814,28 @@ namespace UnityEngine
         bool enabledValue = true;
         Material[] mats = new Material[0];
         public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
-        public bool isVisible { get { return enabledValue && gameObject.activeInHierarchy; } }
         public int sortingOrder;
         public string sortingLayerName = "Default";
         public int sortingLayerID;
-        public int rendererPriority;
-        public bool receiveShadows = true;
         public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
         public Bounds localBounds { get { return new Bounds(Vector3.zero, Vector3.one); } }
         public Material sharedMaterial { get { return mats.Length > 0 ? mats[0] : null; } set { if (mats.Length == 0) mats = new Material[1]; mats[0] = value; } }
         public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
-        public Material[] sharedMaterials { get { return (Material[])mats.Clone(); } set { mats = (Material[])(value ?? new Material[0]).Clone(); } }
-        public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
         internal override Object CloneShallow() { var copy = (Renderer)base.CloneShallow(); copy.mats = (Material[])mats.Clone(); return copy; }
     }
-
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
-    public enum SpriteMaskInteraction { None = 0, VisibleInsideMask = 1, VisibleOutsideMask = 2 }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
+        public bool flipX;
         public Vector2 size = Vector2.one;
-        public SpriteDrawMode drawMode;
-        public SpriteMaskInteraction maskInteraction;
     }
     public class MeshRenderer : Renderer { }
     public class ParticleSystemRenderer : Renderer
     {
         public ParticleSystemRenderMode renderMode;
-        public float sortingFudge;
-        public float minParticleSize, maxParticleSize = 0.5f;
+        public float minParticleSize;
     }
 
     // ---------------- asset bundles ----------------
@@ -1012,7 +852,6 @@ namespace UnityEngine
         /// <summary>For the host: what a bundle holds under a name (null: nothing).</summary>
         public static Func<string, string, Type, Object> Contents;
         public string path { get; private set; }
-        public bool isStreamedSceneAssetBundle { get { return false; } }
         public Object mainAsset { get { return Lookup("", typeof(Object)); } }
 
         public static AssetBundle LoadFromFile(string path) { return LoadFromFile(path, 0, 0); }
@@ -1042,9 +881,6 @@ namespace UnityEngine
             if (binary == null || binary.Length == 0) { Debug.LogError("Failed to decompress data for the AssetBundle 'Memory'."); return null; }
             return new AssetBundle { name = "Memory", path = "" };
         }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return new AssetBundleCreateRequest { assetBundle = LoadFromMemory(binary) }; }
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { return loaded.Values.Where(b => b).ToArray(); }
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in loaded.Values.ToArray()) b.Unload(unloadAllObjects); }
 
         Object Lookup(string assetName, Type type)
         {
@@ -1072,12 +908,5 @@ namespace UnityEngine
         public Object[] LoadAllAssets() { return new Object[0]; }
         public Object[] LoadAllAssets(Type type) { return new Object[0]; }
         public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
-        public string[] GetAllAssetNames() { return new string[0]; }
-        public string[] GetAllScenePaths() { return new string[0]; }
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (path != null && loaded.TryGetValue(path, out var b) && ReferenceEquals(b, this)) loaded.Remove(path);
-            destroyed = true;
-        }
     }
 }

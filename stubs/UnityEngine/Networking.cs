@@ -168,17 +168,12 @@ namespace UnityEngine.Networking
         bool sent, finished, disposed;
         // written by the worker, read once it finished
         long wCode; string wError; Result wResult; Dictionary<string, string> wHeaders;
-        long received, expected = -1, sentBytes;
+        long received, expected = -1;
         Result resultValue = Result.InProgress;
         string errorValue;
-        long code;
-        Dictionary<string, string> responseHeaders;
 
         public string method = kHttpVerbGET;
         public int timeout;
-        public int redirectLimit = 32;
-        public bool chunkedTransfer;
-        public bool useHttpContinue = true;
         public bool disposeDownloadHandlerOnDispose = true;
         public bool disposeUploadHandlerOnDispose = true;
         public bool disposeCertificateHandlerOnDispose = true;
@@ -232,7 +227,6 @@ namespace UnityEngine.Networking
         public static string EscapeURL(string s, Encoding e) { return EscapeURL(s); }
         public static string UnEscapeURL(string s) { return s == null ? null : WWWTranscoder.URLDecode(s); }
         public static string UnEscapeURL(string s, Encoding e) { return UnEscapeURL(s); }
-        public static void ClearCookieCache() { }
 
         // ---- the request ----
         /// <summary>Unity's normalising: a missing scheme means http://, a rooted path means file://, the rest is escaped as System.Uri does.</summary>
@@ -249,7 +243,6 @@ namespace UnityEngine.Networking
             }
         }
         public Uri uri { get { return urlValue == null ? null : new Uri(urlValue); } set { url = value?.OriginalString; } }
-        public bool isModifiable { get { return !sent; } }
 
         public DownloadHandler downloadHandler
         {
@@ -271,29 +264,12 @@ namespace UnityEngine.Networking
             requestHeaders.RemoveAll(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase));
             requestHeaders.Add(new KeyValuePair<string, string>(name, value));
         }
-        public string GetRequestHeader(string name)
-        {
-            foreach (var h in requestHeaders) if (string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)) return h.Value;
-            return null;
-        }
-        public string GetResponseHeader(string name)
-        {
-            Poll();
-            if (responseHeaders == null) return null;
-            foreach (var h in responseHeaders) if (string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)) return h.Value;
-            return null;
-        }
-        public Dictionary<string, string> GetResponseHeaders() { Poll(); return responseHeaders == null ? null : new Dictionary<string, string>(responseHeaders); }
 
         // ---- state (copied in on the main thread) ----
         public bool isDone { get { Poll(); return finished; } }
         public Result result { get { Poll(); return resultValue; } }
         public string error { get { Poll(); return errorValue; } }
-        public long responseCode { get { Poll(); return code; } }
-        [Obsolete("Use result instead")] public bool isNetworkError { get { return result == Result.ConnectionError; } }
-        [Obsolete("Use result instead")] public bool isHttpError { get { return result == Result.ProtocolError; } }
         public ulong downloadedBytes { get { return (ulong)Interlocked.Read(ref received); } }
-        public ulong uploadedBytes { get { return (ulong)Interlocked.Read(ref sentBytes); } }
         public float downloadProgress
         {
             get
@@ -302,16 +278,6 @@ namespace UnityEngine.Networking
                 if (finished) return 1f;
                 long total = Interlocked.Read(ref expected);
                 return total > 0 ? Math.Min(1f, (float)Interlocked.Read(ref received) / total) : 0f;
-            }
-        }
-        public float uploadProgress
-        {
-            get
-            {
-                Poll();
-                if (finished) return 1f;
-                var len = upload?.data?.Length ?? 0;
-                return len == 0 ? (sent ? 1f : 0f) : Math.Min(1f, (float)Interlocked.Read(ref sentBytes) / len);
             }
         }
 
@@ -376,7 +342,6 @@ namespace UnityEngine.Networking
                 msg.Headers.TryAddWithoutValidation("X-Unity-Version", Application.unityVersion);
 
                 using var response = await client.SendAsync(msg, HttpCompletionOption.ResponseHeadersRead, linked.Token).ConfigureAwait(false);
-                Interlocked.Exchange(ref sentBytes, body?.Length ?? 0);
                 wCode = (long)response.StatusCode;
                 var hs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 foreach (var h in response.Headers.Concat(response.Content.Headers)) hs[h.Key] = string.Join(", ", h.Value);
@@ -446,8 +411,6 @@ namespace UnityEngine.Networking
         {
             if (finished || task == null || !task.IsCompleted) return;
             finished = true;
-            code = wCode;
-            responseHeaders = wHeaders;
             resultValue = wResult;
             errorValue = wError;
             if (download != null)
@@ -487,7 +450,6 @@ namespace UnityEngine.Networking
 
     public class CertificateHandler : IDisposable
     {
-        protected virtual bool ValidateCertificate(byte[] certificateData) { return false; }
         public virtual void Dispose() { }
     }
 
@@ -505,7 +467,6 @@ namespace UnityEngine.Networking
             var bytes = GetData();
             return bytes == null ? null : TextEncoding().GetString(bytes);
         }
-        protected virtual float GetProgress() { return isDone ? 1f : 0f; }
         Encoding TextEncoding()
         {
             var charset = contentType?.Split(';').Select(p => p.Trim()).FirstOrDefault(p => p.StartsWith("charset=", StringComparison.OrdinalIgnoreCase));
@@ -537,7 +498,6 @@ namespace UnityEngine.Networking
         readonly bool append;
         FileStream file;
         readonly object gate = new object();
-        public bool removeFileOnAbort;
 
         public DownloadHandlerFile(string path) : this(path, false) { }
         public DownloadHandlerFile(string path, bool append)

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -28,9 +27,6 @@ namespace UnityEngine
         public FieldType Get<FieldType>(string fieldName) { throw NoAndroid(GetType().Name); }
         public void Set<FieldType>(string fieldName, FieldType val) { throw NoAndroid(GetType().Name); }
         public FieldType GetStatic<FieldType>(string fieldName) { throw NoAndroid(GetType().Name); }
-        public void SetStatic<FieldType>(string fieldName, FieldType val) { throw NoAndroid(GetType().Name); }
-        public IntPtr GetRawObject() { return IntPtr.Zero; }
-        public IntPtr GetRawClass() { return IntPtr.Zero; }
         public void Dispose() { }
     }
 
@@ -39,45 +35,14 @@ namespace UnityEngine
         public AndroidJavaClass(string className) { throw NoAndroid("AndroidJavaClass"); }
     }
 
-    public class AndroidJavaProxy
-    {
-        public readonly AndroidJavaClass javaInterface;
-        public AndroidJavaProxy(string javaInterface) { }
-        public AndroidJavaProxy(AndroidJavaClass javaInterface) { this.javaInterface = javaInterface; }
-        public virtual AndroidJavaObject Invoke(string methodName, object[] args) { throw AndroidJavaObject.NoAndroid("AndroidJavaProxy"); }
-    }
-
-    public delegate void AndroidJavaRunnable();
-
-    public static class AndroidJNIHelper
-    {
-        public static bool debug;
-        public static IntPtr GetConstructorID(IntPtr javaClass, string signature = "") { throw AndroidJavaObject.NoAndroid("AndroidJNIHelper"); }
-        public static IntPtr GetMethodID(IntPtr javaClass, string methodName, string signature = "", bool isStatic = false) { throw AndroidJavaObject.NoAndroid("AndroidJNIHelper"); }
-        public static IntPtr GetFieldID(IntPtr javaClass, string fieldName, string signature = "", bool isStatic = false) { throw AndroidJavaObject.NoAndroid("AndroidJNIHelper"); }
-        public static IntPtr CreateJavaRunnable(AndroidJavaRunnable jrunnable) { throw AndroidJavaObject.NoAndroid("AndroidJNIHelper"); }
-        public static IntPtr CreateJavaProxy(AndroidJavaProxy proxy) { throw AndroidJavaObject.NoAndroid("AndroidJNIHelper"); }
-        public static IntPtr ConvertToJNIArray(Array array) { throw AndroidJavaObject.NoAndroid("AndroidJNIHelper"); }
-        public static string GetSignature(object obj) { throw AndroidJavaObject.NoAndroid("AndroidJNIHelper"); }
-    }
-
-    public static class AndroidJNI
-    {
-        public static int AttachCurrentThread() { throw AndroidJavaObject.NoAndroid("AndroidJNI"); }
-        public static int DetachCurrentThread() { throw AndroidJavaObject.NoAndroid("AndroidJNI"); }
-        public static int GetVersion() { throw AndroidJavaObject.NoAndroid("AndroidJNI"); }
-        public static IntPtr FindClass(string name) { throw AndroidJavaObject.NoAndroid("AndroidJNI"); }
-        public static IntPtr ExceptionOccurred() { throw AndroidJavaObject.NoAndroid("AndroidJNI"); }
-        public static void ExceptionClear() { throw AndroidJavaObject.NoAndroid("AndroidJNI"); }
-    }
+    /// <summary>Only named by the program (a using alias): none of its members is called.</summary>
+    public static class AndroidJNIHelper { }
 
     // ---------------- this machine ----------------
     public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
-    public enum OperatingSystemFamily { Other = 0, MacOSX = 1, Windows = 2, Linux = 3 }
 
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         /// <summary>40 hex digits, the SHA-1 of the machine name: stable on one machine.</summary>
         public static string deviceUniqueIdentifier
         {
@@ -88,38 +53,7 @@ namespace UnityEngine
             }
         }
         public static string deviceName { get { return Environment.MachineName; } }
-        public static string deviceModel { get { return "System Product Name (System manufacturer)"; } }
         public static DeviceType deviceType { get { return DeviceType.Desktop; } }
-        public static string operatingSystem { get { return RuntimeInformation.OSDescription + (Environment.Is64BitOperatingSystem ? " 64bit" : ""); } }
-        public static OperatingSystemFamily operatingSystemFamily
-        {
-            get
-            {
-                return RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? OperatingSystemFamily.Windows
-                    : RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ? OperatingSystemFamily.Linux
-                    : RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? OperatingSystemFamily.MacOSX : OperatingSystemFamily.Other;
-            }
-        }
-        public static string processorType { get { return RuntimeInformation.ProcessArchitecture.ToString(); } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
-        public static int processorFrequency { get { return 0; } }
-        public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
-        public static string graphicsDeviceName { get { return "Null Device"; } }
-        public static string graphicsDeviceVendor { get { return "Unity Technologies"; } }
-        public static string graphicsDeviceVersion { get { return "NULL 1.0 [1.0]"; } }
-        public static int graphicsDeviceID { get { return 0; } }
-        public static int graphicsDeviceVendorID { get { return 0; } }
-        public static int graphicsMemorySize { get { return 0; } }
-        public static int graphicsShaderLevel { get { return 50; } }
-        public static bool graphicsMultiThreaded { get { return false; } }
-        public static int maxTextureSize { get { return 16384; } }
-        public static bool supportsAudio { get { return true; } }
-        public static bool supportsVibration { get { return false; } }
-        public static bool supportsGyroscope { get { return false; } }
-        public static bool supportsAccelerometer { get { return false; } }
-        public static bool supportsLocationService { get { return false; } }
-        public static float batteryLevel { get { return -1f; } }
-        public static bool SupportsTextureFormat(TextureFormat format) { return true; }
     }
 
     public static class SleepTimeout
@@ -167,12 +101,6 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             return Read(Parse(json), type, null);
-        }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            Populate((JObject)Parse(json), objectToOverwrite);
         }
 
         static JToken Parse(string json)

@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using Newtonsoft.Json;
 
 namespace UnityEngine
@@ -15,7 +14,6 @@ namespace UnityEngine
         static readonly object gate = new object();
         /// <summary>Every line logged, for tests to read.</summary>
         public static readonly List<string> Lines = new List<string>();
-        public static bool isDebugBuild = true;
 
         static void Write(string kind, object message)
         {
@@ -37,10 +35,7 @@ namespace UnityEngine
         public static void LogError(object message, Object context) { Write("[error] ", message); }
         public static void LogException(Exception e) { Write("[exception] ", e); }
         public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("[error] ", string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { Write("[warning] ", string.Format(format, args)); }
         public static void Assert(bool condition, object message = null) { if (!condition) Write("[assert] ", message); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c = default(Color), float duration = 0) { }
     }
 
     public static class Application
@@ -51,20 +46,13 @@ namespace UnityEngine
         public static string temporaryCachePath { get { return Dir("temp"); } }
         public static string consoleLogPath { get { return Path.Combine(Dir("logs"), "Player.log"); } }
         public static string productName = "GameCenter";
-        public static string companyName = "GameCenter";
         public static string version = "1.0.0";
         public static string unityVersion = "2021.3.0f1";
-        public static string identifier = "com.gamecenter.lobby";
         public static RuntimePlatform platform = RuntimePlatform.WindowsPlayer;
-        public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
         public static bool isFocused = true;
-        public static bool runInBackground;
         public static int targetFrameRate = -1;
-        public static SystemLanguage systemLanguage = SystemLanguage.ChineseSimplified;
         public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static event Action<string, string, LogType> logMessageReceived;
 
         static string Dir(string sub)
         {
@@ -75,7 +63,6 @@ namespace UnityEngine
         public static void Quit() { Engine.Quit(); }
         public static void Quit(int exitCode) { Engine.Quit(); }
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
-        internal static void RaiseLog(string text) { logMessageReceived?.Invoke(text, "", LogType.Log); }
     }
 
     public static class PlayerPrefs
@@ -105,8 +92,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0f) { return values.TryGetValue(key, out var v) && v is double ? (float)Get<double>(key, defaultValue) : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
         public static bool HasKey(string key) { lock (values) return values.ContainsKey(key); }
-        public static void DeleteKey(string key) { lock (values) { values.Remove(key); Save(); } }
-        public static void DeleteAll() { lock (values) { values.Clear(); Save(); } }
         public static void Save() { lock (values) System.IO.File.WriteAllText(File, JsonConvert.SerializeObject(values)); }
     }
 
@@ -126,10 +111,6 @@ namespace UnityEngine
             if (o is GameObject g && typeof(Component).IsAssignableFrom(typeof(T))) return g.GetComponent<T>();
             return null;
         }
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            return registry.Where(p => p.Key == path || p.Key.StartsWith(path + "/")).Select(p => p.Value()).OfType<T>().ToArray();
-        }
         public static ResourceRequest LoadAsync(string path) { return new ResourceRequest { asset = Load(path) }; }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return new ResourceRequest { asset = Load<T>(path) }; }
         public static void UnloadAsset(Object assetToUnload) { }
@@ -146,7 +127,6 @@ namespace UnityEngine
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         public static Vector3 mousePosition;
         public static bool multiTouchEnabled;
-        public static int touchCount { get { return 0; } }
 
         public static void QueueKey(KeyCode key) { lock (queued) queued.Enqueue(key); }
         public static void SetAxis(string name, float value) { lock (axes) axes[name] = value; }
@@ -167,16 +147,9 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) { return Enum.TryParse(name, true, out KeyCode k) && GetKeyDown(k); }
         public static bool GetKey(string name) { return Enum.TryParse(name, true, out KeyCode k) && GetKey(k); }
         public static bool GetKeyUp(string name) { return Enum.TryParse(name, true, out KeyCode k) && GetKeyUp(k); }
-        public static bool GetButtonDown(string name) { return false; }
-        public static bool GetButton(string name) { return false; }
         public static float GetAxis(string name) { lock (axes) return axes.TryGetValue(name, out var v) ? v : 0f; }
-        public static float GetAxisRaw(string name) { return GetAxis(name); }
         public static bool GetMouseButton(int button) { return held.Contains(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
-        public static bool anyKey { get { return held.Count > 0; } }
         public static bool anyKeyDown { get { return down.Count > 0; } }
-        public static string inputString { get { return ""; } }
     }
 
     public struct Resolution
@@ -192,20 +165,10 @@ namespace UnityEngine
         public static int sleepTimeout;
         public static float dpi = 96;
         public static FullScreenMode fullScreenMode = FullScreenMode.FullScreenWindow;
-        public static ScreenOrientation orientation;
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-        public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
     }
-
-    public static class Cursor
-    {
-        public static bool visible = true;
-        public static CursorLockMode lockState;
-    }
-    public enum CursorLockMode { None, Locked, Confined }
-    public enum SystemLanguage { Chinese = 6, English = 10, Unknown = 42, ChineseSimplified = 40, ChineseTraditional = 41 }
 }
 
 namespace UnityEngine.SceneManagement
@@ -215,8 +178,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
         public bool isLoaded { get { return true; } }
-        public bool IsValid() { return true; }
-        public GameObject[] GetRootGameObjects() { return Engine.RootObjects(); }
     }
     public enum LoadSceneMode { Single, Additive }
 

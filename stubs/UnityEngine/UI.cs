@@ -33,13 +33,10 @@ namespace UnityEngine.UI
     {
         public static float GetMinSize(RectTransform rect, int axis) { return axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect); }
         public static float GetPreferredSize(RectTransform rect, int axis) { return axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect); }
-        public static float GetFlexibleSize(RectTransform rect, int axis) { return axis == 0 ? GetFlexibleWidth(rect) : GetFlexibleHeight(rect); }
         public static float GetMinWidth(RectTransform rect) { return GetLayoutProperty(rect, e => e.minWidth, 0); }
         public static float GetPreferredWidth(RectTransform rect) { return Mathf.Max(GetLayoutProperty(rect, e => e.minWidth, 0), GetLayoutProperty(rect, e => e.preferredWidth, 0)); }
-        public static float GetFlexibleWidth(RectTransform rect) { return GetLayoutProperty(rect, e => e.flexibleWidth, 0); }
         public static float GetMinHeight(RectTransform rect) { return GetLayoutProperty(rect, e => e.minHeight, 0); }
         public static float GetPreferredHeight(RectTransform rect) { return Mathf.Max(GetLayoutProperty(rect, e => e.minHeight, 0), GetLayoutProperty(rect, e => e.preferredHeight, 0)); }
-        public static float GetFlexibleHeight(RectTransform rect) { return GetLayoutProperty(rect, e => e.flexibleHeight, 0); }
         public static float GetLayoutProperty(RectTransform rect, Func<ILayoutElement, float> property, float defaultValue) { return GetLayoutProperty(rect, property, defaultValue, out _); }
         /// <summary>Among the enabled layout elements on rect, the largest non-negative value of the highest priority, as Unity picks it.</summary>
         public static float GetLayoutProperty(RectTransform rect, Func<ILayoutElement, float> property, float defaultValue, out ILayoutElement source)
@@ -76,13 +73,11 @@ namespace UnityEngine.UI
         protected Color m_Color = Color.white;
         bool m_RaycastTarget = true;
         Coroutine m_Fade;
-        public Vector4 raycastPadding;
 
         public virtual Color color { get { return m_Color; } set { if (m_Color.Equals(value)) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
         public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
         public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { if (m_Material == value) return; m_Material = value; SetMaterialDirty(); } }
-        public virtual Material materialForRendering { get { return material; } }
         public virtual Texture mainTexture { get { return s_WhiteTexture; } }
         public int depth { get { return canvasRenderer.absoluteDepth; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
@@ -95,8 +90,6 @@ namespace UnityEngine.UI
         public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
         public virtual void SetNativeSize() { }
-        public virtual void OnCullingChanged() { }
-        public Rect GetPixelAdjustedRect() { return rectTransform.rect; }
         public Vector2 PixelAdjustPoint(Vector2 point) { return point; }
 
         /// <summary>Whether masks and canvas groups from here up let a ray through at the screen point.</summary>
@@ -162,15 +155,7 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic, IMaskable
     {
-        [Serializable] public class CullStateChangedEvent : UnityEvent<bool> { }
-        bool m_Maskable = true;
-        public CullStateChangedEvent onCullStateChanged = new CullStateChangedEvent();
-        public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
-        public bool isMaskingGraphic { get; set; }
         public virtual void RecalculateMasking() { }
-        public virtual void RecalculateClipping() { }
-        public virtual void SetClipRect(Rect clipRect, bool validRect) { }
-        public virtual void Cull(Rect clipRect, bool validRect) { }
     }
 
     /// <summary>Preferred sizes are estimated: half the font size per narrow character, the full size per wide (CJK) one.</summary>
@@ -181,11 +166,8 @@ namespace UnityEngine.UI
         Font m_Font;
         int m_FontSize = 14;
         FontStyle m_FontStyle = FontStyle.Normal;
-        TextAnchor m_Alignment = TextAnchor.UpperLeft;
-        bool m_AlignByGeometry, m_RichText = true, m_BestFit;
-        int m_MinSize = 10, m_MaxSize = 40;
+        bool m_RichText = true;
         HorizontalWrapMode m_HorizontalOverflow = HorizontalWrapMode.Wrap;
-        VerticalWrapMode m_VerticalOverflow = VerticalWrapMode.Truncate;
         float m_LineSpacing = 1f;
 
         public virtual string text
@@ -200,18 +182,8 @@ namespace UnityEngine.UI
         public Font font { get { return m_Font; } set { m_Font = value; SetAllDirty(); } }
         public int fontSize { get { return m_FontSize; } set { m_FontSize = value; SetAllDirty(); } }
         public FontStyle fontStyle { get { return m_FontStyle; } set { m_FontStyle = value; SetAllDirty(); } }
-        public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; SetVerticesDirty(); } }
-        public bool alignByGeometry { get { return m_AlignByGeometry; } set { m_AlignByGeometry = value; } }
-        public bool supportRichText { get { return m_RichText; } set { m_RichText = value; SetAllDirty(); } }
-        public bool resizeTextForBestFit { get { return m_BestFit; } set { m_BestFit = value; SetAllDirty(); } }
-        public int resizeTextMinSize { get { return m_MinSize; } set { m_MinSize = value; } }
-        public int resizeTextMaxSize { get { return m_MaxSize; } set { m_MaxSize = value; } }
-        public HorizontalWrapMode horizontalOverflow { get { return m_HorizontalOverflow; } set { m_HorizontalOverflow = value; SetAllDirty(); } }
-        public VerticalWrapMode verticalOverflow { get { return m_VerticalOverflow; } set { m_VerticalOverflow = value; SetAllDirty(); } }
-        public float lineSpacing { get { return m_LineSpacing; } set { m_LineSpacing = value; SetAllDirty(); } }
         public float pixelsPerUnit { get { var c = canvas; return c == null ? 1f : c.scaleFactor; } }
         public override Texture mainTexture { get { return font != null && font.material != null && font.material.mainTexture != null ? font.material.mainTexture : base.mainTexture; } }
-        public void FontTextureChanged() { }
 
         string Visible() { return m_RichText ? RichTags.Replace(m_Text, "") : m_Text; }
         static float CharWidth(char c, int size) { return c >= 0x2E80 ? size : size * 0.5f; }
@@ -243,34 +215,15 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-        public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-        public enum OriginHorizontal { Left = 0, Right = 1 }
-        public enum OriginVertical { Bottom = 0, Top = 1 }
-        public enum Origin90 { BottomLeft = 0, TopLeft = 1, TopRight = 2, BottomRight = 3 }
-        public enum Origin180 { Bottom = 0, Left = 1, Top = 2, Right = 3 }
-        public enum Origin360 { Bottom = 0, Right = 1, Top = 2, Left = 3 }
 
         Sprite m_Sprite, m_OverrideSprite;
         Type m_Type = Type.Simple;
-        bool m_PreserveAspect, m_FillCenter = true, m_FillClockwise = true, m_UseSpriteMesh;
-        FillMethod m_FillMethod = FillMethod.Radial360;
-        float m_FillAmount = 1f, m_PixelsPerUnitMultiplier = 1f;
-        int m_FillOrigin;
-        public float alphaHitTestMinimumThreshold;
+        float m_PixelsPerUnitMultiplier = 1f;
 
         public Sprite sprite { get { return m_Sprite; } set { if (m_Sprite == value && ReferenceEquals(m_Sprite, value)) return; m_Sprite = value; SetAllDirty(); } }
         public Sprite overrideSprite { get { return activeSprite; } set { m_OverrideSprite = value; SetAllDirty(); } }
         Sprite activeSprite { get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; } }
         public Type type { get { return m_Type; } set { m_Type = value; SetVerticesDirty(); } }
-        public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
-        public bool fillCenter { get { return m_FillCenter; } set { m_FillCenter = value; } }
-        public FillMethod fillMethod { get { return m_FillMethod; } set { if (m_FillMethod != value) { m_FillMethod = value; m_FillOrigin = 0; } } }
-        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
-        public bool fillClockwise { get { return m_FillClockwise; } set { m_FillClockwise = value; } }
-        public int fillOrigin { get { return m_FillOrigin; } set { m_FillOrigin = value; } }
-        public bool useSpriteMesh { get { return m_UseSpriteMesh; } set { m_UseSpriteMesh = value; } }
-        public float pixelsPerUnitMultiplier { get { return m_PixelsPerUnitMultiplier; } set { m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); } }
-        public bool hasBorder { get { var s = activeSprite; return s != null && s.border.sqrMagnitude > 0f; } }
         public float pixelsPerUnit
         {
             get
@@ -381,7 +334,6 @@ namespace UnityEngine.UI
     {
         [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         public Mode mode;
-        public bool wrapAround;
         public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
         public static Navigation defaultNavigation { get { return new Navigation { mode = Mode.Automatic }; } }
         public bool Equals(Navigation o)
@@ -390,24 +342,6 @@ namespace UnityEngine.UI
         }
         public override bool Equals(object obj) { return obj is Navigation o && Equals(o); }
         public override int GetHashCode() { return (int)mode; }
-    }
-
-    [Serializable]
-    public struct SpriteState : IEquatable<SpriteState>
-    {
-        public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite;
-        public bool Equals(SpriteState o)
-        {
-            return highlightedSprite == o.highlightedSprite && pressedSprite == o.pressedSprite && selectedSprite == o.selectedSprite && disabledSprite == o.disabledSprite;
-        }
-        public override bool Equals(object obj) { return obj is SpriteState o && Equals(o); }
-        public override int GetHashCode() { return 0; }
-    }
-
-    [Serializable]
-    public class AnimationTriggers
-    {
-        public string normalTrigger = "Normal", highlightedTrigger = "Highlighted", pressedTrigger = "Pressed", selectedTrigger = "Selected", disabledTrigger = "Disabled";
     }
 
     /// <summary>Keeps pointer/selection state; transitions (tint, sprite swap, animation) are not shown.</summary>
@@ -419,21 +353,12 @@ namespace UnityEngine.UI
         Navigation m_Navigation = Navigation.defaultNavigation;
         Transition m_Transition = Transition.ColorTint;
         ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        SpriteState m_SpriteState;
-        AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
         bool m_Interactable = true;
         Graphic m_TargetGraphic;
         bool isPointerInside, isPointerDown, hasSelection;
 
-        public static Selectable[] allSelectablesArray { get { return FindObjectsOfType<Selectable>().Where(s => s.isActiveAndEnabled).ToArray(); } }
-        public static int allSelectableCount { get { return allSelectablesArray.Length; } }
-
-        public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
         public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
-        public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; } }
-        public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
-        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
         public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
         public bool interactable
         {
@@ -593,14 +518,6 @@ namespace UnityEngine.UI
         }
         public bool AnyTogglesOn() { return m_Toggles.Find(t => t.isOn) != null; }
         public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(t => t.isOn); }
-        public Toggle GetFirstActiveToggle() { return ActiveToggles().FirstOrDefault(); }
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var t in m_Toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-            m_AllowSwitchOff = old;
-        }
 
         internal override Object CloneShallow()
         {
@@ -629,7 +546,6 @@ namespace UnityEngine.UI
         CharacterValidation m_CharacterValidation = CharacterValidation.None;
         LineType m_LineType = LineType.SingleLine;
         int m_CharacterLimit;
-        bool m_ReadOnly;
         SubmitEvent m_OnEndEdit = new SubmitEvent();
         SubmitEvent m_OnSubmit = new SubmitEvent();
         OnChangeEvent m_OnValueChanged = new OnChangeEvent();
@@ -639,27 +555,16 @@ namespace UnityEngine.UI
         public char asteriskChar = '*';
         public bool shouldHideMobileInput, shouldActivateOnSelect = true;
         public int caretPosition, selectionAnchorPosition, selectionFocusPosition;
-        public float caretBlinkRate = 0.85f;
-        public int caretWidth = 1;
-        public Color caretColor = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        public Color selectionColor = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
 
         public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
         public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; EnforceContentType(); } }
-        public InputType inputType { get { return m_InputType; } set { m_InputType = value; m_ContentType = ContentType.Custom; } }
-        public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; m_ContentType = ContentType.Custom; } }
-        public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
-        public bool multiLine { get { return m_LineType != LineType.SingleLine; } }
-        public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
         public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit); } }
         public bool isFocused { get { return m_Focused; } }
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-        public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public OnValidateInput onValidateInput { get { return m_OnValidateInput; } set { m_OnValidateInput = value; } }
         public string text { get { return m_Text; } set { SetText(value, true); } }
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
 
         void EnforceContentType()
         {
@@ -715,7 +620,6 @@ namespace UnityEngine.UI
         }
 
         /// <summary>Shows the text (asterisks for passwords) in textComponent, and the placeholder only while the text is empty.</summary>
-        public void ForceLabelUpdate() { UpdateLabel(); }
         protected void UpdateLabel()
         {
             if (m_TextComponent != null)
@@ -739,7 +643,6 @@ namespace UnityEngine.UI
             m_OnEndEdit.Invoke(m_Text);
         }
         public void MoveTextEnd(bool shift) { caretPosition = selectionFocusPosition = m_Text.Length; if (!shift) selectionAnchorPosition = caretPosition; }
-        public void MoveTextStart(bool shift) { caretPosition = selectionFocusPosition = 0; if (!shift) selectionAnchorPosition = 0; }
 
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); if (shouldActivateOnSelect) ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
@@ -776,22 +679,18 @@ namespace UnityEngine.UI
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
 
         RectTransform m_Template;
-        Text m_CaptionText, m_ItemText;
-        Image m_CaptionImage, m_ItemImage;
+        Text m_CaptionText;
+        Image m_CaptionImage;
         int m_Value;
         OptionDataList m_Options = new OptionDataList();
         DropdownEvent m_OnValueChanged = new DropdownEvent();
-        float m_AlphaFadeSpeed = 0.15f;
         bool m_Expanded;
 
         public RectTransform template { get { return m_Template; } set { m_Template = value; } }
         public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
         public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
-        public Text itemText { get { return m_ItemText; } set { m_ItemText = value; } }
-        public Image itemImage { get { return m_ItemImage; } set { m_ItemImage = value; } }
         public List<OptionData> options { get { return m_Options.options; } set { m_Options.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public float alphaFadeSpeed { get { return m_AlphaFadeSpeed; } set { m_AlphaFadeSpeed = value; } }
         public int value { get { return m_Value; } set { Set(value, true); } }
         public bool IsExpanded { get { return m_Expanded; } }
         public void SetValueWithoutNotify(int input) { Set(input, false); }
@@ -822,7 +721,6 @@ namespace UnityEngine.UI
         public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
         public void AddOptions(List<string> options) { this.options.AddRange(options.Select(s => new OptionData(s))); RefreshShownValue(); }
         public void AddOptions(List<Sprite> options) { this.options.AddRange(options.Select(s => new OptionData(s))); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
 
         public void Show() { if (IsActive() && IsInteractable()) m_Expanded = true; }
         public void Hide() { m_Expanded = false; }
@@ -843,25 +741,19 @@ namespace UnityEngine.UI
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
-        RectTransform m_FillRect, m_HandleRect;
+        RectTransform m_HandleRect;
         Direction m_Direction = Direction.LeftToRight;
         float m_MinValue, m_MaxValue = 1f;
         bool m_WholeNumbers;
         protected float m_Value;
         SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
         public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
         public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
         public float minValue { get { return m_MinValue; } set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get { return m_MaxValue; } set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }
         public bool wholeNumbers { get { return m_WholeNumbers; } set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); } }
         public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, value); }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
-        }
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
         public void SetDirection(Direction direction, bool includeRectLayouts) { m_Direction = direction; }
@@ -929,13 +821,13 @@ namespace UnityEngine.UI
         RectTransform m_Content, m_Viewport;
         bool m_Horizontal = true, m_Vertical = true, m_Inertia = true, m_Dragging, m_HasPrev;
         MovementType m_MovementType = MovementType.Elastic;
-        float m_Elasticity = 0.1f, m_DecelerationRate = 0.135f, m_ScrollSensitivity = 1f;
+        float m_DecelerationRate = 0.135f, m_ScrollSensitivity = 1f;
         Scrollbar m_HorizontalScrollbar, m_VerticalScrollbar;
         ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
         Vector2 m_Velocity, m_PrevPosition;
         Rect m_PrevContent, m_PrevView;
-        public ScrollbarVisibility horizontalScrollbarVisibility, verticalScrollbarVisibility;
-        public float horizontalScrollbarSpacing, verticalScrollbarSpacing;
+        public ScrollbarVisibility horizontalScrollbarVisibility;
+        public float horizontalScrollbarSpacing;
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
@@ -943,11 +835,6 @@ namespace UnityEngine.UI
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
         public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
-        public float elasticity { get { return m_Elasticity; } set { m_Elasticity = value; } }
-        public bool inertia { get { return m_Inertia; } set { m_Inertia = value; } }
-        public float decelerationRate { get { return m_DecelerationRate; } set { m_DecelerationRate = value; } }
-        public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
-        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { Listen(m_HorizontalScrollbar, false, 0); m_HorizontalScrollbar = value; if (isActiveAndEnabled) Listen(value, true, 0); } }
         public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { Listen(m_VerticalScrollbar, false, 1); m_VerticalScrollbar = value; if (isActiveAndEnabled) Listen(value, true, 1); } }
@@ -1019,7 +906,6 @@ namespace UnityEngine.UI
             get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
             set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
         }
-        public virtual void StopMovement() { m_Velocity = Vector2.zero; }
 
         /// <summary>How far the content must move to cover the viewport again (zero when Unrestricted).</summary>
         Vector2 CalculateOffset(Vector2 delta)
@@ -1122,9 +1008,7 @@ namespace UnityEngine.UI
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
     {
         protected RectOffset m_Padding = new RectOffset();
-        protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
         public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
-        public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; } }
         protected RectTransform rectTransform { get { return transform as RectTransform; } }
 
         /// <summary>Active RectTransform children not marked ignoreLayout.</summary>
@@ -1169,16 +1053,9 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         protected float m_Spacing;
-        protected bool m_ChildForceExpandWidth = true, m_ChildForceExpandHeight = true, m_ChildControlWidth = true, m_ChildControlHeight = true;
-        protected bool m_ChildScaleWidth, m_ChildScaleHeight, m_ReverseArrangement;
+        protected bool m_ChildControlWidth = true, m_ChildControlHeight = true;
+        protected bool m_ChildScaleWidth, m_ChildScaleHeight;
         public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-        public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
-        public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
-        public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
-        public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
-        public bool childScaleWidth { get { return m_ChildScaleWidth; } set { m_ChildScaleWidth = value; } }
-        public bool childScaleHeight { get { return m_ChildScaleHeight; } set { m_ChildScaleHeight = value; } }
-        public bool reverseArrangement { get { return m_ReverseArrangement; } set { m_ReverseArrangement = value; } }
 
         protected float Measure(int axis, bool isVertical, bool preferred)
         {
@@ -1211,18 +1088,12 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
-        public enum Axis { Horizontal = 0, Vertical = 1 }
         public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
 
-        protected Corner m_StartCorner = Corner.UpperLeft;
-        protected Axis m_StartAxis = Axis.Horizontal;
         protected Vector2 m_CellSize = new Vector2(100, 100);
         protected Vector2 m_Spacing = Vector2.zero;
         protected Constraint m_Constraint = Constraint.Flexible;
         protected int m_ConstraintCount = 2;
-        public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; } }
-        public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; } }
         public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
         public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
         public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
@@ -1277,7 +1148,6 @@ namespace UnityEngine.UI
         public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
         protected FitMode m_HorizontalFit = FitMode.Unconstrained, m_VerticalFit = FitMode.Unconstrained;
         public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; SetDirty(); } }
-        public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; SetDirty(); } }
 
         protected override void OnEnable() { base.OnEnable(); SetDirty(); }
         protected override void OnDisable() { base.OnDisable(); }
@@ -1309,7 +1179,6 @@ namespace UnityEngine.UI
         public enum AspectMode { None = 0, WidthControlsHeight = 1, HeightControlsWidth = 2, FitInParent = 3, EnvelopeParent = 4 }
         AspectMode m_AspectMode = AspectMode.None;
         float m_AspectRatio = 1f;
-        public AspectMode aspectMode { get { return m_AspectMode; } set { m_AspectMode = value; } }
         public float aspectRatio { get { return m_AspectRatio; } set { m_AspectRatio = value; } }
 
         internal void Fit()
@@ -1334,17 +1203,13 @@ namespace UnityEngine.UI
         }
         public virtual void SetLayoutHorizontal() { Fit(); }
         public virtual void SetLayoutVertical() { }
-        public bool IsComponentValidOnObject() { return true; }
-        public bool IsAspectModeValid() { return true; }
         void LateUpdate() { Fit(); }
     }
 
-    /// <summary>ForceRebuildLayoutImmediate runs the fitters under the root at once, children first; marking is a no-op since fitters run every LateUpdate.</summary>
+    /// <summary>ForceRebuildLayoutImmediate runs the fitters under the root at once, children first.</summary>
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { if (layoutRoot != null) Run(layoutRoot.GetComponentsInChildren<UIBehaviour>(false)); }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
-        internal static void RunAll() { Run(Engine.RootObjects().SelectMany(g => g.GetComponentsInChildren<UIBehaviour>(false)).ToArray()); }
         static void Run(UIBehaviour[] behaviours)
         {
             for (int i = behaviours.Length - 1; i >= 0; i--)
@@ -1361,34 +1226,21 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Mask : UIBehaviour
     {
-        bool m_ShowMaskGraphic = true;
-        public bool showMaskGraphic { get { return m_ShowMaskGraphic; } set { m_ShowMaskGraphic = value; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Graphic graphic { get { return GetComponent<Graphic>(); } }
-        public virtual bool MaskEnabled() { return IsActive() && graphic != null; }
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera); }
-        public virtual Material GetModifiedMaterial(Material baseMaterial) { return baseMaterial; }
     }
 
     [RequireComponent(typeof(RectTransform))]
     public class RectMask2D : UIBehaviour
     {
         public Vector4 padding;
-        public Vector2Int softness;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Rect canvasRect { get { return rectTransform.rect; } }
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera); }
-        public virtual void PerformClipping() { }
     }
 
     public class Shadow : UIBehaviour
     {
-        Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-        Vector2 m_EffectDistance = new Vector2(1f, -1f);
-        bool m_UseGraphicAlpha = true;
-        public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
-        public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
-        public bool useGraphicAlpha { get { return m_UseGraphicAlpha; } set { m_UseGraphicAlpha = value; } }
         protected Graphic graphic { get { return GetComponent<Graphic>(); } }
     }
 
@@ -1419,10 +1271,6 @@ namespace UnityEngine.UI
         }
         public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; } }
         public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = value; } }
-        public Unit physicalUnit { get { return m_PhysicalUnit; } set { m_PhysicalUnit = value; } }
-        public float fallbackScreenDPI { get { return m_FallbackScreenDPI; } set { m_FallbackScreenDPI = value; } }
-        public float defaultSpriteDPI { get { return m_DefaultSpriteDPI; } set { m_DefaultSpriteDPI = Mathf.Max(1, value); } }
-        public float dynamicPixelsPerUnit { get { return m_DynamicPixelsPerUnit; } set { m_DynamicPixelsPerUnit = value; } }
 
         protected override void OnEnable() { base.OnEnable(); Handle(); }
         protected override void OnDisable() { SetScaleFactor(1); SetReferencePixelsPerUnit(100); base.OnDisable(); }
@@ -1473,10 +1321,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
         public bool ignoreReversedGraphics = true;
-        public BlockingObjects blockingObjects = BlockingObjects.None;
-        public int blockingMask = -1;
 
         Canvas canvas { get { return GetComponent<Canvas>(); } }
         public override Camera eventCamera

@@ -25,8 +25,6 @@ public static class ScreenHelper
         }
     }
 
-    public static void CloseWindow(string title) { lock (Calls) windows.Remove(title); }
-
     static void Record(string call) { lock (Calls) Calls.Add(call); }
 
     public static IntPtr FindWindowByName(string name) { return FindWindow(null, name); }

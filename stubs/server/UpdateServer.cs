@@ -167,13 +167,6 @@ namespace StubServer
             WriteGameIndex();
         }
 
-        /// <summary>Asks every machine to remove these games (data.json deletes, with hashDelete).</summary>
-        public void DeleteGames(params int[] ids)
-        {
-            deletes.AddRange(ids);
-            WriteGameIndex();
-        }
-
         void WriteGameIndex()
         {
             var sb = new StringBuilder();
