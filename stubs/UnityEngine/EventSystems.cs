@@ -172,15 +172,6 @@ namespace UnityEngine.EventSystems
         public override string ToString() { return "Name: " + gameObject + "\nsort order priority: " + sortOrderPriority + "\nrender order priority: " + renderOrderPriority; }
     }
 
-    /// <summary>There are no colliders to hit: raycasts find nothing.</summary>
-    [RequireComponent(typeof(Camera))]
-    public class PhysicsRaycaster : BaseRaycaster
-    {
-        public override Camera eventCamera { get { var c = GetComponent<Camera>(); return c != null ? c : null; } }
-        public float depth { get { return 0f; } }
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
-    }
-
     public interface IEventSystemHandler { }
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }

@@ -562,7 +562,6 @@ namespace UnityEngine
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
     public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
     public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
-    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
 
     public partial class ParticleSystem : MonoBehaviour
     {
@@ -830,12 +829,6 @@ namespace UnityEngine
         public Color color = Color.white;
         public bool flipX;
         public Vector2 size = Vector2.one;
-    }
-    public class MeshRenderer : Renderer { }
-    public class ParticleSystemRenderer : Renderer
-    {
-        public ParticleSystemRenderMode renderMode;
-        public float minParticleSize;
     }
 
     // ---------------- asset bundles ----------------

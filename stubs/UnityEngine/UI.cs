@@ -536,7 +536,6 @@ namespace UnityEngine.UI
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class EndEditEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
         Text m_TextComponent;
@@ -734,44 +733,6 @@ namespace UnityEngine.UI
             copy.m_Options = new OptionDataList { options = options.Select(o => new OptionData(o.text, o.image)).ToList() };
             return copy;
         }
-    }
-
-    public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
-    {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-        [Serializable] public class SliderEvent : UnityEvent<float> { }
-
-        RectTransform m_HandleRect;
-        Direction m_Direction = Direction.LeftToRight;
-        float m_MinValue, m_MaxValue = 1f;
-        bool m_WholeNumbers;
-        protected float m_Value;
-        SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; } }
-        public float minValue { get { return m_MinValue; } set { if (m_MinValue == value) return; m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get { return m_MaxValue; } set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get { return m_WholeNumbers; } set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value, true); } }
-        public virtual float value { get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value, true); } }
-        public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
-        public void SetDirection(Direction direction, bool includeRectLayouts) { m_Direction = direction; }
-
-        float ClampValue(float input)
-        {
-            float v = Mathf.Clamp(input, minValue, maxValue);
-            return m_WholeNumbers ? Mathf.Round(v) : v;
-        }
-        protected virtual void Set(float input, bool sendCallback = true)
-        {
-            float v = ClampValue(input);
-            if (m_Value == v) return;
-            m_Value = v;
-            if (sendCallback) m_OnValueChanged.Invoke(v);
-        }
-        public virtual void OnDrag(PointerEventData eventData) { }
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
     }
 
     public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler
@@ -1050,42 +1011,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        protected float m_Spacing;
-        protected bool m_ChildControlWidth = true, m_ChildControlHeight = true;
-        protected bool m_ChildScaleWidth, m_ChildScaleHeight;
-        public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-
-        protected float Measure(int axis, bool isVertical, bool preferred)
-        {
-            float total = 0;
-            int n = 0;
-            bool across = isVertical ^ (axis == 1);
-            bool control = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
-            bool scale = axis == 0 ? m_ChildScaleWidth : m_ChildScaleHeight;
-            foreach (var child in rectChildren)
-            {
-                float size = control ? (preferred ? LayoutUtility.GetPreferredSize(child, axis) : LayoutUtility.GetMinSize(child, axis)) : child.sizeDelta[axis];
-                if (scale) size *= child.localScale[axis];
-                if (across) total = Mathf.Max(total, size); else total += size;
-                n++;
-            }
-            if (!across && n > 1) total += m_Spacing * (n - 1);
-            return total + (axis == 0 ? m_Padding.horizontal : m_Padding.vertical);
-        }
-    }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        protected override float Measure(int axis, bool preferred) { return Measure(axis, false, preferred); }
-    }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        protected override float Measure(int axis, bool preferred) { return Measure(axis, true, preferred); }
-    }
-
     public class GridLayoutGroup : LayoutGroup
     {
         public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
@@ -1238,13 +1163,6 @@ namespace UnityEngine.UI
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera); }
     }
-
-    public class Shadow : UIBehaviour
-    {
-        protected Graphic graphic { get { return GetComponent<Graphic>(); } }
-    }
-
-    public class Outline : Shadow { }
 
     /// <summary>Works out the root canvas's scale factor from Screen as Unity does, on enable and every Update.</summary>
     [RequireComponent(typeof(Canvas))]
