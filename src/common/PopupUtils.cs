@@ -60,8 +60,9 @@ namespace common
                 popupLoader.hasProxy = proxy != null;
                 popupLoader.layerType = type;
                 popupLoaders.Add(popupLoader);
-                // Without a proxy an already-loaded asset from loadAssetAndDeleteUnused is used at once; with a proxy
-                // it always goes through loadAssetByUrl so the proxy sees the load.
+                // Without a proxy an already-loaded asset from loadAssetAndDeleteUnused is used at
+                // once; with a proxy it always goes through loadAssetByUrl so the proxy sees the
+                // load.
                 if(!popupLoader.hasProxy)
                 {
                     var asset = AssetLoaderUtils.get().loadAssetAndDeleteUnused(paths);

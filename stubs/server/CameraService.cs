@@ -1,10 +1,10 @@
 // Stand-in for the hit-test camera service that the program's TcpHitTestConnection talks to; not
-// the real service, and there is no camera. It listens
-// on 127.0.0.1, port 6666 where the program connects; frames are a big-endian u16 payload length,
-// a protocol byte and UTF-8 JSON. It checks the login (the lowercase MD5 of "user@password" of the
-// account it is given) and hands out a session, takes the screen size, counts the heartbeat
-// replies, and sends the heartbeats and hit points that a test or the host gives it, in the
-// camera's pixels (origin top-left), to the clients that have logged in.
+// the real service, and there is no camera. It listens on 127.0.0.1, port 6666 where the program
+// connects; frames are a big-endian u16 payload length, a protocol byte and UTF-8 JSON. It checks
+// the login (the lowercase MD5 of "user@password" of the account it is given) and hands out a
+// session, takes the screen size, counts the heartbeat replies, and sends the heartbeats and hit
+// points that a test or the host gives it, in the camera's pixels (origin top-left), to the clients
+// that have logged in.
 using System;
 using System.Collections.Generic;
 using System.IO;

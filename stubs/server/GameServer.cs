@@ -1,9 +1,9 @@
 // Stand-in for the game's server (the peer of src/HttpRequest.cs and src/SSERequest.cs); not the
 // real thing. On loopback it answers the weixin/*, gamesprogress/* and gameidlist/* calls from the
-// request and its own books, keeps the push channel at the
-// path the program asks for, serves the files under its folder over HTTP (saves, avatars) and
-// over FTP (GameServer.Ftp.cs), and checks every signature as the program makes it. Billing and
-// sign-in: no user and no time until a test's own call (ScanAndPay) scans a code and pays.
+// request and its own books, keeps the push channel at the path the program asks for, serves the
+// files under its folder over HTTP (saves, avatars) and over FTP (GameServer.Ftp.cs), and checks
+// every signature as the program makes it. Billing and sign-in: no user and no time until a test's
+// own call (ScanAndPay) scans a code and pays.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,6 @@
 // Stand-in for the line server that the program's DorvibexTcpConnection talks to; not the real
-// server. It listens on 127.0.0.1, sends the lines a test or
-// the host gives it as UTF-8 ending in CRLF, and keeps the bytes the program writes.
+// server. It listens on 127.0.0.1, sends the lines a test or the host gives it as UTF-8 ending in
+// CRLF, and keeps the bytes the program writes.
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;

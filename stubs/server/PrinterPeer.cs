@@ -1,10 +1,10 @@
 // Stand-in for the ticket printer on the network that the program's PrinterSocketConnection and
-// PrinterCommand talk to; not a printer. It listens on
-// 127.0.0.1 and takes the ASCII commands as the program sends them, one command a write with
-// nothing added: feed "d=<n>", close "0" / open "1", reset "Z", battery factor "K66<v>" and its
-// query "J", paper left "M<hex>", head "H<v>", level "S<n>". It keeps their effect, answers the
-// battery-factor query with the factor it holds (one status byte), and sends the status bytes a
-// test or the host gives it, as the printer reports paper, door or battery.
+// PrinterCommand talk to; not a printer. It listens on 127.0.0.1 and takes the ASCII commands as
+// the program sends them, one command a write with nothing added: feed "d=<n>", close "0" / open
+// "1", reset "Z", battery factor "K66<v>" and its query "J", paper left "M<hex>", head "H<v>",
+// level "S<n>". It keeps their effect, answers the battery-factor query with the factor it holds
+// (one status byte), and sends the status bytes a test or the host gives it, as the printer reports
+// paper, door or battery.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,7 +1,7 @@
 // Stand-in for the cabinet's serial board (the cabinet's MCU: keys, version, shutdown time, rental
-// list, power relay), speaking its old and its VALLALIN protocol. Not the real board: it sends
-// the frames a test or run asks for, answers the program's version query, and keeps and checks
-// every frame the program sends back.
+// list, power relay), speaking its old and its VALLALIN protocol. Not the real board: it sends the
+// frames a test or run asks for, answers the program's version query, and keeps and checks every
+// frame the program sends back.
 using System;
 using System.Collections.Generic;
 using System.Linq;

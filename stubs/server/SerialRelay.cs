@@ -1,5 +1,6 @@
-// Stand-in for the top-up (coin/bill) relay board on its own serial line. Not the real board: it switches on the frames it is sent and echoes
-// each one, which is how the program learns that a command arrived.
+// Stand-in for the top-up (coin/bill) relay board on its own serial line. Not the real board: it
+// switches on the frames it is sent and echoes each one, which is how the program learns that a
+// command arrived.
 using System.Collections.Generic;
 using System.Linq;
 
